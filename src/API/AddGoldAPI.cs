@@ -1,0 +1,42 @@
+using UnityEngine;
+using JsonData;
+namespace API
+{
+    public class AddGoldAPI : APIBase<AddGoldAPI.PostParam, AddGoldData>
+    {
+        public AddGoldAPI(MonoBehaviour in_mono) : base(in_mono)
+        {
+            //リクエスト用URL指定.
+            SetAPIPath(RequestPoint);
+            complete = OnComplete;
+
+            error = OnError;
+        }
+
+        public const string RequestPoint = "/common/addGold";
+
+        public class PostParam : BaseAPIRequest
+        {
+            public int addGoldNum;
+
+        }
+
+        protected override byte[] GetRequestData()
+        {
+            AES(null);
+            return form.data;
+        }
+
+        protected override void OnComplete(byte[] in_response)
+        {
+            base.OnComplete(in_response);
+            Academy.GameSystem.user.header_data.user_item_.money = data.totalGold;
+            Academy.GameSystem.header.SetData(false);
+        }
+
+        protected override void OnError(ErrorData in_error_data)
+        {
+            base.OnError(in_error_data);
+        }
+    }
+}

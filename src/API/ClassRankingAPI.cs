@@ -1,0 +1,44 @@
+namespace API
+{
+	/// <summary>
+	/// クラス情報（テーブル情報）にアクセスするAPIスクリプト
+	/// </summary>
+	public class ClassRankingAPI : APIBase<BaseAPIRequest, ClassRoomInformationData>
+	{
+		//パス
+		public const string RequestPoint = "/class/classRanking";
+		
+		//コンストラクタ
+		public ClassRankingAPI(UnityEngine.MonoBehaviour in_mono) : base(in_mono)
+		{
+			// Shares its path with ClassClassRankingAPI but sends a bare request, and the reply is
+			// read as classroom info.
+			this.SetAPIPath(RequestPoint) ;
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			// Only the base request fields are encrypted here.
+			AES();
+			
+			return this.form.data;
+		}
+		
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+		
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace SmartBeat
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    public class SmartBeatIOSBinding
+    {
+    }
+}
