@@ -1,5 +1,4 @@
 using UnityEngine;
-using JsonData;
 namespace API
 {
     public class AddAmethystAPI : APIBase<AddAmethystAPI.PostParam, AddAmethystData>

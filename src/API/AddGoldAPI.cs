@@ -1,5 +1,4 @@
 using UnityEngine;
-using JsonData;
 namespace API
 {
     public class AddGoldAPI : APIBase<AddGoldAPI.PostParam, AddGoldData>

@@ -1,7 +1,5 @@
-using elements;
 using Academy;
 using Academy.GameData;
-using Academy.Common.GameData;
 
 namespace API
 {

@@ -1,4 +1,3 @@
-using elements;
 using Academy;
 using LitJson;
 using Academy.Arcana;

@@ -1,4 +1,3 @@
-using elements;
 
 namespace API
 {

@@ -1,6 +1,5 @@
 using Academy;
 using Academy.GameData;
-using elements;
 
 namespace API
 {

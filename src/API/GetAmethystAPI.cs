@@ -1,4 +1,3 @@
-using elements;
 using Academy;
 using Academy.Common;
 

@@ -16,7 +16,6 @@ namespace Academy
 	namespace ArcanaBattle
 	{
 		using Skill;
-		using Detail;
 
 		//--------------------------------------------------------------------------------------------------------------
 		// BattlePhase_CommandSelect

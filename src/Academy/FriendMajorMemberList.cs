@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Academy;
 using Academy.UI;
-using Academy.Btn;
 
 namespace Academy
 {

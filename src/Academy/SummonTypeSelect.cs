@@ -1,12 +1,10 @@
 using Academy;
 using Academy.Common;
 using API;
-using GameDataEditor;
 using GameTextBank;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TextBank;
 using UnityEngine;
 
 namespace Academy

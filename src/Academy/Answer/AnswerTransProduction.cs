@@ -1,6 +1,4 @@
 using Academy.UI;
-using Academy.Input;
-using TelmeMex.Common;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

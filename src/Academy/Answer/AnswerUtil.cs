@@ -1,6 +1,4 @@
 using API;
-using Academy.SelectTips;
-using TelmeMex.Common;
 using System.Collections.Generic;
 using UnityEngine;
 

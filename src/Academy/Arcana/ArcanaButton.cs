@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Academy.UI;
-using Academy.API;
 
 namespace Academy.Arcana
 {

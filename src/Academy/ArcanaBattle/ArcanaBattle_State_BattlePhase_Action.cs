@@ -6,7 +6,6 @@ using System.Linq;
 using API;
 using StateMachine;
 using UnityEngine;
-using Academy.ArcanaMacro;
 using Academy.GameData;
 using Academy.Skill;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using AppBase;
 using Debug = UnityEngine.Debug;
 using StateMachine;
 using Academy.GameData;

@@ -2,7 +2,6 @@ using UnityEngine;
 using Academy;
 using CRI;
 using StateMachine;
-using BattleUtility;
 namespace Academy.ArcanaBattle
 {
 	public class ArcanaBattle_State_Lose : SceneStateMachine<ArcanaBattleController>

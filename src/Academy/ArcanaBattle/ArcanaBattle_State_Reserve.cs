@@ -4,7 +4,6 @@ using System.Collections;
 using Academy.UI;
 using Academy;
 using StateMachine;
-using BattleUtility;
 namespace Academy.ArcanaBattle
 {
 	public class ArcanaBattle_State_Reserve : SceneStateMachine<ArcanaBattleController>

@@ -4,7 +4,6 @@ using System.Collections;
 using Academy.UI;
 using Academy;
 using CRI;
-using BattleUtility;
 using StateMachine;
 namespace Academy.ArcanaBattle
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
-using Academy.SoundData;
 using Academy;
 using StateMachine;
-using BattleUtility;
 using Academy.UI;
 namespace Academy.ArcanaBattle
 {

@@ -1,11 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Raltero;
-using Raltero.Table;
 
 using Academy.Skill;
-using Academy.MasterData;
 using Academy.GameData;
 
 using Academy.ArcanaBattle;

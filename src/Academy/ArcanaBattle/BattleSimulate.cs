@@ -1,8 +1,6 @@
 using Academy;
 using Academy.Arcana;
-using Academy.Effects;
 using Academy.GameData;
-using Academy.GameDB;
 using Academy.Skill;
 using LitJson;
 using System;

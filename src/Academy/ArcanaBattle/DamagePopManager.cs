@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Academy;
-using Academy.SkillEffect;
 using Academy.Skill;
 using Academy.UI;
 

@@ -1,4 +1,3 @@
-using GameDataEnum;
 
 namespace Academy.ArcanaBattle
 {

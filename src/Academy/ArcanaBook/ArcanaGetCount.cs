@@ -1,4 +1,3 @@
-using Academy.ArcanaManager.Msgpac;
 using UnityEngine;
 
 namespace Academy.ArcanaBook

@@ -1,5 +1,4 @@
 using Academy.Arcana;
-using Academy.ArcanaManager.Msgpac;
 using Academy.UI;
 using System;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Academy.UI;
-using Academy.ArcanaManager.Msgpac;
 using UnityEngine;
 
 namespace Academy.ArcanaBook

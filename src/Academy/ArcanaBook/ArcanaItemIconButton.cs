@@ -1,6 +1,5 @@
 using System;
 using Academy.Arcana;
-using Academy.ArcanaManager.Msgpac;
 using Academy.UI;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Academy.ArcanaManager.Msgpac;
 using System.Collections.Generic;
 using UnityEngine;
 using Academy.UI;

@@ -2,7 +2,6 @@ using UnityEngine;
 using Academy.Common;
 using Academy.UI;
 using Academy.Arcana;
-using Academy.Common.GameData;
 
 namespace Academy.ArcanaBook
 {

@@ -3,8 +3,6 @@ namespace Academy.ArcanaBook
     using UnityEngine;
     using System.Collections.Generic;
     using Academy.Arcana;
-    using Academy.GameManager;
-    using Academy.ServerRequest;
     using PathologicalGames;
     using Academy.UI;
     using Academy.Header;

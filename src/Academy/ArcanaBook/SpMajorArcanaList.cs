@@ -1,7 +1,5 @@
 namespace Academy.ArcanaBook
 {
-    using Academy.GameManager;
-    using Academy.ServerRequest;
     using Academy.Header;
 
     /// <summary>

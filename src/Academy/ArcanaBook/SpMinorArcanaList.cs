@@ -4,8 +4,6 @@ namespace Academy.ArcanaBook
     using System;
     using System.Collections.Generic;
     using Academy.Arcana;
-    using Academy.ServerRequest;
-    using Academy.GameManager;
     using Academy.GameData;
     using PathologicalGames;
     using Academy.UI;

@@ -7,11 +7,7 @@ using Academy.Common;
 using Academy.UI;
 using Academy.CharacterAvatar;
 using API;
-using Gaius;
-using Gaius.Native;
-using GameWebAPI;
 using Academy.Story;
-using Itemmenu;
 
 namespace Academy.CharacterMakeing
 {

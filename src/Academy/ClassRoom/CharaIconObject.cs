@@ -5,7 +5,6 @@ using UnityEngine;
 using Academy.CharacterMakeing;
 using Academy.Common;
 using Academy.UI;
-using Academy.Evolution;
 
 namespace Academy.ClassRoom
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using API;
 using Academy;
-using Academy.TeachersRoom;
 using Academy.Common;
 using Academy.UI;
 using UnityEngine;

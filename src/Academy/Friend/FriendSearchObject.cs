@@ -3,8 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Academy.Common;
-using Academy.Definition;
-using Academy.Packet;
 using Academy.UI;
 using Academy.Friend;
 using LitJson;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using API;
 using Academy.UI;
-using Star;
 using CRI;
 using Academy.Arcana;
 using Academy.BookShelf;

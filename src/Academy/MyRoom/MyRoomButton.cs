@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Academy.Common;
-using Academy.ArcanaBattle.BigArcana.BattleSelect;
 using Academy.ArcanaBattle.BattleSelect;
-using Academy.Curse;
 using Academy.Launcher;
 using Academy.Tutorial;
 using Academy.UI;

@@ -4,7 +4,6 @@ using System.Linq;
 
 using Academy.Arcana;
 using Academy.Common;
-using Academy.Common.GameData;
 using Academy.CsLog;
 using Academy.GameData;
 using Academy.Header;

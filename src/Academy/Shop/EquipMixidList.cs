@@ -1,4 +1,3 @@
-using SLG_US;
 using UnityEngine;
 using API;
 using Academy;

@@ -1,11 +1,9 @@
-using SLG_US;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using API;
 using Academy;
 using Academy.UI;
-using Academy.FSM;
 
 namespace Academy.Shop
 {

@@ -4,9 +4,7 @@ using System.Linq;
 using UnityEngine;
 using LitJson;
 using Academy.ArcanaBattle;
-using Academy.ArcanaBattle.ArcanaObject;
 using Academy.ArcanaBattle.Utility;
-using GameDataEditor;
 
 namespace Academy.Skill
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using LitJson;
 
-using Message;
 
 namespace Academy.SpecialEvent
 {

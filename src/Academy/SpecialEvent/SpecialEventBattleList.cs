@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Academy.UI;
-using Academy.Screen;
 using Common;
-using Common.Resource;
-using Academy.Model.Event;
 using Academy.Common;
 using Academy.Common.ClientLog;
 

@@ -3,7 +3,6 @@ using Academy;
 using Academy.UI;
 using Academy.Common;
 using API;
-using mcl;
 
 namespace Academy.SpecialEvent
 {

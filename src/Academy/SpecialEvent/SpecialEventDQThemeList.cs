@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Academy.Model;
-using Academy.Model.Event;
 using Academy.Common;
-using Academy.Screen;
 using Academy.UI;
-using Common.Loader;
 
 namespace Academy.SpecialEvent
 {

@@ -2,9 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Academy;
-using Academy.Model;
 using Academy.Common;
-using Academy.Screen;
 using Academy.UI;
 using Common;
 

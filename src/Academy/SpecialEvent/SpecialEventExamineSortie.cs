@@ -3,11 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Academy.Common;
-using Academy.Model;
-using Academy.Model.Event;
-using Academy.Screen;
 using Academy.UI;
-using Academy.Util;
 
 namespace Academy.SpecialEvent
 {

@@ -1,8 +1,6 @@
 using Academy.Common;
 using Academy.Arcana;
-using Academy.System;
 using Academy.UI;
-using GameSettings;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,5 @@
 using UnityEngine;
 using Academy.Common;
-using Academy.Model;
-using Academy.Screen;
-using Common.Resource;
 
 namespace Academy.SpecialEvent
 {

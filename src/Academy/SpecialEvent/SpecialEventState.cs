@@ -7,7 +7,6 @@ using System.Linq;
 using LitJson;
 using FSM;
 using API;
-using Network;
 using Academy.UI;
 using Academy.Common;
 using Academy.Arcana;

@@ -5,15 +5,9 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using Academy;
-using Academy.Model;
-using Academy.Model.Event;
-using Academy.Screen;
 using Academy.UI;
 using Academy.Common;
-using Academy.Util;
 using Common;
-using Common.ISUCO;
-using Common.Loader;
 
 namespace Academy.SpecialEvent
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using Academy;
 using Academy.UI;
 using System;
-using Academy.Common.GameData;
 
 
 namespace Academy.SpecialEvent {

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Academy.Story.BaseClass;
 using Debug = UnityEngine.Debug;
-using Academy.CustomShader;
 using Academy.UI;
 using API;
 using CRI;

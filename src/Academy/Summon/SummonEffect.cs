@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Effect;
 using UnityEngine;
 using Academy.UI;
-using TableUtility;
 using Academy.Common;
 using Academy.Arcana;
 using Academy.Popup;

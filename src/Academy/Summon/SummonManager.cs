@@ -1,7 +1,6 @@
 using Academy;
 using API;
 using UnityEngine;
-using InheritanceForUnity;
 using Academy.UI;
 using Academy.ArcanaMixed;
 using GameTextBank;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using API;
 using Academy.Common;
 using UnityEngine;
-using InheritanceForUnity;
 using Academy.UI;
 using GameTextBank;
 using FadeController = Academy.UI.FadeController;

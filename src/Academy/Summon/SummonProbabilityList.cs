@@ -1,4 +1,3 @@
-using Academy.Model;
 using UnityEngine;
 /**
 	@brief 確率表示用リストアイテム

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Academy;
 using Academy.Common;
-using Academy.Model;
 using Academy.UI;
 using UnityEngine;
 /**

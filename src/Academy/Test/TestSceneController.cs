@@ -1,7 +1,5 @@
 using UnityEngine;
-using Academy.Scenario;
 using Academy.Common;
-using Academy.Model;
 
 namespace Academy.Test
 {

@@ -1,5 +1,4 @@
 using Academy.Battle;
-using Academy.Batch;
 using Academy.Common;
 using Academy.Popup;
 using Academy.Story;

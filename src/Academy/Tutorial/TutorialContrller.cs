@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Academy.UI;
 using Academy.Story;
 using Academy.Common;
-using Academy.API;
 using Academy.Popup;
-using Academy.Action_Scene;
 
 namespace Academy.Tutorial
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
-using CharacterPartsBank;
 using Academy.Common;
-using EventHorizon;
 
 namespace Academy.UI
 {
