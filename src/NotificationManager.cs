@@ -22,8 +22,8 @@ public class NotificationManager : MonoBehaviour {
 
   IEnumerator Push(string deviceToken){
 
-    var api = new Academy.API.NCMBRegistAPI( this );
-    var post = new Academy.API.NCMBRegistAPI.PostParam();
+    var api = new API.NCMBRegistAPI( this );
+    var post = new API.NCMBRegistAPI.PostParam();
     post.ncmbId = deviceToken;
     api.SetPostParam( post );
     // tokenSent is set only when the response code is 0.

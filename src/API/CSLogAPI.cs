@@ -14,6 +14,17 @@ namespace API
 		/// </summary>
 		public CSLogPostData post_data_;
 
+		/// <summary>
+		/// csLogType values sent from the special event scene. No means nothing to send.
+		/// </summary>
+		public enum NotifyCSLogType
+		{
+			No,
+			CampaignAgainSpecialPrint,
+			MyRoomInSpecialEvent,
+			CampaignBonusMain,
+		}
+
 		#region Method
 
 		//コンストラクタ

@@ -249,7 +249,7 @@ namespace API
                 // battle, overriding the type sent by the server.
                 if ( enemyArcana.type != (int)BattleType.ARCANA_MAJOR_ARCANA )
                 {
-                    ArcanaData arc_data = GameSystem.arcana_manager.GetArcanaData( id );
+                    Academy.Arcana.ArcanaData arc_data = GameSystem.arcana_manager.GetArcanaData( id );
                     int suit = arc_data.suit;
                     SuitData suit_data = GameSystem.arcana_manager.GetSuitData( suit );
                     if ( GameSystem.arcana_manager.IsProtectionArcana( suit_data ) == true )

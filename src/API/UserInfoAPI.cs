@@ -4,7 +4,6 @@ using Encryption;
 using System.IO;
 using Academy.UI;
 using Academy;
-using Academy.UI.Caption.Action;
 using API;
 
 namespace API

@@ -9,7 +9,6 @@ namespace Academy
     {
         using Academy.Skill;
         using Academy.GameData;
-        using Academy.ArcanaBattle.Simulation;
         
         /// <summary>
         /// Animator state for the opening pre-emptive attack. It picks the retried or normal path

@@ -4,7 +4,7 @@ using Academy.Arcana;
 using Academy.Skill;
 
 
-namespace Academy
+namespace Academy.GameData
 {
 	/// <summary>
 	/// Shown friend's card data for a friend-supported battle.
@@ -16,6 +16,14 @@ namespace Academy
 		public string       degree;                          // 人脈
 		public int          level;                          // レベル
 		public int          connection;                     // 人脈値
+
+		// 人脈
+		public enum Connection
+		{
+			Rival,
+			Friend,
+			Lover,
+		}
 	}
 
 }

@@ -35,7 +35,7 @@ namespace Academy {
 			List<ArcanaData> arcana_data_list_ = new List<ArcanaData>();
 			List<Transform> arcana_trans_list_ = new List<Transform>(); 
 			List<Transform> arcana_num_list_ = new List<Transform>(); 
-			List<ArcanaIcon> arcana_icon_list_ = new List<ArcanaIcon>();
+			List<ArcanaBook.ArcanaIcon> arcana_icon_list_ = new List<ArcanaBook.ArcanaIcon>();
 			List<SpecialEventContestMascot> mascot_icon_list_ = new List<SpecialEventContestMascot>();
 			List<ButtonTemplate> arcana_icon_button_list_ = new List<ButtonTemplate>();
 

@@ -1,4 +1,4 @@
-using CRI.BindModule;
+using static CRI.BindModule;
 using System;
 using System.Collections;
 using System.Collections.Generic;

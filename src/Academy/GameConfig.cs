@@ -144,7 +144,7 @@ namespace Academy
 		/// </summary>
 		public static ConnectServer ConnectReleaseServer {
 			get {
-				return _ConnectReleaseServer ? ConnectServer.Release : ConnectServer.Test;
+				return _ConnectReleaseServer ? ConnectServer.Rel : ConnectServer.Dev;
 			}
 		}
 		

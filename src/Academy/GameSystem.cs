@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 using System.Collections;
 using CRI;
 using System;
@@ -106,6 +105,10 @@ namespace Academy
 		private AtlasManager atlas_manager_ = null;
 		
 		public static bool pass_boot {get; set;}	// メジャーポップ演出通過.
+		
+		// Ad measurement (Partytrack) app id and key; placeholders like the push keys.
+		public static readonly int iAddAppId = 0;
+		public static readonly string iAddAppKey = "YOUR_PARTYTRACK_APP_KEY";
 		
 		#region properties
 		/// <summary>

@@ -5,6 +5,7 @@ using System.Text;
 using Academy;
 using Academy.Common;
 using Academy.SpecialEvent;
+using Academy.UI;
 using UnityEngine;
 
 namespace Academy

@@ -22,6 +22,16 @@ namespace Academy
 				ListPopup,
 				Chat,
 			}
+
+			/// <summary>
+			/// The look a caller asks of a general popup; every kind opens the default popup.
+			/// </summary>
+			public enum PopupType
+			{
+				kDecision,
+				kChraracterMakeOneButton,
+				kInformationPopup,
+			}
 	
 			[SerializeField]
 			private SpawnPool pool_ = null;
@@ -96,6 +106,15 @@ namespace Academy
 				popup_ = Create((int)PopupID.Default).GetComponent<Popup>();
 				popup_.SetData( window_size, use_ok, use_cancel, text, ok_method, cancel_method, prefab, ok_button_text, panel_depth , font_color, in_position, in_is_error_popup);
 				return popup_.transform;
+			}
+			
+			public Transform SetPopup(PopupType popup_type, Vector2 window_size, bool use_ok, bool use_cancel,
+			                          string text = null, Academy.UI.ButtonTemplate.DelegateFlag ok_method = null,
+			                          Academy.UI.ButtonTemplate.DelegateFlag cancel_method = null, Object prefab = null, bool ok_button_text = false,
+			                          int panel_depth = 100, Academy.UI.ButtonTemplate.DelegateFlag close_method = null,
+									  Color font_color = default(Color), Vector3 in_position = default(Vector3), bool in_is_error_popup = false)
+			{
+				return SetPopup((int)popup_type, window_size, use_ok, use_cancel, text, ok_method, cancel_method, prefab, ok_button_text, panel_depth, close_method, font_color, in_position, in_is_error_popup);
 			}
 			
 			public Transform SetPpPopup(Vector2 window_size, bool use_ok, bool use_cancel, bool ok_button_text,

@@ -219,7 +219,7 @@ namespace Academy
 
         private IEnumerator CallTwitterPrintClearAPI(System.Action callback)
         {
-            yield return StartCoroutine(GameSystem.daily_print.PrintClearApi(GameSystem.DailyPrint.DailyClearKey.Daily_Clear_Twitter));
+            yield return StartCoroutine(GameSystem.daily_print.PrintClearApi(DailyPrint.DailyPrint.DailyClearKey.Daily_Clear_Twitter));
             // Marks a pending daily-print update, sent once the app is active again.
             twitter_print_ = true;
 

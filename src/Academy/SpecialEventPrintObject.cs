@@ -342,7 +342,7 @@ namespace Academy
 				}
 			}
 
-			public void Setup(SpecialEventPrintData data, Action<bool> callback_complete_balloon)
+			public void Setup(API.SpecialEventPrintData data, Action<bool> callback_complete_balloon)
 			{
 				if (!is_init_)
 				{
@@ -639,7 +639,7 @@ namespace Academy
 			protected Action closed_callback_ = null;
 			protected EventPrintTaskCheckAPI.ResponseParam print_task_ = null;
 
-			protected List<SpecialEventPrintData> local_task_data_ = null;
+			protected List<API.SpecialEventPrintData> local_task_data_ = null;
 
 			/// <summary>
 			/// The off-screen start position; the panel is parked here while closed and before the
@@ -846,12 +846,12 @@ namespace Academy
 
 				if (local_task_data_ != null)
 				{
-					local_task_data_.Sort(delegate(SpecialEventPrintData a, SpecialEventPrintData b) {
+					local_task_data_.Sort(delegate(API.SpecialEventPrintData a, API.SpecialEventPrintData b) {
 						return a.id - b.id;
 					});
 				}
 
-				print_task.user_solicitation.Sort(delegate(SpecialEventPrintData a, SpecialEventPrintData b) {
+				print_task.user_solicitation.Sort(delegate(API.SpecialEventPrintData a, API.SpecialEventPrintData b) {
 					return a.id - b.id;
 				});
 				
@@ -1004,7 +1004,7 @@ namespace Academy
 				panel_default_depth_ = this.panel_depth;
 			}
 
-			protected void SetupTaskObject(List<SpecialEventPrintData> task_data)
+			protected void SetupTaskObject(List<API.SpecialEventPrintData> task_data)
 			{
 				for (int i = 0; i < theme_list_.Count; ++i)
 				{

@@ -99,7 +99,7 @@ namespace Academy
 			// ドラッグ方向更新
 			private void UpdateDragDir()
 			{
-				if ( use_drag_dir_ && pressed && last_position_ != invalid_position_ )
+				if ( use_drag_dir_ && press && last_position_ != invalid_position_ )
 				{
 					Vector3 current_position = camera_.ScreenToWorldPoint( Input.mousePosition );
 
@@ -122,7 +122,7 @@ namespace Academy
 			// ドラッグ移動範囲制限
 			private void UpdateMovementLimit()
 			{
-				if ( use_drag_limit_ && pressed )
+				if ( use_drag_limit_ && press )
 				{
 					// Clamping is per axis on localPosition, so the min and max limits must be in
 					// the target's parent space. Each axis assumes min <= max.

@@ -220,7 +220,7 @@ public class StoryManager : BaseClass.StoryManagerBase {
     return SaveInterrupted(true);
   }
 
-  public bool SaveResumeData(bool in_battle) {
+  public bool SaveResumeData(bool in_battle = false) {
     GurimoireExternalData ext = GurimoireExternalData.Instance;
     // The Gurimoire store is filled first. The text-position fields are then copied from the Story
     // store, where _SaveInterrupted did not write this time.

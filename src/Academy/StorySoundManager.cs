@@ -64,7 +64,7 @@ public class StorySoundManager : CRISoundManager {
     get {
       // In a battle story, sound also stays muted after returning from battle until the reader is
       // past text index 1. This requires manager_ to be a StoryManager.
-      if (GameSystem.scene_manager.current_scene_id == (int)SceneName.BATTLE_STORY) {
+      if (GameSystem.scene_manager.current_scene_id == (int)SceneName.Story) {
         var story_manager = (StoryManager)manager_;
         return manager_.is_continue_skipping ||
                (AppGameData.temporary.is_from_battle_in_story_ && story_manager.continue_text_index > 1);

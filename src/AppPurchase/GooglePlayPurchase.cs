@@ -47,7 +47,7 @@ namespace AppPurchase
         /// 初期化
         /// </summary>
         /// <parameter name="callback">初期化終了コールバック</parameter>
-        public static void Init(BillingSupportedCallback in_callback)
+        public static void Init(BillingSupportedCallback in_callback = null)
         {
             // Init does nothing once billing is active, so the callback passed here is not called
             // on repeat calls.

@@ -47,7 +47,7 @@ namespace CRI
             player_.SetCue(acb, cue_name);
         }
 
-        public CriAtomExPlayback Play(string sheet_name, string cue_name, bool low_play, bool loop = false)
+        public CriAtomExPlayback Play(string sheet_name, string cue_name, bool low_play = false, bool loop = false)
         {
             Debug.Log(string.Format("SheetName:{0} CueName:{1}", sheet_name, cue_name));
             this.SetCue(sheet_name, cue_name);

@@ -214,7 +214,7 @@ namespace CRI
         }
 
         // 再生.
-        public static CriAtomExPlayback Play(string tag_name, bool loop, bool low_play = false)
+        public static CriAtomExPlayback Play(string tag_name, bool loop = false, bool low_play = false)
         {
             AtomAudioMixer mixer = GetMixer();
             if (mixer == null)

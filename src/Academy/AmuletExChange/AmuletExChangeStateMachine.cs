@@ -72,7 +72,7 @@ namespace Academy.AmuletExChange
 				GameSystem.button_controller.NextLayer( );
 				{
 					var api = new API.AmuletGetExChangeRateAPI( state_machine );
-					state_machine.StartCoroutine( Request<API.BaseAPIRequest, API.AmuletChangeInfoData>( api ) );
+					state_machine.StartCoroutine( Request<BaseAPIRequest, API.AmuletChangeInfoData>( api ) );
 				}
 			}
 
@@ -81,7 +81,7 @@ namespace Academy.AmuletExChange
 
 			}
 
-			protected override void RequestSuccess( API.BaseAPIResponse in_response )
+			protected override void RequestSuccess( BaseAPIResponse in_response )
 			{
 				base.RequestSuccess( in_response );
 
@@ -115,7 +115,7 @@ namespace Academy.AmuletExChange
 			/// 継承して使用すると良い
 			/// </summary>
 			/// <param name="in_response">通信エラーの場合はnull</param>
-			protected override void RequestFailure( API.BaseAPIResponse in_response )
+			protected override void RequestFailure( BaseAPIResponse in_response )
 			{
 				base.RequestFailure( in_response );
 
@@ -254,7 +254,7 @@ namespace Academy.AmuletExChange
 					api_post.rank = l_controller.select_ex_change_data.rate;
 					var api = new API.AmuletExChangeAPI( state_machine );
 					api.SetPostParam( api_post );
-					state_machine.StartCoroutine( Request<API.BaseAPIRequest, API.AmuletExChangeData>( api ) );
+					state_machine.StartCoroutine( Request<BaseAPIRequest, API.AmuletExChangeData>( api ) );
 				}
 			}
 
@@ -263,7 +263,7 @@ namespace Academy.AmuletExChange
 
 			}
 
-			protected override void RequestSuccess( API.BaseAPIResponse in_response )
+			protected override void RequestSuccess( BaseAPIResponse in_response )
 			{
 				base.RequestSuccess( in_response );
 
@@ -281,7 +281,7 @@ namespace Academy.AmuletExChange
 			/// 継承して使用すると良い
 			/// </summary>
 			/// <param name="in_response">通信エラーの場合はnull</param>
-			protected override void RequestFailure( API.BaseAPIResponse in_response )
+			protected override void RequestFailure( BaseAPIResponse in_response )
 			{
 				base.RequestFailure( in_response );
 

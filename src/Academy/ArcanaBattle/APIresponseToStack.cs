@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using API;
 using Academy.GameData;
 using SkillData = Academy.Skill.SkillData;
+using BattleTurnStack = Academy.GameData.BattleTurnStack;
+using BattleTurnActionStack = Academy.GameData.BattleTurnActionStack;
 
 namespace Academy.ArcanaBattle
 {

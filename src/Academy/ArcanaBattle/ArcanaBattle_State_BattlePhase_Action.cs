@@ -8,6 +8,8 @@ using StateMachine;
 using UnityEngine;
 using Academy.GameData;
 using Academy.Skill;
+using BattleTurnStack = Academy.GameData.BattleTurnStack;
+using BattleTurnActionStack = Academy.GameData.BattleTurnActionStack;
 
 namespace Academy.ArcanaBattle
 {

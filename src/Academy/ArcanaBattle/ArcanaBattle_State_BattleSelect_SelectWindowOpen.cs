@@ -5,7 +5,6 @@ using Academy.GameData;
 using System;
 using StateMachine; 
 using API;
-using MiniJSON;
 using Academy.UI;
 using System.IO;
 

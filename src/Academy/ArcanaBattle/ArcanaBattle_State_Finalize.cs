@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Serialization;
 using System;
 using System.Collections.Generic;
 
@@ -9,7 +8,6 @@ using StateMachine;
 using Academy.Story;
 
 using API;
-using MiniJSON;
 using Academy.UI;
 
 

@@ -1,6 +1,5 @@
 using LitJson;
 using UnityEngine;
-using Academy.BattleAPI;
 using Academy.GameData;
 
 namespace Academy.ArcanaBattle

@@ -72,7 +72,7 @@ namespace Academy.ArcanaBattle
         bool create_list_ = false;
         bool is_card_loading_ = false;
 
-        ArcanaDetileView arcana_detail_;
+        ArcanaBook.ArcanaDetileView arcana_detail_;
         int detail_count_ = 0;
         AmethystBuyMenuPop amethyst_buy_;
 
@@ -1218,7 +1218,7 @@ namespace Academy.ArcanaBattle
                 detail.parent = GameSystem.ui_root;
                 detail.localScale = Vector3.one;
                 detail.localPosition = Vector3.zero;
-                arcana_detail_ = detail.GetComponent<ArcanaDetileView>();
+                arcana_detail_ = detail.GetComponent<ArcanaBook.ArcanaDetileView>();
                 arcana_detail_.ArcanaDetileViewActve(data, CloseArcanaDetail, 100, 16, end, 17);
                 scroll_view_.Press(false);
             }

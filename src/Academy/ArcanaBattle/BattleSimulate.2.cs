@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SimulateCommon;
+using static Academy.ArcanaBattle.SimulateCommon;
 using Academy.Skill;
 using Academy.GameData;
 using Academy.Arcana;
@@ -840,7 +840,7 @@ namespace Academy.ArcanaBattle
                 // The estimate is the percentage of the ActionRole.Player slot's HP that is lost.
                 // For example, 30 of 120 HP left gives 75.
                 victory_percentage_ = (int)(100f - (float)param_list[(int)ActionSelect.ActionRole.Player].current_hp / (float)sp.GetMaxHp() * 100f);
-                if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)ArcanaBattle.BattleType.TUTORIAL)
+                if (!AppGameData.temporary.arcana_battle_container.battle_environment.is_tutorial)
                 {
                     var major = AppGameData.temporary.arcana_battle_container.battle_enemy.major_max_turn;
                     // Past the enemy's major_max_turn, which -1 disables, the estimate is taken
@@ -876,7 +876,7 @@ namespace Academy.ArcanaBattle
                 var temp = this.simulate_param_list_[(int)ActionSelect.ActionRole.Player];
                 // This estimate uses the live parameters, not the saved round.
                 victory_percentage_ = (int)(100f - (float)temp.current_hp / (float)temp.GetMaxHp() * 100f);
-                if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)ArcanaBattle.BattleType.TUTORIAL)
+                if (!AppGameData.temporary.arcana_battle_container.battle_environment.is_tutorial)
                 {
                     var major = AppGameData.temporary.arcana_battle_container.battle_enemy.major_max_turn;
                     if (major != -1 && major < AppGameData.temporary.arcana_battle_container.battle_environment.battle_round + turn)

@@ -52,7 +52,7 @@ namespace Academy.ArcanaBattle
 
                 // 基礎威力
                 int skill_power = 0;
-                if (skill_data.type == Academy.Skill.SkillType.PETRIFY)
+                if (skill_data.type == (int)Academy.Skill.SkillType.BarrierAttack)
                 {
                     // The upper bound passed is max_value + 1. For example, value 10 with min 2
                     // and max 4 gives 10 plus a draw from genrand_N(2, 5).
@@ -117,7 +117,7 @@ namespace Academy.ArcanaBattle
             table_reset_[3] = true;
 
             //アリーナなら入れておく
-            if( AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.ARENA )
+            if( AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major )
             {
                 AppGameData.temporary.arcana_battle_container.playerSkillId = skill_id;
                 // With empty targets the previous target list in the container is left as it is.
@@ -159,7 +159,7 @@ namespace Academy.ArcanaBattle
 
                 // 基礎威力
                 int skill_power = 0;
-                if (skill_data.type == Academy.Skill.SkillType.PETRIFY)
+                if (skill_data.type == (int)Academy.Skill.SkillType.BarrierAttack)
                 {
                     skill_power = skill_data.value + randoms_[4].genrand_N(skill_data.min_value, skill_data.max_value + 1);
                     action.damage = skill_power;
@@ -226,7 +226,7 @@ namespace Academy.ArcanaBattle
             { return; }
 
             //アリーナなら入れない
-            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.ARENA)
+            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
             { return; }
 
             // ResetPlayerSkill has already run, so even the early returns above leave the player
@@ -262,7 +262,7 @@ namespace Academy.ArcanaBattle
                 action.target_type = target_type;
 
                 // 対象アルカナのリストを保持
-                action.targets.Add((int)TargetArcana.PLAYER);
+                action.targets.Add((int)ActionSelect.ActionRole.Player);
 
                 action.damage_swing = max_skill_point;
                 action.priority = 0;
@@ -292,7 +292,7 @@ namespace Academy.ArcanaBattle
             tas.id = 5;
             tas.action_count = 1;
             // The turn is tagged with NON_DECISION_MODE as the skill type it receives.
-            tas.receive_skill_type.Add((int)SkillType.NON_DECISION_MODE);
+            tas.receive_skill_type.Add((int)SkillType.None);
             tas.skills.Add(ss);
 
             turn_stacks_[5].action_stack.Add(tas);
@@ -310,9 +310,9 @@ namespace Academy.ArcanaBattle
             ResetPlayerSkill();
 
             // アリーナの場合は値だけセットして抜ける
-            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.ARENA)
+            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
             {
-                // In arena battles only the ids are recorded, and no turn is built. This check
+                // In major (server-run) battles only the ids are recorded, and no turn is built. This check
                 // comes before the recovery check, so the arena choice is recorded even when
                 // player_mp_recovery is zero.
                 AppGameData.temporary.arcana_battle_container.SetPlayerAction(skill_id);
@@ -354,7 +354,7 @@ namespace Academy.ArcanaBattle
                 action.target_type = target_type;
 
                 // 対象アルカナのリストを保持
-                action.targets.Add((int)TargetArcana.PLAYER);
+                action.targets.Add((int)ActionSelect.ActionRole.Player);
 
                 action.damage_swing = max_skill_point;
                 action.priority = 0;
@@ -450,7 +450,7 @@ namespace Academy.ArcanaBattle
             turn_stacks_[5].action_stack.Clear();
 
             //アリーナなら入れない
-            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != BattleType.ARENA)
+            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
             {
                 // もし、ターンスタックに残っていれば消去する。
                 List<BattleTurnActionStack> hoge = Enumerable.ToList(from p in full_stacks[0].action_stack where p.id == 5 select p);
@@ -477,9 +477,9 @@ namespace Academy.ArcanaBattle
             AppGameData.temporary.arcana_battle_container.SetPlayerAction(0);
 
             //サーバのインタフェースに値もセット
-            if ( AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.ARENA )
+            if ( AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major )
             {
-                // In arena battles the server value goes back to skill id 1, the same id that
+                // In major (server-run) battles the server value goes back to skill id 1, the same id that
                 // SetPlayerNoneAction uses for its no-action turn. Targets and deathblow lists get
                 // fresh empty lists instead of being cleared in place.
                 AppGameData.temporary.arcana_battle_container.playerSkillId = 1;
@@ -506,7 +506,7 @@ namespace Academy.ArcanaBattle
             }
 
             // スキル相当処理
-            int skill_id = (int)ClassmateConsts.ATTACK_SKILL_ID;
+            int skill_id = SkillManager.FakeClassmateAttackSkillId;
             SkillData skill_data = Academy.Skill.SkillManager.GetClassmateSkill();
             int fix_damage = AppGameData.temporary.arcana_battle_container.battle_environment.classmate_damage;
             // The damage is used up here, so a second call returns early until classmate_damage is
@@ -528,10 +528,10 @@ namespace Academy.ArcanaBattle
             action.damage_minimum = false;
 
             // 攻撃方法
-            action.target_type = SimulateCommon.GetTargetType ( (int)Arcana_id.PLAYER, skill_data);
+            action.target_type = SimulateCommon.GetTargetType ( (int)ActionSelect.ActionRole.Player, skill_data);
 
             // 対象アルカナのリストを保持
-            action.targets.Add((int)Arcana_id.PLAYER);
+            action.targets.Add((int)ActionSelect.ActionRole.Player);
 
             action.damage_swing = max_skill_point;
             action.priority = 0;

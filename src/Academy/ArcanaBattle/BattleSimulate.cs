@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using static Academy.ArcanaBattle.SimulateCommon;
 
 namespace Academy.ArcanaBattle
 {
@@ -120,7 +121,7 @@ namespace Academy.ArcanaBattle
 		{
 			get
 			{
-				return AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.Major;
+				return AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major;
 			}
 		}
 		#region シミュレート開始
@@ -187,7 +188,7 @@ namespace Academy.ArcanaBattle
 				}
 
 				//行動順のプライオリティリストを作成
-				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != BattleType.Major)
+				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
 				{
 					SetPrior();
 				}
@@ -323,7 +324,7 @@ namespace Academy.ArcanaBattle
 		{
 			// Simulation is run on demand when nothing is cached, except in major battles, which
 			// are never simulated here.
-			if (full_stacks.Count <= 0 && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != BattleType.Major)
+			if (full_stacks.Count <= 0 && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
 			{
 				SimulateStart(0);
 				ArcanaBattleResume.BattleSave(BattleResumeState.Battle);
@@ -609,7 +610,7 @@ namespace Academy.ArcanaBattle
 		public void SupportStandby()
 		{
 			//メジャー時は救援をよぶ
-			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.Major)
+			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 			{
 				AppGameData.temporary.arcana_battle_container.battle_environment.is_support = true;
 				return;
@@ -618,7 +619,7 @@ namespace Academy.ArcanaBattle
 			//クエストで応援可能ならはじく
 			var environment_ = AppGameData.temporary.arcana_battle_container;
 			// Quests that already allow support skip this roll and leave is_support unchanged.
-			if (environment_.battle_environment.battle_mode == BattleMode.Quest && environment_.battle_environment.is_questSupport == true)
+			if (environment_.battle_environment.battle_mode == (int)BattleMode.Quest && environment_.battle_environment.is_questSupport == true)
 			{
 				return;
 			}

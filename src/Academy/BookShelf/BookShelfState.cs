@@ -12,7 +12,7 @@ using Academy.SpecialEvent;
 using FSM;
 using Academy.Story.BaseClass;
 using Encryption;
-using ResourceManager;
+using static Academy.ResourceManager;
 using LitJson;
 using Academy;
 using Academy.Common;

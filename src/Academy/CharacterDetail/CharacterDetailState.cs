@@ -1482,7 +1482,7 @@ namespace Academy.CharacterDetail
             /// is_yes_ carries the popup choice from the yes and no handlers to the close handler.
             /// </summary>
             bool is_yes_ = false;
-            protected override void RequestSuccess(API.BaseAPIResponse in_response)
+            protected override void RequestSuccess(BaseAPIResponse in_response)
             {
                 base.RequestSuccess(in_response);
                 

@@ -7,7 +7,7 @@ using Academy.CharacterAvatar;
 using Academy.Birthday;
 using Academy.Popup;
 using Academy.UI;
-using Academy.UI.ButtonTemplate;
+using static Academy.UI.ButtonTemplate;
 
 namespace Academy.CharacterMakeing {
     //==============================================================

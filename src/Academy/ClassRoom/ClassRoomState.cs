@@ -8,7 +8,6 @@ using Academy.UI;
 using FSM;
 using GameSystem = Academy.GameSystem;
 using Academy.Arcana;
-using SPVoltLog;
 using UnityEngine;
 
 namespace Academy.ClassRoom

@@ -6,7 +6,7 @@ namespace Academy.Common
     /// マネージャベースクラス
     /// </summary>
     public class ManagerBase<T> : MonoBehaviour
-        where T : Academy.SceneControllerBase
+        where T : SceneControllerBase
     {
         #region プロパティ
         /// <summary>トランスフォーム</summary>

@@ -500,7 +500,7 @@ namespace Academy.GameData
 
 			public bool isTarotBattle()
 			{
-				if (battle_type == (int)Constants.BattleType.TAROT)
+				if (battle_type == (int)BattleType.Tarot)
 					return true;
 				return false;
 			}

@@ -5,6 +5,7 @@ using API;
 using Academy.UI;
 using CRI;
 using Academy.Arcana;
+using ArcanaData = Academy.Arcana.ArcanaData;
 using Academy.BookShelf;
 using Academy.Common;
 using Academy.ArcanaBattle;

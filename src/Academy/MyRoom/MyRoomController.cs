@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using API;
+using static API.PredictionChatBoardRanking;
 using Academy.Common;
 using Academy.ArcanaBattle.BattleSelect;
 using Academy.DailyDivination;

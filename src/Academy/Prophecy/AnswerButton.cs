@@ -329,15 +329,15 @@ namespace Academy.Prophecy
                 // NotReleased and any unknown value leave the label blank.
                 switch (question_data_.questionResultDisp)
                 {
-                    case Academy.API.QuestionnaireDataImpl.QuestionResultDisp.Percent:
+                    case API.QuestionnaireDataImpl.QuestionResultDisp.Percent:
                         GameTextBank.GameTextList.GetText("Prophecy", "QUESTION_RESULT_PERCENT", ref show_str);
                         gold_label_.text = string.Format(show_str, current_answer_par);
                         break;
-                    case Academy.API.QuestionnaireDataImpl.QuestionResultDisp.PercentAndVote:
+                    case API.QuestionnaireDataImpl.QuestionResultDisp.PercentAndVote:
                         GameTextBank.GameTextList.GetText("Prophecy", "QUESTION_RESULT_PERCENT_AND_VOTE", ref show_str);
                         gold_label_.text = string.Format(show_str, current_answer_count.ToString("#,0"), current_answer_par);
                         break;
-                    case Academy.API.QuestionnaireDataImpl.QuestionResultDisp.NotReleased:
+                    case API.QuestionnaireDataImpl.QuestionResultDisp.NotReleased:
                     default:
                         gold_label_.text = string.Empty;
                         break;

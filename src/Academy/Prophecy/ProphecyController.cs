@@ -2,6 +2,7 @@ namespace Academy.Prophecy
 {
     using Academy.Common;
     using Academy.GameData;
+    using FriendAnswerData = Academy.GameData.FriendAnswerData;
     using Academy.SpecialEvent;
     using Academy.UI;
     using API;
@@ -42,7 +43,7 @@ namespace Academy.Prophecy
         [SerializeField]
         UIPanel ui_panel_;  //!< 最上位パネル
         [SerializeField]
-        CsLog.CsLogController cs_log_controller_;   //!< CSログ
+        Academy.CsLog.CsLogController cs_log_controller_;   //!< CSログ
 
         /// <summary>
         /// スキップ速度
@@ -132,7 +133,7 @@ namespace Academy.Prophecy
         /// <summary>
         /// CSログアクセサ
         /// </summary>
-        public CsLog.CsLogController cs_log_controller
+        public Academy.CsLog.CsLogController cs_log_controller
         {
             get { return cs_log_controller_; }
         }

@@ -1,5 +1,6 @@
 using API;
 using Academy.GameData;
+using FriendAnswerData = Academy.GameData.FriendAnswerData;
 using Academy.Common;
 using Academy.ProphecyList;
 using Academy.Prophecy;

@@ -12,7 +12,7 @@ namespace Academy.Shop
 	/// checking gems, CheckBuy for confirming, Buy for the server call, then Complete or back to
 	/// Open, and Exit to return to the main shop menu.
 	/// </summary>
-	public class GrimoireKeyShopStateMachine : StateMachine<GrimoireKeyShopStateMachine>
+	public class GrimoireKeyShopStateMachine : FSM.StateMachine<GrimoireKeyShopStateMachine>
 	{
 		[SerializeField]
 		private GameObject item_base_object_;

@@ -4,7 +4,6 @@ namespace Academy.Shop
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using ButtonController;
     using API;
     using CharacterAvatar;
     using Launcher;

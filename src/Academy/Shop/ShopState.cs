@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FSM.Helper;
-using DG.Tweening;
 using Academy;
 using Academy.UI;
 using Academy.Shop;

@@ -63,6 +63,14 @@ namespace Academy.Skill
 	}
 	
 	/// <summary>
+	/// スキルの攻撃方法 (SimulateCommon.GetTargetType の値)
+	/// </summary>
+	public enum SkillTargetType
+	{
+		ONLY_ME = 1,	// 自分だけ
+	}
+
+	/// <summary>
 	/// スキルの効果を表すエフェクトの種類
 	/// </summary>
 	public enum EffectType

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using LitJson;
 using Academy.ArcanaBattle;
-using Academy.ArcanaBattle.Utility;
 
 namespace Academy.Skill
 {
@@ -18,6 +17,11 @@ namespace Academy.Skill
         /// without a check.
         /// </summary>
         public static ArcanaBattleController Controller_ { get; set; }
+
+        /// <summary>
+        /// クラスメイト (アルカナスキル) の攻撃に使うスキルID
+        /// </summary>
+        public const int FakeClassmateAttackSkillId = -3;
 
         /// <summary>
         /// Shared scratch space for script results, overwritten by every call. It is not safe for

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Academy.UI;
-using Common;
 using Academy.Common;
-using Academy.Common.ClientLog;
 
 namespace Academy.SpecialEvent
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Academy;
 using Academy.Common;
 using Academy.UI;
-using Common;
 
 namespace Academy.SpecialEvent
 {

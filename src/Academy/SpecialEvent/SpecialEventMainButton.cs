@@ -5,8 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Purchasing;
-using UnityEngine.UI;
 
 namespace Academy.SpecialEvent
 {

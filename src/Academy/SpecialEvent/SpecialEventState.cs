@@ -10,6 +10,7 @@ using API;
 using Academy.UI;
 using Academy.Common;
 using Academy.Arcana;
+using ArcanaData = Academy.Arcana.ArcanaData;
 using Academy.ArcanaBattle;
 using Academy.GameData;
 using Academy.Equipment;
@@ -574,7 +575,7 @@ namespace Academy.SpecialEvent
                 GameSystem.scene_manager.ActiveLoadingIcon(true);
                 state_machine.owner.event_special_bonus_data_ = null;
                 API.GetEventSpecialBonusAPI api = new API.GetEventSpecialBonusAPI(state_machine);
-                state_machine.StartCoroutine(Request<API.BaseAPIRequest, API.EventSpecialBonus>(api));
+                state_machine.StartCoroutine(Request<BaseAPIRequest, API.EventSpecialBonus>(api));
             }
 
             protected override void RequestSuccess(BaseAPIResponse in_response)
@@ -2125,7 +2126,7 @@ namespace Academy.SpecialEvent
                 var param = new EventCosplayItemBuyAPI.PostParam();
                 param.buyItemId = cosplay_obj.select_shop_item.equipId;
                 api.SetPostParam(param);
-                state_machine.StartCoroutine(Request<API.BaseAPIRequest, EventCosplayItemBuyAPI.ResponseParam>(api));
+                state_machine.StartCoroutine(Request<BaseAPIRequest, EventCosplayItemBuyAPI.ResponseParam>(api));
             }
 
             protected override void RequestSuccess(BaseAPIResponse in_response)
@@ -2595,7 +2596,7 @@ namespace Academy.SpecialEvent
                 GameSystem.scene_manager.ActiveLoadingIcon(true);
 
                 var api = new EventBRITENIAInfoAPI(state_machine);
-                state_machine.StartCoroutine(Request<API.BaseAPIRequest, EventBRITENIAInfoAPI.ResponseParam>(api));
+                state_machine.StartCoroutine(Request<BaseAPIRequest, EventBRITENIAInfoAPI.ResponseParam>(api));
             }
 
             protected override void RequestSuccess(BaseAPIResponse in_response)
@@ -3100,7 +3101,7 @@ namespace Academy.SpecialEvent
             {
                 GameSystem.scene_manager.ActiveLoadingIcon(true);
                 var api = new API.EventUserSortieRankingAPI(state_machine);
-                state_machine.StartCoroutine(Request<API.BaseAPIRequest, API.SortieRankingResponse>(api));
+                state_machine.StartCoroutine(Request<BaseAPIRequest, API.SortieRankingResponse>(api));
             }
 
 
@@ -3249,7 +3250,7 @@ namespace Academy.SpecialEvent
                 GameSystem.button_controller.NextLayer();
 
                 var api = new API.EventAllSortieRankingAPI(state_machine);
-                state_machine.StartCoroutine(Request<API.BaseAPIRequest, API.SortieRankingResponse>(api));
+                state_machine.StartCoroutine(Request<BaseAPIRequest, API.SortieRankingResponse>(api));
             }
 
 
@@ -4595,7 +4596,7 @@ namespace Academy.SpecialEvent
 
                 GameSystem.scene_manager.ActiveLoadingIcon(true);
                 var api = new EventSetupDataAPI(state_machine);
-                state_machine.StartCoroutine(Request<API.BaseAPIRequest, API.EventSetupDataAPI.Response>(api));
+                state_machine.StartCoroutine(Request<BaseAPIRequest, API.EventSetupDataAPI.Response>(api));
             }
 
 
@@ -4772,7 +4773,7 @@ namespace Academy.SpecialEvent
 
                 GameSystem.scene_manager.ActiveLoadingIcon(true);
                 var api = new EventVoteInfoAPI(state_machine);
-                state_machine.StartCoroutine(Request<API.BaseAPIRequest, API.EventVoteInfoAPI.Response>(api));
+                state_machine.StartCoroutine(Request<BaseAPIRequest, API.EventVoteInfoAPI.Response>(api));
             }
 
 

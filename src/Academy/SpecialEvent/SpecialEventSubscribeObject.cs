@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Academy;
 using Academy.UI;
 using Academy.Common;
-using Common;
 
 namespace Academy.SpecialEvent
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Academy.Common;
-using Academy.Battle.Layout;
 using Academy.UI;
 using System;
 

@@ -3,7 +3,6 @@ using Academy.Popup;
 using API;
 using LitJson;
 using UnityEngine;
-using BattleAPI = Academy.BattleAPI;
 
 
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Academy.Story.BaseClass;
-using Debug = UnityEngine.Debug;
 using Academy.UI;
 using API;
 using CRI;
@@ -214,7 +213,7 @@ namespace Academy.Story
                 post.story = story_id;
 
                 story_ctrl_.release_story_list.Add(post);
-                Debug.LogWarningFormat("ResaveOpenStory:\nchapter_id:{0}, chapter_disp_id:{1}, story_id:{2}", chapter_id, chapter_disp_id, story_id);
+                UnityEngine.Debug.LogWarningFormat("ResaveOpenStory:\nchapter_id:{0}, chapter_disp_id:{1}, story_id:{2}", chapter_id, chapter_disp_id, story_id);
             }
 
         }

@@ -1,4 +1,5 @@
 using Academy.Arcana;
+using ArcanaData = Academy.Arcana.ArcanaData;
 using Academy.ArcanaBook;
 using Academy.Common;
 using Academy.Header;

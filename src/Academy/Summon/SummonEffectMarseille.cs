@@ -1,5 +1,5 @@
 using Academy.Common;
-using Academy.UI.ButtonTemplate;
+using static Academy.UI.ButtonTemplate;
 using System;
 using System.Collections;
 using UnityEngine;

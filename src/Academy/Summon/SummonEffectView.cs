@@ -10,6 +10,8 @@ using Academy.Arcana;
 
 namespace Academy.Summon
 {
+    using GameData = Academy.Common.GameData;
+
     /// <summary>
     /// 召喚演出ビュー.
     /// </summary>

@@ -1,4 +1,4 @@
-using Academy.UI.ButtonTemplate;
+using static Academy.UI.ButtonTemplate;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -8,7 +8,7 @@ using UnityEngine;
 using Academy.UI;
 using GameTextBank;
 using FadeController = Academy.UI.FadeController;
-using URLList = API.URLList;
+using URLList = Academy.URLList;
 
 namespace Academy.Summon
 {

@@ -796,7 +796,7 @@ namespace Academy.Title {
 
 					resVer = responseData.androidResVer;
 	                
-					download = Download(responseData.resource);
+					download = Download(LitJson.JsonMapper.ToObject<List<ResourceManager.ResourceCode>>(responseData.resource));
 					state_machine.StartCoroutine(download);
 				}
 			}
@@ -998,7 +998,7 @@ namespace Academy.Title {
 		{
 			public override void OnEnter()
 			{
-				GameSystem.scene_manager.NextScene(GameSystem.SceneType.kLogin, true, true);
+				GameSystem.scene_manager.NextScene((int)Academy.Common.SceneName.MyRoom, true, true);
 			}
 
 			public override void OnProc()

@@ -127,7 +127,7 @@ namespace Academy.Tutorial
 
 			GameSystem.scene_manager.ActiveLoadingIcon(true);
 
-			API.TutorialFinishAPI api = new Academy.API.TutorialFinishAPI(this);
+			API.TutorialFinishAPI api = new API.TutorialFinishAPI(this);
 			API.TutorialFinishAPI.PostParam post = new API.TutorialFinishAPI.PostParam();
 			post.tutorialId = (int)in_tutorial_sequence_id;
 			api.SetPostParam(post);
@@ -176,7 +176,7 @@ namespace Academy.Tutorial
 		{
 			GameSystem.scene_manager.ActiveLoadingIcon(true);
 
-			Academy.API.TutorialFinishedAPI api = new Academy.API.TutorialFinishedAPI(this);
+			API.TutorialFinishedAPI api = new API.TutorialFinishedAPI(this);
 			yield return StartCoroutine(api.RequestToPost());
 
 			GameSystem.scene_manager.ActiveLoadingIcon(false);

@@ -207,7 +207,7 @@ namespace Academy.Tutorial
 				GameSystem.button_controller.NextLayer();
 
 				TutorialContrller c = state_machine.owner.controller_;
-				API.TutorialFinishAPI api = new Academy.API.TutorialFinishAPI(state_machine);
+				API.TutorialFinishAPI api = new API.TutorialFinishAPI(state_machine);
 				API.TutorialFinishAPI.PostParam post = new API.TutorialFinishAPI.PostParam();
 				post.tutorialId = (int)c.tutorial_sequence_id;
 				api.SetPostParam(post);

@@ -241,7 +241,7 @@ namespace Academy.UI
 		 * @param panel_depth パネルの描画深度
 		 * @param alpha アルファ値
 		 */
-		public void BackOn(BackType type, int sprite_depth, int panel_depth = 0, float alpha = 0.7f, int sort_order=0)
+		public void BackOn(BackType type, int sprite_depth = 0, int panel_depth = 0, float alpha = 0.7f, int sort_order=0)
 		{
 			// kNonePanel animates its TweenAlpha toward alpha, whereas the panel backgrounds set
 			// the sprite alpha straight away.
@@ -286,7 +286,7 @@ namespace Academy.UI
 		 * @brief バックフェードを終了する関数
 		 * @param type バックの種類
 		 */
-		public void BackOff(BackType type)
+		public void BackOff(BackType type = BackType.kBlack)
 		{
 			if (type == BackType.kNonePanel)
 			{

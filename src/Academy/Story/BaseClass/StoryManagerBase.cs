@@ -311,7 +311,7 @@ namespace Academy.Story.BaseClass {
                         // ストレージの空き容量が足りない時
                         popup_wait = true;
                         popup = GameSystem.popup_manager.SetPopup(
-                              BasePopupManager.PopupID.SMALL
+                              (int)Academy.Popup.PopupManager.PopupID.Default
                             , new Vector2(600, 300)
                             , true, false
                             , GameTextBank.GameTextList.GetTable( "Common", "STORAGE_UNAVAILABLE" ).text
@@ -334,7 +334,7 @@ namespace Academy.Story.BaseClass {
                             popup_wait = true;
 
                             popup = GameSystem.popup_manager.SetPopup(
-                                  BasePopupManager.PopupID.SMALL
+                                  (int)Academy.Popup.PopupManager.PopupID.Default
                                 , new Vector2(600, 300)
                                 , true,true
                                 , string.Format( GameTextBank.GameTextList.GetTable( "Title", "TITLE_DOWNLOAD_WARNING" ).text, 50, "MB" )
@@ -380,7 +380,7 @@ namespace Academy.Story.BaseClass {
                                 if( Time.realtimeSinceStartup - check_time >= 90f ) {
                                     popup_wait = true;
                                     popup = GameSystem.popup_manager.SetPopup(
-                                          BasePopupManager.PopupID.SMALL
+                                          (int)Academy.Popup.PopupManager.PopupID.Default
                                         , new Vector2(600, 300)
                                         , true,false
                                         , GameTextBank.GameTextList.GetTable( "Common", "FAILED_DOWNLOAD" ).text
@@ -451,7 +451,7 @@ namespace Academy.Story.BaseClass {
                             // 90秒経っても完了しなかったら通信停止エラーを出す
                             popup_wait = true;
                             popup = GameSystem.popup_manager.SetPopup(
-                                  BasePopupManager.PopupID.SMALL
+                                  (int)Academy.Popup.PopupManager.PopupID.Default
                                 , new Vector2( 600, 300 )
                                 , true,false
                                 , GameTextBank.GameTextList.GetTable( "Common", "FAILED_DOWNLOAD" ).text
@@ -609,22 +609,7 @@ namespace Academy.Story.BaseClass {
             // The scene slides in only when the fade overlay is fully clear.
             bool slide_in = GameSystem.fade_controller.FadeAlpha() == 0f;
             int scene_id = GameSystem.scene_manager.before_scene_id;
-            // Some scenes cannot be returned to directly and are mapped to a parent scene. None
-            // means the scene is not changed at all.
-            switch( scene_id ) {
-                case SceneManager.SceneID.ItemBook:
-                    scene_id = SceneManager.SceneID.ItemBookCategory;
-                    break;
-                case SceneManager.SceneID.LoginBonus:
-                    scene_id = SceneManager.SceneID.Home;
-                    break;
-                case SceneManager.SceneID.BaqtherPartner:
-                    scene_id = SceneManager.SceneID.None;
-                    break;
-            }
-            if( scene_id != SceneManager.SceneID.None ) {
-                GameSystem.scene_manager.NextScene( scene_id, slide_in, true );
-            }
+            GameSystem.scene_manager.NextScene( scene_id, slide_in, true );
         }
         #endregion
 

@@ -1,0 +1,7 @@
+namespace API
+{
+    public class AddAmethystData : BaseAPIResponse
+    {
+        public int totalAmethyst;
+    }
+}

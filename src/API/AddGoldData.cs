@@ -1,0 +1,7 @@
+namespace API
+{
+    public class AddGoldData : BaseAPIResponse
+    {
+        public int totalGold;
+    }
+}

@@ -1,0 +1,13 @@
+namespace API {
+	using System.Collections.Generic;
+	using System;
+
+	/// <summary>
+	/// 保存したバトルで全滅した送信データ
+	/// </summary>
+	[Serializable] public class BattleSaveAllDeadPost : BaseAPIRequest
+	{
+		public int id;
+		public List<SkillItem> skillItemData = new List<SkillItem>();
+	}
+}

@@ -1,0 +1,7 @@
+namespace API
+{
+	public class CampaignInfoRequest : BaseAPIRequest
+	{
+		public int campaignId;
+	}
+}

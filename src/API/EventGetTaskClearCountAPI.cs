@@ -1,0 +1,49 @@
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// イベントの課題の達成数を取得する
+	/// </summary>
+	public class EventGetTaskClearCountAPI : APIBase<BaseAPIRequest, EventGetTaskClearCountAPI.ResponseParam>
+	{
+		public const string RequestPoint = "event/getTaskClearCount";
+
+		public EventGetTaskClearCountAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 受信データ用クラス
+		public class ResponseParam : BaseAPIResponse
+		{
+			public int solicitationTotalCount;
+			public int todayFundRaigingFlag;
+			public int todayFundRaigingNum;
+		}
+	}
+}

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 新年イベントの情報を取得する
+	/// </summary>
+	public class EventNewYearInfoAPI : APIBase<EventNewYearInfoAPI.RequestParam, EventNewYearInfoAPI.ResponseParam>
+	{
+		public const string RequestPoint = "event/newYearInfo";
+
+		public EventNewYearInfoAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 送信データ用クラス
+		public class RequestParam : BaseAPIRequest
+		{
+			public int fundAmount;
+		}
+
+		// 受信データ用クラス
+		public class ResponseParam : BaseAPIResponse
+		{
+			public int forBuyFlag;
+			public int useGold;
+			public List<SpecialBonusReward> presentList;
+		}
+	}
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// イベントのプリント課題を確認する
+	/// </summary>
+	public class EventPrintTaskCheckAPI : APIBase<BaseAPIRequest, EventPrintTaskCheckAPI.ResponseParam>
+	{
+		public const string RequestPoint = "event/printTaskCheck";
+
+		public EventPrintTaskCheckAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 受信データ用クラス
+		public class ResponseParam : BaseAPIResponse
+		{
+			public List<SpecialEventPrintData> user_solicitation;
+			public List<SpecialBonusReward> presentList;
+		}
+	}
+}

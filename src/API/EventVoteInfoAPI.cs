@@ -1,0 +1,47 @@
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 投票の情報を取得する
+	/// </summary>
+	public class EventVoteInfoAPI : APIBase<BaseAPIRequest, EventVoteInfoAPI.Response>
+	{
+		public const string RequestPoint = "event/voteInfo";
+
+		public EventVoteInfoAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 受信データ用クラス
+		public class Response : BaseAPIResponse
+		{
+			public EventVoteResultData infoResponse;
+		}
+	}
+}

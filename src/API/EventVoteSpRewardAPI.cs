@@ -1,0 +1,47 @@
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 投票の特別報酬を受け取る
+	/// </summary>
+	public class EventVoteSpRewardAPI : APIBase<EventVoteSpRewardAPI.RequestParam, EventSpecialBonus>
+	{
+		public const string RequestPoint = "event/voteSpReward";
+
+		public EventVoteSpRewardAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 送信データ用クラス
+		public class RequestParam : BaseAPIRequest
+		{
+			public int rewardId;
+		}
+	}
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 召喚の履歴を取得する
+	/// </summary>
+	public class GachaHistoryAPI : APIBase<BaseAPIRequest, GachaHistoryResponse>
+	{
+		public const string RequestPoint = "gacha/history";
+
+		public GachaHistoryAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+	}
+}

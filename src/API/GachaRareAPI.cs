@@ -1,0 +1,41 @@
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// レア召喚
+	/// </summary>
+	public class GachaRareAPI : APIBase<GachaPostData, RareGachaData>
+	{
+		public const string RequestPoint = "gacha/rare";
+
+		public GachaRareAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace API
+{
+    public class GetAmethystData : BaseAPIResponse
+    {
+        public int hasAmethyst;
+        public int hasFreeAmethyst;
+        public int hasPaidAmethyst;
+        public List<DepositData> deposit;
+
+        public class DepositData
+        {
+            public string date;
+            public string itemName;
+            public int yen;
+        }
+    }
+}

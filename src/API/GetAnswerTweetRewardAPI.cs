@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 答えのツイート報酬を受け取る
+	/// </summary>
+	public class GetAnswerTweetRewardAPI : APIBase<GetAnswerTweetRewardAPI.PostParam, GetAnswerTweetRewardAPI.Response>
+	{
+		public const string RequestPoint = "prediction/getAnswerTweetReward";
+
+		public GetAnswerTweetRewardAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 送信データ用クラス
+		public class PostParam : BaseAPIRequest
+		{
+			public int predictId;
+		}
+
+		// 受信データ用クラス
+		public class Response : BaseAPIResponse
+		{
+			public List<SpecialBonusReward> presentList;
+		}
+	}
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 予想のオッズを取得する
+	/// </summary>
+	public class GetPredictionTestOdsAPI : APIBase<OddsPostData, GetPredictionTestOdsAPI.Response>
+	{
+		public const string RequestPoint = "prediction/getTestOds";
+
+		public GetPredictionTestOdsAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 受信データ用クラス
+		public class Response : BaseAPIResponse
+		{
+			public OdsData ods;
+		}
+
+		// オッズ
+		public class OdsData
+		{
+			public List<OldAnswerList> answerList;
+			public long odsUpdateTime;
+		}
+	}
+}

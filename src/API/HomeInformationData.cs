@@ -1,0 +1,22 @@
+namespace API {
+	using System.Collections.Generic;
+	using System;
+
+	/// <summary>
+	/// マイルームの情報
+	/// </summary>
+	[Serializable] public class HomeInformationData : BaseAPIResponse
+	{
+		public int isNewNotice;
+		public RankingInfo rankingInfo;
+		public FriendInformationData.FriendListData.FriendBigArcana frendBigArcana;
+
+		[Serializable] public class RankingInfo
+		{
+			public int classRank;
+			public int periodRank;
+			public int privateRank;
+			public int period_rank;
+		}
+	}
+}

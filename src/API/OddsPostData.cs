@@ -1,0 +1,12 @@
+namespace API {
+	using System.Collections.Generic;
+	using System;
+
+	/// <summary>
+	/// オッズの送信データ
+	/// </summary>
+	[Serializable] public class OddsPostData : BaseAPIRequest
+	{
+		public int predictionId;
+	}
+}

@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 予想の詳細を取得する
+	/// </summary>
+	public class PredictionDetailAPI : APIBase<PredictionDetailPost, PredictionDetailAPI.Response>
+	{
+		public const string RequestPoint = "prediction/detail";
+
+		public PredictionDetailAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 受信データ用クラス
+		public class Response : BaseAPIResponse
+		{
+			public List<PredictAnswer> answerlist;
+			public List<FriendData> friend;
+			public List<QuestionnaireResult> resultList;
+		}
+
+		// 自分の予想
+		public class PredictAnswer
+		{
+			public int number;
+			public int amount;
+			public double amountOds;
+			public int confidenceFlag;
+			public int freeRideTo;
+		}
+	}
+}

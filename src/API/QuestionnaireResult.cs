@@ -1,0 +1,14 @@
+namespace API {
+	using System.Collections.Generic;
+	using System;
+
+	/// <summary>
+	/// アンケートの結果
+	/// </summary>
+	[Serializable] public class QuestionnaireResult
+	{
+		public int answerCnt;
+		public float answerPer;
+		public int number;
+	}
+}

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 本を購入する
+	/// </summary>
+	public class StoryBuyBookAPI : APIBase<StoryBuyBookAPI.Post, StoryBuyBookAPI.Response>
+	{
+		public const string RequestPoint = "story/buyBook";
+
+		public StoryBuyBookAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 送信データ用クラス
+		public class Post : BaseAPIRequest
+		{
+			public int chapter;
+		}
+
+		// 受信データ用クラス
+		public class Response : BaseAPIResponse
+		{
+			public List<OpenStoryInfo> story;
+		}
+
+		// 開放された話
+		public class OpenStoryInfo
+		{
+			public int chapterDisp;
+			public int story;
+			public string chapterTitle;
+		}
+	}
+}

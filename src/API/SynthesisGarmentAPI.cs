@@ -1,0 +1,55 @@
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 護符を合成する
+	/// </summary>
+	public class SynthesisGarmentAPI : APIBase<SynthesisGarmentAPI.Post, SynthesisGarmentAPI.Response>
+	{
+		public const string RequestPoint = "amulet/synthesisGarment";
+
+		public SynthesisGarmentAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 送信データ用クラス
+		public class Post : BaseAPIRequest
+		{
+			public int rank;
+		}
+
+		// 受信データ用クラス
+		public class Response : BaseAPIResponse
+		{
+			public int bigSuccess;
+			public int gold;
+			public UserGarmentData garmentData;
+		}
+	}
+}

@@ -1,0 +1,52 @@
+using UnityEngine;
+
+namespace API
+{
+	/// <summary>
+	/// 護符の合成を取り消す
+	/// </summary>
+	public class SynthesisGarmentCancelAPI : APIBase<SynthesisGarmentCancelAPI.Post, SynthesisGarmentCancelAPI.Response>
+	{
+		public const string RequestPoint = "amulet/synthesisGarmentCancel";
+
+		public SynthesisGarmentCancelAPI(MonoBehaviour in_mono) : base(in_mono)
+		{
+			this.SetAPIPath(RequestPoint);
+			// エラー時のデリゲート
+			this.error			= OnError			;
+			// 完了時のデリゲート
+			this.complete		= OnComplete		;
+		}
+
+		// データ作成
+		protected override byte[] GetRequestData()
+		{
+			AES();
+
+			return this.form.data;
+		}
+
+		// 通信完了時の処理
+		protected override void OnComplete(byte[] in_response)
+		{
+			base.OnComplete(in_response);
+		}
+
+		// エラー時の処理
+		protected override void OnError(ErrorData in_error_data)
+		{
+			base.OnError(in_error_data);
+		}
+
+		// 送信データ用クラス
+		public class Post : BaseAPIRequest
+		{
+			public int garmentId;
+		}
+
+		// 受信データ用クラス
+		public class Response : BaseAPIResponse
+		{
+		}
+	}
+}

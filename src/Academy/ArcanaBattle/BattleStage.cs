@@ -1,0 +1,226 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using Academy.UI;
+using API;
+
+namespace Academy.ArcanaBattle
+{
+	/// <summary>
+	/// 戦場選択
+	/// Loads the stage list from the server, shows it, and asks how to pay for the chosen stage
+	/// (PP, battle right or cancel).
+	/// </summary>
+	[AddComponentMenu("ArcanaBattle/BattleStage")]
+	public class BattleStage : MonoBehaviour
+	{
+		public delegate void func(int flag);
+
+		[SerializeField] private UIPanel			panel_;
+		[SerializeField] private UIGrid				stage_grid_;
+		[SerializeField] private ButtonTemplate		stage_button_prefab_;
+		[SerializeField] private ButtonTemplate		back_button_;
+		[SerializeField] private ButtonTemplate		close_button_;
+		[SerializeField] private GameObject			pay_popup_;			// 支払いの確認
+		[SerializeField] private UILabel			pay_text_label_;
+		[SerializeField] private ButtonTemplate		pp_button_;
+		[SerializeField] private ButtonTemplate		right_button_;
+		[SerializeField] private ButtonTemplate		cancel_button_;
+		[SerializeField] private UILabel			pp_label_;			// PP
+		[SerializeField] private UISlider			pp_bar_;
+		[SerializeField] private UILabel			right_label_;		// 戦闘権
+
+		private BattleStageList			list_;
+		private int						error_code_;
+		private int						selected_index_ = -1;
+		private List<ButtonTemplate>	stage_buttons_ = new List<ButtonTemplate>();
+		private func					choice_func_;
+		private func					pay_pp_func_;
+		private func					pay_right_func_;
+		private func					pay_cancel_func_;
+
+		/// <summary>
+		/// 戦場の一覧を取得する. 結果は getErrorCode: 0 一覧を取得 1 戦闘権を使って開始 それ以外 エラー
+		/// </summary>
+		public IEnumerator loadStageData(int useTicket, bool escapeBigArcana, func on_end = null)
+		{
+			list_ = null;
+			GetStageListAPI api = new GetStageListAPI(this);
+			BattleGetStageListPost post = new BattleGetStageListPost();
+			post.is_useticket = useTicket;
+			post.is_avoidBigArcana = escapeBigArcana ? 1 : 0;
+			api.SetPostParam(post);
+			yield return StartCoroutine(api.RequestToPost());
+
+			error_code_ = (api.data != null) ? api.data.code : -1;
+			if (error_code_ == 0)
+			{
+				list_ = api.data.getStageResponse;
+				if (useTicket == 1)
+				{
+					error_code_ = 1;
+				}
+			}
+			if (null != on_end)
+			{
+				on_end(error_code_);
+			}
+		}
+
+		public List<BattleStageInfo> getList()
+		{
+			return list_ != null ? list_.stageList : null;
+		}
+
+		public BattleStageInfo getStageInfo(int index)
+		{
+			return list_.stageList[index];
+		}
+
+		public int getErrorCode()
+		{
+			return error_code_;
+		}
+
+		/// <summary>
+		/// 一覧を開く
+		/// </summary>
+		public void open(bool is_open, func choice, func back, func close)
+		{
+			choice_func_ = choice;
+			back_button_.SetDelegate(new ButtonTemplate.DelegateFlag(back));
+			close_button_.SetDelegate(new ButtonTemplate.DelegateFlag(close));
+
+			foreach (ButtonTemplate button in stage_buttons_)
+			{
+				Destroy(button.gameObject);
+			}
+			stage_buttons_.Clear();
+			List<BattleStageInfo> list = getList();
+			for (int i = 0; i < list.Count; i++)
+			{
+				ButtonTemplate button = (ButtonTemplate)Instantiate(stage_button_prefab_);
+				button.transform.parent = stage_grid_.transform;
+				button.transform.localScale = Vector3.one;
+				button.return_flag = i;
+				button.SetDelegate(PushStage);
+				UILabel label = button.GetComponentInChildren<UILabel>();
+				if (label != null)
+				{
+					label.text = list[i].stage_name;
+				}
+				stage_buttons_.Add(button);
+			}
+			stage_grid_.Reposition();
+			setPP();
+			gameObject.SetActive(true);
+			panel_.enabled = is_open;
+		}
+
+		public void close()
+		{
+			pay_popup_.SetActive(false);
+			panel_.enabled = false;
+			gameObject.SetActive(false);
+		}
+
+		public void destroy()
+		{
+			Destroy(gameObject);
+		}
+
+		private void PushStage(int index)
+		{
+			selected_index_ = index;
+			if (null != choice_func_)
+			{
+				choice_func_(index);
+			}
+		}
+
+		/// <summary>
+		/// PP・戦闘権・キャンセルを選ばせる
+		/// </summary>
+		public IEnumerator viewPpRightCancel(int index, func use_pp, func use_right, func use_cancel, string text_scene)
+		{
+			selected_index_ = index;
+			pay_pp_func_ = use_pp;
+			pay_right_func_ = use_right;
+			pay_cancel_func_ = use_cancel;
+
+			BattleStageInfo info = getStageInfo(index);
+			pay_text_label_.text = info.stage_name + System.Environment.NewLine + info.detail;
+			pp_button_.SetDelegate(PushPayPP);
+			right_button_.SetDelegate(PushPayRight);
+			cancel_button_.SetDelegate(PushPayCancel);
+			// 足りないほうは押せない
+			if (GameSystem.user.parameter.pp < info.use_pp)
+			{
+				pp_button_.OutLayer();
+			}
+			else
+			{
+				pp_button_.ResetLayer();
+			}
+			if (GameSystem.user.item_data.battle_right < info.use_ticket)
+			{
+				right_button_.OutLayer();
+			}
+			else
+			{
+				right_button_.ResetLayer();
+			}
+			pay_popup_.SetActive(true);
+			yield return null;
+		}
+
+		/// <summary>
+		/// PPのバーと戦闘権の数も出して選ばせる
+		/// </summary>
+		public IEnumerator viewPpRightCancelAndPpbarRightUI(int index, func use_pp, func use_right, func use_cancel, string text_scene)
+		{
+			setPP();
+			right_label_.text = GameSystem.user.item_data.battle_right.ToString();
+			pp_bar_.gameObject.SetActive(true);
+			right_label_.gameObject.SetActive(true);
+			yield return StartCoroutine(viewPpRightCancel(index, use_pp, use_right, use_cancel, text_scene));
+		}
+
+		/// <summary>
+		/// 選んだ戦場のPPを手元で先に減らす
+		/// </summary>
+		public void SetBattleStageLocalPp()
+		{
+			if (list_ == null || selected_index_ < 0 || list_.stageList.Count <= selected_index_)
+			{
+				return;
+			}
+			GameSystem.user.parameter.pp = Mathf.Max(GameSystem.user.parameter.pp - list_.stageList[selected_index_].use_pp, 0);
+		}
+
+		public void setPP()
+		{
+			int max_pp = GameSystem.user.parameter.max_pp;
+			pp_label_.text = GameSystem.user.parameter.pp + "/" + max_pp;
+			pp_bar_.value = max_pp > 0 ? (float)GameSystem.user.parameter.pp / max_pp : 0f;
+		}
+
+		private void PushPayPP(int flag)
+		{
+			pay_popup_.SetActive(false);
+			pay_pp_func_(selected_index_);
+		}
+
+		private void PushPayRight(int flag)
+		{
+			pay_popup_.SetActive(false);
+			pay_right_func_(selected_index_);
+		}
+
+		private void PushPayCancel(int flag)
+		{
+			pay_popup_.SetActive(false);
+			pay_cancel_func_(selected_index_);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Academy.ArcanaBattle
+{
+	/// <summary>
+	/// 演出オブジェクトが終わりを知らせるデリゲート
+	/// </summary>
+	public class Delegates
+	{
+		public delegate void DelegateMethod();
+	}
+}
