@@ -27,6 +27,11 @@ public class BaseAPIRequest
 /// </summary>
 public class BaseAPIResponse
 {
+    /// <summary>
+    /// Flag an error popup's close callback receives when the player chose to retry.
+    /// </summary>
+    public const int kCallBackCodeRetry = -1;
+
     public ErrorData error;
 
     /*
@@ -445,10 +450,10 @@ namespace API
             // OR-ed in, so once any reply reports maintenance, nothing here clears the flag.
             Academy.AppGameData.temporary.is_maintenance |= (data.maintenance != 0);
 
-            // Outside the maintenance scene the code is forced to -3, so callers treat the reply
-            // as maintenance in progress.
+            // Outside the title scene, which shows the maintenance screen, the code is forced to
+            // -3, so callers treat the reply as maintenance in progress.
             if( Academy.AppGameData.temporary.is_maintenance && 
-                Academy.GameSystem.scene_manager.current_scene_id != (int)SceneConstant.SCENE_ID.MAINTENANCE )
+                Academy.GameSystem.scene_manager.current_scene_id != (int)Academy.Common.SceneName.Title )
             {
                 this.data.code = -3;
             }
@@ -475,7 +480,7 @@ namespace API
 				// them.
 				this.sessionId = Academy.GameConfig.SessionID ?? string.Empty;
 				this.userFriendId = Academy.GameConfig.game_config_data.friend_code ?? string.Empty;
-                this.deviceType = (int)Constant.OS.ANDROID;
+                this.deviceType = (int)Academy.GameConfig.DeviceType;
                 // Every comma is removed from the friend code before sending.
                 this.userFriendId = this.userFriendId.Replace(",", string.Empty);
 			}

@@ -10,7 +10,8 @@ namespace API {
 		public int id;
 		public int type;
 		public string detail;
-		public int cancelFlag;
+		public bool cancelFlag;
+
 		public int friendBonus;
 		public int giveawayAmount;
 		public int totalAmount;

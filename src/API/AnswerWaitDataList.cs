@@ -9,7 +9,7 @@ namespace API {
 	{
 		public int confidenceFlag;
 		public string questionEndDate;
-		public int endDate;
+		public string endDate;
 		public string openAnswerDate;
 		public AnswerWaitEnemy enemy;
 		public List<AnswerWait> answerlist;

@@ -17,6 +17,8 @@ namespace API {
 		public long suitId;
 		public int beforeArcanaId;
 		public int evolutionFlag;
+		public int mixedCnt;		// times merged
+
 		public string appearanceIds;
 		public int newFlag;
 	}

@@ -41,7 +41,7 @@ namespace API
 		// 送信データ用クラス
 		public class PostParam : BaseAPIRequest
 		{
-			public int type;
+			public string type;
 		}
 	}
 }

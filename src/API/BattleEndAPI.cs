@@ -44,7 +44,7 @@ namespace API
                         post_data.type = (int)BattleType.ARCANA_CHIEF;
                     // The friend raid flag wins over every remap above, since it is checked last.
                     if (Academy.AppGameData.temporary.battle_friendMajorBattle == 1)
-                        post_data.type = (int)BattleType.FRIEND_MAJOR;
+                        post_data.type = (int)BattleType.FriendMajor;
 
                     j_req["type"] = post_data.type;
                     UnityEngine.Debug.Log((BattleType)post_data.type);

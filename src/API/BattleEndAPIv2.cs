@@ -194,9 +194,9 @@ namespace API
                         if (0 >= data.arcana.hp || 1 == data.winFlag )
                         {
                             AppGameData.temporary.arcana_battle_container.battle_environment.is_win = true;
-                            if( AppGameData.temporary.arcana_battle_container.battle_environment.classmate_damage < AppGameData.temporary.arcana_battle_container.arcana_params[(int)CHARACTER_KIND.ENEMY].GetTempHp())
+                            if( AppGameData.temporary.arcana_battle_container.battle_environment.classmate_damage < AppGameData.temporary.arcana_battle_container.arcana_params[ArcanaBattleContainer.EnemyIndex].GetTempHp())
                             {
-                                AppGameData.temporary.arcana_battle_container.battle_environment.classmate_damage = AppGameData.temporary.arcana_battle_container.arcana_params[(int)CHARACTER_KIND.ENEMY].GetTempHp();
+                                AppGameData.temporary.arcana_battle_container.battle_environment.classmate_damage = AppGameData.temporary.arcana_battle_container.arcana_params[ArcanaBattleContainer.EnemyIndex].GetTempHp();
                             }
                         }
                         

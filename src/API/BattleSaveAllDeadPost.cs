@@ -8,6 +8,6 @@ namespace API {
 	[Serializable] public class BattleSaveAllDeadPost : BaseAPIRequest
 	{
 		public int id;
-		public List<SkillItem> skillItemData = new List<SkillItem>();
+		public List<SkillItemData> skillItemData = new List<SkillItemData>();
 	}
 }

@@ -98,6 +98,7 @@ namespace API
         /// </summary>
         public string actionCount;
         public bool isMasterMode = false;
+        public uint rank, suitId, number; // card face kept with a saved event-battle start
     }
 
     public class Barrier

@@ -11,8 +11,8 @@ namespace API {
 		public string introduction;
 		public int contribution;
 		public int dispPrivateRank;
-		public int isFriend;
-		public int pertner;
+		public bool isFriend;
+		public uint pertner;
 		public EquipmentsData equipments;
 		public EquipmentsData equipmentsDisplay;
 		public List<RecommendArcanaData> recommendArcanaList;
@@ -56,7 +56,7 @@ namespace API {
 		{
 			public int equipId;
 			public string equipName;
-			public int plus_level;
+			public string plus_level;
 		}
 
 		/// <summary>

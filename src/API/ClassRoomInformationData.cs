@@ -20,7 +20,8 @@ namespace API {
 		public int privateRank;
 		public int privateClassRank;
 		public long bigArcanaPoint;
-		public long contribution;
+		public int contribution;
+
 
 		/// <summary>
 		/// 時間割

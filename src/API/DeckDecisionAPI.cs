@@ -127,6 +127,33 @@ namespace API
 	public class DeckDecisionPost : BaseAPIRequest
 	{
 		/// <summary>
+		/// type の値。サーバーのバトルタイプ（Academy.GameData.BattleType）と同じ
+		/// </summary>
+		public enum Type
+		{
+			MajorArcanaBigArcana = (int)Academy.GameData.BattleType.Major,
+			MajorArcanaStory = (int)Academy.GameData.BattleType.Story,
+			FriendMajorArcana = (int)Academy.GameData.BattleType.FriendMajor,
+		}
+
+		/// <summary>
+		/// 編成の選び方。おまかせボタンは 0、手で選ぶと 1 を渡している
+		/// </summary>
+		public enum Select
+		{
+			Auto = 0,
+			Manual = 1,
+		}
+
+		/// <summary>
+		/// myself の値。ほかの呼び出しは 0 を渡している
+		/// </summary>
+		public enum Representative
+		{
+			MySelf = 1,
+		}
+
+		/// <summary>
 		/// 編成番号
 		/// </summary>
 		public int deck_no;

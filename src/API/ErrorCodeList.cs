@@ -250,9 +250,24 @@ public class ErrorCodeList : MonoBehaviour {
 		public  const int code70103 = 70103;
 
 		/// <summary>
+		/// Replies of the present box calls. The four receive refusals are the 70100 group and a
+		/// broken present list is 70009 (プレゼントデータが壊れています).
+		/// </summary>
+		public enum Code {
+			success					= code0,
+			NoReceivableNewPresent	= code70008,	// 受け取ることができるPresent無し
+			DataAcquisitionFailure	= code70009,	// データ取得に失敗しました
+			AlreadyAllReceived		= code70100,	// すべてのアイテムを受け取り済み
+			AlreadyReceviView		= code70101,	// 受け取る前に誰かが受け取った
+			NotExistOrOldPresent	= code70102,	// 存在しないか期限切れ
+			ExpirePresent			= code70103,	// 期間切れ
+		}
+
+		/// <summary>
 		/// How a registered code is handled in place of a popup; eNone means the code is not in the
 		/// map.
 		/// </summary>
+
 		public enum IgnoreErrorType {
 			eNone,			//無視しない
 			eAutoReTry,
@@ -443,7 +458,7 @@ public class ErrorCodeList : MonoBehaviour {
 			GameSystem.popup_manager.DespawnAllPopup();
 
 			// タイトル画面へ
-			GameSystem.scene_manager.NextScene(GameSceneManager.SceneType.Title, is_animation);
+			GameSystem.scene_manager.NextScene((int)Academy.Common.SceneName.Title, is_animation);
 		}
 
 		static void ErrorStoreBack(int flag) {

@@ -8,7 +8,7 @@ namespace API {
 	[Serializable] public class EventBattlePost : BaseAPIRequest
 	{
 		public uint eventFlag;
-		public int useType;
+		public uint useType;
 		public int stage_id;
 		public int stage_cnt;
 		public int enemyType;

@@ -41,9 +41,9 @@ namespace API
 		// 受信データ用クラス
 		public class ResponseParam : BaseAPIResponse
 		{
-			public int solicitationTotalCount;
+			public uint solicitationTotalCount;
 			public int todayFundRaigingFlag;
-			public int todayFundRaigingNum;
+			public uint todayFundRaigingNum;
 		}
 	}
 }

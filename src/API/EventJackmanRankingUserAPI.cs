@@ -51,7 +51,7 @@ namespace API
 		{
 			public int rank;
 			public long damage;
-			public List<BattleArcana> arcanas;
+			public List<int> arcanas;	// arcana ids of the deck
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace API {
 	/// </summary>
 	[Serializable] public class EventVoteResultData
 	{
-		public int votesTotal;
+		public List<EventVoteData> votesTotal;	// votes of each arcana
 		public bool specialBonusFlag;
 		public EventSpecialBonus voteSpRewardBonus;
 		public List<EventVoteRewards> rewardsByVoteTotal;

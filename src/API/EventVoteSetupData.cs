@@ -7,7 +7,7 @@ namespace API {
 	/// </summary>
 	[Serializable] public class EventVoteSetupData
 	{
-		public int isEventOpen;
+		public bool isEventOpen;
 		public int openContestEventId;
 		public int selfVoteTotalNumber;
 		public List<EventVoteRewards> rewardsByVoteTotal;

@@ -7,7 +7,7 @@ namespace API {
 	/// </summary>
 	[Serializable] public class FriendInfoData
 	{
-		public int userId;
+		public uint userId;
 		public int classId;
 		public int classRankId;
 		public int colorId;

@@ -9,8 +9,8 @@ namespace API {
 	{
 		public int friendCnt;
 		public int maxFriendCnt;
-		public int partnerCnt;
-		public int partnerMax;
+		public uint partnerCnt;
+		public uint partnerMax;
 		public List<FriendListData> friendList;
 		public List<FriendListData> requestList;
 		public List<FriendListData> approvalWaitList;
@@ -23,7 +23,7 @@ namespace API {
 			public string friendId;
 			public string name;
 			public int level;
-			public string lastLoginDate;
+			public uint lastLoginDate;
 			public string friendRegistDate;
 			public string charaMakeData;
 			public FriendInfoData friendInfo;
@@ -33,8 +33,23 @@ namespace API {
 			public FriendBigArcana friendBigArcana;
 			public BigArcanaData toDayFriendBigArcanaData;
 
+			/// <summary>
+			/// フレンド大アルカナ (the friend's raid)
+			/// </summary>
 			[Serializable] public class FriendBigArcana
 			{
+				public string name;
+				public int bigArcanaLv;
+				public int isMasterMode;		// 1: master mode
+				public int hp;
+				public int maxHp;
+				public int battleNum;
+				public int joinHelpCount;
+				public int heldCnt;
+				public bool allowHelpFlag;		// the player may join and help
+				public long startTime;
+				public long endTime;
+				public long nowTime;			// server time when the data was sent
 			}
 		}
 	}

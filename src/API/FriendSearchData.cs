@@ -9,7 +9,7 @@ namespace API {
 	{
 		public string friendId;
 		public string name;
-		public int level;
+		public uint level;
 		public string lastLoginDate;
 		public FriendInfoData friendInfo;
 		public FriendInfoIconData friend;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace API
@@ -11,9 +12,10 @@ namespace API
 
         public class DepositData
         {
-            public string date;
+            public DateTime date;
             public string itemName;
-            public int yen;
+            public uint yen;
+
         }
     }
 }

@@ -114,7 +114,7 @@ namespace API
             {
                 ArcanaBattleContainer container = AppGameData.temporary.arcana_battle_container;
 
-                if ( container.battle_environment.battle_type == (int)BattleType.ARCANA_MAJOR_ARCANA )
+                if ( container.battle_environment.battle_type == (int)BattleType.Major )
                 {
                     if ( container.event_present_list == null )
                     {
@@ -196,21 +196,21 @@ namespace API
 
             // Only these four return points carry over; any other value leaves the new
             // environment's default.
-            if ( ( ReturnPoint == (int)BattleReturnPoint.DONTEMURU_TOP ||
-                  ReturnPoint == (int)BattleReturnPoint.DONTEMURU_MAP ||
-                  ReturnPoint == (int)BattleReturnPoint.FIX_BATTLE_TOP ||
-                  ReturnPoint == (int)BattleReturnPoint.FIX_BATTLE_MAP )
+            if ( ( ReturnPoint == (int)BattleReturnPoint.Search ||
+                  ReturnPoint == (int)BattleReturnPoint.StageSelect ||
+                  ReturnPoint == (int)BattleReturnPoint.Reserve ||
+                  ReturnPoint == (int)BattleReturnPoint.Prophecy )
                )
             {
                 battle_env.return_point = ReturnPoint;
             }
-            if ( ReturnPoint == (int)BattleReturnPoint.FIX_BATTLE_TOP )
+            if ( ReturnPoint == (int)BattleReturnPoint.Reserve )
             {
                 battle_env.saved = true;
             }
             // The check reads the mode of the newly created environment, so quest members carry
             // over only when its default mode is QUEST.
-            if ( battle_env.battle_mode == (int)BattleMode.QUEST )
+            if ( battle_env.battle_mode == (int)BattleMode.Quest )
             {
                 battle_env.quest_members = quest_members;
             }
@@ -247,14 +247,14 @@ namespace API
                 int id = (int)enemyArcana.arcanaId;
                 // A non-major arcana whose suit is a protection suit is fought as a defence
                 // battle, overriding the type sent by the server.
-                if ( enemyArcana.type != (int)BattleType.ARCANA_MAJOR_ARCANA )
+                if ( enemyArcana.type != (int)BattleType.Major )
                 {
                     Academy.Arcana.ArcanaData arc_data = GameSystem.arcana_manager.GetArcanaData( id );
                     int suit = arc_data.suit;
                     SuitData suit_data = GameSystem.arcana_manager.GetSuitData( suit );
                     if ( GameSystem.arcana_manager.IsProtectionArcana( suit_data ) == true )
                     {
-                        battle_env.battle_type = (int)BattleType.ARCANA_DEFENCE;
+                        battle_env.battle_type = (int)BattleType.Special;
                     }
                 }
                 // The environment is attached here, so the writes through the container below
@@ -291,7 +291,7 @@ namespace API
                 }
                 // Only a major arcana keeps its carried-over current hp on the enemy data; other
                 // types keep maxHp from above.
-                if ( battle_env.battle_type == (int)BattleType.ARCANA_MAJOR_ARCANA )
+                if ( battle_env.battle_type == (int)BattleType.Major )
                 {
                     enemy_data.hp = (int)enemyArcana.hp;
                 }
@@ -360,7 +360,7 @@ namespace API
                 //
                 //Majorは大アルカナ取得処理
                 //
-                if ( battle_env.battle_type == (int)BattleType.ARCANA_MAJOR_ARCANA )
+                if ( battle_env.battle_type == (int)BattleType.Major )
                 {
                     // The container was just replaced, so this barrier is always at index 0, which
                     // the barrier HP setup below depends on.

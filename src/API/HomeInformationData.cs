@@ -7,7 +7,7 @@ namespace API {
 	/// </summary>
 	[Serializable] public class HomeInformationData : BaseAPIResponse
 	{
-		public int isNewNotice;
+		public bool isNewNotice;
 		public RankingInfo rankingInfo;
 		public FriendInformationData.FriendListData.FriendBigArcana frendBigArcana;
 

@@ -7,7 +7,7 @@ namespace API {
 	/// </summary>
 	[Serializable] public class OldAnswerDataList : BaseAnswerDataList
 	{
-		public int answerId;
+		public List<OldAnswerId> answerId;	// the answers the user chose
 		public int confidenceFlag;
 		public string questionEndDate;
 		public string openAnswerDate;

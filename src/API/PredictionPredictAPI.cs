@@ -45,8 +45,9 @@ namespace API
 			public int predictionId;
 			public int answerId;
 			public int confidentFlag;
-			public string friendId;
+			public int friendId;		// user id of the friend whose answer is ridden
 			public int investmentAmount;
+
 		}
 
 		// 受信データ用クラス

@@ -70,6 +70,8 @@ namespace API {
 	/// </summary>
 	[Serializable] public class OldAnswerList {
 		public int				id;					//	占い対象ID
+		public int				number;				//	回答番号 (matched against UserAnsList.number)
+
 		public string			text;				//	回答
 		public double			ods;				//	オッズ
 	}
@@ -681,7 +683,9 @@ namespace API {
 		public uint				ppRecoveryTime;		//	PP回復残り時間(秒単位) WEB向けも同じはず
 		public uint				gold;				//ゴールド所持数
 		public uint				amethyst;			//アメジスト所持数
+		public uint				getAmethyst;		// amethyst given for the level up
 		public uint				userId;				//ユーザーID
+
 		public string				friendId;			//フレンドID
 		public int mufflerFlag;		// 魔女マフラーを助継続使用中かどうか(1:使用中 , 0:未使用)
 		public List<DegreeListData>		degree;				//スキル（メモ２してるのでなくなるかも）
@@ -778,6 +782,13 @@ namespace API {
 		/// </summary>
 		public int				type;				//	バナータイプ (1 : アプリ内から, 2 : WEBから)
 		public string			url;				//	URL
+
+		/// <summary>
+		/// Values of type; an event banner that leads to a battle has type 2.
+		/// </summary>
+		public enum BannerInfoTypes {
+			kBanner_Type_Event_Battle = 2,
+		}
 	}
 	
 	/// <summary>
@@ -876,6 +887,9 @@ namespace API {
 		/// This is 1 the first time the big arcana is used.
 		/// </summary>
 		public int				isNew;				//　大アルカナを初めて使う場合は１
+		public string			name;				//	大アルカナ名
+		public int				bigArcanaLv;		//	大アルカナレベル
+		public int				isMasterMode;		//	1: master mode
 	}
 
 	/// <summary>

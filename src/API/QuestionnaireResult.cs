@@ -7,7 +7,7 @@ namespace API {
 	/// </summary>
 	[Serializable] public class QuestionnaireResult
 	{
-		public int answerCnt;
+		public uint answerCnt;
 		public float answerPer;
 		public int number;
 	}

@@ -58,7 +58,8 @@ namespace API
 			public int useType;
 			public int itemId;
 			public int quantityAfter;
-			public List<BattleArcana> BatlleArcanas;
+			public List<List<int>> BatlleArcanas;	// enemy arcana ids of each battle in the story
+
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace API {
 	/// </summary>
 	[Serializable] public class TitleData : BaseAPIRequest
 	{
-		public int title;
+		public List<int> title;
 		public List<int> equip;
 		public List<int> equipDisplay;
 		public int mufflerFlag;

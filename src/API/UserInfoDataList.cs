@@ -14,7 +14,7 @@ namespace API {
 		public int newPredictionBadge;
 		public int answerWaitBadge;
 		public int presentBadge;
-		public int classBadge;
+		public bool classBadge;
 		public int bannerSec;
 		public string BannerUrl;
 		public int loginCnt;
@@ -37,14 +37,15 @@ namespace API {
 		public int classPoint;
 		public int classRanking;
 		public float successHitRate;
-		public int currentEvents;
-		public int politics;
-		public int gourmet;
-		public int hobby;
-		public int non;
-		public int sport;
-		public int Entertainment;
-		public int anime;
+		// Per category: [0] answers, [1] hits, [2] confident answers.
+		public int[] currentEvents;
+		public int[] politics;
+		public int[] gourmet;
+		public int[] hobby;
+		public int[] non;
+		public int[] sport;
+		public int[] Entertainment;
+		public int[] anime;
 		public WeeklyInfo weekly_info;
 		public bool bigArcanaFound;
 		public BigArcanaData bigArcana;
@@ -54,8 +55,8 @@ namespace API {
 		public List<LauncherInfoData> add_launcher;
 		public int moonFragmentArtemisGacha;
 		public int ticketNormalGacha;
-		public int shopBadge;
-		public List<PresentListData> presentList;
+		public bool shopBadge;
+		public List<SpecialBonusReward> presentList;
 
 		/// <summary>
 		/// 週間成績

@@ -56,7 +56,7 @@ namespace Academy
 				{
 					controller_.StartCoroutine(_30022());
 				}
-				else if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Common.BattleType.MajoarCESS &&
+				else if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major &&
 					AppGameData.temporary.arcana_battle_container.battle_environment.is_get_result == true)
 				{
 					// A MajoarCESS battle whose result was already fetched is marked with 30022,
@@ -67,7 +67,7 @@ namespace Academy
 				}
 				else//通常バトルならば
 				{
-					if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Common.BattleType.MajoarCESS)
+					if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 					{
 						controller_.meter.CountMeterOn();
 						controller_.meter.SetCaptureMeter(AppGameData.temporary.arcana_battle_container.battle_environment.bigArcanaPlayerCount);
@@ -76,7 +76,7 @@ namespace Academy
 					{
 						int battle_max_turn = AppGameData.temporary.arcana_battle_container.battle_enemy.major_max_turn;
 						int current_battle_round = AppGameData.temporary.arcana_battle_container.battle_environment.battle_round;
-						if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)Common.BattleType.MajoarCESS)
+						if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
 							if (battle_max_turn != -1 && battle_max_turn < current_battle_round)
 							{
 								controller_.StartCoroutine(minor_maxturnOver());
@@ -128,7 +128,7 @@ namespace Academy
 				}
 				// The popup callback PushTurnOver is the only path out of the state after a
 				// turn-limit loss.
-				Transform clear_popup = GameSystem.popup_manager.SetPopup(PopupPosition.kCENTER, new Vector2(600f, 350f),
+				Transform clear_popup = GameSystem.popup_manager.SetPopup((int)Popup.PopupManager.PopupID.Default, new Vector2(600f, 350f),
 				true, false, temp_text, null, null, null, true, 100, PushTurnOver);
 				clear_popup.GetComponent<Popup.Popup>().SetDepth(100, 100);
 			}
@@ -174,7 +174,7 @@ namespace Academy
 				post.predictId = ABC.battle_environment.prophecy_id;
 				if (GameSystem.arcana_manager.IsJackmanBattle(ABC.battle_enemy.id))
 				{
-					Common.STATUS_INDEX status_index = Common.STATUS_INDEX.ARCANA;
+					int status_index = ArcanaBattleContainer.EnemyIndex;
 					// Damage is reported only for Jackman battles, as max HP minus remaining HP of
 					// the ARCANA slot. For example, 1000 max and 250 left gives 750. Other battles
 					// post 0.
@@ -196,7 +196,7 @@ namespace Academy
 				post.skillItemData.Clear();
 				post.skillItemData = toSkillItemData.SetPostSkillItem(post.skillItemData);
 
-				if (ABC.battle_environment.battle_mode == Common.BattleMode.QUEST)
+				if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 				{
 					var info = ABC.battle_environment.quest_info;
 					post.stage_id = info.stage_id;
@@ -306,14 +306,14 @@ namespace Academy
 
 				// At round 0 or below in MajoarCESS, the enemy HP bar is taken from the
 				// environment's enemy_hp rather than from the card state.
-				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Common.BattleType.MajoarCESS &&
+				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major &&
 					AppGameData.temporary.arcana_battle_container.battle_environment.current_round <= 0)
 				{
 					controller_.enemy_arcana.parameter.SetMoveHp(AppGameData.temporary.arcana_battle_container.battle_environment.enemy_hp);
 					controller_.enemy_arcana.AddDamage(0);
 				}
 
-				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Common.BattleType.MajoarCESS)
+				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 				{
 					if (AppGameData.temporary.arcana_battle_container.is_add_prophecyCount)
 					{
@@ -388,19 +388,19 @@ namespace Academy
 					arcana.SyncHP();
 					// Skill state is not re-synced for SAVE_BATTLE, so the restored skill state is
 					// kept.
-					if (AppGameData.temporary.arcana_battle_container.resume_state != (int)Common.ResumeState.SAVE_BATTLE)
+					if (AppGameData.temporary.arcana_battle_container.resume_state != (int)BattleResumeState.InBattle)
 					{
 						arcana.SyncSkill(arcana.skill_isUpdate);
 					}
 					arcana.push_click = new BattleObjectBase.PushBackDelegate<int>(ArcanaSkillOpen);
 				}
 				ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-				if (ABC.battle_environment.battle_mode == Common.BattleMode.QUEST)
+				if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 				{
 					GameSystem.button_controller.ResetButtonFlagAll();
 				}
 
-				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Common.BattleType.MajoarCESS
+				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major
 					&& AppGameData.temporary.arcana_battle_container.barrier_params != null)
 				{
 					AppGameData.temporary.arcana_battle_container.barrier_params[0].temp_hp = AppGameData.temporary.arcana_battle_container.barrier_params[0].current_hp;
@@ -408,7 +408,7 @@ namespace Academy
 					// gives 33. A max_hp of 0 makes the float division non-finite before the int
 					// cast.
 					int per = (int)(100f * AppGameData.temporary.arcana_battle_container.barrier_params[0].temp_hp / AppGameData.temporary.arcana_battle_container.barrier_params[0].max_hp);
-					controller_.meter.SetMajorBarrierMeter(per);
+					controller_.meter.SetMajorBarrierMeter(per, false);
 				}
 			}
 			// 予言選択
@@ -441,7 +441,7 @@ namespace Academy
 				}
 				if (!(controller_.simulater.isUserControll()))
 				{
-					if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)Common.BattleType.MajoarCESS)
+					if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
 						controller_.meter.Victory_toVictory();
 					controller_.player_command.Prophecy_toNormal();
 				}
@@ -486,7 +486,7 @@ namespace Academy
 					arcana.AllDelegateClear();
 				}
 
-				if (skill_data.type == SkillType.MPRecovery)
+				if (skill_data.type == (int)SkillType.MPRecovery)
 				{
 					// This overwrites the target field on the SkillData instance returned by
 					// SkillManager, so every later use of this instance sees SINGLE_ALL.
@@ -621,7 +621,7 @@ namespace Academy
 					AppGameData.temporary.arcana_battle_container.arcana_objects[index].UseArcanaSkill(false);
 					if (!(controller_.simulater.isUserControll()))
 					{
-						if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)Common.BattleType.MajoarCESS)
+						if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
 							controller_.meter.Victory_toVictory();
 						controller_.player_command.Prophecy_toNormal();
 					}
@@ -732,7 +732,7 @@ namespace Academy
 			// VICTORY開始 仮処理
 			private void PushVictory()
 			{
-                if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Common.BattleType.MajoarCESS)
+                if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
                 {
                     commandselect_now = false;
                     controller_.player_command.ProphecyUpCancel();
@@ -811,7 +811,7 @@ namespace Academy
 				controller_.simulater.SetVictory();
 				yield return controller_.StartCoroutine(controller_.AutoBattle(AppGameData.temporary.arcana_battle_container.battle_stack));
 				var ABC = AppGameData.temporary.arcana_battle_container;
-				if (ABC.battle_environment.battle_mode == Common.BattleMode.QUEST)
+				if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 				{
 					var to = ABC.battle_environment.quest_takeover;
 					to.mp = controller_.player_command.current_mp;
@@ -844,7 +844,7 @@ namespace Academy
 				// Yielding once defers the resume handling by one frame, after UserInterfaceOpen_
 				// has continued.
 				yield return true;
-				if (AppGameData.temporary.arcana_battle_container.resume_state == (int)Common.ResumeState.LOAD_START)
+				if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.Start)
 				{
 					// LOAD_START is consumed by setting -1, so the fade-in runs once.
 					AppGameData.temporary.arcana_battle_container.resume_state = -1;
@@ -853,7 +853,7 @@ namespace Academy
 					GameSystem.fade_controller.FadeIn(false, 0.3f);
 					GameSystem.scene_manager.ActiveLoadingIcon(false);
 				}
-				else if (AppGameData.temporary.arcana_battle_container.resume_state == (int)Common.ResumeState.LOAD_BATTLE)
+				else if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.Battle)
 				{
 					controller_.player_command.clear_isMove();
 					controller_.player_command.SeeButton(0);
@@ -863,7 +863,7 @@ namespace Academy
 					GameSystem.scene_manager.ActiveLoadingIcon(false);
 					updateArcanaUseSkill();
 				}
-				else if (AppGameData.temporary.arcana_battle_container.resume_state == (int)Common.ResumeState.SAVE_BATTLE)
+				else if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.InBattle)
 				{
 					controller_.player_command.clear_isMove();
 					controller_.player_command.SeeButton(0);

@@ -344,14 +344,14 @@ namespace Academy
                             {
                                 // Any other target type with a success code shows the popup with
                                 // code 0.
-                                API.ErrorCodeList.ErrorCodePopup(error_code, ButtonLog.scene_name.NULL, null, AbnormalEnd);
+                                API.ErrorCodeList.ErrorCodePopup(error_code, 100, null, AbnormalEnd);
                             }
                         }
                     }
                 }
                 else
                 {
-                    API.ErrorCodeList.ErrorCodePopup(error_code, ButtonLog.scene_name.NULL, null, AbnormalEnd);
+                    API.ErrorCodeList.ErrorCodePopup(error_code, 100, null, AbnormalEnd);
                 }
             }
 
@@ -401,7 +401,7 @@ namespace Academy
                 // Percentage of the barrier left, truncated toward zero. For example, temp_hp 30
                 // with max_hp 120 gives 25.
                 int parsent = (int)(100f * AppGameData.temporary.arcana_battle_container.barrier_params[0].temp_hp / (float)AppGameData.temporary.arcana_battle_container.barrier_params[0].max_hp);
-                StateMachine.SceneStateMachine<ArcanaBattleController>.controller.meter.SetMajorBarrierMeter(parsent);
+                StateMachine.SceneStateMachine<ArcanaBattleController>.controller.meter.SetMajorBarrierMeter(parsent, false);
 
                 // With no parameter entries, only the barrier is updated.
                 if (data.param_stack == null)

@@ -52,7 +52,7 @@ namespace Academy
 						//------------------------------------------
 						// 勝利判定
 						//------------------------------------------
-						if (steap < 5 && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != BattleType.GRIMOIRE)
+						if (steap < 5 && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
 						{
 							// The win flag is worked out from the HP of arcana_params slot 4. It
 							// is done only before step 5 and never for GRIMOIRE battles, so a
@@ -67,7 +67,7 @@ namespace Academy
 					}
 				}
 
-				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.GRIMOIRE)
+				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 				{
 					controller_.major_info.setIsBattle(false);
 				}
@@ -163,7 +163,7 @@ namespace Academy
 
 					//クエスト
 					ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-					if (ABC.battle_environment.battle_mode == BattleMode.QUEST)
+					if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 					{
 						BattleQuestInfo info = ABC.battle_environment.quest_info;
 						post.stage_id = info.stage_id;
@@ -171,7 +171,7 @@ namespace Academy
 					}
 					//↑クエスト
 
-					if (environment.battle_type == BattleType.GRIMOIRE)
+					if (environment.battle_type == (int)BattleType.Major)
 					{
 						//グリモワールバトルの場合
 						post.damage = environment.total_damage;//バトル終了時上から送る
@@ -348,7 +348,7 @@ namespace Academy
 							}
 						}
 						// 勝敗結果ボイスの再生処理
-						if (ABC.battle_environment.battle_mode == BattleMode.QUEST)
+						if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 						{
 							if (!ABC.battle_environment.QUEST_isZakoBattle())
 							{
@@ -367,14 +367,14 @@ namespace Academy
 							CRI.AtomAudioPlayer.StopBGM();
 						}
 						bool play_winEff = true;
-						if (ABC.battle_environment.battle_mode == BattleMode.QUEST)
+						if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 						{
 							if (ABC.battle_environment.QUEST_isZakoBattle())
 							{
 								play_winEff = false;
 							}
 						}
-						else if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE)
+						else if (ABC.battle_environment.battle_mode == (int)BattleMode.Grimoire)
 						{
 							if (ABC.battle_environment.GRIMOIRE_isZakoBattle())
 							{
@@ -414,7 +414,7 @@ namespace Academy
 					controller_.lose_eff.SetActive(false);
 				}
 				//クエストでは敵のアトラス開放しない
-				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_mode == BattleMode.QUEST)
+				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_mode == (int)BattleMode.Quest)
 				{
 
 				}

@@ -53,7 +53,7 @@ namespace Academy
 				is_end = true;
 
 				ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-				if (ABC.battle_environment.battle_mode == BattleMode.QUEST)
+				if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 				{
 					QuestTakeoverData takeover = ABC.battle_environment.quest_takeover;
 					List<Arcana.ResultArcana> list = controller_.result.result_arcana;

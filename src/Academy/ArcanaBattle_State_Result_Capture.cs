@@ -35,13 +35,13 @@ namespace Academy
 				controller_.enemy_arcana.ActiveWeekEffect(false);
 
 				//キャプチャ結果で名前を表示する仕様を改修
-				if (ABC.battle_environment.battle_type != BattleType.GRIMOIRE)
+				if (ABC.battle_environment.battle_type != (int)BattleType.Major)
 				{
 					controller_.enemy_arcana.NameDisplay(false);
 				}
 
 				//グリモアのタイミングにキャプチャがあるので対策
-				if (ABC.battle_environment.battle_type == BattleType.GRIMOIRE)
+				if (ABC.battle_environment.battle_type == (int)BattleType.Major)
 				{
 					// GRIMOIRE battles never have a capture draw, so it is ended and the state
 					// moves on at once.

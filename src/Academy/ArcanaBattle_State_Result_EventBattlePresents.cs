@@ -74,7 +74,7 @@ namespace Academy
 						po_y = 350 + 22*(list.Count - 2);
 					}
 				}
-				else if (ABC.battle_environment.battle_type != BattleType.GRIMOIRE)
+				else if (ABC.battle_environment.battle_type != (int)BattleType.Major)
 				{
 					string rewors = string.Empty;	//報酬名一覧
 					

@@ -620,7 +620,7 @@ namespace Academy
 					card.texture_.material.SetFloat("_ToneVolume",1);
 					card.texture_.material.SetFloat("_CutOut",1);
 					// バトルタイプが呪い剥がしの時は寂れるだけで終了にする(フリーズ阻止条項)
-					if(AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Academy.BattleScene.BattleType.GOHUDA)
+					if(AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Academy.GameData.BattleType.Special)
 						SetActiveUseSkill(false);
 					for(int i=0;i<card_frame.Count;i++)
 						card_frame[i].atlas = mono_atlas_;
@@ -892,7 +892,7 @@ namespace Academy
 					card.texture_.material.SetFloat("_MonoToneOn",1);
 					card.texture_.material.SetFloat("_ToneVolume",1);
 					card.texture_.material.SetFloat("_CutOut",1);
-					if(AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Academy.BattleScene.BattleType.GOHUDA)
+					if(AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Academy.GameData.BattleType.Special)
 						SetActiveUseSkill(false);
 					for(int i=0;i<card_frame.Count;i++)
 						card_frame[i].atlas = mono_atlas_;

@@ -5,7 +5,7 @@ namespace Academy
 	/// </summary>
 	public class BasicInfoEditRelayData
 	{
-		Common.SceneName next_scene_name_ = Academy.Common.SceneName.None;
+		Common.SceneName next_scene_name_ = default;
 
 		public BasicInfoEditRelayData (Academy.Common.SceneName in_next_scene)
 		{

@@ -29,7 +29,7 @@ namespace Academy{
 				// only after both are set.
 				foreach( Academy.Common.EffectDepthSet effect_depth_set in effect_depth_set_list_ ){
 					effect_depth_set.ReSetSortingOrder( in_sorting_order );
-					effect_depth_set.ReSetQueue( ( int )( Academy.Common.RenderingQueue.ICON ) );
+					effect_depth_set.ReSetQueue( 3001 );	// icon queue: the 3001 the summon icon effects use
 					effect_depth_set.Reset();
 				}
 			}

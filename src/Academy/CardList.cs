@@ -251,7 +251,7 @@ namespace Academy {
 
 					arcana_trans_list_.Add( obj );
 
-					var icon = obj.GetComponent<ArcanaIcon>();
+					var icon = obj.GetComponent<ArcanaBook.ArcanaIcon>();
 					icon.Initialize( arcana_data_list_[i], true, vote_bg_tex == null, false, null );
 
 					if(vote_bg_tex != null){

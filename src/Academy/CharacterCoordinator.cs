@@ -21,6 +21,7 @@ namespace Academy
         public const string AvatarDepthName = "avatar_{0:0}{1:00}{2:000}{3:00}{4}_depth.png";
         private const string SaveFileName = "avatar";
         private const string AvatarCacheLogFileName = "AvatarLog";
+        private const string AvatarCpkName = "avatar.cpk";
         private List<CharacterCoordinator.TexPack> tex_pack_list;
         private static UnityEngine.Color[] temp_t;
         private static UnityEngine.Color[] temp_d;
@@ -196,6 +197,136 @@ namespace Academy
             }
             array = null;
             return result;
+        }
+
+        /// <summary>
+        /// Binds the avatar pack, from which MakeTex and the mascots load their part pictures.
+        /// </summary>
+        public IEnumerator LoadBind(Action in_end = null)
+        {
+            yield return base.StartCoroutine(this.bind.BindCpk(this, CRI.BindModule.installTargetPath, AvatarCpkName));
+            if (in_end != null)
+            {
+                in_end();
+            }
+        }
+
+        /// <summary>
+        /// Builds the avatar picture from the current avatar data: a cached picture of the same
+        /// outfit is shown as it is, otherwise every part is loaded with its depth picture, the
+        /// parts are blended by depth and the result is cached. Mascot categories are shown by
+        /// the mascot coordinator instead.
+        /// </summary>
+        public IEnumerator MakeTex(CharacterCoordinator.MakeFinish in_make_finish = null)
+        {
+            for (int i = 0; i < this.avatar_data_list.Count; i++)
+            {
+                if (AvatarUtil.IsMascotCategory(this.avatar_data_list[i].avatar_category_id))
+                {
+                    yield return base.StartCoroutine(this.LoadTexMascot(this.avatar_data_list[i]));
+                }
+            }
+            this.uiTex.alpha = 0f;
+            if (!this.LoadAvatarTex())
+            {
+                this.EntryTexPack();
+                for (int i = 0; i < this.tex_pack_list.Count; i++)
+                {
+                    if (this.tex_pack_list[i].active)
+                    {
+                        yield return base.StartCoroutine(this.LoadTexPack(this.tex_pack_list[i]));
+                    }
+                }
+                for (int i = 0; i < 645120; i++)
+                {
+                    CharacterCoordinator.temp_t[i] = UnityEngine.Color.clear;
+                    CharacterCoordinator.temp_d[i] = UnityEngine.Color.clear;
+                    CharacterCoordinator.result_s[i] = UnityEngine.Color.clear;
+                    CharacterCoordinator.result_d[i] = UnityEngine.Color.clear;
+                }
+                // Each part is laid over the picture built so far, the nearer one by depth on top.
+                for (int i = 0; i < this.tex_pack_list.Count; i++)
+                {
+                    CharacterCoordinator.TexPack tex_pack = this.tex_pack_list[i];
+                    if (tex_pack.active)
+                    {
+                        global::Utility.BlendTex(CharacterCoordinator.result_s, tex_pack.tex_color, CharacterCoordinator.result_d, tex_pack.depth_color, ref CharacterCoordinator.result_s, ref CharacterCoordinator.result_d, ref CharacterCoordinator.temp_t, ref CharacterCoordinator.temp_d, true);
+                        yield return null;
+                    }
+                }
+                this.tex.SetPixels(CharacterCoordinator.result_s);
+                this.tex.Apply();
+                if (this.tex_depth == null)
+                {
+                    this.tex_depth = new Texture2D(630, 1024, TextureFormat.Alpha8, false);
+                }
+                this.tex_depth.SetPixels(CharacterCoordinator.result_d);
+                this.tex_depth.Apply();
+                this.uiTex.panel.Refresh();
+                this.uiTex.alpha = 1f;
+                this.SaveAvatar();
+            }
+            if (in_make_finish != null)
+            {
+                in_make_finish();
+            }
+        }
+
+        // Gives each part picture of the non-mascot categories a pack, in category order.
+        private void EntryTexPack()
+        {
+            for (int i = 0; i < this.tex_pack_list.Count; i++)
+            {
+                this.tex_pack_list[i].Entry();
+            }
+            int index = 0;
+            foreach (AvatarData data in this.avatar_data_list)
+            {
+                if (AvatarUtil.IsMascotCategory(data.avatar_category_id))
+                {
+                    continue;
+                }
+                foreach (string parts_name in data.GetAvatarPartsNames())
+                {
+                    if (index >= this.tex_pack_list.Count)
+                    {
+                        return;
+                    }
+                    CharacterCoordinator.TexPack tex_pack = this.tex_pack_list[index++];
+                    if (data.avatar_active)
+                    {
+                        tex_pack.active = true;
+                        tex_pack.tex_name = string.Format(AvatarTexName, data.avatar_sex, AvatarUtil.GetAvatarCategory(data.avatar_category_id), data.avatar_id, data.avatar_color_id, parts_name);
+                    }
+                }
+            }
+        }
+
+        // Loads the picture and the depth picture of a pack; a pack whose files are missing is
+        // left out of the drawing. A pack that already holds its picture is not loaded again.
+        private IEnumerator LoadTexPack(CharacterCoordinator.TexPack tex_pack)
+        {
+            if (tex_pack.tex.name == tex_pack.tex_name)
+            {
+                yield break;
+            }
+            string depth_name = Path.GetFileNameWithoutExtension(tex_pack.tex_name) + "_depth.png";
+            yield return base.StartCoroutine(this.bind.LoadFile(this, tex_pack.tex_name));
+            yield return base.StartCoroutine(this.bind.LoadFile(this, depth_name));
+            if (!this.bind.load_files.ContainsKey(tex_pack.tex_name) || !this.bind.load_files.ContainsKey(depth_name))
+            {
+                Debug.LogError(string.Format("Failed to load file({0})", tex_pack.tex_name));
+                this.bind.RemoveFile(tex_pack.tex_name);
+                this.bind.RemoveFile(depth_name);
+                tex_pack.active = false;
+                yield break;
+            }
+            tex_pack.tex.LoadImage(this.bind.load_files[tex_pack.tex_name]);
+            tex_pack.depth.LoadImage(this.bind.load_files[depth_name]);
+            this.bind.RemoveFile(tex_pack.tex_name);
+            this.bind.RemoveFile(depth_name);
+            tex_pack.tex.name = tex_pack.tex_name;
+            tex_pack.Load();
         }
 
         public static void DeleteAvatarTex()

@@ -188,7 +188,7 @@ namespace Academy
 		{
 			var url = URLList.GetUrl("ChatUseRule");
  			var result = url.GetURL(string.Empty);
-    		if(url.GetViewType() == URLList.ViewType.kWebView)
+    		if(url.GetViewType() == URL.ViewType.Webview)
     		{
  				webview = GameSystem.CreateWebView();
 				webview.Init(true, null, true, false);

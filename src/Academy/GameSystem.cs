@@ -24,7 +24,14 @@ namespace Academy
 		/// and the exception list together.
 		/// </summary>
 		private const string CPKFileName = "i_v1.cpk";
+
+		/// <summary>
+		/// Panel depth of the scene header; popups over it use 299 for the black back and 302 for
+		/// the popup.
+		/// </summary>
+		public const int kSceneHeaderLayer = 300;
 		
+
 		[System.Serializable]
 		public class DebugCommand
 		{

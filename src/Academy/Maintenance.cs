@@ -31,7 +31,7 @@ namespace Academy
 
         private void CreateWebview()
         {
-            if (GameConfig.ConnectReleaseServer == GameConfig.ReleaseServer.CLOSED)
+            if (GameConfig.ConnectReleaseServer == ConnectServer.Rel)
             {
                 Application.OpenURL("http://sytetor.example/");
             }
@@ -121,20 +121,20 @@ namespace Academy
             var api = new API.GetConnectServerAPI(this);
             api.maintenance_check = true;
             yield return StartCoroutine(api.RequestToPost());
-            if (api.GetErrorCode() == (int)NetworkError.STATUS.OK && api.data != null)
+            if (api.GetErrorCode() == API.ErrorCodeList.code0 && api.data != null)
             {
                 if(api.data.maintenance <= 0)
                 {
                     is_end_maintenance_ = true;
 
                     // The title scene reloads the title. Every other scene goes to the main menu.
-                    if(GameSystem.scene_manager.current_scene_id == (int)SceneManager.SCENE_NAME.TITLE)
+                    if(GameSystem.scene_manager.current_scene_id == (int)SceneName.Title)
                     {
-                        GameSystem.scene_manager.NextScene((int)SceneManager.SCENE_NAME.TITLE);
+                        GameSystem.scene_manager.NextScene((int)SceneName.Title);
                     }
                     else
                     {
-                        GameSystem.scene_manager.NextScene((int)SceneManager.SCENE_NAME.MAIN_MENU);
+                        GameSystem.scene_manager.NextScene((int)SceneName.MyRoom);
                     }
                 }
             }

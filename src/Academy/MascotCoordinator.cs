@@ -197,12 +197,12 @@ namespace Academy {
         }
 
         /// <summary>
-        /// Only on the SchoolTop scene does the mascot texture get a UIDragScrollView. That lets
+        /// Only on the MyRoom scene does the mascot texture get a UIDragScrollView. That lets
         /// drags on it scroll the MyRoom menu; the component is added once and left in place on
         /// later calls.
         /// </summary>
         private void InitializeMascotParamsByMyRoom(MascotParams mascot) {
-            if (GameSystem.scene_manager.current_scene_id != (int)SceneCommon.ScemeID.SchoolTop) {
+            if (GameSystem.scene_manager.current_scene_id != (int)SceneName.MyRoom) {
                 return;
             }
 
@@ -242,16 +242,16 @@ namespace Academy {
 
             MascotParams mascot = null;
 
-            if (data.avatar_category_id == (int)EquipCategory.UPPER_MASCOT) {
+            if (data.avatar_category_id == (int)EquipCategory.MascotR) {
                 mascot = mascot_params_r_;
             }
-            else if (data.avatar_category_id == (int)EquipCategory.Lower_MASCOT) {
+            else if (data.avatar_category_id == (int)EquipCategory.MascotL) {
                 mascot = mascot_params_l_;
             }
-            else if (data.avatar_category_id == (int)EquipCategory.RARE_SPEC_MASCOT_UPPER) {
+            else if (data.avatar_category_id == (int)EquipCategory.MascotRU) {
                 mascot = mascot_params_ru_;
             }
-            else if (data.avatar_category_id == (int)EquipCategory.RARE_SPEC_MASCOT_LOWER) {
+            else if (data.avatar_category_id == (int)EquipCategory.MascotLU) {
                 mascot = mascot_params_lu_;
             }
             else {
@@ -325,8 +325,8 @@ namespace Academy {
 
             mascot.base_obj_.SetActive(true);
 
-            if (data.avatar_category_id == (int)EquipCategory.UPPER_MASCOT
-                || data.avatar_category_id == (int)EquipCategory.Lower_MASCOT
+            if (data.avatar_category_id == (int)EquipCategory.MascotR
+                || data.avatar_category_id == (int)EquipCategory.MascotL
             ) {
                 StartCoroutine(MascotAnimation(mascot));
             }

@@ -21,6 +21,24 @@ namespace Academy
                 kHorizontal,    // 水平   
             }
 
+            /// <summary>
+            /// Point-list indexes of an appear/leave pair: the object comes in at point 0 and goes at point 1.
+            /// </summary>
+            public enum MoveProcessType : int
+            {
+                Appear = 0,
+                End,
+            }
+
+            /// <summary>
+            /// Point-list indexes of a panel that slides back and forth between two points.
+            /// </summary>
+            public enum DIRECTION : int
+            {
+                FORWARD = 0,
+                BACKWARD,
+            }
+
             #region メンバ変数
             [SerializeField]
             private AnimationCurve              animation_;         // アニメーションカーブ
@@ -112,6 +130,14 @@ namespace Academy
 
                 // The component is enabled only while animating, so Update runs only then.
                 this.enabled = true;
+            }
+
+            /// <summary>
+            /// カーブアニメーション開始（向き指定）
+            /// </summary>
+            public void StartAnimation( DIRECTION in_direction, Action in_end = null )
+            {
+                StartAnimation( (int)in_direction, in_end );
             }
 
             /// <summary>

@@ -14,6 +14,15 @@ namespace Academy
 		/// </summary>
 		public class MyRoomMenu : MonoBehaviour
 		{
+			/// <summary>
+			/// The menu's pages: the profile page first, then the information page.
+			/// </summary>
+			public enum ScrollMode
+			{
+				PROFILE = 0,
+				INFO = 1,
+			}
+
 			[SerializeField] Transform scroll_count_obj_ = null;
 			[SerializeField] MyRoomButton myroom_button_script_ = null;
 			[SerializeField] BoxCollider[] scroll_collider_ = null;
@@ -126,7 +135,7 @@ namespace Academy
 
 			public void OpenBattleList()
 			{
-				if(GameSystem.scene_manager.before_scene_id == (int)Firefly.CC.BEFORE_SCENE.ARCANA && AppGameData.temporary.arcana_battle_container != null) {
+				if(GameSystem.scene_manager.before_scene_id == (int)SceneName.ArcanaBattle && AppGameData.temporary.arcana_battle_container != null) {
 					// 処理がない
 				}
 			}
@@ -145,7 +154,7 @@ namespace Academy
 
 				Academy.SceneManager scene = GameSystem.scene_manager;
 				ProfileRelayData relay = new ProfileRelayData(SceneName.MyRoom);
-				scene.NextScene((int)Firefly.CC.SCENE.PROFILE, true, true, relay);
+				scene.NextScene((int)SceneName.Profile, true, true, relay);
 			}
 
 			void AvaterOnPress()
@@ -246,7 +255,7 @@ namespace Academy
 
 			void BackTitleButton(int flag)
 			{
-				GameSystem.scene_manager.NextScene((int)Firefly.CC.SCENE.TITLE, true, false, null);
+				GameSystem.scene_manager.NextScene((int)SceneName.Title, true, false, null);
 			}
 
 			void BackTitleCancelButton(int flag)
@@ -292,11 +301,11 @@ namespace Academy
 				int flag = in_current_page;
 				// The page index is cast straight to the scroll mode enum, so page order has to
 				// match its values.
-				switch((Firefly.CC.MYROOM_SCROLL_MODE)flag) {
-				case Firefly.CC.MYROOM_SCROLL_MODE.PROFILE:
+				switch((ScrollMode)flag) {
+				case ScrollMode.PROFILE:
 					profile_button_.ResetLayer();
 					break;
-				case Firefly.CC.MYROOM_SCROLL_MODE.INFO:
+				case ScrollMode.INFO:
 					profile_button_.OutLayer();
 					break;
 				}
@@ -310,7 +319,7 @@ namespace Academy
 			void PresentButton(int flag)
 			{
 				AppGameData.temporary.is_present_button = true;
-				GameSystem.scene_manager.NextScene((int)Firefly.CC.SCENE.INFORMATION, true, true, null);
+				GameSystem.scene_manager.NextScene((int)SceneName.Other, true, true, null);
 			}
 		}
 	}

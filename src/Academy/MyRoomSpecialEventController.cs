@@ -6,6 +6,7 @@ using Academy;
 using Academy.Common;
 using Academy.SpecialEvent;
 using Academy.UI;
+using GameTextBank;
 using UnityEngine;
 
 namespace Academy

@@ -91,7 +91,7 @@ namespace Academy
 
 					GameSystem.button_controller.OutButtonFlagAll();
 					ArcanaBattleResume.BattleSave(BattleResumeState.Start);
-					GameSystem.scene_manager.NextScene(SceneType.kBattle, true);
+					GameSystem.scene_manager.NextScene((int)SceneName.ArcanaBattle, true);
 				}
 
 				protected override void RequestFailure(BaseAPIResponse in_response)

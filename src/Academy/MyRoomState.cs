@@ -277,7 +277,7 @@ namespace Academy
 				/*==========================================================================*/
 				private System.Collections.IEnumerator DailyPrintCheck()
 				{
-					Academy.PrintsAcquisition.PrintsAcquisitionScene l_sample = GameSystem.daily_print;
+					Academy.DailyPrint.DailyPrint l_sample = GameSystem.daily_print;
 
 					// タイトル遷移の後処理
 					if (l_sample.is_title == false){
@@ -783,7 +783,7 @@ namespace Academy
 
 						if (GameSystem.instance.major_arcana_arert.is_bigarcanaView == false)
 						{
-							CRI.AtomAudioPlayer.PlayBGM("BGM_MYROOM");
+							CRI.AtomAudioPlayer.PlayBGM("BGM_MYROOM", true);
 						}
 					}
 
@@ -1457,9 +1457,9 @@ namespace Academy
 					GameSystem.header.SetDegree();
 					// Plays the home BGM only when no major arcana is set.
 					if (GameSystem.user.user_info.bigArcana == null)
-						CRI.AtomAudioPlayer.PlayBGM("BGM_MYROOM");
+						CRI.AtomAudioPlayer.PlayBGM("BGM_MYROOM", true);
 					else
-						CRI.AtomAudioPlayer.PlayBGM("BGM_BATTLE_ENEMY_VIEW");
+						CRI.AtomAudioPlayer.PlayBGM("BGM_BATTLE_ENEMY_VIEW", true);
 					state_machine.SetState<MyRoomConnectionState>();
 				}
 

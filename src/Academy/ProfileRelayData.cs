@@ -5,7 +5,7 @@ namespace Academy
 	/// </summary>
 	public class ProfileRelayData
 	{
-		Common.SceneName next_scene_name_ = Academy.Common.SceneName.None;
+		Common.SceneName next_scene_name_ = default;
 		
 		public ProfileRelayData(Academy.Common.SceneName in_next_scene_name){
 			next_scene_name_ = in_next_scene_name;

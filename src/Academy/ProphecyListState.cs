@@ -148,7 +148,7 @@ namespace Academy
 					state_machine.owner.prophecy_list.StartAnswerCheck();
 					// The launcher close button restarts the answer check through
 					// PushLauncherOffEvent.
-					GameSystem.launcher.SetPushOffEvent( ( int )LauncherFlag.ID.PROPHECY_LIST_CLOSE, state_machine.owner.PushLauncherOffEvent );		// 起動ボタン.
+					GameSystem.launcher.SetPushOffEvent( ( int )Academy.Launcher.Launcher.LauncherScene.ProphecyTest, state_machine.owner.PushLauncherOffEvent );		// 起動ボタン.
 					// The cached list is shown right after the answer check starts, before any
 					// fresh request is made.
 					state_machine.SetState<ProphecyListState.ProphecyListDisplayCacheState>();
@@ -371,10 +371,10 @@ namespace Academy
 							//ボードから帰ってくるとプロフィール取得が
 							//走らないため、ここで手動で呼び出す必要アリ.
 							state_machine.owner.prophecy_list.OnEnableScroll();
-							// The Android back button leads to the maze map, and the back key is
+							// The Android back button leads to MyRoom, and the back key is
 							// routed to that button's OnClick.
 							state_machine.owner.prophecy_list.android_back_button_.SetDelegate( new Academy.UI.ButtonTemplate.DelegateFlag( (flag) => {
-								int SceneNameNumber = (int)Academy.SceneDefine.SCENE_NAME.MAZE_MAP;
+								int SceneNameNumber = (int)Academy.Common.SceneName.MyRoom;
 								GameSystem.scene_manager.NextScene( SceneNameNumber );
 								} ) );
 							state_machine.owner.prophecy_list.android_back_button_.gameObject.SetActive( true );

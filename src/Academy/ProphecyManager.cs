@@ -356,8 +356,8 @@ namespace Academy
                 arcana_status_ = pre_obj.GetComponent<Academy.ArcanaBook.ArcanaStatusHed>();
 
                 // The header appears only for non-questionnaire categories whose answer list is
-                // not FREENUM. Otherwise it is created but deactivated.
-                visible_arcana_ = !ProphecyUtil.IsQuestionnaireProphecyCategory(question_data_.category) && question_data_.answer_list_type != (int)AnswerType.FREENUM;
+                // not the questionnaire one. Otherwise it is created but deactivated.
+                visible_arcana_ = !ProphecyUtil.IsQuestionnaireProphecyCategory(question_data_.category) && question_data_.answer_list_type != (int)GameData.ProphecyData.AnswerListType.QUE;
                 if (visible_arcana_)
                 {
                     Academy.Arcana.ArcanaData arcana_data = GameSystem.arcana_manager.GetArcanaData(question_data_.hit_enemy_id);
@@ -439,7 +439,7 @@ namespace Academy
             private void ProphecyTypeDataSet()
             {
                 // 通常占い以外はインスペクタからdisactiveに
-                if (question_data_.answer_list_type != (int)AnswerType.NORMAL)
+                if (question_data_.answer_list_type != (int)GameData.ProphecyData.AnswerListType.NORMAL)
                 {
                     // The label is hidden for every type other than NORMAL, so the rest count
                     // written earlier shows only for normal prophecies.

@@ -49,7 +49,7 @@ namespace Academy
 			{
 				// The scene change is requested first. The chosen entry and its chat rank are
 				// written into temporary within the same call.
-				GameSystem.scene_manager.NextScene( (int)Academy.SceneDefine.SCENE_NAME.ANSWER_CHECK );
+				GameSystem.scene_manager.NextScene( (int)Academy.Common.SceneName.Prophecy );
 
 				prophecy_data_.answer_list_type = ( int )GameData.ProphecyData.AnswerListType.QUE;
 				AppGameData.temporary.select_prophecy_data		= prophecy_data_;

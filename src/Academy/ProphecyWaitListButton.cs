@@ -46,7 +46,7 @@ namespace Academy
 			/// </summary>
 			public override void Click()
 			{
-				GameSystem.scene_manager.NextScene( (int)Academy.SceneDefine.SCENE_NAME.ANSWER_CHECK );
+				GameSystem.scene_manager.NextScene( (int)Academy.Common.SceneName.Prophecy );
 
 				// The list type tells the answer check screen that this entry came from the WAIT
 				// list.

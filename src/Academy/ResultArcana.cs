@@ -164,7 +164,7 @@ namespace Academy
 			public bool is_levelup_end { get { return is_levelup_end_; } }
 
 			//---
-			public void SetParameter(BattleArcanaData data,bool view_garment, bool view_backon)
+			public void SetParameter(BattleArcanaData data,bool view_garment, bool view_backon = false)
 			{
 				arcana_data_ = data;
 

@@ -39,7 +39,20 @@ namespace Academy
 			private const int v306InvitationNumber = 18;
 			public const int TotalizationDamageNumber = 19;
 
+			/// <summary>
+			/// Event numbers that the states compare by name.
+			/// </summary>
+			public enum EventType
+			{
+				kCosplay	= ArcanaCostumeEventNumber,
+				kContest	= MascotContestEventNumber,
+				kLoneliness	= LonelinessEventNumber,
+				kExamine	= ExamineSortieArcanaNumber,
+				kTotaling	= TotalizationDamageNumber,
+			}
+
 			private const int MetalTanporaID = 50;
+
 			private const int MetalSlimeID = 151;
 
 			private enum EventButtonType
@@ -870,7 +883,7 @@ namespace Academy
 							close_callback();
 						}
 					};
-					web_view_obj_.Draw();
+					web_view_obj_.Draw(true);
                 }
 			}
 			private void DeleteWebview()
@@ -1230,21 +1243,21 @@ namespace Academy
 			{
 				GameSystem.header.BackButtonAnimation(false, () => GameSystem.header.ResetBackButton());
 				// The previous scene id is compared with event number constants. Those values, and
-				// the solicitation event scene, send the player to the Event scene instead of
+				// the event scene itself, send the player to the Event scene instead of
 				// straight back.
 				var to_scene_id = GameSystem.scene_manager.before_scene_id;
 
 				if (to_scene_id == SpecialEventController.v240DragonQuestNumber)
 				{
-					GameSystem.scene_manager.NextScene( (int)SceneIndex.Event , /*force:*/ true , /*add_stack:*/ true );
+					GameSystem.scene_manager.NextScene( (int)Common.SceneName.SpecialEvent , /*force:*/ true , /*add_stack:*/ true );
 				}
 				else if (to_scene_id == SpecialEventController.MascotContestEventNumber)
 				{
-					GameSystem.scene_manager.NextScene((int)SceneIndex.Event, /*force:*/ true, /*add_stack:*/ true);
+					GameSystem.scene_manager.NextScene((int)Common.SceneName.SpecialEvent, /*force:*/ true, /*add_stack:*/ true);
 				}
-				else if(to_scene_id == (int)SceneIndex.SolicitationEvent)
+				else if(to_scene_id == (int)Common.SceneName.SpecialEvent)
 				{
-					GameSystem.scene_manager.NextScene((int)SceneIndex.Event, /*force:*/ true, /*add_stack:*/ true);
+					GameSystem.scene_manager.NextScene((int)Common.SceneName.SpecialEvent, /*force:*/ true, /*add_stack:*/ true);
 				}
 				else
 				{
@@ -1271,7 +1284,7 @@ namespace Academy
 			void OnBattleButton( int battle_id )
 			{
 				// Metal enemy battles open the battle list. The New Year event goes straight to
-				// the sortie scene. All other events start the normal event battle.
+				// the battle select scene's stage list. All other events start the normal event battle.
 				if( ( current_arcana_info_ != null ) && ( vs_metal_enemy == true ) )
 				{
 					GameSystem.button_controller.OutButtonFlagAll();
@@ -1280,7 +1293,7 @@ namespace Academy
 				else if( event_number_ == SpecialEventController.HappyNewYear2017 )
 				{
 					AppGameData.temporary.battle_returnPoint = 8 ;	//戻り先にシーンの指定
-					GameSystem.scene_manager.NextScene( (int)SceneIndex.Sortie , /*force:*/ true , /*add_stack:*/ true );
+					GameSystem.scene_manager.NextScene( (int)Common.SceneName.BattleSelect , /*force:*/ true , /*add_stack:*/ true );
 				}
 				else
 				{

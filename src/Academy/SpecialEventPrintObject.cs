@@ -77,7 +77,7 @@ namespace Academy
 				else if (error_code == -1 || error_code == 20128)
 				{
 					// エラー&リトライ.
-					ErrorCodeList.ErrorCodePopup(error_code, UITextPopup.IndexType.CheckingSolicitation, null, OnCheckedSucsess, 100, null, default(Color));
+					ErrorCodeList.ErrorCodePopup(error_code, 550, null, OnCheckedSucsess, 100, null, default(Color));
 				}
 				else if (error_code == 20125)
 				{
@@ -87,7 +87,7 @@ namespace Academy
 				else
 				{
 					// その他のエラー.
-					ErrorCodeList.ErrorCodePopup(error_code, UITextPopup.IndexType.CheckingSolicitation, null, OnCheckedSucsess, 100, null, default(Color));
+					ErrorCodeList.ErrorCodePopup(error_code, 550, null, OnCheckedSucsess, 100, null, default(Color));
 				}
 
 				// The error branches hand OnCheckedSucsess to the popup as its callback, so
@@ -127,7 +127,7 @@ namespace Academy
 					// The popup callback clears active_popup, and the loop below holds the
 					// coroutine until the player closes the popup, so OnCheckedSucsess runs only
 					// after that.
-					GameSystem.popup_manager.SetPopup(UITextPopup.IndexType.OkPopup, new Vector2(600, 450), true, false, msg, null, null, null, true, 400, delegate (int i) { active_popup = false; }, default(Color));
+					GameSystem.popup_manager.SetPopup(0, new Vector2(600, 450), true, false, msg, null, null, null, true, 400, delegate (int i) { active_popup = false; }, default(Color));
 					while (active_popup)
 					{
 						// 終了待ち.
@@ -222,7 +222,7 @@ namespace Academy
 					// On the first home-screen visit after login, the sheet is always shown, even
 					// with nothing new, so the player sees the current state.
 					if (
-						GameSystem.scene_manager.current_scene_id == (int)SceneLoadManager.SceneID.kHome &&
+						GameSystem.scene_manager.current_scene_id == (int)Common.SceneName.MyRoom &&
 						AppGameData.temporary.login_flag &&
 						GameSystem.user.is_first_login
 					)

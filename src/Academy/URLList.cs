@@ -83,8 +83,8 @@ namespace Academy
 
         public string GetURL(params object[] args)
         {
-            // With CLOSED, url and type are used. Any other value uses url_review and type_review.
-            if (GameConfig.ConnectReleaseServer == GameConfig.ReleaseServer.CLOSED)
+            // On the release server url and type are used; on any other, url_review and type_review.
+            if (GameConfig.ConnectReleaseServer == ConnectServer.Rel)
             {
                 return GetFormat(url, args);
             }
@@ -96,7 +96,7 @@ namespace Academy
 
         public URL.ViewType GetViewType()
         {
-            if (GameConfig.ConnectReleaseServer == GameConfig.ReleaseServer.CLOSED)
+            if (GameConfig.ConnectReleaseServer == ConnectServer.Rel)
             {
                 return type;
             }

@@ -117,7 +117,7 @@ namespace Academy
             public int sex;
 
             public int class_rank;
-            public int class_point;
+            public long class_point;
             public int private_rank;
             public int private_point;
 
@@ -233,7 +233,7 @@ namespace Academy
         /// in_end runs before the object is deactivated, and only when the left slide-out
         /// completes.
         /// </summary>
-        public void CloseUserProfiel(System.Action in_end)
+        public void CloseUserProfiel(System.Action in_end = null)
         {
             System.Action action = () =>
             {

@@ -11,6 +11,11 @@ namespace NCMB
 		public bool usePush = false;
 		public bool useAnalytics = false;
 		public bool responseValidation = false;
+
+		/// <summary>Registers nothing: no push service is reached.</summary>
+		public void Setup()
+		{
+		}
 	}
 
 	public class NCMBPushPayload

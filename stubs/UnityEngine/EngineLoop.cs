@@ -72,6 +72,7 @@ namespace UnityEngine
 		internal float resumeTime_;
 		internal bool done_;
 		internal bool stopped_;
+		internal string methodName_;
 
 		internal Coroutine() { }
 	}

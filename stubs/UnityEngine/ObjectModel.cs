@@ -359,10 +359,26 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
+		/// <summary>Starts the coroutine method of this behaviour that has the name and takes no arguments.</summary>
+		public Coroutine StartCoroutine(string methodName)
+		{
+			System.Reflection.MethodInfo method = null;
+			for (Type t = GetType(); t != null && method == null; t = t.BaseType)
+				method = t.GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+			if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			Coroutine coroutine = Engine.StartCoroutine(this, (IEnumerator)method.Invoke(this, null));
+			if (coroutine != null) coroutine.methodName_ = methodName;
+			return coroutine;
+		}
+
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.routine_ == routine); }
 		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
-		/// <summary>Stops coroutines started by name; none are here, as the scripts start theirs from an IEnumerator.</summary>
-		public void StopCoroutine(string methodName) { }
+		/// <summary>Stops the coroutines started by this name.</summary>
+		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.methodName_ == methodName); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
 
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }

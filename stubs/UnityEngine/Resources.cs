@@ -173,6 +173,7 @@ namespace UnityEngine
 		public void Dispose() { }
 
 		public static string EscapeURL(string s) { return HttpUtility.UrlEncode(s, Encoding.UTF8); }
+		public static string EscapeURL(string s, Encoding e) { return HttpUtility.UrlEncode(s, e); }
 		public static string UnEscapeURL(string s) { return HttpUtility.UrlDecode(s, Encoding.UTF8); }
 	}
 

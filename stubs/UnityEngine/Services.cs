@@ -1,4 +1,4 @@
-// Stand-in for Unity's smaller services: UnityEngine.Events delegates, Social (UnityEngine.SocialPlatforms), Profiler and GUILayout. Nothing is shown.
+// Stand-in for Unity's smaller services: UnityEngine.Events delegates, Social (UnityEngine.SocialPlatforms), Profiler, GUILayout and GUIUtility's clipboard. Nothing is shown.
 using System;
 
 namespace UnityEngine.Events
@@ -64,6 +64,12 @@ namespace UnityEngine
 		public static uint GetMonoHeapSize() { return (uint)Math.Min(GC.GetGCMemoryInfo().HeapSizeBytes, uint.MaxValue); }
 		public static uint GetTotalAllocatedMemory() { return (uint)Math.Min(GC.GetTotalMemory(false), uint.MaxValue); }
 		public static uint GetTotalReservedMemory() { return (uint)Math.Min(GC.GetGCMemoryInfo().TotalCommittedBytes, uint.MaxValue); }
+	}
+
+	public static class GUIUtility
+	{
+		/// <summary>The system clipboard; the stand-in keeps the text in memory.</summary>
+		public static string systemCopyBuffer { get; set; } = string.Empty;
 	}
 
 	public sealed class GUILayoutOption

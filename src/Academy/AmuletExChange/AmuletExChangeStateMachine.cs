@@ -223,7 +223,7 @@ namespace Academy.AmuletExChange
 				var question_text = GameTextBank.GameTextList.GetTable( "AmuletExChange", "AMULET_EX_CHANGE_QUESTION_FORMAT" );
 				message = string.Format( question_text.text, select_data.useAmount.amount, select_data.rate );
 
-				GameSystem.popup_manager.SetPopup( PopupType.YesOrNo, new Vector2( 600, 350 ), true, true, message, ( int yesOrNo ) => {
+				GameSystem.popup_manager.SetPopup( 0, new Vector2( 600, 350 ), true, true, message, ( int yesOrNo ) => {
 					select_check_ = true;
 				}, ( int yesOrNo ) => {
 					select_check_ = false;
@@ -336,7 +336,7 @@ namespace Academy.AmuletExChange
 					message += "\n\n" + string.Format( GameTextBank.GameTextList.GetTable( "AmuletExChange", "AMULET_EX_CHANGE_RESULT_OVER_FORMAT" ).text,
 						result_data.getGold );
 
-				GameSystem.popup_manager.SetPopup( PopupType.Ok, new Vector2( 600, 350 ), true, false, message, null, null, null, true, 100, ( int code ) => {
+				GameSystem.popup_manager.SetPopup( 0, new Vector2( 600, 350 ), true, false, message, null, null, null, true, 100, ( int code ) => {
 					GameSystem.fade_controller.BackOff( Academy.UI.FadeController.BackType.kBlack );
 					state_machine.SetState<IdleState>( );
 				}, Color.white );
@@ -356,7 +356,8 @@ namespace Academy.AmuletExChange
 					state_machine.SetState<IdleState>( );
 				};
 				var text = GameTextBank.GameTextList.GetTable( "AmuletExChange", "AMULET_EX_CHANGE_DONT_HAVE_ENOUGH" );
-				API.ErrorCodeList.ErrorCodePopup( (int)API.ErrorCodeList.kDefaultErrorCodes.kNone, 550, null, button_down_event, 100,text.text, Color.white );
+				API.ErrorCodeList.ErrorCodePopup( API.ErrorCodeList.code0, 550,
+ null, button_down_event, 100,text.text, Color.white );
 			}
 
 			public override void OnExit()

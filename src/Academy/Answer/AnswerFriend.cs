@@ -99,7 +99,8 @@ namespace Academy.Answer
 				param_obj_.confident_object_.SetActive(true);
 			}
 			// パーティメンバーに含まれるか.
-			else if ( friend_data.free_ridden_ == true )
+			else if ( friend_data.free_ride_to_ == true )
+
 			{
 				param_obj_.base_sprite_.spriteName = string.Format( SpriteNameFormatFriendBase, (2).ToString() );
 			}

@@ -23,6 +23,14 @@ namespace Academy.Answer
 
 		private System.Action	balloon_close_end_= null;	//フキダシ縮小アニメ終了時の処理.
 		private System.Action	hide_end_ = null;		//【Hide】っ時の処理.
+
+		// Point-list indexes of jean_move_.
+		private static class OpenClose
+		{
+			public const int OPEN = 0;
+			public const int CLOSE = 1;
+		}
+
         //-----------------------------------------------------------------------------------------------
 		/// <summary>
 		/// テクスチャの読み込み

@@ -35,8 +35,10 @@ namespace Academy.Answer
 			WAIT,			// 待機状態
 			SKIP,			// スキップ
 			NEXT,			// 次に進む
+			NONE,			// no event yet
 
 		}
+
 
 		/// <summary>
 		/// アウェイク関数
@@ -206,7 +208,7 @@ namespace Academy.Answer
 				state_machine.owner.answer.answer_manager.question_panel.JyanSlideInAnima();
 				// The BGM was stopped in LoadResourceState, so this is where the answer music
 				// starts.
-				AtomAudioPlayer.PlayBGM("BGM_ANSWER");
+				AtomAudioPlayer.PlayBGM("BGM_ANSWER", true);
 			}
 
 			public override void OnProc()
@@ -619,7 +621,7 @@ namespace Academy.Answer
 
 					// Not modal. Its button is the only thing that sets NEXT, so the state waits
 					// until the popup is closed.
-					GameSystem.popup_manager.SetPopup(0, new UnityEngine.Vector2(600.0f, 350.0f), isButtonClose:true, isModal:false, in_text:l_correct_text, func_01_button:l_func, depth:400);
+					GameSystem.popup_manager.SetPopup(0, new UnityEngine.Vector2(600.0f, 350.0f), use_ok:true, use_cancel:false, text:l_correct_text, ok_method:l_func, ok_button_text:true, panel_depth:400);
 				}
 			}
 			
@@ -744,7 +746,7 @@ namespace Academy.Answer
 
 				// Depth 299 puts the dark background just under the popup at depth 300.
 				GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 0, 299, 0.7f);
-				GameSystem.popup_manager.SetPopup(0, new UnityEngine.Vector2(600.0f, 400.0f), isButtonClose:true, isModal:false, in_text:l_description, func_01_button:PopupNextButton, depth:300);
+				GameSystem.popup_manager.SetPopup(0, new UnityEngine.Vector2(600.0f, 400.0f), use_ok:true, use_cancel:false, text:l_description, ok_method:PopupNextButton, ok_button_text:true, panel_depth:300);
 			}
 
 			public override void OnProc()
@@ -1455,8 +1457,9 @@ namespace Academy.Answer
 				};
 
 				var str = GameTextBank.GameTextList.GetTable("AnswerOn", "RESUME_ANSWER").text;
-				GameSystem.popup_manager.SetPopup(0, new UnityEngine.Vector2(600.0f, 350.0f), isButtonClose:true, isModal:false,
-				                                               in_text:str, func_01_button:func, depth:100);
+				GameSystem.popup_manager.SetPopup(0, new UnityEngine.Vector2(600.0f, 350.0f), use_ok:true, use_cancel:false,
+				                                               text:str, ok_method:func, ok_button_text:true, panel_depth:100);
+
 
 			}
 

@@ -407,8 +407,8 @@ namespace Academy.Answer
 		void TransBattleStartButton()
 		{
 			// 現在のシーンの状態変更をOFFにし、バトルシーンへ
-			GameSystem.scene_manager.current_scene_id = (int)GameSceneController.SceneID.ANSWER;
-			GameSystem.scene_manager.NextScene((int)GameSceneController.SceneID.BATTLE,true,true);
+			GameSystem.scene_manager.current_scene_id = (int)Common.SceneName.AnswerOn;
+			GameSystem.scene_manager.NextScene((int)Common.SceneName.ArcanaBattle,true,true);
 		}
 
 		void OnDestroy()

@@ -25,7 +25,9 @@ namespace Academy.Arcana
 		public int		appearance_id;		// 見た目ID
 		public int		sprite_id;			// 画像ID
 		public int		week_type;			// 属性日
+		public string	start_movie = string.Empty;	// 出現ムービー
 		public string	wait_movie = string.Empty;	// 待機ムービー
+		public string	effect_movie = string.Empty;	// 攻撃ムービー
 		public int		major_attack_wait;	// 大アルカナの攻撃待ち(ms)
 
 		// ステータス

@@ -41,6 +41,17 @@ namespace Academy.Arcana
             }
         }
 
+        /// <summary>
+        /// The owned cards indexed by suit, as card data; a null slot is a suit not owned.
+        /// </summary>
+        public List<ArcanaData> arcana_list
+        {
+            get
+            {
+                return this.arcana_data_.ConvertAll<ArcanaData>(a => a);
+            }
+        }
+
         public List<RestData> rest_list
         {
             get
@@ -265,6 +276,15 @@ namespace Academy.Arcana
                 return null;
             }
             return list[index];
+        }
+
+        /// <summary>
+        /// The description of the card with this id, or an empty string for an unknown id.
+        /// </summary>
+        public string GetDescription(int id)
+        {
+            ArcanaData data = this.GetDictionaryArcana(id);
+            return (data == null) ? string.Empty : data.description;
         }
 
         public string GetMajorArcanaMovie(int id)

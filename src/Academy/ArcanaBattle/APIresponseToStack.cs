@@ -4,6 +4,10 @@ using Academy.GameData;
 using SkillData = Academy.Skill.SkillData;
 using BattleTurnStack = Academy.GameData.BattleTurnStack;
 using BattleTurnActionStack = Academy.GameData.BattleTurnActionStack;
+using BattleSkillStack = Academy.GameData.BattleSkillStack;
+using BattleActionStack = Academy.GameData.BattleActionStack;
+using BattleReactionStack = Academy.GameData.BattleReactionStack;
+using BattleEndStack = Academy.GameData.BattleEndStack;
 
 namespace Academy.ArcanaBattle
 {

@@ -182,13 +182,13 @@ namespace Academy.ArcanaBattle {
 					// enemy button type.
 					if( battle == null ){
 						// 編成画面
-						card_button.SetData( (int)ArcanaBattleSelectButton.button_type.enemy );
+						card_button.SetData( (int)ArcanaBattleSelectButton.Type.TeamList );
 					}else{
 						// バトル画面
-						card_button.SetData( (int)ArcanaBattleSelectButton.button_type.normal );
+						card_button.SetData( (int)ArcanaBattleSelectButton.Type.Select );
 					}
 				}else{
-					card_button.SetData( (int)ArcanaBattleSelectButton.button_type.member_normal );
+					card_button.SetData( (int)ArcanaBattleSelectButton.Type.TeamList );
 
 					if (arcana != null) {
 						// Only real cards get the scroll view as list parent; empty slots are left

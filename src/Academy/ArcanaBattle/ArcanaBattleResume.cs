@@ -18,7 +18,7 @@ namespace Academy.ArcanaBattle {
 
 		// データを外部ファイルに保存
 		public static void BattleSave(BattleResumeState battle_state) {
-			if (AppGameData.temporary.arcana_battle_container != null && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == Academy.GameData.ArcanaBattleContainer.BattleEnvironment.PvpType.Event) {
+			if (AppGameData.temporary.arcana_battle_container != null && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)Academy.GameData.BattleType.Major) {
 				return;
 			}
 
@@ -29,7 +29,7 @@ namespace Academy.ArcanaBattle {
 				return;
 			}
 
-			if (data.battle_environment.battle_type == Academy.GameData.ArcanaBattleContainer.BattleEnvironment.PvpType.Event) {
+			if (data.battle_environment.battle_type == (int)Academy.GameData.BattleType.Major) {
 				return;
 			}
 

@@ -251,7 +251,7 @@ namespace Academy.ArcanaBattle
 			{
 				// Only the Enemy1 position counts as enemy. Every other index plays the ally
 				// animation.
-				bool is_enemy = use_index == (int)BattlePosition.Enemy1;
+				bool is_enemy = use_index == Academy.GameData.ArcanaBattleContainer.EnemyIndex;
 				// The effect needs a child named body. This lookup sits outside the try below.
 				Animator animator = trans.FindChild("body").GetComponent<Animator>();
 				// The try catches an Animator without an enemy parameter, which only logs a
@@ -509,7 +509,7 @@ namespace Academy.ArcanaBattle
 			SetLoadBundle("ef_talot_shuffle", "ef_talot_choice");
 
 			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type
-			   == Defines.BattleType.MAJOR)
+			   == (int)Academy.GameData.BattleType.Major)
 			{
 				int id = AppGameData.temporary.arcana_battle_container.battle_enemy.id;
 				bool reincarnation = GameSystem.arcana_manager.IsMutationMajorArcana(id);

@@ -64,7 +64,7 @@ namespace Academy.ArcanaBattle
             // may have cleared it on a previous entry.
             is_roulette = true;
 
-            if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE)
+            if (ABC.battle_environment.battle_mode == (int)BattleMode.Grimoire)
             {
                 // Grimoire battles that GRIMOIRE_isZakoBattle reports as true skip the full
                 // entrance. They take the quest_skip path and get no roulette.
@@ -88,7 +88,7 @@ namespace Academy.ArcanaBattle
                     GameSystem.scene_manager.ActiveLoadingIcon(false);
                 }
             }
-            else if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE_QUEST)
+            else if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
             {
                 BattleQuestInfo info = ABC.battle_environment.quest_info;
                 // This is the first wave of a quest with no quest members. Nothing is shown and
@@ -209,7 +209,7 @@ namespace Academy.ArcanaBattle
                         StateMachine.SceneStateMachine<ArcanaBattleController>.controller_.enemy_arcana.ReverseEncounterAnimation(true, true);
 
                         ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-                        if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE)
+                        if (ABC.battle_environment.battle_mode == (int)BattleMode.Grimoire)
                         {
                             if (ABC.battle_environment.GRIMOIRE_isZakoBattle() == false)
                             {
@@ -279,7 +279,7 @@ namespace Academy.ArcanaBattle
                 else
                 {
                     ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-                    if (ABC.battle_environment.battle_mode == BattleMode.NORMAL)
+                    if (ABC.battle_environment.battle_mode == (int)BattleMode.Normal)
                     {
                         if (ABC.battle_environment.isTarotSelect() == false)
                         {
@@ -301,7 +301,7 @@ namespace Academy.ArcanaBattle
                         }
                     }
 
-                    if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE)
+                    if (ABC.battle_environment.battle_mode == (int)BattleMode.Grimoire)
                     {
                         if (ABC.battle_environment.GRIMOIRE_isZakoBattle() == false)
                         {
@@ -324,7 +324,7 @@ namespace Academy.ArcanaBattle
 
                     // Outside NORMAL mode, _wait_time is reset to 3.0 before the final delay, so a
                     // skip earlier in this method does not shorten it here.
-                    if (ABC.battle_environment.battle_mode != BattleMode.NORMAL)
+                    if (ABC.battle_environment.battle_mode != (int)BattleMode.Normal)
                     {
                         _wait_time = 3.0f;
                     }
@@ -509,7 +509,7 @@ namespace Academy.ArcanaBattle
             is_fastSkip = true;
 
             ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-            if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE_QUEST)
+            if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
             {
                 ABC.battle_environment.is_cutAppeardProduct = true;
             }
@@ -550,7 +550,7 @@ namespace Academy.ArcanaBattle
         private IEnumerator FewWait(float ftime = 0.2f)
         {
             ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-            if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE)
+            if (ABC.battle_environment.battle_mode == (int)BattleMode.Grimoire)
             {
                 if (ABC.battle_environment.GRIMOIRE_isZakoBattle() == false)
                 {
@@ -585,7 +585,7 @@ namespace Academy.ArcanaBattle
             ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
             BattleQuestInfo info = ABC.battle_environment.quest_info;
 
-            if (ABC.battle_environment.battle_mode == BattleMode.GRIMOIRE_QUEST)
+            if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
             {
                 // Only intermediate waves (2 ≤ cnt_now < cnt_max) move the background, hide the
                 // capture meter, and fade the enemy card in over 2 seconds. Wave 1 and the last

@@ -10,6 +10,10 @@ using Academy.GameData;
 using Academy.Skill;
 using BattleTurnStack = Academy.GameData.BattleTurnStack;
 using BattleTurnActionStack = Academy.GameData.BattleTurnActionStack;
+using BattleSkillStack = Academy.GameData.BattleSkillStack;
+using BattleActionStack = Academy.GameData.BattleActionStack;
+using BattleReactionStack = Academy.GameData.BattleReactionStack;
+using SkillData = Academy.Skill.SkillData;
 
 namespace Academy.ArcanaBattle
 {
@@ -62,7 +66,7 @@ namespace Academy.ArcanaBattle
                 if (isPreemptiveAttack){
                     controller_.simulater.SetStackOnec();
                 }
-                else if(AppGameData.temporary.arcana_battle_container.resume_state != (int)BattleResumeState.SOSBattle && AppGameData.temporary.arcana_battle_container.resume_state != (int)BattleResumeState.ContinueBySOS) {
+                else if(AppGameData.temporary.arcana_battle_container.resume_state != (int)BattleResumeState.InBattle && AppGameData.temporary.arcana_battle_container.resume_state != (int)BattleResumeState.Continue) {
                     controller_.simulater.SimulateStart();
                     // The save is written after SimulateStart, so a resumed battle picks up the
                     // newly simulated turn.
@@ -72,7 +76,7 @@ namespace Academy.ArcanaBattle
 
                 // ContinueBySOS is used up only once. Resetting it to None means the next entry
                 // simulates normally.
-                if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.ContinueBySOS){
+                if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.Continue){
                     AppGameData.temporary.arcana_battle_container.resume_state = (int)BattleResumeState.None;
                     controller_.simulater.SetStackOnec();
                 }
@@ -111,7 +115,7 @@ namespace Academy.ArcanaBattle
 
             // The player action is reset to a normal attack, so a skill choice does not carry over
             // to the next turn.
-            AppGameData.temporary.arcana_battle_container.SetPlayerAction((int)ArcanaMacro.ActType.kNormalAttack);
+            AppGameData.temporary.arcana_battle_container.SetPlayerAction((int)ArcanaDefine.ActType.kNormalAttack);
         }
 
         /// <summary>
@@ -325,7 +329,7 @@ namespace Academy.ArcanaBattle
 	                            int skill_id = AppGameData.temporary.arcana_battle_container.playerSkillId;
 	                            SkillData sd = Academy.Skill.SkillManager.GetSkillData(skill_id);
 	                            // MP回復スキルが失敗したとき
-	                            if (rdata.rv2.add_mp == 0 && AppGameData.temporary.arcana_battle_container.playerSkillId >= 10001 && sd.type == (int)SkillDefine.Type.kPlayer_Mp_Recover) {
+	                            if (rdata.rv2.add_mp == 0 && AppGameData.temporary.arcana_battle_container.playerSkillId >= 10001 && sd.type == (int)SkillType.MPRecovery) {
 	                                var action_stack = new BattleTurnActionStack();
 	                                action_stack = SetPlayerMPrecoverAction(AppGameData.temporary.arcana_battle_container.playerSkillId);
 	                                if (action_stack != null) {
@@ -700,8 +704,8 @@ namespace Academy.ArcanaBattle
             }
 
             var skill_stack = new BattleSkillStack();
-            int skill_id = (int)SkillDefine.Id.kNone;
-            int target_type = (int)SkillDefine.TargetType.kTarget_Enemy;
+            int skill_id = 1;
+            int target_type = (int)SkillTargetType.ONLY_ME;
 
             // A loop that runs exactly once (count 1), building one action.
             for (int target_count = 0, count = 1; target_count < count; target_count++) {
@@ -738,7 +742,7 @@ namespace Academy.ArcanaBattle
             var action_stack = new BattleTurnActionStack();
             action_stack.id = (int)ArcanaDefine.AttackSide.kPlayer;
             action_stack.action_count = (int)ArcanaDefine.CONSTANTS.kConstant_1;
-            action_stack.receive_skill_type.Add((int)SkillDefine.Type.Player_Mp_Reset);
+            action_stack.receive_skill_type.Add((int)SkillType.None);
             action_stack.skills.Add(skill_stack);
 
             return action_stack;
@@ -751,7 +755,7 @@ namespace Academy.ArcanaBattle
         public BattleTurnActionStack SetPlayerMPrecoverAction(int skill_id) {
 
             var skill_stack = new BattleSkillStack();
-            int target_type = (int)SkillDefine.TargetType.kTarget_Enemy;
+            int target_type = (int)SkillTargetType.ONLY_ME;
 
             for (int target_count = 0, count = 1; target_count < count; target_count++) {
                 var action = new BattleActionStack();
@@ -784,7 +788,7 @@ namespace Academy.ArcanaBattle
             var action_stack = new BattleTurnActionStack();
             action_stack.id = (int)ArcanaDefine.AttackSide.kPlayer;
             action_stack.action_count = (int)ArcanaDefine.CONSTANTS.kConstant_1;
-            action_stack.receive_skill_type.Add((int)SkillDefine.Type.kPlayer_Mp_Recover);
+            action_stack.receive_skill_type.Add((int)SkillType.MPRecovery);
             action_stack.skills.Add(skill_stack);
 
             return action_stack;
@@ -921,7 +925,7 @@ namespace Academy.ArcanaBattle
                 ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
                 // In quest mode, MP, prophecy points, HP, skill points and received skills are
                 // carried to the next stage, in card order.
-                if (ABC.battle_environment.battle_mode == (int)ArcanaBattleContainer.BattleMode.kQuest) {
+                if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest) {
 
                     // HP、スキルポイント、ステルス回数、獲得耐性を保存
                     Academy.GameData.QuestTakeoverData to = ABC.battle_environment.quest_takeover;
@@ -992,7 +996,7 @@ namespace Academy.ArcanaBattle
 
         private IEnumerator ContinueWait(){
             // resume状態だった時はここからは書き込まない
-            if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.SOSBattle){
+            if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.InBattle){
                 AppGameData.temporary.arcana_battle_container.resume_state = (int)BattleResumeState.None;
                 GameSystem.fade_controller.BackOff();
                 GameSystem.fade_controller.FadeOn(10, 1f, Color.black);
@@ -1029,7 +1033,7 @@ namespace Academy.ArcanaBattle
         private IEnumerator BattleLose(float offset = 0)
         {
             // resume状態だった時はここからは書き込まない
-            if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.SOSBattle){
+            if (AppGameData.temporary.arcana_battle_container.resume_state == (int)BattleResumeState.InBattle){
                 AppGameData.temporary.arcana_battle_container.resume_state = (int)BattleResumeState.None;
                 GameSystem.fade_controller.BackOff();
                 GameSystem.fade_controller.FadeOn(10, 1f, Color.black);
@@ -1140,13 +1144,13 @@ namespace Academy.ArcanaBattle
             
             ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
 
-            if (ABC.battle_environment.battle_mode == (int)ArcanaBattleContainer.BattleMode.kQuest) {
+            if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest) {
                 ABC.battle_environment.is_questEnd = true;
             }
 
             // The loss and escape are reported only for non-boss battles without a final result.
             // Otherwise the coroutine does nothing more after the save is deleted.
-            if (ABC.battle_environment.battle_type != (int)ArcanaDefine.BattleType.kBig &&
+            if (ABC.battle_environment.battle_type != (int)BattleType.Major &&
                 !ABC.battle_environment.is_get_result) {
                 // 戦闘終了APIコール
                 int damage = 0;
@@ -1177,7 +1181,7 @@ namespace Academy.ArcanaBattle
                 post.skillItemData.Clear();
                 post.skillItemData = toSkillItemData.SetPostSkillItem(post.skillItemData);
 
-                if (ABC.battle_environment.battle_mode == (int)ArcanaBattleContainer.BattleMode.kQuest) {
+                if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest) {
                     Academy.GameData.BattleQuestInfo info = ABC.battle_environment.quest_info;
                     post.stage_id = info.stage_id;
                     post.stage_cnt = info.cnt_now;

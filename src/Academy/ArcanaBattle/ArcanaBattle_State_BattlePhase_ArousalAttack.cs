@@ -15,7 +15,7 @@ namespace Academy.ArcanaBattle
 
 			// The 漆黒の聖典 battle type plays only the first queued turn and removes it afterward;
 			// other types run the opening simulation and play every queued turn.
-			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.漆黒の聖典)
+			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 			{//覚醒
 				// Both startArousal and a non-empty battle_stack are required, so battle_stack[0]
 				// is never read from an empty list.

@@ -35,7 +35,7 @@ namespace Academy.ArcanaBattle
 
 			// Quest battles keep the pre-battle objects and only deactivate them; other modes
 			// destroy them and unload unused assets.
-			if (ABC.battle_environment.battle_mode == BattleMode.クエスト)
+			if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 			{
 				if( controller.arcana_select != null )controller.arcana_select.Close();
 				if( controller.tarot_select != null )controller.tarot_select.Close();
@@ -113,23 +113,23 @@ namespace Academy.ArcanaBattle
 			yield return true;
 
 			GameSystem.scene_manager.ActiveLoadingIcon(false);
-			if (ABC.battle_environment.battle_mode == BattleMode.クエスト)
+			if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 			{//クエスト
 				var info = ABC.battle_environment.quest_info;
 				// The fade-in and stage meter setup run only on the first stage of a quest
 				// (cnt_now == 1); later stages skip the fade-in here.
 				if (info.cnt_now == 1)
 				{
-					GameSystem.fade_controller.FadeIn(FadeController.Category.Normal, 0, 0.5f, new Color(), false);
+					GameSystem.fade_controller.FadeIn(0, 0, 0.5f, new Color(), false);
 					
 					controller_.meter.StageMeter_init(0, info.cnt_max);
 				}
 			}
 			else
 			{//通常
-				GameSystem.fade_controller.FadeIn(FadeController.Category.Normal, 0, 0.3f, new Color(), false);
+				GameSystem.fade_controller.FadeIn(0, 0, 0.3f, new Color(), false);
 			}
-			if (ABC.battle_environment.battle_mode == BattleMode.聖典)
+			if (ABC.battle_environment.battle_mode == (int)BattleMode.Grimoire)
 			{
 				// Outside ザコ戦, the board is not set up until the fade has finished.
 				if (!ABC.battle_environment.GRIMOIRE_isZakoBattle())
@@ -167,7 +167,7 @@ namespace Academy.ArcanaBattle
 			controller_.enemy_arcana.SetParameterClone(AppGameData.temporary.arcana_battle_container.arcana_params[params_last]);
 			//控え場所にセット
 
-			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.漆黒の聖典)
+			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 			{//聖典の時は現在の値をセットしておく
 				// Carried-over enemy HP is written to the parameter, and AddDamage(0) makes the
 				// display reflect it.
@@ -184,7 +184,7 @@ namespace Academy.ArcanaBattle
 			foreach (var obj in AppGameData.temporary.arcana_battle_container.arcana_objects)
 			{
 				// Skills are not synced when resuming at STATE_SKILL_TURN_SETTING.
-				if (ABC.resume_state != MOON.ArcanaResume.STATE_SKILL_TURN_SETTING)
+				if (ABC.resume_state != (int)BattleResumeState.InBattle)
 				{
 					obj.SyncSkill(false);
 				}
@@ -201,7 +201,7 @@ namespace Academy.ArcanaBattle
 					obj.SendMessage("CutEntryAnimation", SendMessageOptions.DontRequireReceiver);
 				}
 			}
-			if (ABC.battle_environment.battle_mode != BattleMode.クエスト)
+			if (ABC.battle_environment.battle_mode != (int)BattleMode.Quest)
 			{
 				controller_.production_battleStart.Hide(BattleObjectBase.HideStates.Display);
 				controller_.production_battleStart.ProductionStart();
@@ -209,7 +209,7 @@ namespace Academy.ArcanaBattle
 
 			//ここからシミュレータ初期化
 
-			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.漆黒の聖典)
+			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 			{
 				controller_.simulater.Initialize();
 			}
@@ -217,7 +217,7 @@ namespace Academy.ArcanaBattle
 			{
 				controller_.simulater.Initialize();
 
-				if (ABC.battle_environment.battle_mode == BattleMode.クエスト)
+				if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 				{//クエスト
 					// Carried-over HP lists exist only between quest stages; index i of every
 					// takeover list must match party slot i.
@@ -275,7 +275,7 @@ namespace Academy.ArcanaBattle
 					{
 						arcana.SetDisplayStatus();
 						arcana.SyncHP();
-						if (ABC.resume_state != MOON.ArcanaResume.STATE_SKILL_TURN_SETTING)
+						if (ABC.resume_state != (int)BattleResumeState.InBattle)
 						{
 							arcana.SyncSkill(false);
 						}
@@ -291,7 +291,7 @@ namespace Academy.ArcanaBattle
 			controller_.player_party.SetArcanaSortOder(0, true);
 			
 			//引継ぎはここでクリア
-			if (ABC.battle_environment.battle_mode == BattleMode.クエスト)
+			if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 			{
 				// Takeover data is cleared once it has been applied, so it is not applied a second
 				// time.
@@ -302,7 +302,7 @@ namespace Academy.ArcanaBattle
 			// initialized.
 			ArcanaBattleResume.BattleSave(BattleResumeState.Battle);
 
-			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == BattleType.漆黒の聖典)
+			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 			{//覚醒
 				controller_.major_info.Hide(BattleObjectBase.HideStates.Display);
 				// Barrier as a percentage, e.g. 300 of 1200 max gives 25; a max of 0 would throw.
@@ -325,7 +325,7 @@ namespace Academy.ArcanaBattle
 					controller.movie_player_effect.SetPanelDepth(controller.enemy_arcana.main_panel_depth);
 					controller.enemy_arcana.SetPanelDepth(controller.enemy_arcana.main_panel_depth - 1);
 
-					Debug.LogWarning("display effect movie");
+					UnityEngine.Debug.LogWarning("display effect movie");
 				}
 			}
 
@@ -336,7 +336,7 @@ namespace Academy.ArcanaBattle
 			controller_.player_party.SetPosition(AppGameData.temporary.arcana_battle_container.battle_environment.reverse);
 			controller_.battle_continue.ReSaveModeSet( controller_.enemy_arcana.arcana.id );
 
-			if (ABC.battle_environment.battle_mode == BattleMode.クエスト)
+			if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 			{
 				var info = ABC.battle_environment.quest_info;
 				if (info.cnt_now == 1)

@@ -51,7 +51,7 @@ namespace Academy.ArcanaBattle
 
 			//----------------------------------------------------------------
 			// GRIMOIREのザコバトルは、Skipする
-			if (abc.battle_environment.battle_mode == ArcanaBattleContainer.BattleMode.kGrimoire){
+			if (abc.battle_environment.battle_mode == (int)BattleMode.Grimoire){
 				// Minor Grimoire battles show no choice window. The window and gauge still get
 				// their usual setup, then the battle is entered as a skipped push.
 				if (abc.battle_environment.GRIMOIRE_isZakoBattle()){
@@ -88,7 +88,7 @@ namespace Academy.ArcanaBattle
 
 					//--------------------------------
 					// ゲージを操作可能状態にしておく
-					controller_.meter.MeterButton(false, null);
+					controller_.meter.MeterButton(false);
 
 					//--------------------------------
 					// プロダクション演出終了処理
@@ -100,7 +100,7 @@ namespace Academy.ArcanaBattle
 				}
 			}
 			//----------------------------------------------------------------
-			else if (abc.battle_environment.battle_mode == ArcanaBattleContainer.BattleMode.kQuest){
+			else if (abc.battle_environment.battle_mode == (int)BattleMode.Quest){
 				BattleQuestInfo bqi = abc.battle_environment.quest_info;
 				// First quest battle with no quest members yet: this is the quest's opening fight,
 				// so the entry production is ended and the battle starts without offering a
@@ -151,7 +151,7 @@ namespace Academy.ArcanaBattle
 					
 					//--------------------------------
 					// ゲージを操作可能状態にしておく
-					controller_.meter.MeterButton(false, null);
+					controller_.meter.MeterButton(false);
 						
 					//--------------------------------
 					// プロダクション演出終了処理
@@ -191,7 +191,7 @@ namespace Academy.ArcanaBattle
 							
 							//--------------------------------
 							// ゲージを操作可能状態にしておく
-							controller_.meter.MeterButton(false, null);
+							controller_.meter.MeterButton(false);
 								
 							//--------------------------------
 							// プロダクション演出終了処理
@@ -239,7 +239,7 @@ namespace Academy.ArcanaBattle
 				
 				//--------------------------------
 				// ゲージを操作可能状態にしておく
-				controller_.meter.MeterButton(false, null);
+				controller_.meter.MeterButton(false);
 					
 				//--------------------------------
 				// プロダクション演出終了処理
@@ -280,7 +280,7 @@ namespace Academy.ArcanaBattle
 
 			//--------------------------------
 			// ゲージを操作可能状態にしておく
-			controller_.meter.MeterButton(false, null);
+			controller_.meter.MeterButton(false);
 			
 			//--------------------------------
 			// プロダクション演出終了処理
@@ -312,7 +312,7 @@ namespace Academy.ArcanaBattle
 			//--------------------------------
 			// 敵が出現したら、通常の出現演出を飛ばして、
 			// 前回、サバイバル戦選択時に表示された演出だけを行う
-			if (abc.battle_environment.battle_mode == ArcanaBattleContainer.BattleMode.kQuest){
+			if (abc.battle_environment.battle_mode == (int)BattleMode.Quest){
 				BattleQuestInfo bqi = abc.battle_environment.quest_info;
 				// Opening quest battle that already has members: fade out and force the skip path,
 				// so only the production shown when survival was chosen is replayed.
@@ -331,7 +331,7 @@ namespace Academy.ArcanaBattle
 			controller_.battle_select.Hide(BattleObjectBase.HideStates.MoveHide);
 
 			// Quest battles keep the gauge on screen between fights.
-			if (abc.battle_environment.battle_mode != ArcanaBattleContainer.BattleMode.kQuest){
+			if (abc.battle_environment.battle_mode != (int)BattleMode.Quest){
 				//--------------------------------
 				// ゲージ退場
 				controller_.meter.Hide(BattleObjectBase.HideStates.CptureHide);

@@ -38,7 +38,7 @@ namespace Academy.ArcanaBattle
 			ArcanaBattleContainer abc = AppGameData.temporary.arcana_battle_container;
 			// Quest battles fade out only on the last battle. Intermediate quest battles restart
 			// without a fade.
-			if(abc.battle_environment.battle_mode == ArcanaBattleContainer.BattleMode.kQuest){
+			if(abc.battle_environment.battle_mode == (int)BattleMode.Quest){
 				if (abc.battle_environment.is_questEnd){
 					GameSystem.fade_controller.FadeOut( 1000, 1f, 0.3f, default(Color));
 				}
@@ -60,7 +60,7 @@ namespace Academy.ArcanaBattle
 				yield break;
 			}
 
-			if(abc.battle_environment.battle_mode == ArcanaBattleContainer.BattleMode.kQuest){
+			if(abc.battle_environment.battle_mode == (int)BattleMode.Quest){
 				if (!abc.battle_environment.is_questEnd){
 					GameSystem.scene_manager.ActiveLoadingIcon(true);
 					// Restart the quest, then send the animator back to the entry flow: clear Exit

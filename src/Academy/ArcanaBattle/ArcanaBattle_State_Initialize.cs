@@ -256,10 +256,10 @@ namespace Academy.ArcanaBattle
 				GameSystem.scene_manager.ActiveLoadingIcon(true);
 				
 				//バトル用アルカナデータを更新する
-				BattleArcanaSelect _select	= controller_.arcana_select;
+				BattleArcanaSelect update_select	= controller_.arcana_select;
 				
 				if (ABC.battle_environment.isTarotBattle() == true || ABC.battle_environment.isTarotSelect() == true) {
-					_select	= controller_.tarot_select;
+					update_select	= controller_.tarot_select;
 				}
 				
 				// Same wait as the reservation loop, applied to the deck or tarot selector's
@@ -267,13 +267,13 @@ namespace Academy.ArcanaBattle
 				// the wrong error_code.
 				do{
 					//強制ロビーだとバトル終わり
-					if(_select.error_code == 20112){
+					if(update_select.error_code == 20112){
 						controller_	= null;
 						yield break;
 					}
 					
 					yield return true;
-				}while(_select == null || _select.error_code != 0);
+				}while(update_select == null || update_select.error_code != 0);
 			}
 			
 			GC.Collect();

@@ -95,7 +95,7 @@ namespace Academy.ArcanaBattle
 			if( GameSystem.arcana_manager.error_code == 0 )
 			{
 				GameSystem.button_controller.OutButtonFlagAll();
-				GameSystem.scene_manager.NextScene( SceneManager.Name.ARCANA_BATTLE, true, true );
+				GameSystem.scene_manager.NextScene( (int)Academy.Common.SceneName.ArcanaBattle, true, true );
 			}
 			else if( GameSystem.arcana_manager.error_code != 0 )
 			{

@@ -61,7 +61,7 @@ namespace Academy.ArcanaBattle
                 data.arcana.beauty = arcana.beauty;
                 data.arcana.speed = arcana.speed;
                 data.arcana.totalEval = arcana.totalEval;
-                data.arcana.arcanaId = (uint)arcana.arcanaId;
+                data.arcana.arcanaId = (int)arcana.arcanaId;
                 data.arcana.rank = (uint)arcana.rank;
                 data.arcana.suitId = (uint)arcana.suit;
                 data.arcana.number = (uint)arcana.number;

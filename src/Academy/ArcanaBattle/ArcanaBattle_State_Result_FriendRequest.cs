@@ -1,6 +1,7 @@
 using LitJson;
 using System.Collections;
 using UnityEngine;
+using Academy.GameData;
 
 namespace Academy.ArcanaBattle
 {
@@ -44,13 +45,13 @@ namespace Academy.ArcanaBattle
             var ABC = AppGameData.temporary.arcana_battle_container;
             switch (ABC.battle_environment.battle_type)
             {
-                case Academy.BattleAPI.BattleType.Event:
+                case (int)BattleType.Major:
                     // Event battles only ever go on to rewards, never to another event battle.
                     if (ABC.event_present_list != null && ABC.event_present_list.Count > 0)
                         event_battle_result = 2;
                     break;
                 default:
-                    if (ABC.battle_environment.battle_mode == Academy.BattleAPI.BattleMode.Quest)
+                    if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
                     {
 
                         Academy.GameData.BattleQuestInfo info = ABC.battle_environment.quest_info;
@@ -74,7 +75,7 @@ namespace Academy.ArcanaBattle
                         {
                             switch (ABC.battle_environment.battle_type)
                             {
-                                case Academy.BattleAPI.BattleType.Story:
+                                case (int)BattleType.Story:
                                     // These branches trigger NextState themselves, so
                                     // event_battle_result stays -1 here. The code after the switch
                                     // still sets it and fires the trigger again.
@@ -114,10 +115,10 @@ namespace Academy.ArcanaBattle
 
             // Event battles, and raids that returned no gold, switch the animator to the event
             // arcana type.
-            if (ABC.is_event_battle || (ABC.battle_environment.battle_type == Academy.BattleAPI.BattleType.Raid
+            if (ABC.is_event_battle || (ABC.battle_environment.battle_type == (int)BattleType.FriendMajor
                 && AppGameData.temporary.arcana_battle_container.battle_environment.return_gold == 0))
             {
-                _animator.SetInteger("ArcanaType", (int)ArcanaType.Event);
+                _animator.SetInteger("ArcanaType", (int)BattleType.Special);
                 
             }
 
@@ -152,9 +153,9 @@ namespace Academy.ArcanaBattle
             // Requests the next stage, so a current count of 2 loads stage count 3. The tarot flag
             // is 1 only for tutorials.
             int stage_cnt = info.cnt_now + 1;
-            int tarot = (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == Academy.BattleAPI.BattleType.Tutorial) ? 1 : 0;
+            int tarot = (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Tarot) ? 1 : 0;
             GameSystem.scene_manager.ActiveLoadingIcon(true);
-            yield return controller_.StartCoroutine(GameSystem.arcana_manager.LoadEnemyData(true, -1, -1, -1, true, true, stage_id, stage_cnt, tarot: tarot));
+            yield return controller_.StartCoroutine(GameSystem.arcana_manager.LoadEnemyData(true, -1, -1, -1, true, true, stage_id, stage_cnt, is_tarot: tarot));
 
             GameSystem.scene_manager.ActiveLoadingIcon(false);
             // On these errors nothing triggers the animator, so the state stays where it is.
@@ -168,7 +169,7 @@ namespace Academy.ArcanaBattle
                 var b_temp = AppGameData.temporary.arcana_battle_container;
                 // Saves the resume point at the API-result step before the popup is shown, so
                 // resuming goes back to the result.
-                b_temp.resume_state = (int)Academy.BattleAPI.State.EndAPIResult;
+                b_temp.resume_state = (int)BattleResumeState.EndAPIResult;
                 ArcanaBattleResume.BattleSave(BattleResumeState.EndAPIResult);
                 GameSystem.popup_manager.SetPopup(0, new Vector2(600, 350), true, false, API.ErrorCodeList.ErrorCodeMessage(GameSystem.arcana_manager.error_code), null, null, null, true, 100, delegate (int in_not_use)
                 {
@@ -178,12 +179,12 @@ namespace Academy.ArcanaBattle
                 while (is_error_popup_wait_)
                     yield return null;
 
-                _animator.SetInteger("EventBattleResult", (int)Academy.BattleAPI.EventState.None);
+                _animator.SetInteger("EventBattleResult", (int)ArcanaDefine.EventState.None);
                 _animator.SetTrigger("NextState");
             }
             else if (GameSystem.arcana_manager.error_code == 0)
             {
-                _animator.SetInteger("EventBattleResult", (int)Academy.BattleAPI.EventState.None);
+                _animator.SetInteger("EventBattleResult", (int)ArcanaDefine.EventState.None);
                 _animator.SetTrigger("NextState");
             }
             else if (GameSystem.arcana_manager.error_code != 0)
@@ -228,14 +229,14 @@ namespace Academy.ArcanaBattle
             ABC_temp.battle_environment.enabledCapture = enabledCapture;
             ABC_temp.battle_environment.resavedBattleList = resavedBattleList;
             ABC_temp.battle_environment.storyBattleCounter = storyBattleCounter;
-            ABC_temp.battle_environment.battle_mode = Academy.BattleAPI.BattleMode.Quest;
+            ABC_temp.battle_environment.battle_mode = (int)BattleMode.Quest;
             ABC_temp.battle_environment.quest_info = info;
             // The count goes up only after a successful load, so a retry asks for the same battle.
             ABC_temp.battle_environment.quest_info.cnt_now++;
             ABC_temp.battle_environment.quest_members = quest_members;
 
             ArcanaBattleResume.BattleSave(BattleResumeState.Start);
-            _animator.SetInteger("EventBattleResult", (int)Academy.BattleAPI.EventState.None);
+            _animator.SetInteger("EventBattleResult", (int)ArcanaDefine.EventState.None);
             _animator.SetTrigger("NextState");
             yield return 0;
         }

@@ -1,6 +1,7 @@
 using LitJson;
 using System.Collections;
 using UnityEngine;
+using Academy.GameData;
 
 namespace Academy.ArcanaBattle
 {
@@ -26,7 +27,7 @@ namespace Academy.ArcanaBattle
                 controller_.major_result.Hide(BattleObjectBase.HideStates.Display);
                 controller_.major_result.SetData();
                 controller_.major_result.MoveStart();
-                if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == Academy.BattleAPI.BattleType.Event)
+                if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
                 {
                     controller_.result.SetDataOfMajor();
                 }

@@ -202,18 +202,18 @@ namespace Academy.ArcanaBattle
                 if (battle_ == null)
                 {
                     int scene_id = GameSystem.scene_manager.current_scene_id;
-                    if (scene_id == (int)GameSystem.SceneNo.StudyMode)
+                    if (scene_id == (int)Academy.Common.SceneName.BattleMemberSelect)
                     {
-                        select_arcana_list_[i].SetData((int)ArcanaBattleSelectButton.DisplayMode.STUDY);
+                        select_arcana_list_[i].SetData((int)ArcanaBattleSelectButton.Type.TeamList);
                     }
 					else
 					{
-						select_arcana_list_[i].SetData((int)ArcanaBattleSelectButton.DisplayMode.STORY);
+						select_arcana_list_[i].SetData((int)ArcanaBattleSelectButton.Type.Grimoire);
 					}
                 }
                 else
                 {
-                    select_arcana_list_[i].SetData((int)ArcanaBattleSelectButton.DisplayMode.BATTLE);
+                    select_arcana_list_[i].SetData((int)ArcanaBattleSelectButton.Type.Select);
                 }
                 select_arcana_list_[i].SetSwipe();
 				select_arcana_list_[i].index = i;
@@ -225,7 +225,7 @@ namespace Academy.ArcanaBattle
                 enemy_eval_.text = "ENEMY: " + AppGameData.temporary.arcana_battle_container.battle_environment.enemy_evol.ToString();
             }
 
-            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattlePrepController.BattleType.BigArcana)
+            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
             {
                 tarot_button_.gameObject.SetActive(false);
 				int majorArcanaId = AppGameData.temporary.arcana_battle_container.battle_enemy.id;
@@ -260,7 +260,7 @@ namespace Academy.ArcanaBattle
 			base.SetPanelDepth(depth);
 			foreach( UIPanel panel in button_panels_)
 			{
-				panel.depth = (int)BattleScene.PanelDepth.POPUP;
+				panel.depth = (int)DepthBase.POPUP;
 			}
 		}
 
@@ -299,7 +299,7 @@ namespace Academy.ArcanaBattle
 				else
 				{
                     UpdateMembersButton();
-                    jack_move_.StartAnimation((int)MoveCurveAnimation.AnimMode.ENTER);
+                    jack_move_.StartAnimation(1);
 				}
 			}
 		}
@@ -381,7 +381,7 @@ namespace Academy.ArcanaBattle
             post_data.arcanaId = arcanas.Where(ar => ar >= 0).ToList();
 
 			ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-			if (ABC.battle_environment.battle_mode == (int)BattlePrepController.BattleMode.Quest)
+			if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 			{
 				var info = ABC.battle_environment.quest_info;
 				post_data.stage_id = info.stage_id;
@@ -399,7 +399,7 @@ namespace Academy.ArcanaBattle
 			#region background_data
 			{
 				int story_id = 0;
-				if(AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattlePrepController.BattleType.Story)
+				if(AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Story)
 				{
 					if (0 < AppGameData.temporary.arcana_battle_container.battle_environment.storyId)
 					{
@@ -507,7 +507,7 @@ namespace Academy.ArcanaBattle
 
                 GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_84");
                 string text = table.text;
-                GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2(600, 300), true, false, text,
+                GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 300), true, false, text,
                     delegate(int flag) { StartCoroutine(members_reSelection()); }, null );
             }
             else if( error_code == 0 )
@@ -522,7 +522,7 @@ namespace Academy.ArcanaBattle
 					// not in a quest that already has quest support.
 					if (api.data.deck.help != null)
 					{
-						if (ABC.battle_environment.battle_mode == (int)BattlePrepController.BattleMode.Quest)
+						if (ABC.battle_environment.battle_mode == (int)BattleMode.Quest)
 						{
 							if (ABC.battle_environment.is_questSupport)
 							{
@@ -576,9 +576,9 @@ namespace Academy.ArcanaBattle
 					}
 				}
 
-				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattlePrepController.BattleType.BigArcana)
+				if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
 				{
-					List<Academy.GameData.BattleTurnStack> battle_stack = new List<BattleTurnStack>();
+					List<Academy.GameData.BattleTurnStack> battle_stack = new List<Academy.GameData.BattleTurnStack>();
 					APIresponseToStack exchange = new APIresponseToStack();
 					{
 						if (data.rv2 != null)
@@ -604,14 +604,14 @@ namespace Academy.ArcanaBattle
 							}
 							else
 							{
-								AppGameData.temporary.arcana_battle_container.startArousal = (int)BattlePrepController.ArousalFlag.No_Start;
+								AppGameData.temporary.arcana_battle_container.startArousal = (int)ArcanaDefine.ArousalFlag.No_Start;
 							}
 
 							if (0 < data.rv2.preemptiveAttack)
 							{
 								// Preemptive attack is kept within the Prior_Value range; zero or
 								// less means no priority.
-								int prior = UnityEngine.Mathf.Clamp(data.rv2.preemptiveAttack, (int)Prior_Value.NO_DIVIDE, (int)Prior_Value.MAYOR_FIRST);
+								int prior = UnityEngine.Mathf.Clamp(data.rv2.preemptiveAttack, (int)TargetType.none, (int)TargetType.enemy);
 								AppGameData.temporary.arcana_battle_container.prior = prior;
 							}
 							else
@@ -683,7 +683,7 @@ namespace Academy.ArcanaBattle
 				GameSystem.button_controller.BackLayer();	//SelectOK押下時　通信中制御
 
                 // 大アルカナキャラを出現させてきたら、出現維持時間は、ここで決まる。
-                if( ABC.battle_environment.battle_type == (int)BattlePrepController.BattleType.BigArcana )
+                if( ABC.battle_environment.battle_type == (int)BattleType.Major )
 				{
 					ABC.BigArcanaCurrentTime = api.data.currentTime;
 					ABC.BigArcanaEndTime = api.data.appearTimeEndUNIXTime;
@@ -699,7 +699,7 @@ namespace Academy.ArcanaBattle
                 
 				// Only normal mode hides the loading icon here; other modes keep it through the
 				// scene change.
-				if(ABC.battle_environment.battle_mode == (int)BattlePrepController.BattleMode.Normal)
+				if(ABC.battle_environment.battle_mode == (int)BattleMode.Normal)
 				{
 					GameSystem.scene_manager.ActiveLoadingIcon(false);
 				}
@@ -718,7 +718,7 @@ namespace Academy.ArcanaBattle
                     Academy.Story.StoryManager.quest_members = ABC.battle_environment.quest_members;
                     TemporaryLastBookData book_data = AppGameData.temporary.last_select_book_data_;
                     Academy.Story.StoryManager.SetStoryNumber(book_data.chapter, book_data.adv_id);
-                    GameSystem.scene_manager.NextScene((int)(GameSystem.SceneNo.Battle), true, true, null);
+                    GameSystem.scene_manager.NextScene((int)Academy.Common.SceneName.ArcanaBattle, true, true, null);
                 }
             }
 			else if (error_code == 30022 || error_code == 30024
@@ -729,7 +729,7 @@ namespace Academy.ArcanaBattle
 
 				GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_57");
 				string text = table.text;
-				GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2(600, 400), true, false,
+				GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 400), true, false,
 				text, new ButtonTemplate.DelegateFlag(PushMajorAvoid), null, null, true, 100);
 				is_connect = false;
 
@@ -753,14 +753,14 @@ namespace Academy.ArcanaBattle
 				yield return StartCoroutine(DeckDecision(index, is_error_view, myself, self_select));
 				yield break;
 			}
-			else if (ABC.battle_environment.battle_type  == (int)BattlePrepController.BattleType.BigArcana && battle_.isBattleEndErrorCode(error_code)) // 大アルカナのバトルは敗戦であっても画面遷移は行なう。
+			else if (ABC.battle_environment.battle_type  == (int)BattleType.Major && battle_.isBattleEndErrorCode(error_code)) // 大アルカナのバトルは敗戦であっても画面遷移は行なう。
 			{
 				GameSystem.scene_manager.ActiveLoadingIcon(false);
 				GameSystem.button_controller.BackLayer();   //SelectOK押下時　通信中制御
 
 				GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_57");
 				string text = table.text;
-				GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2(600, 400), true, false,
+				GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 400), true, false,
 				text, new ButtonTemplate.DelegateFlag(PushMajorAvoid), null, null, true, 100);
 				is_connect = false;
 			}
@@ -943,7 +943,7 @@ namespace Academy.ArcanaBattle
                     members_rest_wait_flag = false;
                     GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_36");
                     string text = table.text;
-                    GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2(600, 300), true, true, text,
+                    GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 300), true, true, text,
                         BuyAmethystInButton, BuyAmethystInButton );
                 }
                 else
@@ -1386,6 +1386,12 @@ namespace Academy.ArcanaBattle
         /// <param name="active"></param>
         /// <param name="type"></param>
         //--------------------------------------------------
+        private enum ButtonType
+        {
+            BACK = 0,		// 戻る
+            CANCEL = 1,		// キャンセル
+        }
+
         public void SetBuckButton(bool active, int type)
         {
             switch (type)
@@ -1402,7 +1408,7 @@ namespace Academy.ArcanaBattle
                         Vector3 work = back_curve_00_.transform.localPosition;
                         work.x = active ? -200.0f : 0.0f;
                         back_curve_00_.transform.localPosition = work;
-                        back_curve_00_.StartAnimation(active ? (int)MoveCurveAnimation.AnimMode.EXIT : (int)MoveCurveAnimation.AnimMode.ENTER);
+                        back_curve_00_.StartAnimation(active ? 0 : 1);
                         break;
                     }
 
@@ -1416,7 +1422,7 @@ namespace Academy.ArcanaBattle
                         Vector3 work = back_curve_01_.transform.localPosition;
                         work.x = active ? -200.0f : 0.0f;
                         back_curve_01_.transform.localPosition = work;
-                        back_curve_01_.StartAnimation(active ? (int)MoveCurveAnimation.AnimMode.EXIT : (int)MoveCurveAnimation.AnimMode.ENTER);
+                        back_curve_01_.StartAnimation(active ? 0 : 1);
                         break;
                     }
 
@@ -1477,7 +1483,7 @@ namespace Academy.ArcanaBattle
 
             cancel_button_.ui_sprite.enabled = true;
 
-            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattlePrepController.BattleType.BigArcana)
+            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
             {
                 int major_arcana_id = AppGameData.temporary.arcana_battle_container.battle_enemy.id;
                 if (GameSystem.arcana_manager.IsArcanaBookViewMajorArcana(major_arcana_id) && info_button_ != null)
@@ -1599,11 +1605,11 @@ namespace Academy.ArcanaBattle
 			GameSystem.scene_manager.ActiveLoadingIcon(true);
 
 			ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-			if (ABC.battle_environment.battle_type == (int)BattlePrepController.BattleType.BigArcana)
+			if (ABC.battle_environment.battle_type == (int)BattleType.Major)
 			{
 				post.type = (int)API.DeckDecisionPost.Type.MajorArcanaBigArcana;
 			}
-			else if (ABC.battle_environment.battle_type == (int)BattlePrepController.BattleType.Story)
+			else if (ABC.battle_environment.battle_type == (int)BattleType.Story)
 			{
 				post.type = (int)API.DeckDecisionPost.Type.MajorArcanaStory;
 				// The story id rule matches DeckDecision: only 100000 and above is sent.
@@ -1831,11 +1837,11 @@ namespace Academy.ArcanaBattle
             API.DeckSelectPostData post_data = new API.DeckSelectPostData();
 
 			ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
-			if (ABC.battle_environment.battle_type == (int)BattlePrepController.BattleType.BigArcana)
+			if (ABC.battle_environment.battle_type == (int)BattleType.Major)
 			{
 				post_data.type = (int)API.DeckDecisionPost.Type.MajorArcanaBigArcana;
 			}
-			else if (ABC.battle_environment.battle_type == (int)BattlePrepController.BattleType.Story)
+			else if (ABC.battle_environment.battle_type == (int)BattleType.Story)
 			{
 				post_data.type = (int)API.DeckDecisionPost.Type.MajorArcanaStory;
 				if (0 < ABC.battle_environment.storyId)
@@ -1920,7 +1926,7 @@ namespace Academy.ArcanaBattle
 
                 GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Story", "BATTLE_TEXT_70");
                 string text = table.text;
-                GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2( 600, 300 )
+                GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2( 600, 300 )
                                                  , true, false, text
                                                  , delegate( int flag ){ Back( 0 ); }, null, null, true, 100 );
             }
@@ -1933,7 +1939,7 @@ namespace Academy.ArcanaBattle
 
                 GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Story", "BATTLE_TEXT_71");
                 string text = table.text;
-                GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2( 600, 300 )
+                GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2( 600, 300 )
                                                  , true, false, text
                                                  , delegate( int flag ){ Back( 0 ); }, null, null, true, 100 );
             }
@@ -2130,7 +2136,7 @@ namespace Academy.ArcanaBattle
 					jack_move.SetPoint(0, new Vector3(930, -22, 0));
 					jack_move.SetPoint(1, new Vector3(140, -22, 0));
 				}
-				jack_move_.StartAnimation((int)MoveCurveAnimation.AnimMode.ENTER);
+				jack_move_.StartAnimation(1);
 			});
 
 			yield return StartCoroutine(loading_);
@@ -2185,7 +2191,7 @@ namespace Academy.ArcanaBattle
                     jack_move.SetPoint(0, new Vector3(930, 0, 0));
                     jack_move.SetPoint(1, new Vector3(180, -16, 0));
                 }
-                jack_move_.StartAnimation((int)MoveCurveAnimation.AnimMode.ENTER);
+                jack_move_.StartAnimation(1);
             });
 
             yield return StartCoroutine(loading_);
@@ -2210,7 +2216,7 @@ namespace Academy.ArcanaBattle
 			ArcanaBattleContainer ABC = AppGameData.temporary.arcana_battle_container;
 			// Outside quests the enemy evaluation comes from the battle environment instead of the
 			// response.
-			if (ABC.battle_environment.battle_mode != (int)BattlePrepController.BattleMode.Quest)
+			if (ABC.battle_environment.battle_mode != (int)BattleMode.Quest)
 			{
 				enemy_eval = ABC.battle_environment.enemy_evol;
 			}
@@ -2234,8 +2240,8 @@ namespace Academy.ArcanaBattle
             int beginner_rest_cnt = cnt_beginner;
             ArcanaBattleContainer.BattleEnvironment battle_environment = AppGameData.temporary.arcana_battle_container.battle_environment;
 
-            if (battle_environment.battle_type == (int)BattlePrepController.BattleType.Story
-              && battle_environment.battle_mode == (int)BattlePrepController.BattleMode.Normal)
+            if (battle_environment.battle_type == (int)BattleType.Story
+              && battle_environment.battle_mode == (int)BattleMode.Normal)
             {
                 GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_STORY_TEXT");
                 text = table.text;
@@ -2268,7 +2274,7 @@ namespace Academy.ArcanaBattle
                 text = table.text;
             }
             /// 大アルカナのターンによる選択文系
-            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattlePrepController.BattleType.BigArcana)
+            if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type == (int)BattleType.Major)
             {
 				int id = AppGameData.temporary.arcana_battle_container.battle_enemy.id;
 				if (AppGameData.temporary.battle_friendMajorBattle == 1)
@@ -2367,7 +2373,7 @@ namespace Academy.ArcanaBattle
         {
             is_back = true;
 
-                jack_move_.StartAnimation((int)MoveCurveAnimation.AnimMode.EXIT, () => {
+                jack_move_.StartAnimation(0, () => {
                     is_back = false;
 
                     if( push_select_back != null )
@@ -2583,11 +2589,11 @@ namespace Academy.ArcanaBattle
                     // 20003.
                     button.return_flag = ( i * 10000) + j; // unique number
                     if(battle_ != null) {
-                        button.SetData((int)ArcanaBattleSelectButton.DisplayMode.BATTLE);
+                        button.SetData((int)ArcanaBattleSelectButton.Type.Select);
                     }
                     else
                     {
-                        button.SetData((int)ArcanaBattleSelectButton.DisplayMode.STUDY);
+                        button.SetData((int)ArcanaBattleSelectButton.Type.TeamList);
                     }
                     button.index = j;
                     button.is_tracking = false;
@@ -2729,7 +2735,7 @@ namespace Academy.ArcanaBattle
                 GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable( "Battle", "BATTLE_TEXT_84" );
                 string text = table.text;
 
-                GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2( 600, 300 ), true, false, text
+                GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2( 600, 300 ), true, false, text
                                                  , null
                                                  , null, null, true, 100
                                                  , delegate( int in_code ){ is_push = false; } );
@@ -2737,7 +2743,7 @@ namespace Academy.ArcanaBattle
             else if( 0 >= members_info.data[ index ].arcana_id.Count )
             {
                 string text = GameTextBank.GameTextList.GetTable( "Battle", "BATTLE_TEXT_82" ).text;
-                GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2(600, 300), true, false, text
+                GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 300), true, false, text
                                                  , null
                                                  , null, null, true, 100
                                                  , delegate( int in_code ){ is_push = false; } );
@@ -2810,7 +2816,7 @@ namespace Academy.ArcanaBattle
 
         public void ShowJackMan()
         {
-            jack_move_.StartAnimation( (int)MoveCurveAnimation.AnimMode.ENTER, () => { jack_balloon_.SetActive( true ); } );
+            jack_move_.StartAnimation( 1, () => { jack_balloon_.SetActive( true ); } );
         }
 
         public void SetEnabledBattleMemberCollider( bool in_enabled )
@@ -2937,7 +2943,7 @@ namespace Academy.ArcanaBattle
                 GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 100, 0, 0.7f, 50);
                 GameTextBank.TextTable table = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_36");
                 string text = table.text;
-                GameSystem.popup_manager.SetPopup(PopupManager.WindowMode.CUSTOM, new Vector2(600, 300), true, true, text
+                GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 300), true, true, text
                                                  , delegate( int flag ){
                                                                             GameSystem.fade_controller.BackOff(FadeController.BackType.kBlack);
                                                                             GameSystem.button_controller.BackLayer();

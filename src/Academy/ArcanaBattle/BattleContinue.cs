@@ -475,7 +475,7 @@ namespace Academy.ArcanaBattle
 
 				string text = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_36").text;
 				GameSystem.popup_manager.SetPopup(
-					PopupManager.PopupKind.kONE_BUTTON, 
+					(int)PopupManager.PopupID.Default, 
 					new Vector2(600, 300), true, true, text,
 					PushBuyAmethyst, PushCancel);
 			}
@@ -580,7 +580,7 @@ namespace Academy.ArcanaBattle
 
 					string text = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_36").text;
 					GameSystem.popup_manager.SetPopup(
-						PopupManager.PopupKind.kONE_BUTTON, 
+						(int)PopupManager.PopupID.Default, 
 						new Vector2(600, 300), true, true, text,
 						PushBuyAmethyst, PushCancel);
 				}

@@ -52,11 +52,11 @@ namespace Academy.ArcanaBattle
 		// target == enemy → カットイン名は追加アルカナ名
 		public void CreateCutin(TargetType target)
 		{
-			Academy.GameTextBank.TextTable t = Academy.GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_31");
+			GameTextBank.TextTable t = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_31");
 			string trainer_name = string.Format(t.text, GameSystem.user.fix_data.name);
 
 			//　追加アルカナの処理
-			t = Academy.GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_32");
+			t = GameTextBank.GameTextList.GetTable("Battle", "BATTLE_TEXT_32");
 			string add_arcana_name = t.text;
 
 			{// LSTエフェクトプレファブ

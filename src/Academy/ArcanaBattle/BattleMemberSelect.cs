@@ -192,7 +192,7 @@ namespace Academy.ArcanaBattle
 			{
 				select_arcana_list_[i].SetData(null, false, false);
 				select_arcana_list_[i].return_flag = i;
-				select_arcana_list_[i].SetData((int)ArcanaBookDetailController.MemorycellState.EXIT);
+				select_arcana_list_[i].SetData((int)ArcanaBattleSelectButton.Type.TeamList);
 				select_arcana_list_[i].SetSwipe();
 				select_arcana_list_[i].index = i;
 				select_button_list_.Add(null);
@@ -314,7 +314,7 @@ namespace Academy.ArcanaBattle
 			else if (error_code == 20112)
 			{
 				GameSystem.button_controller.NextLayer();
-				GameSystem.popup_manager.SetPopup(PopupManager.PopupName.SYSTEM_POPUP, new Vector2(600, 350), true, false,
+				GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 350), true, false,
 				API.ErrorCodeList.ErrorCodeMessage(error_code),
 				null, null, null, true, 100,
 				(flag) => {
@@ -346,7 +346,7 @@ namespace Academy.ArcanaBattle
 			yield return 0;
 
 			// ビデオの再生が始まったら、フェードインを開始
-			GameSystem.fade_controller.FadeIn(FadeController.FadeIndex.GENERALITY, 0f, 0.3f, Color.clear, false);
+			GameSystem.fade_controller.FadeIn(0, 0f, 0.3f, Color.clear, false);
 
 			// フェードインが終了するまで待機
 			while (GameSystem.fade_controller.IsFade())
@@ -442,7 +442,7 @@ namespace Academy.ArcanaBattle
 			else if(error_code == 20133 || error_code == 20134)
             {
 				string text = GameTextList.GetTable("Battle", "BATTLE_TEXT_80").text;
-				GameSystem.popup_manager.SetPopup(PopupManager.PopupName.SYSTEM_POPUP, new Vector2(600, 300), true, false, text,
+				GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 300), true, false, text,
 					(flag) =>
 					{
 						GameSystem.scene_manager.NextScene(21, true, true);
@@ -792,12 +792,12 @@ namespace Academy.ArcanaBattle
 			{
 				// アメジストが足りない場合
 				string text = GameTextList.GetTable("Battle", "BATTLE_TEXT_36").text;
-				GameSystem.popup_manager.SetPopup(PopupManager.PopupName.SYSTEM_POPUP, new Vector2(600, 300), true, true, text, BuyAmethystInButton, BuyAmethystInButton, null, false, 100);
+				GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 300), true, true, text, BuyAmethystInButton, BuyAmethystInButton, null, false, 100);
 			}
 			else if (error_code == 20112)
 			{
 				GameSystem.button_controller.NextLayer();
-				GameSystem.popup_manager.SetPopup(PopupManager.PopupName.SYSTEM_POPUP, new Vector2(600, 350), true, false, API.ErrorCodeList.ErrorCodeMessage(error_code), null, null, null, true, 100,
+				GameSystem.popup_manager.SetPopup((int)PopupManager.PopupID.Default, new Vector2(600, 350), true, false, API.ErrorCodeList.ErrorCodeMessage(error_code), null, null, null, true, 100,
 					(flag) =>
 					{
 						GameSystem.scene_manager.NextScene(3, true, true);

@@ -171,7 +171,7 @@ namespace Academy.ArcanaBattle
 			// before trying again.
 			do {
 				GameSystem.scene_manager.ActiveLoadingIcon(true);
-				yield return StartCoroutine(GameSystem.arcana_manager.LoadEnemyData(is_load_battle_condition:true, battle_type:-1, world_id:-1, battle_id:battle_id, is_saved_battle_term:true, is_ignore_ticket_num: true));
+				yield return StartCoroutine(GameSystem.arcana_manager.LoadEnemyData(is_major: true, saved_battle_id: battle_id));
 				if (GameSystem.arcana_manager.is_active_error_popup) {
 					GameSystem.scene_manager.ActiveLoadingIcon(false);
 					for (;GameSystem.arcana_manager.is_active_error_popup;) {
@@ -218,7 +218,7 @@ namespace Academy.ArcanaBattle
 					AppGameData.temporary.arcana_battle_container.battle_environment.saved = true;
 					AppGameData.temporary.arcana_battle_container.battle_environment.battole_to_saved = true;
 					AppGameData.temporary.arcana_battle_container.battle_environment.before_battle_id = before_battle_id;
-					GameSystem.fade_controller.FadeOut(100, fade_out_alpha: 1.0f, fade_out_speed: 0.3f);
+					GameSystem.fade_controller.FadeOut(100, alpha: 1.0f, fade_time: 0.3f);
 					// NextScene is started by name and waits for the fade-out before it pushes the
 					// battle scene.
 					StartCoroutine ("NextScene");
@@ -233,7 +233,7 @@ namespace Academy.ArcanaBattle
 			
 			//ここでの背景が必要.../02.MasterBlack/Prefabs/ArcanaBattle/BattleScreen.prefab
 			GameSystem.fade_controller.BackOn (Academy.UI.FadeController.BackType.kBlack, 0, 8, 0.7f);
-			GameSystem.scene_manager.NextScene (NextSceneParam.kPushBattle, true, true, null);
+			GameSystem.scene_manager.NextScene ((int)Academy.Common.SceneName.ArcanaBattle, true, true, null);
 			
 			if (push_list != null) {
 				push_list();

@@ -350,6 +350,11 @@ namespace Academy.ArcanaBattle
 		{
 			for (int id = 0; id <= enemy_id; id++)
 			{
+				// 空いている魔法陣には予定を作らない
+				if (GetArcanaData(id) == null)
+				{
+					continue;
+				}
 				while (turn_stacks_[id].action_stack.Count < GetSimulateTurn())
 				{
 					turn_stacks_[id].action_stack.Add(GetTurnActionOnec(id, turn_stacks_[id].action_stack.Count));
@@ -364,6 +369,10 @@ namespace Academy.ArcanaBattle
 		{
 			for (int id = 0; id <= enemy_id; id++)
 			{
+				if (GetArcanaData(id) == null)
+				{
+					continue;
+				}
 				while (turn_stacks_[id].end_stack.Count < GetSimulateTurn())
 				{
 					BattleEndStack end = new BattleEndStack();

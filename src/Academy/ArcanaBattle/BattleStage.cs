@@ -29,6 +29,9 @@ namespace Academy.ArcanaBattle
 		[SerializeField] private UILabel			pp_label_;			// PP
 		[SerializeField] private UISlider			pp_bar_;
 		[SerializeField] private UILabel			right_label_;		// 戦闘権
+		[SerializeField] private GameObject			yesno_popup_;		// はい・いいえ
+		[SerializeField] private ButtonTemplate		yes_button_;
+		[SerializeField] private ButtonTemplate		no_button_;
 
 		private BattleStageList			list_;
 		private int						error_code_;
@@ -38,6 +41,7 @@ namespace Academy.ArcanaBattle
 		private func					pay_pp_func_;
 		private func					pay_right_func_;
 		private func					pay_cancel_func_;
+		private func					back_func_;
 
 		/// <summary>
 		/// 戦場の一覧を取得する. 結果は getErrorCode: 0 一覧を取得 1 戦闘権を使って開始 それ以外 エラー
@@ -88,6 +92,8 @@ namespace Academy.ArcanaBattle
 		public void open(bool is_open, func choice, func back, func close)
 		{
 			choice_func_ = choice;
+			back_func_ = back;
+			stage_grid_.gameObject.SetActive(true);
 			back_button_.SetDelegate(new ButtonTemplate.DelegateFlag(back));
 			close_button_.SetDelegate(new ButtonTemplate.DelegateFlag(close));
 
@@ -117,9 +123,68 @@ namespace Academy.ArcanaBattle
 			panel_.enabled = is_open;
 		}
 
+		/// <summary>
+		/// 一覧を開き、戦場を選んだらはい・いいえで確かめる (マイルームの戦闘メニュー).
+		/// flag is the code loadStageData ended with; only 0 (a list was read) opens the list.
+		/// With yesno_only the list is not shown and the first stage goes straight to the confirm.
+		/// The close button acts as back.
+		/// </summary>
+		public void open(bool is_open, bool yesno_only, int flag, func choice, func yes, func no, func back)
+		{
+			if (flag != 0 || getList() == null)
+			{
+				return;
+			}
+			func confirm = index =>
+			{
+				if (null != choice)
+				{
+					choice(index);
+				}
+				StartCoroutine(viewYesNo(true, yes, i => { resetBackButton_List(); if (null != no) no(i); }));
+			};
+			open(is_open, confirm, back, i => { close(); if (null != back) back(i); });
+			if (yesno_only && getList().Count > 0)
+			{
+				yesnoOnly();
+				PushStage(0);
+			}
+		}
+
+		/// <summary>
+		/// はい・いいえを選ばせる
+		/// </summary>
+		public IEnumerator viewYesNo(bool is_view, func yes, func no)
+		{
+			yes_button_.SetDelegate(flag => { yesno_popup_.SetActive(false); yes(selected_index_); });
+			no_button_.SetDelegate(flag => { yesno_popup_.SetActive(false); no(selected_index_); });
+			yesno_popup_.SetActive(is_view);
+			yield return null;
+		}
+
+		/// <summary>
+		/// 戻るボタンを一覧に戻す (確認を閉じる)
+		/// </summary>
+		public void resetBackButton_List()
+		{
+			selected_index_ = -1;
+			pay_popup_.SetActive(false);
+			yesno_popup_.SetActive(false);
+			back_button_.SetDelegate(new ButtonTemplate.DelegateFlag(back_func_));
+		}
+
+		/// <summary>
+		/// 戦場が一つなので一覧は出さず、確認だけにする
+		/// </summary>
+		public void yesnoOnly()
+		{
+			stage_grid_.gameObject.SetActive(false);
+		}
+
 		public void close()
 		{
 			pay_popup_.SetActive(false);
+			yesno_popup_.SetActive(false);
 			panel_.enabled = false;
 			gameObject.SetActive(false);
 		}

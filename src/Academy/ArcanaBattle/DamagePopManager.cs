@@ -293,7 +293,7 @@ namespace Academy.ArcanaBattle
 				yield break;
 			}
 
-			pop.SetBattleScene( true );
+			pop.SetBattleScene( true, true );
 			pop.SetSpriteName( SpriteName );
 			//Celテクスチャを見に行って、貼り付けるUVを変更するのに1frame待つ必要があるらしい。
 			yield return new WaitForEndOfFrame();

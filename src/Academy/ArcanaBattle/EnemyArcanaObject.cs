@@ -13,10 +13,12 @@ namespace Academy.ArcanaBattle
 		//! 出現の回転にかかる時間
 		private const float encounter_time = 1.0f;
 
-		[SerializeField] private UIWidget		arcana_image_;		// 敵の画像
+		[SerializeField] private UITexture		arcana_body_;		// 敵の画像
 		[SerializeField] private GameObject		week_effect_;		// 属性日の演出
 		[SerializeField] private UIWidget		capture_effect_;	// 捕獲の光
 		[SerializeField] private Transform		rotate_root_;		// 出現で回るところ
+
+		public UITexture arcana_body { get { return arcana_body_; } }
 
 		public void ActiveWeekEffect(bool active)
 		{
@@ -46,11 +48,11 @@ namespace Academy.ArcanaBattle
 			float elapsed = 0f;
 			while (elapsed < time)
 			{
-				arcana_image_.alpha = Mathf.Lerp(from, to, elapsed / time);
+				arcana_body_.alpha = Mathf.Lerp(from, to, elapsed / time);
 				elapsed += Time.deltaTime;
 				yield return null;
 			}
-			arcana_image_.alpha = to;
+			arcana_body_.alpha = to;
 		}
 
 		/// <summary>

@@ -125,8 +125,8 @@ namespace Academy.ArcanaBattle
 			if (AppGameData.temporary.arcana_battle_container == null) {
 				AppGameData.temporary.arcana_battle_container = new GameData.ArcanaBattleContainer();
 			}
-			AppGameData.temporary.arcana_battle_container.battle_environment.battle_type  = (int)GameSystem.JsonData.battle_type.kGrimoire;
-			AppGameData.temporary.arcana_battle_container.battle_environment.battle_mode = (int)GameSystem.JsonData.battle_mode.kFriend;
+			AppGameData.temporary.arcana_battle_container.battle_environment.battle_type  = (int)GameData.BattleType.Story;
+			AppGameData.temporary.arcana_battle_container.battle_environment.battle_mode = (int)GameData.BattleMode.Grimoire;
 			AppGameData.temporary.arcana_battle_container.battle_environment.tarot_select = false;
 
 			// 敵格納

@@ -100,14 +100,14 @@ namespace Academy.ArcanaBattle
 				warld_effect_anim_.SetTrigger("LoopEnd");
 			}
 			var container = AppGameData.temporary.arcana_battle_container;
-			if ( container.battle_environment.battle_type != (int)AppConst.BATTLE_TYPE.SELECTED )
+			if ( container.battle_environment.battle_type != (int)Academy.GameData.BattleType.Major )
 			{
 				start_effect_ = battle_.PoolObjectCreate(create_prefab_.enemy_illminate);
 
 				var animator = start_effect_.GetComponentInChildren<Animator>();
 				if( animator != null )
 				{
-					if( container.battle_environment.battle_mode == (int)AppConst.BATTLE_MODE.EXAM )
+					if( container.battle_environment.battle_mode == (int)Academy.GameData.BattleMode.Quest )
 					{
 						// Exam mode plays the summoning circle at three times normal speed.
 						animator.speed = 3.0f;

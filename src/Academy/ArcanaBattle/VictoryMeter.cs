@@ -63,7 +63,7 @@ namespace Academy.ArcanaBattle
 		{
 			// Once the meter reaches 100 the button switches to finishing the battle, except in
 			// wandering-knights battles, which always keep the escape path.
-			if (this.current_value >= 100f && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != BattleMode.wandering_knights) {
+			if (this.current_value >= 100f && AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)Academy.GameData.BattleType.Major) {
 				// The Auto check makes the effects, sound and end callback fire only once per
 				// fill; later frames above 100 skip this block.
 				if(button_.return_flag != (int)ButtonFlag.Auto){

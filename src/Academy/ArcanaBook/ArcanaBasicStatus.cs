@@ -249,6 +249,13 @@ namespace Academy.ArcanaBook
 		/// </summary>
 		/// <param name="in_arcana_type"></param>
 		/// <returns></returns>
+		private enum eStatusScrollChild
+		{
+			Status,		// ステータス
+			Skill,		// スキル
+			Property,	// プロパティ
+		}
+
 		private bool IsBigArcana(int in_arcana_type)
 		{
 			return in_arcana_type == (int)ArcanaType.BigArcana;

@@ -32,7 +32,7 @@ public class ArcanaItemEquipPopup : MonoBehaviour {
         }
 
         after_item_.Setup( ArcanaItemUIBase.ItemType.kItemTypeGarment, after_item_id );
-        after_item_.SetVisibleAbilityDesc( true );
+        after_item_.SetVisibleAbilityDesc( true, true );
 
         // Any negative id means nothing is worn yet, so only the new item is shown; zero counts as
         // a real item.
@@ -45,7 +45,7 @@ public class ArcanaItemEquipPopup : MonoBehaviour {
             }
 
             before_item_.Setup( ArcanaItemUIBase.ItemType.kItemTypeGarment, before_item_id );
-            before_item_.SetVisibleAbilityDesc( true );
+            before_item_.SetVisibleAbilityDesc( true, false );
         }
 
         string message = null;

@@ -130,7 +130,7 @@ namespace Academy.ArcanaBook
 			arcana_name_.text = arcana_data_.name;
 			suit_sprite_.spriteName = string.Format("arcana_bk_hd_icon_0{0}",GameSystem.arcana_manager.GetSuitData(arcana_data_.suit).suit);
 			lv_num_.SetNum(arcana_data_.level);
-			max_lv_num_.SetNum(ArcanaLimitLevel.GetLimitLevel(arcana_data_.rank));
+			max_lv_num_.SetNum(Academy.Common.GameData.ArcanaLimitLevel.GetLimitLevel(arcana_data_.rank));
 
 			//経験値の数値と割合をセット
 			int exp = GameSystem.arcana_manager.GetCurrentExp(arcana_data_.rank,arcana_data_.level,arcana_data_.exp);

@@ -105,7 +105,7 @@ namespace Academy.ArcanaBook
 			amulet_ex_change_button_.SetDelegate(AmuletExChangeButton);
 			// The header back button is set again in OnEnable, because other screens may change
 			// the header while this one is hidden.
-			GameSystem.header.SetBackButton(back_delegate_, ScenarioHeader.HeaderMode.BackButton, (int)ScenarioHeader.HeaderTitlePhotoType.card_list);
+			GameSystem.header.SetBackButton(back_delegate_, (int)Header.Header.ButtonType.kBackButton, (int)Header.Header.OperationState.Normal);
 			GameSystem.header.BackButtonAnimation(true);
 		}
 
@@ -121,7 +121,7 @@ namespace Academy.ArcanaBook
 			sp_big_arcana_button_.SetDelegate(SpMajorArcanaButton);
 			synthesis_button_.SetDelegate(SynthesisButton);
 			amulet_ex_change_button_.SetDelegate(AmuletExChangeButton);
-			GameSystem.header.SetBackButton(back_delegate_, ScenarioHeader.HeaderMode.BackButton, (int)ScenarioHeader.HeaderTitlePhotoType.card_list);
+			GameSystem.header.SetBackButton(back_delegate_, (int)Header.Header.ButtonType.kBackButton, (int)Header.Header.OperationState.Normal);
 			GameSystem.header.BackButtonAnimation(true);
 			ArcanaTypeButtonSet();
 		}
@@ -300,7 +300,7 @@ namespace Academy.ArcanaBook
 			int mix_count = 22;		//!< 合成するのに必要な個数
 			List<ArcanaGarment> arcnaList = null;
 			// Ids with no matching garment become null and are skipped in the count below.
-			arcnaList = GameSystem.user.item_data.GetArcanaItemList((int)ArcanaManager.CardType.Item).ConvertAll(id => GameSystem.arcana_garment.get(id));
+			arcnaList = GameSystem.user.item_data.GetArcanaItemList(2).ConvertAll(id => GameSystem.arcana_garment.get(id));
 			bool mixiable = false;
 			// Checks rarities 1 to max_star one by one and stops at the first that has mix_count
 			// or more cards.

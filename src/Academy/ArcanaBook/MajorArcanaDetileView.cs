@@ -110,7 +110,7 @@ namespace Academy.ArcanaBook
 			back_button_.SetDelegate(BackButton);
 			android_back_key_.SetSendMessageObject(back_button_.gameObject, "OnClick");
 			back_button_curve_.transform.localPosition = new Vector3(-390f, 6f, 0f);
-			back_button_curve_.StartAnimation();
+			back_button_curve_.StartAnimation(1);
 			GameSystem.header.BackButtonAnimation(false);
 			// If the card's movie is not installed, the detail page plays the shared background
 			// movie instead of waiting for a download.

@@ -125,8 +125,8 @@ namespace Academy.BookShelf
         }
 
         /// <summary>
-        /// The last selected book is kept only when leaving for the battle select or story scene,
-        /// so that returning reopens the same shelf. Any other exit resets it to (-1, -1).
+        /// The last selected book is kept only when leaving for the grimoire member select or story
+        /// scene, so that returning reopens the same shelf. Any other exit resets it to (-1, -1).
         /// </summary>
         protected override void onRelease()
         {
@@ -134,7 +134,7 @@ namespace Academy.BookShelf
 
             switch (GameSystem.scene_manager.next_scene_id)
             {
-                case (int)Common.SceneName.MainBattleSelect:
+                case (int)Common.SceneName.GrimoireMemberSelect:
                 case (int)Common.SceneName.Story:
                     break;
                 default:
@@ -165,11 +165,11 @@ namespace Academy.BookShelf
                 GameSystem.header.ResetBackButton();
             });
 
-            // Back returns to the random dungeon or special event top only when the screen was
+            // Back returns to the battle select (random expedition) or special event top only when the screen was
             // entered from one of them; every other origin goes to MyRoom.
             int target = GameSystem.scene_manager.before_scene_id;
             int next_scene = (int)Common.SceneName.MyRoom;
-            if( target == (int)Common.SceneName.RandomDungeonTop || target == (int)Common.SceneName.SpecialEventTop ) {
+            if( target == (int)Common.SceneName.BattleSelect || target == (int)Common.SceneName.SpecialEvent ) {
                 next_scene = target;
             }
 
@@ -230,8 +230,9 @@ namespace Academy.BookShelf
             yield return StartCoroutine(load);
 
             // LoadTexture may return before the texture is ready, so wait until the status reaches
-            // kEnd.
-            while (background.Status < SetBinderTexture.LoadStatus.kEnd)
+            // End.
+            while (background.Status < SetBinderTexture.LoadStatus.End)
+
             {
                 yield return true;
             }
@@ -1135,7 +1136,8 @@ namespace Academy.BookShelf
 
                 // Only the special shelf reports the story-open condition to the print system
                 // before the shelf appears.
-                yield return state_machine.StartCoroutine(GameSystem.daily_print.PrintClearApi(CheckClearType.SPEVENT_STORY_OPEN));
+                yield return state_machine.StartCoroutine(GameSystem.daily_print.PrintClearApi(DailyPrint.DailyPrint.DailyClearKey.Daily_Clear_SpEventStoryOpen)
+);
 
                 state_machine.SetState<SetupBookShelfState>();
             }

@@ -17,10 +17,10 @@ namespace Academy.CharacterAvatar
         /// <returns></returns>
         public static bool IsMascotCategory(int category)
         {
-            if (category == (int)EquipCategory.UPPER_MASCOT
-                || category == (int)EquipCategory.Lower_MASCOT
-                || category == (int)EquipCategory.RARE_SPEC_MASCOT_UPPER
-                || category == (int)EquipCategory.RARE_SPEC_MASCOT_LOWER
+            if (category == (int)EquipCategory.MascotR
+                || category == (int)EquipCategory.MascotL
+                || category == (int)EquipCategory.MascotRU
+                || category == (int)EquipCategory.MascotLU
             ) {
                 return true;
             }
@@ -35,17 +35,17 @@ namespace Academy.CharacterAvatar
         /// <returns></returns>
         public static int GetAvatarCategory(int equip_category)
         {
-            // The four mascot categories fold into two: both plain mascots map to UPPER_MASCOT and
-            // both rare/special mascots map to RARE_SPEC_MASCOT_UPPER. The result is used as the
+            // The four mascot categories fold into two: both plain mascots map to MascotR and
+            // both rare/special mascots map to MascotRU. The result is used as the
             // category part of the image file name, so each pair shares one image set.
             if (IsMascotCategory(equip_category)) {
-                if (equip_category == (int)EquipCategory.UPPER_MASCOT
-                    || equip_category == (int)EquipCategory.Lower_MASCOT
+                if (equip_category == (int)EquipCategory.MascotR
+                    || equip_category == (int)EquipCategory.MascotL
                 ) {
-                    return (int)EquipCategory.UPPER_MASCOT;
+                    return (int)EquipCategory.MascotR;
                 }
                 else {
-                    return (int)EquipCategory.RARE_SPEC_MASCOT_UPPER;
+                    return (int)EquipCategory.MascotRU;
                 }
             }
             return equip_category;
@@ -59,18 +59,18 @@ namespace Academy.CharacterAvatar
         {
             // A new array is built on every call, so callers may change it without side effects.
             int[] list = {
-                (int)EquipCategory.EYE_MASK
-                , (int)EquipCategory.HEAD_ACCESSORY
-                , (int)EquipCategory.CHEST_ACCESSORY
-                , (int)EquipCategory.EAR_ACCESSORY
-                , (int)EquipCategory.HAIR
-                , (int)EquipCategory.SCARF
-                , (int)EquipCategory.UPPER_MASCOT
-                , (int)EquipCategory.Lower_MASCOT
-                , (int)EquipCategory.RARE_SPEC_MASCOT_UPPER
-                , (int)EquipCategory.RARE_SPEC_MASCOT_LOWER
-                , (int)EquipCategory.AVATAR_SCHOOL_TATOO
-                , (int)EquipCategory.AVATAR_SCHOOL_SCARF
+                (int)EquipCategory.cane
+                , (int)EquipCategory.hat
+                , (int)EquipCategory.cloth
+                , (int)EquipCategory.cloak
+                , (int)EquipCategory.Shoes
+                , (int)EquipCategory.accessory
+                , (int)EquipCategory.MascotR
+                , (int)EquipCategory.MascotL
+                , (int)EquipCategory.MascotRU
+                , (int)EquipCategory.MascotLU
+                , (int)EquipCategory.accessory_eye
+                , (int)EquipCategory.accessory_hair
             };
             return list;
         }

@@ -59,6 +59,24 @@ namespace Academy.CharacterAvatar{
 	}
 
 	/// <summary>
+	/// 属性の色 (the colour of an item's skill)
+	/// </summary>
+	public enum AttributeColor {
+		Yellow,
+		Red,
+		Green,
+		Blue,
+		Purple,
+	}
+
+	/// <summary>
+	/// ショップの商品ID (itemId of the shop's items)
+	/// </summary>
+	public enum shop_product_id {
+		grimoire_key = 7,
+	}
+
+	/// <summary>
 	/// 装備データロード状態
 	/// </summary>
 	public enum LoadingState{

@@ -220,7 +220,7 @@ namespace Academy.CharacterDetail
         /// state machine at InitializationState. user_id is set just before that so the state can
         /// read it.
         /// </summary>
-        public void StartCharacterDetail(int in_user_id, bool in_is_class, bool in_is_profile, bool in_is_big_arcana, System.Action in_start, CharacterDetailEndDelegate in_back_button, CharacterDetailEndDelegate in_private_ranking_button)
+        public void StartCharacterDetail(int in_user_id, bool in_is_class, bool in_is_profile, bool in_is_big_arcana, System.Action in_start, CharacterDetailEndDelegate in_back_button, CharacterDetailEndDelegate in_private_ranking_button = null)
         {
             is_class = in_is_class;
             is_profile = in_is_profile;

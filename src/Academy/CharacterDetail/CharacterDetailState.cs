@@ -809,10 +809,10 @@ namespace Academy.CharacterDetail
                 l_controller.SwitchSwipeMode(SwitchSwipeList.SwipeMode.NEUTRAL, false);
                 l_controller.character_detail_avater.move_animation.StartAnimation(0, () => {
                           
-                    // The relay data records the current scene for BasicInfoEditScene.
+                    // The relay data records the current scene for the CharacterMakeing scene.
                     BasicInfoEditRelayData l_end_call_RelayData = new BasicInfoEditRelayData((SceneName)GameSystem.scene_manager.current_scene_id);
 
-                    GameSystem.scene_manager.NextScene((int)SceneName.BasicInfoEditScene, true, true, l_end_call_RelayData);
+                    GameSystem.scene_manager.NextScene((int)SceneName.CharacterMakeing, true, true, l_end_call_RelayData);
                 });
             }
             
@@ -900,7 +900,7 @@ namespace Academy.CharacterDetail
                 l_user_profile.daily_divination.SetDepth(1500);
                 l_user_profile.daily_divination.Open();
                 
-                GameSystem.launcher.ChangeLauncherInformation(Launcher.InfomationPage.TodayFortune, null);
+                GameSystem.launcher.ChangeLauncherInformation(Launcher.Launcher.InfomationPage.TodayFortune, null);
                 
                 // This waits frame by frame until the fortune panel reports it is finished, then
                 // removes the background.
@@ -1167,12 +1167,12 @@ namespace Academy.CharacterDetail
                 if(l_degree_select_data == null)
                 {
                     l_user_profile.UpdateDegreeName(l_degree_ctr.selection_border_num, string.Empty);
-                    Utility.SetTextAndColor(state_machine.owner.controller_.user_degree_label, string.Empty, Color.white, false);
+                    Common.Utility.SetTextAndColor(state_machine.owner.controller_.user_degree_label, string.Empty, Color.white, false);
                 }
                 else
                 {
                     l_user_profile.UpdateDegreeName(l_degree_ctr.selection_border_num, l_degree_select_data.name);
-                    Utility.SetTextAndColor(state_machine.owner.controller_.user_degree_label, l_degree_select_data.name, Color.white, false);
+                    Common.Utility.SetTextAndColor(state_machine.owner.controller_.user_degree_label, l_degree_select_data.name, Color.white, false);
                 }
                 // Slot 0 is the main title. main_degree is refreshed from slot 0 whichever slot
                 // changed, and the header then reads it.
@@ -1189,7 +1189,7 @@ namespace Academy.CharacterDetail
 
                 GameSystem.scene_manager.ActiveLoadingIcon(false);
                 
-                ErrorCodeList.DelegateFlag close_call = (int in_error_code) =>
+                Academy.UI.ButtonTemplate.DelegateFlag close_call = (int in_error_code) =>
                 {
                     // BackLayer runs before either branch because re-entering this state on a
                     // retry pushes a new layer in OnEnter.
@@ -1244,7 +1244,7 @@ namespace Academy.CharacterDetail
                 GameSystem.button_controller.NextLayer();
                 
                 //生年月日入力完了表示
-                GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 0, 500, 0.7f, BackGround.Order.kTutorialView);
+                GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 0, 500, 0.7f, 1);
                 CharacterDetailController l_controller = state_machine.owner.controller_;
                 string message = GameTextList.GetTable("CharacterMake", "CHARACTER_MAKE_TEXT_13").text;
 
@@ -1426,7 +1426,7 @@ namespace Academy.CharacterDetail
                 GameSystem.button_controller.BackLayer();
                 GameSystem.scene_manager.ActiveLoadingIcon(false);
 
-                ErrorCodeList.DelegateFlag connection = FailureClosePopup;
+                Academy.UI.ButtonTemplate.DelegateFlag connection = FailureClosePopup;
                 
                 ErrorCodeList.ErrorCodePopup(in_response.code, 550, null, connection, 100);
             }
@@ -1513,7 +1513,7 @@ namespace Academy.CharacterDetail
                 // error popup. The choice is kept in is_yes_ and acted on when the popup closes.
                 if(in_response.code == 20150)
                 {
-                    ErrorCodeList.DelegateFlag yes_call = (int in_flag) => { is_yes_ = true; };
+                    Academy.UI.ButtonTemplate.DelegateFlag yes_call = (int in_flag) => { is_yes_ = true; };
 
                     //アメシスト購入処理へ
                     ErrorCodeList.ErrorCodeSelectPopup(in_response.code, 100, yes_call, (int in_flag) => { is_yes_ = false; },
@@ -1536,7 +1536,7 @@ namespace Academy.CharacterDetail
                 }
                 else
                 {
-                    ErrorCodeList.DelegateFlag close = (int in_code) =>
+                    Academy.UI.ButtonTemplate.DelegateFlag close = (int in_code) =>
                     {
                         GameSystem.button_controller.BackLayer();
                         state_machine.SetState<UserBirthdayInputState>();

@@ -62,7 +62,7 @@ namespace Academy.CharacterDetail
 		{
 			set
 			{
-				Utility.SetTextAndColor(select_degree_name_, value, select_color_, true);
+				Common.Utility.SetTextAndColor(select_degree_name_, value, select_color_, true);
 			}
 			get{ 
                 return select_degree_name_.text;
@@ -90,7 +90,7 @@ namespace Academy.CharacterDetail
 			transform.localScale = new Vector3(1.0f, 1.0f);
             
             page_num_list_.Initialize((int)PAGE_MAX);
-            page_num_list_.IconSpriteSet((int)Academy.Common.PageNumList.PAGE_NUM_LIST_TYPE.DEGREE);
+            page_num_list_.IconSpriteSet(3);
             page_num_list_.SetPageNum(degree_list_page_num_, false);
             UpdateTheRowOfHiraganaSprite();
 

@@ -25,7 +25,7 @@ namespace Academy.CharacterDetail
             }
             else
             {
-				Utility.SetTextAndColor(degree_name_label_, in_item_data.name, Color.white, false);
+				Common.Utility.SetTextAndColor(degree_name_label_, in_item_data.name, Color.white, false);
                 degree_equipment_obj_.SetActive(in_item_data.is_equipment);
             }
             // Main-slot remove rows are put out of the input layer so they cannot be tapped.

@@ -45,7 +45,7 @@ namespace Academy.CharacterDetail
                     var data = item_object_list.Where(p => (p.Key.id == -1)).First();
 
                     DegreeItem _degree = data.Value.GetComponent<DegreeItem>();
-                    Utility.SetTextAndColor(_degree.degree_name_label, "（はずす）", UnityEngine.Color.red, false);
+                    Common.Utility.SetTextAndColor(_degree.degree_name_label, "（はずす）", UnityEngine.Color.red, false);
                     UpdateSelectDegreeText(GameTextBank.GameTextList.GetTable("MyRoom", "NON_DEGREE_NAME").text, string.Empty);
                 }
 
@@ -67,7 +67,7 @@ namespace Academy.CharacterDetail
 						var data1 = item_object_list.Where(p => (p.Key.id == -1)).First();
 
 						DegreeItem _degree = data1.Value.GetComponent<DegreeItem>();
-						Utility.SetTextAndColor(_degree.degree_name_label, "（はずす）", UnityEngine.Color.red, false);
+						Common.Utility.SetTextAndColor(_degree.degree_name_label, "（はずす）", UnityEngine.Color.red, false);
 						UpdateSelectDegreeText(GameTextBank.GameTextList.GetTable("MyRoom", "NON_DEGREE_NAME").text, string.Empty);
 					}
 				}
@@ -84,7 +84,7 @@ namespace Academy.CharacterDetail
 						{
 							if ( data2.Key.id == -1)
 							{
-								Utility.SetTextAndColor(data2.Value.GetComponent<DegreeItem>().degree_name_label, item_list[0].name, UnityEngine.Color.black, false);
+								Common.Utility.SetTextAndColor(data2.Value.GetComponent<DegreeItem>().degree_name_label, item_list[0].name, UnityEngine.Color.black, false);
 								break;
 							}
 						}

@@ -10,6 +10,23 @@ namespace Academy.CharacterDetail
     public class FriendProfile : CharacterDetailBase
     {
         const int ARCANA_CARD_MAX_NUM = 4;
+
+        /// Index of each equipment slot in equipment_label_list_ and equipment_level_list_.
+        enum CHARACTER_EQUIPMENT_ARRAY
+        {
+            WAND,
+            OVERCOAT,
+            WEAR,
+            SHOES,
+            ACCESSORY_HAIR,
+            ACCESSORY_EYE,
+            ACCESSORY,
+            MASCOT_TOPR,
+            MASCOT_TOPL,
+            MASCOTR,
+            MASCOTL,
+        }
+
         [SerializeField] MoveCurveAnimation left_move_animation_;
         [SerializeField] MoveCurveAnimation right_move_animation_;
         [SerializeField] UISprite already_friend_sprite_; //すでにそのクラスメイトがフレンドだったときの画像
@@ -54,11 +71,11 @@ namespace Academy.CharacterDetail
 
             // ボタンのDelegeteをセットする
             performance_tab_.SetDelegate(ChangeClothesTab);
-            performance_tab_.return_flag = (int)CoordinateTowerProgram.PERFORMANCE_APPEARACE.PERFORMANCE;
+            performance_tab_.return_flag = (int)Equipment.EquipmentData.EquipType.STATUS;
             appearance_tab_.SetDelegate(ChangeClothesTab);
-            appearance_tab_.return_flag = (int)CoordinateTowerProgram.PERFORMANCE_APPEARACE.APPEARANCE;
+            appearance_tab_.return_flag = (int)Equipment.EquipmentData.EquipType.APPEARANCE;
             //最初は見た目を選択にしておく
-            ChangeClothesTab((int)CoordinateTowerProgram.PERFORMANCE_APPEARACE.APPEARANCE);
+            ChangeClothesTab((int)Equipment.EquipmentData.EquipType.APPEARANCE);
 
 
             ranking_button_.SetDelegate(in_push);
@@ -151,10 +168,10 @@ namespace Academy.CharacterDetail
             // finishes.
             center_.CenterOnPage(1);
 
-            left_move_animation_.StartAnimation((int)MoveCurveAnimation.DISP_STATE.DISP, null);
+            left_move_animation_.StartAnimation((int)MoveCurveAnimation.MoveProcessType.Appear, null);
             // Only the right animation receives in_end, so the callback fires once when that
             // animation finishes.
-            right_move_animation_.StartAnimation((int)MoveCurveAnimation.DISP_STATE.DISP, in_end);
+            right_move_animation_.StartAnimation((int)MoveCurveAnimation.MoveProcessType.Appear, in_end);
 
 
         }
@@ -166,7 +183,7 @@ namespace Academy.CharacterDetail
             request_button_.SetDelegate(callback);
         }
 
-        public void CloseFriendProfiel(System.Action in_end)
+        public void CloseFriendProfiel(System.Action in_end = null)
         {
             // Deactivates only after the right slide has finished, so the hide animation is
             // visible and OnDisable cleanup happens afterwards.
@@ -179,8 +196,8 @@ namespace Academy.CharacterDetail
                 gameObject.SetActive(false);
             };
 
-            left_move_animation_.StartAnimation((int)MoveCurveAnimation.DISP_STATE.HIDE, null);
-            right_move_animation_.StartAnimation((int)MoveCurveAnimation.DISP_STATE.HIDE, right_end);
+            left_move_animation_.StartAnimation((int)MoveCurveAnimation.MoveProcessType.End, null);
+            right_move_animation_.StartAnimation((int)MoveCurveAnimation.MoveProcessType.End, right_end);
         }
 
         /// ゴールオブジェクトのアクティブON/OFF
@@ -232,7 +249,7 @@ namespace Academy.CharacterDetail
             appearance_tab_.gameObject.SetActive(!appearance_tab_.gameObject.activeSelf);
 
             // The performance view lists equipments; the appearance view lists equipmentsDisplay.
-            if (tab == (int)CoordinateTowerProgram.PERFORMANCE_APPEARACE.PERFORMANCE)
+            if (tab == (int)Equipment.EquipmentData.EquipType.STATUS)
             {
                 performance_tab_.gameObject.SetActive(false);
                 appearance_tab_.gameObject.SetActive(true);

@@ -350,7 +350,7 @@ namespace Academy.CharacterMakeing
 		/// Only the last animation gets the callback, so in_end fires once. The list needs at least
 		/// one entry.
 		/// </summary>
-		public void StartClothesListMove(Action in_end)
+		public void StartClothesListMove(Action in_end = null)
 		{
 			for (int i = 0; i < clothes_move_list_.Count - 1; i++)
 			{

@@ -693,7 +693,7 @@ namespace Academy.CharacterMakeing {
                 }
 
                 switch (change_of_clothes_.select_category_) {
-                case (int) CharacterMakeingController.PartsType.kHair:
+                case (int) EquipCategory.hair:
                     change_of_clothes_.list_gried_transform.localPosition = new Vector3(-18, 265, 0);
                     break;
                 }
@@ -959,7 +959,7 @@ namespace Academy.CharacterMakeing {
 
                 user_name_input_.input_area_collider.enabled = false;
                 change_of_clothes_.change_of_clothse_title.spriteName = "Charam_txt_01";
-                change_of_clothes_.select_category_ = (int) CharacterMakeingController.PartsType.kHair;
+                change_of_clothes_.select_category_ = (int) EquipCategory.hair;
 
                 change_of_clothes_.EndClothesListMove(ClothesWindowEnd);
 
@@ -983,7 +983,7 @@ namespace Academy.CharacterMakeing {
 
                 user_name_input_.input_area_collider.enabled = false;
                 change_of_clothes_.change_of_clothse_title.spriteName = "Charam_txt_02";
-                change_of_clothes_.select_category_ = (int) CharacterMakeingController.PartsType.kFace;
+                change_of_clothes_.select_category_ = (int) EquipCategory.face;
 
                 change_of_clothes_.change_of_clothse_window.height = 710;
                 change_of_clothes_.change_of_clothse_title.transform.localPosition = new Vector3(-15, 335f, 0);
@@ -1002,7 +1002,7 @@ namespace Academy.CharacterMakeing {
 
                 user_name_input_.input_area_collider.enabled = false;
                 change_of_clothes_.change_of_clothse_title.spriteName = "Charam_txt_00";
-                change_of_clothes_.select_category_ = (int) CharacterMakeingController.PartsType.kEye;
+                change_of_clothes_.select_category_ = (int) EquipCategory.eye;
 
                 change_of_clothes_.change_of_clothse_window.height = 710;
                 change_of_clothes_.change_of_clothse_title.transform.localPosition = new Vector3(-15, 335f, 0);

@@ -39,7 +39,7 @@ namespace Academy.ClassRoom
 			float max_contribution = 0f;
 			foreach( var user in users )
 			{
-				max_contribution = Mathf.Max( max_contribution, Utility.StringToFloat( user.degreeOfContribution ) );
+				max_contribution = Mathf.Max( max_contribution, Academy.Common.Utility.StringToFloat( user.degreeOfContribution ) );
 			}
 
 			while( character_icon_object_list_.Count > users.Count )
@@ -58,7 +58,7 @@ namespace Academy.ClassRoom
 
 			for( int i = 0; i < users.Count; ++i )
 			{
-				bool is_max = max_contribution > 0f && Utility.StringToFloat( users[i].degreeOfContribution ) >= max_contribution;
+				bool is_max = max_contribution > 0f && Academy.Common.Utility.StringToFloat( users[i].degreeOfContribution ) >= max_contribution;
 				character_icon_object_list_[i].Init( is_max, users[i], PushMember );
 			}
 			grid_.Reposition();

@@ -164,7 +164,8 @@ namespace Academy.ClassRoom {
         /// UnixTimeを時分秒に分ける
         /// </summary>
         /// <param name="in_unix_time">In unix time.</param>
-        private void ConvertUnixTime( uint in_unix_time ) {
+        private void ConvertUnixTime( long in_unix_time ) {
+
             // Times are Unix seconds shown in the device's local time zone; minutes are padded to
             // two digits, hours are not.
             DateTime datetime = TimeUtility.UNIX_EPOCH.AddSeconds( in_unix_time ).ToLocalTime();

@@ -30,8 +30,9 @@ namespace Academy.Common
         /// <summary>
         /// 巻き物管理開始
         /// </summary>
-        public void start(int num, int now_page, int depth, int sortOrder)
+        public void start(int num, int now_page, int depth = -1, int sortOrder = -1)
         {
+            if (depth < 0) depth = panel_.depth; if (sortOrder < 0) sortOrder = panel_.sortingOrder; // unset: keep the panel's own depth/order
             // init clears the list without destroying earlier markers, so destroy should run
             // before start is called again.
             init();

@@ -10,6 +10,14 @@ namespace Academy.Common
     /// </summary>
     public class ScaleCurveAnimation : MonoBehaviour
     {
+        /// <summary>
+        /// Indexes into scale_curve_data_list_.
+        /// </summary>
+        public enum ScaleProcessType : int
+        {
+            Appear = 0,
+        }
+
         [Serializable]
         public class ScaleCurveData
         {

@@ -54,7 +54,7 @@ namespace Academy.Common
 					var hash = (System.Collections.Hashtable)item;
 					var target = (GameObject)hash["target"];
 					if(target==null){
-						iTween.tweens.Remove(item);
+						iTween.tweens.Remove((System.Collections.Hashtable)item);
 					}
 				}
 				iTween.Stop();

@@ -287,7 +287,7 @@ namespace Academy.Common
 			public int newPredictionBadge;
 			public int answerWaitBadge;
 			public int presentBadge;
-			public int classBadge;
+			public bool classBadge;
 			public int bannerSec;
 			public string BannerUrl;
 			public int loginCnt;
@@ -310,14 +310,15 @@ namespace Academy.Common
 			public int classPoint;
 			public int classRanking;
 			public float successHitRate;
-			public int currentEvents;
-			public int politics;
-			public int gourmet;
-			public int hobby;
-			public int non;
-			public int sport;
-			public int Entertainment;
-			public int anime;
+			// Per category: [0] answers, [1] hits, [2] confident answers.
+			public int[] currentEvents;
+			public int[] politics;
+			public int[] gourmet;
+			public int[] hobby;
+			public int[] non;
+			public int[] sport;
+			public int[] Entertainment;
+			public int[] anime;
 			public API.UserInfoDataList.WeeklyInfo weekly_info = new API.UserInfoDataList.WeeklyInfo();	// 週間成績
 			public bool bigArcanaFound;
 			public string bigArcana;				// 出現中の大アルカナ。いなければ null
@@ -341,6 +342,17 @@ namespace Academy.Common
 		/// <summary>所持アイテム</summary>
 		public class UserItemData
 		{
+			/// <summary>
+			/// Item ids for GetItem. They follow the order of the counters below, counted from
+			/// amethyst as 0, in which grimoire_key falls on its shop item id 7.
+			/// </summary>
+			public static class ITEM_ID
+			{
+				public const int KITEM_ID_BATTLE_RIGHT = 4;
+				public const int KITEM_ID_COSTUME_TICKET = 5;
+			}
+
+
 			public int amethyst;						// アメジスト
 			public int money;							// ゴールド
 			public int ticket;							// 無料チケット

@@ -122,7 +122,7 @@ namespace Academy.Common {
 			
 		private const string kBBCodeColor = @"\[[0-9a-f]{6}\](.*)\[-\]";
 
-		public static void SetTextAndColor(UILabel label, string text, UnityEngine.Color color, bool ignore_bbcode)
+		public static void SetTextAndColor(UILabel label, string text, UnityEngine.Color color, bool ignore_bbcode = false)
 		{
 			if((null == label) || (null == text)) return;
 

@@ -7,6 +7,25 @@ namespace Academy.CsLog
 {
 	public class CsLogController : Academy.Common.SceneControllerBase
 	{
+		/// <summary>
+		/// csLogType values sent from the screens that hold this controller. The link logs sit
+		/// together: 71 prophecy official page, 74 old prophecy page, 76 and 77 SNS.
+		/// </summary>
+		public enum LogEvent
+		{
+			kOtherLink = 72,	// その他画面の公式リンク
+		}
+
+		/// <summary>
+		/// csLogType of a link that leads out to another app's page (the notice's BRIDGE links).
+		/// </summary>
+		public enum ConnectTypeList
+		{
+			download = 73,
+		}
+
+
+
 		[SerializeField] private CsLogState
 		cs_log_state_;
 

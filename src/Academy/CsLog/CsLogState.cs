@@ -74,7 +74,7 @@ namespace Academy.CsLog
 					ButtonTemplate.DelegateFlag retry = (code) =>{
 						state_machine.SetState<CsLogConnectionState>();
 					};
-					ErrorCodeList.ErrorCodePopup(-1, (int)ErrorCodeList.Convert.API_ERROR, null, retry);
+					ErrorCodeList.ErrorCodePopup(-1, 550, null, retry);
 					return;
 				}
 				state_machine.SetState<CsLogFinishState> ();
@@ -87,7 +87,7 @@ namespace Academy.CsLog
 				ButtonTemplate.DelegateFlag retry = (code) =>{
 					state_machine.SetState<CsLogConnectionState>();
 				};
-				ErrorCodeList.ErrorCodePopup(in_response.code, (int)ErrorCodeList.Convert.API_ERROR, null, retry);
+				ErrorCodeList.ErrorCodePopup(in_response.code, 550, null, retry);
 			}
 		}
 

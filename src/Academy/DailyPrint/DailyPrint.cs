@@ -22,7 +22,10 @@ namespace Academy.DailyPrint
 		public enum DailyClearKey
 		{
 			Daily_Clear_Twitter = 9,
+			Daily_Clear_ProphecyInviteFriend = 34,	// a free number between the answer (32) and class room (35) challenges
+			Daily_Clear_SpEventStoryOpen = 38,		// the free number before the story read challenge (39)
 		}
+
 
 		[SerializeField]
 		private DailyPrintObject print_prefab_ = null;
@@ -65,6 +68,17 @@ namespace Academy.DailyPrint
 			get { return is_end_; }
 			set { is_end_ = value; }
 		}
+
+		/// <summary>
+		/// Set once the my room has done its first print check after the title.
+		/// </summary>
+		public bool is_title { get; set; }
+
+		/// <summary>
+		/// Set when the my room is entered from a battle, so that its print check fetches the
+		/// print and opens it for newly cleared challenges.
+		/// </summary>
+		public bool is_battle { get; set; }
 
 		/// <summary>
 		/// On entering a screen: fetches the print and opens it when a challenge has been cleared
@@ -209,6 +223,14 @@ namespace Academy.DailyPrint
 				print_object_ = null;
 			}
 			is_end_ = true;
+		}
+
+		/// <summary>
+		/// Lets the header's print button open the stamps once today's print has been fetched.
+		/// </summary>
+		public void SetHeaderStamps()
+		{
+			GameSystem.header.PrintButtonActive(api_print_data_ != null);
 		}
 
 		/// <summary>

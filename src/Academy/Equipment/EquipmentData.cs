@@ -13,6 +13,16 @@ namespace Academy.Equipment
 	/// </summary>
 	public class EquipmentData : EquipmentBaseData
 	{
+		/// <summary>
+		/// Which set of equipment is meant: the worn set that gives the stats or the set shown on
+		/// the avatar. The values are the set numbers ChangeClothes saves with.
+		/// </summary>
+		public enum EquipType
+		{
+			STATUS = 1,
+			APPEARANCE = 2,
+		}
+
 		//! データベースのIDを保持するように変更
 		public int equip_id;
 		public int sex;

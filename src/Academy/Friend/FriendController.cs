@@ -593,7 +593,7 @@ namespace Academy.Friend{
 			GameSystem.fade_controller.BackOn (Academy.UI.FadeController.BackType.kBlack, 0, 200, 0.7f, 10);
 
 			string message = GameTextBank.GameTextList.GetTable( "MyRoom" , "MYROOM_BATTLE_TEXT_05" ).text;
-			GameSystem.popup_manager.SetPopup (UI.PopupManager.Type.YES, new Vector2 (600.0f, 350.0f), true, false, message, (int flag)=>{GameSystem.fade_controller.BackOn (Academy.UI.FadeController.BackType.kBlack, 0, 200, 0.7f, 0); yes();} );
+			GameSystem.popup_manager.SetPopup (0, new Vector2 (600.0f, 350.0f), true, false, message, (int flag)=>{GameSystem.fade_controller.BackOn (Academy.UI.FadeController.BackType.kBlack, 0, 200, 0.7f, 0); yes();} );
 		}//権限が 0回 の時に呼ぶ処理
 
 

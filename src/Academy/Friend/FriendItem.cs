@@ -6,6 +6,16 @@ namespace Academy.Friend
 {
 	public class FriendItem : BaseItem<FriendData>
 	{
+		/// <summary>
+		/// FriendData.list_type: which list a row came from.
+		/// </summary>
+		public enum ListType
+		{
+			kWait = 2,		// フレンド一覧
+			kApply = 3,		// 承認待ち (requests from others)
+			kApplyBig = 4,	// 申請中 (the player's own requests)
+		}
+
 		[System.Serializable]
 		public class ButtonData
 		{
@@ -329,7 +339,7 @@ namespace Academy.Friend
 
 			sort_spr_.gameObject.SetActive(false);
 			sort_label_.gameObject.SetActive(false);
-			if (in_item_data.list_type == (int)Friend.ListType.KFriendList)
+			if (in_item_data.list_type == (int)ListType.kWait)
 			{
 				// The top three ranks (0 to 2) use medal sprites; lower ranks show a 1-based
 				// number, so rank 5 is labelled "6".
@@ -414,7 +424,7 @@ namespace Academy.Friend
 
 			switch (in_item_data.list_type)
 			{
-				case (int)Friend.ListType.KFriendList:
+				case (int)ListType.kWait:
 					friend_button_.SetActive(true);
 					denial_button_.SetActive(true);
 					// On the friend list this button's sprite depends on context: a helpable raid,
@@ -432,12 +442,12 @@ namespace Academy.Friend
 						denial_button_.sprite_.spriteName = "friend_btn_01";
 					}
 					break;
-				case (int)Friend.ListType.KFriendRequestList:
+				case (int)ListType.kApplyBig:
 					friend_button_.SetActive(true);
 					denial_button_.SetActive(true);
 					denial_button_.sprite_.spriteName = "friend_btn_02";
 					break;
-				case (int)Friend.ListType.KFriendOtherList:
+				case (int)ListType.kApply:
 					friend_button_.SetActive(true);
 					denial_button_.SetActive(true);
 					denial_button_.sprite_.spriteName = "friend_btn_03";

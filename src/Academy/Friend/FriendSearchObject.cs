@@ -156,7 +156,7 @@ namespace Academy.Friend
 			GameSystem.button_controller.NextLayer();
 			friend_search_data_ = in_data;
 			friend_search_window_.name_label.text = friend_search_data_.name;
-			Utility.SetTextAndColor( friend_search_window_.main_degree_label, friend_search_data_.friendInfo.degreeName, Color.white, false );
+			Common.Utility.SetTextAndColor( friend_search_window_.main_degree_label, friend_search_data_.friendInfo.degreeName, Color.white, false );
 
 			friend_search_window_.last_login_label.text = friend_search_data_.lastLoginDate;
 
@@ -438,7 +438,7 @@ namespace Academy.Friend
 				}
 				// フェードのみポップアップ
 				GameSystem.fade_controller.FadeOn(0,0.5f,new Color(0,0,0,0));
-				GameSystem.popup_manager.SetPopup(PopupController.TYPE.SMALL_1_OK, new Vector2(500.0f,400.0f),true, false, msg_str,null,null,null,true, 100, CloseSerchErroPopup);
+				GameSystem.popup_manager.SetPopup(0, new Vector2(500.0f,400.0f),true, false, msg_str,null,null,null,true, 100, CloseSerchErroPopup);
 			}
 		}
 		private void CloseSerchErroPopup(int in_flag)

@@ -660,7 +660,7 @@ namespace Academy.Friend
                 {
                     // On success the friend's ID is passed as the scene argument to the arcana
                     // battle scene.
-                    GameSystem.scene_manager.NextScene(SceneList.Id.kArcanaBattle, true, true, l_friend_data.friendId);
+                    GameSystem.scene_manager.NextScene((int)Common.SceneName.ArcanaBattle, true, true, l_friend_data.friendId);
                     yield break;
                 }
                 else
@@ -702,7 +702,7 @@ namespace Academy.Friend
 
                             case 30022:
                                 l_friend_data.friendBigArcana = null;
-                                l_friend_data.view_mode = FriendData.ViewModeIndex.kNULL;
+                                l_friend_data.view_mode = (int)ViewMode.kViewModeFBA;
                                 l_controller.friend_list_object.friend_list.UpdateListItem();
                                 state_machine.SetState<FriendListState>();
                                 break;
@@ -942,7 +942,7 @@ namespace Academy.Friend
             /// </summary>
             private void PushBackButton(int in_flag)
             {
-                GameSystem.scene_manager.NextScene(SceneList.Id.kTop, true, true);
+                GameSystem.scene_manager.NextScene((int)Common.SceneName.MyRoom, true, true);
 
                 GameSystem.header.BackButtonAnimation(Academy.Header.Header.BackButtonAnimationType.kOut,null);
                 GameSystem.header.ResetBackButton();
@@ -1010,7 +1010,7 @@ namespace Academy.Friend
             
             private void PushSortButton(int in_flag)
             {
-                // Both tables are indexed by sort_type and hold six entries, so SortTypeMax.kMax
+                // Both tables are indexed by sort_type and hold six entries, so SortType.kMax
                 // must not exceed 6. The first table names the current sort sprite and the second
                 // the next one.
                 int[] l_data_0 = new int[] { 6, 7, 5, 8, 9, 5 }; 
@@ -1021,7 +1021,7 @@ namespace Academy.Friend
 
                 // sort_type goes round from kMax - 1 back to 0. For example, with kMax 6 the order
                 // is 0, 1, 2, 3, 4, 5, 0.
-                if (l_friend_object.sort_type + 1 >= (int)FriendData.SortTypeMax.kMax)
+                if (l_friend_object.sort_type + 1 >= (int)FriendListObject.SortType.kMax)
                 {
                     l_friend_object.sort_type = 0;
                 }
@@ -1114,7 +1114,7 @@ namespace Academy.Friend
                         // A timeout means the friend's room has gone. The boss data and view mode
                         // are cleared, so the list item is redrawn without it.
                         l_friend_data.friendBigArcana = null;
-                        l_friend_data.view_mode = FriendData.ViewModeIndex.kNULL;
+                        l_friend_data.view_mode = (int)ViewMode.kViewModeFBA;
                         l_controller.friend_list_object.friend_list.UpdateListItem();
                         state_machine.SetState<FriendListState>();
                     }
@@ -1469,10 +1469,10 @@ namespace Academy.Friend
                 {
                     // The return point is written both to the temporary data and to the battle
                     // environment, so the battle comes back to the friend top scene.
-                    AppGameData.temporary.battle_returnPoint = (int)SceneList.Id.kFriendTop;
-                    AppGameData.temporary.arcana_battle_container.battle_environment.return_point = (int)SceneList.Id.kFriendTop;
+                    AppGameData.temporary.battle_returnPoint = (int)GameData.BattleReturnPoint.Friend;
+                    AppGameData.temporary.arcana_battle_container.battle_environment.return_point = (int)GameData.BattleReturnPoint.Friend;
                     GameSystem.launcher.Setup();
-                    GameSystem.scene_manager.NextScene(SceneList.Id.kArcanaBattle, true, true);
+                    GameSystem.scene_manager.NextScene((int)Common.SceneName.ArcanaBattle, true, true);
                 }
                 else
                 {
@@ -1936,7 +1936,7 @@ namespace Academy.Friend
                     }
                     else
                     {
-                        GameSystem.scene_manager.NextScene(SceneList.Id.kTop, true, true);
+                        GameSystem.scene_manager.NextScene((int)Common.SceneName.MyRoom, true, true);
                     }
                 };
                 API.ErrorCodeList.ErrorCodePopup(in_response.code, 550, null, l_delegate, 100);
@@ -2460,7 +2460,7 @@ namespace Academy.Friend
                 }
                 else
                 {
-                    GameSystem.scene_manager.NextScene(SceneList.Id.kTop, true, true);
+                    GameSystem.scene_manager.NextScene((int)Common.SceneName.MyRoom, true, true);
                 }
             }
 

@@ -10,5 +10,6 @@ namespace Academy.Friend {
 		kViewModeUserData,
 		kViewModeDegreeData,
 		kViewModeFBAOpen,
+		kViewModeSelect,
 	}
 }

@@ -13,7 +13,11 @@ namespace Academy.GameData
 		Trans,	// 移転
 		Special,//スペシャル
 		Tarot,	// タロット
-		FriendMajor	// フレンドメジャー
+		FriendMajor,	// フレンドメジャー
+		// Kinds of another version that BattleEndAPI still remaps; no battle of this game has them.
+		JOIN_CHIEF,
+		ARCANA_CHIEF,
+		COLISEUM,
 	}
 
 	/// <summary>

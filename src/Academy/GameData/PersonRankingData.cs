@@ -8,7 +8,8 @@ namespace Academy.GameData
     [Serializable]
     public class PersonRankingData
     {
-        public int      list_type;          // 一覧の種類
+        public Academy.ClassRoom.ClassRoomRanking.ListType list_type; // 一覧の種類
+
         public int      rank;               // 順位
         public int      dispRank;           // 表示する順位
         public int      classRankIdRank;    // クラスランク内の順位

@@ -9,12 +9,15 @@ namespace Academy.GameData
     [Serializable]
     public class ProphecyData
     {
-        // どの一覧から開いた予想か
+        // どの一覧から開いた予想か (also the page of the prophecy list)
         public enum AnswerListType
         {
-            WAIT,       // 発表待ち
-            QUE,        // アンケート
+            NORMAL = 0, // 回答中
+            WAIT = 1,   // 発表待ち
+            OLD = 2,    // 過去の問題
+            QUE = 3,    // アンケート
         }
+
 
         public int                  index;                      // 予想ID
         public int                  category;                   // 予想の種類

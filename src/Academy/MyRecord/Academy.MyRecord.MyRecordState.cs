@@ -230,7 +230,7 @@ namespace Academy.MyRecord
 			private void BackButton(int flag)
 			{
 				GameSystem.header.BackButtonAnimation(1);
-				GameSystem.scene_manager.NextScene((int)SceneManager.eScene.MyRoom);
+				GameSystem.scene_manager.NextScene((int)Common.SceneName.MyRoom);
 			}
 
 			/** ランキングリストの表示処理 */
@@ -257,7 +257,7 @@ namespace Academy.MyRecord
 			#region 開始
 			public override void OnEnter()
 			{
-				AtomAudioPlayer.PlayBGM("BGM_MYROOM");
+				AtomAudioPlayer.PlayBGM("BGM_MYROOM", true);
 
 				GameSystem.header.PageTitleIdSet(Academy.Header.Header.PageTitle.MyRecord);
 				GameSystem.launcher.ChangeLauncherInformation(Academy.Launcher.Launcher.InfomationPage.MyRecord);
@@ -349,7 +349,7 @@ namespace Academy.MyRecord
 					this.state_machine.SetState<MyRecordState.MyRecodeConnectionState>();
 				};
 
-				ErrorCodeList.ErrorCodePopup(in_response.code, ErrorCodeList.ErrorOption.LAYER_FRONT_3, null, callback);
+				ErrorCodeList.ErrorCodePopup(in_response.code, 550, null, callback);
 			}
 			#endregion
 		}
@@ -407,7 +407,7 @@ namespace Academy.MyRecord
 					this.state_machine.SetState<MyRecordState.MyRoomInfoConnectionState>();
 				};
 
-				ErrorCodeList.ErrorCodePopup(in_response.code, ErrorCodeList.ErrorOption.LAYER_FRONT_3, null, callback);
+				ErrorCodeList.ErrorCodePopup(in_response.code, 550, null, callback);
 			}
 			#endregion
 		}
@@ -468,7 +468,8 @@ namespace Academy.MyRecord
 			public override void OnEnter()
 			{
 				// Fades out fully before the profile opens; OnProc waits for the fade to finish.
-				GameSystem.fade_controller.FadeOut(100, time: 0.3f);
+				GameSystem.fade_controller.FadeOut(100, fade_time: 0.3f);
+
 			}
 			#endregion
 			#region 更新
@@ -558,7 +559,7 @@ namespace Academy.MyRecord
 						break;
 					}
 				};
-				ErrorCodeList.ErrorCodePopup(in_response.code, ErrorCodeList.ErrorOption.LAYER_FRONT_3, null, callback);
+				ErrorCodeList.ErrorCodePopup(in_response.code, 550, null, callback);
 			}
 			#endregion
 		}
@@ -646,7 +647,7 @@ namespace Academy.MyRecord
 				string m_url = l_url.GetURL();
 				// The URL entry decides whether the page shows inside the app or in the external
 				// browser.
-				if (l_url.GetViewType() == URL.ViewType.WebView)
+				if (l_url.GetViewType() == URL.ViewType.Webview)
 				{
 					this.state_machine.owner.CreateWebview(m_url, () => {
 						this.state_machine.owner.DeleteWebview();

@@ -235,7 +235,8 @@ namespace Academy.MyRecord
 		{
 			MyRecordController l_controller = this.recode_manager.scene_controller_;
 
-			l_controller.reward_button_move.StartAnimation(TweenAnimation.eMoveOut, () =>
+			l_controller.reward_button_move.StartAnimation(1, () =>
+
 			{
 				l_controller.reward_button.gameObject.SetActive(false);
 			});

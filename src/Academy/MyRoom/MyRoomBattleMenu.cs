@@ -947,7 +947,7 @@ namespace Academy.MyRoom
                 GameSystem.button_controller.OutButtonFlagAll();
                 GameSystem.launcher.Setup();
 
-                GameSystem.scene_manager.NextScene(SCENE_ID.ARCANA_BATTLE, true, true);
+                GameSystem.scene_manager.NextScene((int)SceneName.ArcanaBattle, true, true);
             }
             else if(GameSystem.arcana_manager.error_code != 0)
             {
@@ -1016,13 +1016,13 @@ namespace Academy.MyRoom
             // opens.
             AppGameData.temporary.last_select_book_data_ = new TemporaryLastBookData(1000, 1);
             AppGameData.temporary.fix_book_shelf_scroll_ = true;
-            GameSystem.scene_manager.NextScene(SCENE_ID.BOOK, true, true);
+            GameSystem.scene_manager.NextScene((int)SceneName.BookShelf, true, true);
 
         }
 
         void MemberSelect()
         {
-            GameSystem.scene_manager.NextScene(SCENE_ID.MEMBER_SELECT, true, true);
+            GameSystem.scene_manager.NextScene((int)SceneName.BattleMemberSelect, true, true);
         }
 
         // ----- Unity -----

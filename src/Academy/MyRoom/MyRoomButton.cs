@@ -184,7 +184,7 @@ namespace Academy.MyRoom
 			
 			StoryManager.SetReturnScene( SceneName.BattleSelect, SceneName.BattleSelect );
 			StoryManager.SetStoryNumber( 0, 2 );
-			GameSystem.scene_manager.NextScene(GameDefine.SceneId.kStory, true, true);
+			GameSystem.scene_manager.NextScene((int)SceneName.Story, true, true);
 		}
 		/**
 		 * チュートリアル選択肢No
@@ -201,7 +201,7 @@ namespace Academy.MyRoom
 		}
 		void CloseRePlayOrientation(int in_flag)
 		{
-			GameSystem.scene_manager.NextScene(GameDefine.SceneId.kBattleSelect, true, true);
+			GameSystem.scene_manager.NextScene((int)SceneName.BattleSelect, true, true);
 		}
 
 		/**
@@ -214,7 +214,7 @@ namespace Academy.MyRoom
 			if ( GameSystem.tutorial_contrller.IsTutorial( TutorialContrller.TutorialSequence.kStory ) == true )
 			{
 				// フェードイン
-				GameSystem.fade_controller.FadeOn(FadeController.FadeId.kBlack, 0.5f, new Color());
+				GameSystem.fade_controller.FadeOn(0, 0.5f, new Color());
 				TutorialState script = gameObject.AddComponent< TutorialState >();
 				script.StartTutorial
 				(
@@ -230,15 +230,15 @@ namespace Academy.MyRoom
 					{
 						// フェードアウト
 						GameSystem.fade_controller.FadeOff();
-						GameSystem.scene_manager.NextScene(GameDefine.SceneId.kBook, true, true);
+						GameSystem.scene_manager.NextScene((int)SceneName.BookShelf, true, true);
 					},
 					SceneName.BookShelf, SceneName.BookShelf,
-					KTutorialBookshelfQuestionPeko.kCurrentQuestionFirst
+					0
 				);
 				return;
 			}
 			
-			GameSystem.scene_manager.NextScene(GameDefine.SceneId.kBook, true, true);
+			GameSystem.scene_manager.NextScene((int)SceneName.BookShelf, true, true);
 		}
 
 		/**
@@ -278,7 +278,7 @@ namespace Academy.MyRoom
 		{
 			GameSystem.header.BackButtonAnimation(false, BackButtonAnimationEnd);
 
-			GameSystem.scene_manager.current_scene_id = (int)GameDefine.SceneId.kMyRoom;
+			GameSystem.scene_manager.current_scene_id = (int)SceneName.MyRoom;
 			GameSystem.launcher.SetLauncherButtonSprite();
 			// BackLayer undoes the NextLayer taken when the book was opened, so the two must stay
 			// paired.
@@ -312,7 +312,7 @@ namespace Academy.MyRoom
 		 */
 		void ButtonFriendPush()
 		{
-			GameSystem.scene_manager.NextScene(GameDefine.SceneId.kFriend, true, true);
+			GameSystem.scene_manager.NextScene((int)SceneName.Friend, true, true);
 		}
 
 		/**
@@ -320,7 +320,7 @@ namespace Academy.MyRoom
 		 */
 		void ButtonResultPush()
 		{
-			GameSystem.scene_manager.NextScene(GameDefine.SceneId.kResult, true, true);
+			GameSystem.scene_manager.NextScene((int)SceneName.MyRecord, true, true);
 		}
 
 		/**
@@ -328,7 +328,7 @@ namespace Academy.MyRoom
 		 */
 		void ButtonOtherPush()
 		{
-			GameSystem.scene_manager.NextScene(GameDefine.SceneId.kOther, true, true);
+			GameSystem.scene_manager.NextScene((int)SceneName.Other, true, true);
 		}
 
 		void OnDestroy()

@@ -117,27 +117,27 @@ namespace Academy.MyRoom
 		{
 
 			Dictionary<int, string>	loc_empty_name_map = new Dictionary<int, string>();
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.CANE
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.cane
 				,GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_01").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.TIGHTS
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.cloth
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_03").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.BACK
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.cloak
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_02").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.SHOES
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.Shoes
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_04").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.ACCESSORY_FACE
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.accessory
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_09").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.ACCESSORY_EYE
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.accessory_eye
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_08").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.ACCESSORY_HAIR
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.accessory_hair
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_05").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.MASCOT_R
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.MascotR
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_06").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.MASCOT_L
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.MascotL
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_07").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.MASCOT_R_UNIQUE
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.MascotRU
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_10").text);
-			loc_empty_name_map.Add((int)CharacterAvatar.AvatarUtil.AvatarCategory.MASCOT_L_UNIQUE
+			loc_empty_name_map.Add((int)CharacterAvatar.EquipCategory.MascotLU
 				, GameTextBank.GameTextList.GetTable("MyRoom", "EQUIP_TYPE_11").text);
 
 			empty_name_map_ = loc_empty_name_map;
@@ -407,17 +407,17 @@ namespace Academy.MyRoom
 
 		private void SetAvatarLabels(bool in_change_type = true)
 		{
-			SetAvaterName((int)AvatarUtil.AvatarCategory.CANE, avatar_labels_.cane, avatar_levels_.cane, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.TIGHTS, avatar_labels_.cloth, avatar_levels_.cloth, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.BACK, avatar_labels_.cloak, avatar_levels_.cloak, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.SHOES, avatar_labels_.shoes, avatar_levels_.shoes, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.ACCESSORY_FACE, avatar_labels_.accessory, avatar_levels_.accessory, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.ACCESSORY_EYE, avatar_labels_.accessory_eye, avatar_levels_.accessory_eye, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.ACCESSORY_HAIR, avatar_labels_.accessory_hair, avatar_levels_.accessory_hair, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.MASCOT_R, avatar_labels_.mascotR, avatar_levels_.mascotR, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.MASCOT_L, avatar_labels_.mascotL, avatar_levels_.mascotL, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.MASCOT_R_UNIQUE, avatar_labels_.mascotRU, avatar_levels_.mascotRU, in_change_type);
-			SetAvaterName((int)AvatarUtil.AvatarCategory.MASCOT_L_UNIQUE, avatar_labels_.mascotLU, avatar_levels_.mascotLU, in_change_type);
+			SetAvaterName((int)EquipCategory.cane, avatar_labels_.cane, avatar_levels_.cane, in_change_type);
+			SetAvaterName((int)EquipCategory.cloth, avatar_labels_.cloth, avatar_levels_.cloth, in_change_type);
+			SetAvaterName((int)EquipCategory.cloak, avatar_labels_.cloak, avatar_levels_.cloak, in_change_type);
+			SetAvaterName((int)EquipCategory.Shoes, avatar_labels_.shoes, avatar_levels_.shoes, in_change_type);
+			SetAvaterName((int)EquipCategory.accessory, avatar_labels_.accessory, avatar_levels_.accessory, in_change_type);
+			SetAvaterName((int)EquipCategory.accessory_eye, avatar_labels_.accessory_eye, avatar_levels_.accessory_eye, in_change_type);
+			SetAvaterName((int)EquipCategory.accessory_hair, avatar_labels_.accessory_hair, avatar_levels_.accessory_hair, in_change_type);
+			SetAvaterName((int)EquipCategory.MascotR, avatar_labels_.mascotR, avatar_levels_.mascotR, in_change_type);
+			SetAvaterName((int)EquipCategory.MascotL, avatar_labels_.mascotL, avatar_levels_.mascotL, in_change_type);
+			SetAvaterName((int)EquipCategory.MascotRU, avatar_labels_.mascotRU, avatar_levels_.mascotRU, in_change_type);
+			SetAvaterName((int)EquipCategory.MascotLU, avatar_labels_.mascotLU, avatar_levels_.mascotLU, in_change_type);
 		}
 		
 		/// <summary>

@@ -44,7 +44,7 @@ namespace Academy.MyRoom
 			ok_button_.SetDelegate(Close);
 			panel_.depth = depth;
 			description_label_.text = description_text;
-			Utility.SetTextAndColor(degree_label_, degree_text, Color.white, false);
+			Common.Utility.SetTextAndColor(degree_label_, degree_text, Color.white, false);
 			bottom_label_.text = bottom_text;
 			end_delegate_ = end_delegate;
 			is_active_ = true;

@@ -173,7 +173,7 @@ namespace Academy.MyRoom
 				Transform trans = scene_controller_.PoolObjectCreate(reserve_battle_object_.transform);
 				trans.localScale = Vector3.one;
 				reserve_battle_script_ = trans.GetComponent<ReserveBattle>();
-				reserve_battle_script_.Initialize ();
+				reserve_battle_script_.Initialize (null);
 			}
 		}
 

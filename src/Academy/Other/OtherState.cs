@@ -621,7 +621,7 @@ namespace Academy.Other
 				string l_url_str = l_url.GetURL();
 				// Unlike the other link states, this one tests for WebView rather than Browser, so
 				// any other view type opens the browser.
-				if (l_url.GetViewType() == URL.ViewType.WebView)
+				if (l_url.GetViewType() == URL.ViewType.Webview)
 				{
 					state_machine.owner.CreateWebview(l_url_str, () =>
 					{
@@ -667,10 +667,10 @@ namespace Academy.Other
 				{
 					GameSystem.scene_manager.NextScene((int)Common.SceneName.MyRoom, true, true);
 				}, 0);
-				GameSystem.header.BackButtonAnimation(true, delegate () { GameSystem.scene_controller.StartCoroutine(GameSystem.header.ChangeCanPushHeaderOn()); });
+				GameSystem.header.BackButtonAnimation(true, delegate () { GameSystem.scene_controller.StartCoroutine(GameSystem.header.ChangeCanPushHeaderOn(0f)); });
 				// Coming from the tarot present scene the button list is skipped and purchase
 				// history opens directly, but only once, because the flag is cleared here.
-				if (GameSystem.scene_manager.before_scene_id == (int)SceneName.TAROT_PRESENT && state_machine.owner.is_after_tarotpresent_)
+				if (GameSystem.scene_manager.before_scene_id == (int)Common.SceneName.Story && state_machine.owner.is_after_tarotpresent_)
 				{
 					state_machine.owner.is_after_tarotpresent_ = false;
 					state_machine.owner.HeaderActive(true);
@@ -880,7 +880,7 @@ namespace Academy.Other
 				URL l_url = URLList.GetUrl("UseRule");
 				string l_url_string = l_url.GetURL();
 				// Tests for WebView like RegistrationState; any other view type opens the browser.
-				if (l_url.GetViewType() == URL.ViewType.WebView)
+				if (l_url.GetViewType() == URL.ViewType.Webview)
 				{
 					state_machine.owner.CreateWebview(l_url_string, () =>
 					{
@@ -1067,7 +1067,7 @@ namespace Academy.Other
 					{
 						// Only the connection error code retries. Every other code animates the
 						// button list back and returns to MainState.
-						case (int)ErrorPopupMessage.kErrorPopupConnect:
+						case API.ErrorCodeList.codeError:
 							state_machine.SetState<BuyHistoryConnectionState>();
 							break;
 						default:
@@ -1119,7 +1119,7 @@ namespace Academy.Other
 				{
 					// Arriving from the tarot present scene the screen is still faded, so it is
 					// faded in here.
-					if (GameSystem.scene_manager.before_scene_id == (int)SceneName.TAROT_PRESENT)
+					if (GameSystem.scene_manager.before_scene_id == (int)Common.SceneName.Story)
 					{
 						GameSystem.fade_controller.FadeIn(true, 0.3f);
 					}
@@ -1168,11 +1168,12 @@ namespace Academy.Other
 				l_buy_history_obj.tarot_campaign.Success(in_response as CampaignInfoResponse, p =>
 				{
 					GameSystem.button_controller.BackLayer();
-					// Sets the history list to kSkip when the campaign callback reports true. The
-					// balloon is shown or hidden to match.
+					// Sets the history list to the campaign layout when the campaign callback
+					// reports true. The balloon is shown or hidden to match.
 					if (p)
 					{
-						l_buy_history_obj.buy_history_list.SwitchViewMode(BuyHistoryList.ViewMode.kSkip);
+						l_buy_history_obj.buy_history_list.SwitchViewMode(BuyHistoryList.TarotCampaignMode);
+
 					}
 					state_machine.owner.controller.ActiveBuySpecialBallon(p);
 					state_machine.SetState<AfterTarotPresentCheck>();
@@ -1257,7 +1258,7 @@ namespace Academy.Other
 		{
 			public override void OnEnter()
 			{
-				if (GameSystem.scene_manager.before_scene_id == (int)SceneName.TAROT_PRESENT)
+				if (GameSystem.scene_manager.before_scene_id == (int)Common.SceneName.Story)
 				{
 					state_machine.owner.is_after_tarotpresent_ = true;
 					state_machine.SetState < MainState>();
@@ -1379,7 +1380,7 @@ namespace Academy.Other
 			ButtonDelegateRelease();
 			// Logs the tap through the CS log request first; the page opens only from its
 			// completion callback.
-			owner.controller.cs_log_controller.CsLogConnectionStart(() => { SetState<OfficialState>(); }, (int)CsLogController.LogEvent.kOtherLink);
+			owner.controller.cs_log_controller.CsLogConnectionStart(() => { SetState<OfficialState>(); }, (int)Academy.CsLog.CsLogController.LogEvent.kOtherLink);
 		}
 
 		/// <summary>
@@ -1454,7 +1455,7 @@ namespace Academy.Other
 			// list.
 			AppGameData.temporary.last_select_book_data_ = new BookShelf.TemporaryLastBookData(0, 1);
 			AppGameData.temporary.fix_book_shelf_scroll_ = true;
-			GameSystem.scene_manager.NextScene((int)Common.SceneName.BookList, true, true);
+			GameSystem.scene_manager.NextScene((int)Common.SceneName.BookShelf, true, true);
 		}
 
 		void PushBuyHistoryButton(int in_flag)

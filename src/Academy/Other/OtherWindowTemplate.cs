@@ -397,6 +397,16 @@ namespace Academy.Other
 	/// </summary>
 	public class OptionMenu : MonoBehaviour
 	{
+		/// <summary>
+		/// Values of the "FONT" preference; StoryFontTypeSwitcher reads 2 as the gothic font.
+		/// </summary>
+		public enum LanguageSetting
+		{
+			kMM = 1,	// 明朝
+			kGM = 2,	// ゴシック
+		}
+
+
 		[SerializeField] private UISlider bgm_;
 		[SerializeField] private UISlider se_;
 		[SerializeField] private UIToggle mm_font_;

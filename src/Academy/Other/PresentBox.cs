@@ -383,10 +383,11 @@ namespace Academy.Other {
 					                                  , new Vector2(600f, 350f)
 					                                  , true, false
 					                                  , message
-					                                  , str_left_button: null, fp_left: null, left: null
-					                                  , auto_popup_close: true, depth:300
-					                                  , typeface:null, text_color:new Color(), text_margin: new UnityEngine.Vector3(), click_block: false
+					                                  , ok_method: null, cancel_method: null, prefab: null
+					                                  , ok_button_text: true, panel_depth:300
+					                                  , font_color:new Color(), in_position: new UnityEngine.Vector3()
 					                                  );
+
 				};
 			}
 

@@ -327,7 +327,8 @@ namespace Academy.Prophecy
 				var message = GameTextBank.GameTextList.GetTable(TextBankSceneName, "PROPHECY_NOT_FREE_RIDE");
 				string txt = message.text;
 				GameSystem.popup_manager.SetPopup(
-					Common.PopupManager.ButtonType.kYes,
+					0,
+
 					new Vector2(600f, 350f),
 					true,
 					false,

@@ -1727,7 +1727,8 @@ namespace Academy.Prophecy
 		/// <param name="flag"></param>
 		void BattleNoButton(int flag)
 		{
-			AtomAudioPlayer.PlayBGM("BGM_PROPHECY");
+			AtomAudioPlayer.PlayBGM("BGM_PROPHECY", true);
+
 			AnswerDataSave();
 			manager_.AnswerButtonDataReflection();
 			GameSystem.button_controller.BackLayer();

@@ -369,7 +369,7 @@ namespace Academy.Prophecy
             {
                 URL url = URLList.GetUrl("OfficialPrediction");
 
-                if (GameConfig.ConnectReleaseServer == GameConfig.ConnectServerType.kRelease)
+                if (GameConfig.ConnectReleaseServer == ConnectServer.Rel)
                 {
                     Application.OpenURL(url.GetURL(type, question_data_.index));
                 }
@@ -739,7 +739,8 @@ namespace Academy.Prophecy
             {
                 GameSystem.button_controller.NextLayer();
                 frend_prophecy_button_.OutLayer();
-                yield return StartCoroutine(GameSystem.daily_print.PrintClearApi(SpecialEvent.EventType.PROPHECY_INVITE_FRIEND));
+                yield return StartCoroutine(GameSystem.daily_print.PrintClearApi(DailyPrint.DailyPrint.DailyClearKey.Daily_Clear_ProphecyInviteFriend)
+);
                 GameSystem.daily_print.InScene();
 
                 while(!GameSystem.daily_print.is_end)
@@ -849,7 +850,7 @@ namespace Academy.Prophecy
 
         private void ErrorPopButton(int flag)
         {
-            GameSystem.scene_manager.NextScene((int)SceneName.kTitle, true, true);
+            GameSystem.scene_manager.NextScene((int)SceneName.Title, true, true);
         }
 
         private void CodeErrorPopButton(int flag)

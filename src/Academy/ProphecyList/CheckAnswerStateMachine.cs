@@ -84,7 +84,7 @@ public class CheckAnswerStateMachine : FSM.StateMachine<CheckAnswerStateMachine>
 			GameSystem.button_controller.NextLayer();
 			yield return null;
 			GameSystem.button_controller.BackLayer();
-			GameSystem.scene_manager.NextScene( (int)World.SceneManager.SceneType.kTop, true, true );
+			GameSystem.scene_manager.NextScene( (int)Common.SceneName.AnswerOn, true, true );
 		}
 	}
 	// 終了処理

@@ -138,7 +138,7 @@ public class ProphecyListButton : ProphecyListButtonBase
 	public override void Click()
 	{
 		// シーン遷移
-		GameSystem.scene_manager.NextScene( (int)World.SceneManager.SceneType.kProphecy, true, true );
+		GameSystem.scene_manager.NextScene( (int)Common.SceneName.Prophecy, true, true );
 		// 占い詳細情報の格納
 		prophecy_data_.answer_list_type = 0;
 		AppGameData.temporary.select_prophecy_data = prophecy_data_;

@@ -11,6 +11,8 @@ using Academy.Popup;
 using Academy.Tutorial;
 using Academy.UI;
 using Academy.Prophecy;
+using ProphecyListType = Academy.Common.GameData.ProphecyListType;
+
 
 using API;
 

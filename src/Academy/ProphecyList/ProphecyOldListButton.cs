@@ -32,9 +32,9 @@ namespace Academy.ProphecyList
         {
             // The chosen prediction is stored in shared temporary data for the detail screen to
             // read.
-            GameSystem.scene_manager.NextScene( ( int )CONSTANT.GAMESYSTEM.SCENE_TYPE.SCENE_PROPHECY_DETAIL, true, true );
+            GameSystem.scene_manager.NextScene( ( int )Common.SceneName.Prophecy, true, true );
 
-            prophecy_data_.answer_list_type = ( int )ModelConstants.ProphecyType_AnswerType.OLD;
+            prophecy_data_.answer_list_type = ( int )GameData.ProphecyData.AnswerListType.OLD;
             AppGameData.temporary.select_prophecy_data = prophecy_data_;
             AppGameData.temporary.prophecy_chat_ranking = chat_rank_;
         }

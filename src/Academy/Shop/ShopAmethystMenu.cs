@@ -83,7 +83,7 @@ namespace Academy.Shop
                 if (api.data.birthYearMonth == null)
                 {
                     manager_.print_again_menu.android_back_key.SetSendMessageObject(null, "OnClick");
-                    accounting_age_.SetBirthPopupActive((int)ShopManager.ButtonFlag.RETURN_CASH_MENU, CancelBirth, SetBirthFinish, (int)eSE.BTN_POSITIVE);
+                    accounting_age_.SetBirthPopupActive(600, CancelBirth, SetBirthFinish, 0);
                 }
                 else
                 {
@@ -92,7 +92,7 @@ namespace Academy.Shop
                     // Store errors are routed to AmethystListError while this menu has the store
                     // open.
                     GameSystem.store_manager.end_product_ = AmethystListError;
-					GameSystem.store_manager.Open(false, BackButton, 600, (int)eSE.BTN_POSITIVE, true);
+					GameSystem.store_manager.Open(false, BackButton, 600, 0, true);
                 }
             }
             else if (error_code == -1)
@@ -192,7 +192,7 @@ namespace Academy.Shop
                 }
             });
             GameSystem.header.BackButtonAnimation(true);
-			GameSystem.store_manager.Open(false, BackButton, 600, (int)eSE.BTN_POSITIVE, true);
+			GameSystem.store_manager.Open(false, BackButton, 600, 0, true);
         }
 
         //戻るボタン

@@ -1653,7 +1653,7 @@ namespace Academy.Shop
 			// inner id when no owned piece matched, so the server never receives 0 there.
 			if (header_equipid_list[2] <= 0)
 			{
-				header_equipid_list[2] = (GameSystem.user.parameter.sex != (int)Master.SEX.MAN) ?
+				header_equipid_list[2] = (GameSystem.user.parameter.sex != (int)CharacterMakeing.CharacterMakeingController.SexType.kMan) ?
 						AvatarUtil.WOMAN_INNER : AvatarUtil.MAN_INNER;
 			}
 			return header_equipid_list;
@@ -2607,9 +2607,9 @@ namespace Academy.Shop
 		{
 			switch (in_category)
 			{
-				case (int)CharacterAvatar.category_type.item:
+				case (int)CharacterAvatar.EquipCategory.Item:
 					return (int)API.ShopBadgeOffAPI.Type.Skill;
-				case (int)CharacterAvatar.category_type.grimoire_key:
+				case (int)CharacterAvatar.EquipCategory.GrimoireKey:
 					return (int)API.ShopBadgeOffAPI.Type.Item;
 			}
 			return (int)API.ShopBadgeOffAPI.Type.Equip;

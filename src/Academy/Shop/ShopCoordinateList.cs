@@ -62,7 +62,7 @@ namespace Academy.Shop
 
 			// カテゴリのアイコンを取得する
             string icon_sprite, base_sprite;
-            // This call can also turn on has_count_obj_ for glimeritem, so it has to run after the
+            // This call can also turn on has_count_obj_ for Item, so it has to run after the
             // line above that hides it.
             GetCategoryIconName(data, out icon_sprite, out base_sprite);
 
@@ -71,7 +71,7 @@ namespace Academy.Shop
             // For hair styles the sold-out flag is written back into data from the avatar's
             // current hair, so the hair being worn always shows as sold out and any other hair
             // never does.
-            if (data.category == (int)Academy.Equipment.Category.HairStyle)
+            if (data.category == (int)Academy.CharacterAvatar.EquipCategory.hair)
             {
                 if (data.id == GameSystem.user.display_avatar.avatars[(int)CharacterAvatar.EquipCategory.hair].avatar_id)
                 {
@@ -91,18 +91,18 @@ namespace Academy.Shop
                 param_obj_.new_icon_object_.SetActive(false);
                 param_obj_.sold_out_sprite_.alpha = 1.0f;
                 // Sold-out rows draw the category's second sprite in place of its first; for
-                // glimeritem both are "icon_item_gray".
+                // Item both are "icon_item_gray".
                 param_obj_.icon_sprite_.spriteName = base_sprite;
                 param_obj_.base_sprite_.spriteName = "shoplist_03";
 
                 SetPriceInfo(data, true);
                 SetGlowthType(data, true);
-                // arcana, glimeritem and HairStyle keep the press-scale effect even when sold out.
+                // GrimoireKey, Item and hair keep the press-scale effect even when sold out.
                 // Nothing here turns it back on, so a reused row that was once sold out keeps it
                 // off.
-                if (data.category != (int)Academy.Equipment.Category.arcana &&
-                    data.category != (int)Academy.Equipment.Category.glimeritem &&
-                    data.category != (int)Academy.Equipment.Category.HairStyle)
+                if (data.category != (int)Academy.CharacterAvatar.EquipCategory.GrimoireKey &&
+                    data.category != (int)Academy.CharacterAvatar.EquipCategory.Item &&
+                    data.category != (int)Academy.CharacterAvatar.EquipCategory.hair)
                 {
                     button_scale_.enabled = false;
                 }
@@ -138,15 +138,15 @@ namespace Academy.Shop
         {
             icon_sprite = string.Empty;
             base_sprite = string.Empty;
-            switch ((Academy.Equipment.Category)data.category)
+            switch ((Academy.CharacterAvatar.EquipCategory)data.category)
             {
-                case Academy.Equipment.Category.HairStyle:
+                case Academy.CharacterAvatar.EquipCategory.hair:
                     icon_sprite = "icon_hair_00";
                     base_sprite = "icon_hair_01";
                     break;
 
-                case Academy.Equipment.Category.glimeritem:
-                    // Only glimeritem rows show the owned count. The text is the "SKILL_COUNT"
+                case Academy.CharacterAvatar.EquipCategory.Item:
+                    // Only Item rows show the owned count. The text is the "SKILL_COUNT"
                     // format with the quantity right-aligned in three places, e.g. 5 becomes "
                     // 5".
                     param_obj_.has_count_obj_.SetActive(true);
@@ -186,49 +186,49 @@ namespace Academy.Shop
 
                     break;
 
-                case Academy.Equipment.Category.accessory:
+                case Academy.CharacterAvatar.EquipCategory.accessory:
                     icon_sprite = "icon_Accessory_00";
                     base_sprite = "icon_Accessory_01";
                     break;
 
-                case Academy.Equipment.Category.cloak:
+                case Academy.CharacterAvatar.EquipCategory.cloak:
                     icon_sprite = "icon_cloak_00";
                     base_sprite = "icon_cloak_01";
                     break;
 
-                case Academy.Equipment.Category.clothes:
+                case Academy.CharacterAvatar.EquipCategory.cloth:
                     icon_sprite = "icon_clothes_00";
                     base_sprite = "icon_clothes_01";
                     break;
 
-                case Academy.Equipment.Category.shoes:
+                case Academy.CharacterAvatar.EquipCategory.Shoes:
                     icon_sprite = "icon_shoes_00";
                     base_sprite = "icon_shoes_01";
                     break;
 
-                case Academy.Equipment.Category.wand:
+                case Academy.CharacterAvatar.EquipCategory.cane:
                     icon_sprite = "icon_wand_00";
                     base_sprite = "icon_wand_01";
                     break;
 
-                case Academy.Equipment.Category.accessoryeye:
+                case Academy.CharacterAvatar.EquipCategory.accessory_eye:
                     icon_sprite = "icon_eye_00";
                     base_sprite = "icon_eye_01";
                     break;
 
-                case Academy.Equipment.Category.accessory_hair:
+                case Academy.CharacterAvatar.EquipCategory.accessory_hair:
                     icon_sprite = "icon_head_00";
                     base_sprite = "icon_head_01";
                     break;
 
-                case Academy.Equipment.Category.MascotUpper:
-                case Academy.Equipment.Category.MascotLower:
+                case Academy.CharacterAvatar.EquipCategory.MascotR:
+                case Academy.CharacterAvatar.EquipCategory.MascotL:
                     icon_sprite = "icon_mascot_00";
                     base_sprite = "icon_mascot_01";
                     break;
 
-                case Academy.Equipment.Category.MascotHeadUpper:
-                case Academy.Equipment.Category.MascotHeadLower:
+                case Academy.CharacterAvatar.EquipCategory.MascotRU:
+                case Academy.CharacterAvatar.EquipCategory.MascotLU:
                     icon_sprite = "icon_mascot_00";
                     base_sprite = "icon_mascot_01";
                     break;
@@ -242,7 +242,7 @@ namespace Academy.Shop
         /// </summary>
         private void SetSoldOutSprite(Academy.Equipment.EquipmentData data)
         {
-            if ((Academy.Equipment.Category)data.category == Academy.Equipment.Category.glimeritem)
+            if ((Academy.CharacterAvatar.EquipCategory)data.category == Academy.CharacterAvatar.EquipCategory.Item)
             {
                 param_obj_.sold_out_sprite_.spriteName = "shop_itemsoldout";
             }

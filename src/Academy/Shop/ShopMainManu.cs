@@ -372,7 +372,7 @@ namespace Academy.Shop
                         var message = GameTextBank.GameTextList.GetTable(manager_.TextBankSceneName, "SHOP_CAITLYN_TEXT_11").text;
 
                         GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 0, 49);
-                        GameSystem.popup_manager.SetPopup(PopupManager.PopupType.kInformationPopup, new UnityEngine.Vector2(600f, 300f), true, false, message, null, null, null, true, 50, CanNotBuyItemEnd);
+                        GameSystem.popup_manager.SetPopup(Academy.Popup.PopupManager.PopupType.kInformationPopup, new UnityEngine.Vector2(600f, 300f), true, false, message, null, null, null, true, 50, CanNotBuyItemEnd);
                     }
                     break;
 

@@ -116,7 +116,7 @@ namespace Academy.Shop
 					}
 					else
 					{
-						GameSystem.scene_manager.NextScene(SceneName.TITLE, true, true);
+						GameSystem.scene_manager.NextScene((int)Common.SceneName.Title, true, true);
 					}
 				};
 
@@ -372,7 +372,7 @@ namespace Academy.Shop
 					l_manager.shop_buy_list_object.CloseShopBuyList();
 					state_machine.StartCoroutine(WaitBack());
 				});
-				}, 0, (int)SceneName.SHOP);
+				}, 0, (int)Common.SceneName.Shop);
 				GameSystem.header.BackButtonAnimation(true, () =>
 				{
 				});
@@ -411,7 +411,7 @@ namespace Academy.Shop
 					l_manager.shop_teacher.StartAnimation(0, () =>
 						{
 							l_manager.shop_cash_register.CloseCashRegisterButtonList();
-							l_manager.coordinate_buy_menu.CoordinateBuyListView(Academy.CharacterAvatar.EquipCategory.MascotLU, (int)CharacterLayer.MASCOT_LU, 0);
+							l_manager.coordinate_buy_menu.CoordinateBuyListView(Academy.CharacterAvatar.EquipCategory.MascotLU, 7, 0);
 						});
 				})));
 				l_list.Add(new KeyValuePair<string, ButtonTemplate.DelegateFlag>("shop_mascotbtn_01", (ButtonTemplate.DelegateFlag)((int p) =>
@@ -420,7 +420,7 @@ namespace Academy.Shop
 					l_manager.shop_teacher.StartAnimation(0, () =>
 						{
 							l_manager.shop_cash_register.CloseCashRegisterButtonList();
-							l_manager.coordinate_buy_menu.CoordinateBuyListView(Academy.CharacterAvatar.EquipCategory.MascotL, (int)CharacterLayer.MASCOT_L, 1);
+							l_manager.coordinate_buy_menu.CoordinateBuyListView(Academy.CharacterAvatar.EquipCategory.MascotL, 8, 1);
 						});
 				})));
 				l_manager.shop_teacher.StartAnimation(1, () =>
@@ -440,7 +440,7 @@ namespace Academy.Shop
 							state_machine.StartCoroutine(WaitIdleState());
 						});
 					GameSystem.header.BackButtonAnimation(false, null);
-				}, 0, (int)SceneName.SHOP);
+				}, 0, (int)Common.SceneName.Shop);
 				l_manager.scene_controller_.EquipNewCheck();
 				l_manager.shop_main_menu.UpdateCoordinateNew();
 				// Order must match l_list: upper first, then lower.
@@ -1003,7 +1003,7 @@ namespace Academy.Shop
 					}
 					else
 					{
-						GameSystem.scene_manager.NextScene(SceneName.TITLE, true, true);
+						GameSystem.scene_manager.NextScene((int)Common.SceneName.Title, true, true);
 					}
 				};
 
@@ -1064,8 +1064,8 @@ namespace Academy.Shop
 						l_major_arcana_data.degree,
 						l_major_arcana_data.name
 					);
-					GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 0, (int)LayerPosition.NOTIFICATION + 99, 0.7f);
-					GameSystem.popup_manager.SetPopup(0, new Vector2(600f, 300f), true, false, l_text, null, null, null, true, (int)LayerPosition.NOTIFICATION + 100, MajorArcanaPopButton);
+					GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 0, 499, 0.7f);
+					GameSystem.popup_manager.SetPopup(0, new Vector2(600f, 300f), true, false, l_text, null, null, null, true, 500, MajorArcanaPopButton);
 				}
 			}
 

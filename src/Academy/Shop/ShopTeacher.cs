@@ -11,6 +11,16 @@ namespace Academy.Shop
     /// </summary>
     public class ShopTeacher : MonoBehaviour
     {
+        /// <summary>
+        /// Index of the teacher's move for StartAnimation: she curtsies and steps aside (her
+        /// balloon closes), or comes back to talk.
+        /// </summary>
+        public enum TeacherAnimation
+        {
+            NodCurtsy = 0,
+            Talk = 1,
+        }
+
         [SerializeField]
         private SpeechBalloon speech_balloon_ = null;
 

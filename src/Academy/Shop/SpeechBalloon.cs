@@ -37,6 +37,15 @@ namespace Academy.Shop
             }
         }
 
+        /// <summary>
+        /// Shows in_text in the balloon at the size it last had.
+        /// </summary>
+        public void Open(string in_text)
+        {
+            text_ = in_text;
+            Open();
+        }
+
         public void Open()
         {
             label_.text = text_;

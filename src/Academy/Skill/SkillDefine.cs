@@ -63,6 +63,14 @@ namespace Academy.Skill
 	}
 	
 	/// <summary>
+	/// スキルの対象数 (SkillData.target). 4以上と0以下は全員
+	/// </summary>
+	public enum SkillTarget
+	{
+		SINGLE_ALL = 4,
+	}
+
+	/// <summary>
 	/// スキルの攻撃方法 (SimulateCommon.GetTargetType の値)
 	/// </summary>
 	public enum SkillTargetType

@@ -144,7 +144,7 @@ namespace Academy.SpecialEvent
             }
         }
 
-        public void SetActiveVoteRewardButton(bool active, bool layer)
+        public void SetActiveVoteRewardButton(bool active, bool layer = false)
         {
             if (controller_ != null && contest_obj != null && contest_obj.isActiveAndEnabled)
             {

@@ -22,7 +22,7 @@ namespace Academy.SpecialEvent
 
             // Production servers use the controller's rule URL; other servers use a fixed test URL
             // with game id 80.
-            if (GameConfig.ConnectReleaseServer == GameConfig.ReleaseServerType.kProduct)
+            if (GameConfig.ConnectReleaseServer == ConnectServer.Rel)
             {
                 open_url_ = scene_controller_.rule_url;
             }

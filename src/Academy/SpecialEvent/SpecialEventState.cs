@@ -1367,7 +1367,7 @@ namespace Academy.SpecialEvent
             public override void OnEnter()
             {
                 // The 70000 family ends the event scene and goes to the main menu.
-                GameSystem.scene_manager.NextScene(SceneType.kMainMenu, true);
+                GameSystem.scene_manager.NextScene((int)SceneName.MyRoom, true);
             }
 
             public override void OnProc() { }
@@ -1578,7 +1578,7 @@ namespace Academy.SpecialEvent
             {
                 GameSystem.button_controller.OutButtonFlagAll();
                 ArcanaBattleResume.BattleSave(BattleResumeState.Start);
-                GameSystem.scene_manager.NextScene(SceneType.kBattle, true);
+                GameSystem.scene_manager.NextScene((int)SceneName.ArcanaBattle, true);
             }
 
             public override void OnProc() { }
@@ -2146,7 +2146,7 @@ namespace Academy.SpecialEvent
 
                 // The bought item is added to the local equipment list so GetEquipData can resolve
                 // its equip id when the outfit is applied.
-                AppGameData.temporary.equipment_data_list.Add(cosplay_obj.ConvertData(cosplay_obj.select_shop_item));
+                AppGameData.temporary.equipment_data_list.Add(cosplay_obj.ConvertData(cosplay_obj.select_shop_item, true));
                 NextState();
             }
 
@@ -2357,7 +2357,8 @@ namespace Academy.SpecialEvent
             {
                 var owner = state_machine.owner;
                 var cosplay_obj = owner.scene_controller_.cosplay_obj;
-                int category = cosplay_obj.ConvertData(cosplay_obj.select_shop_item).category;
+                int category = cosplay_obj.ConvertData(cosplay_obj.select_shop_item, true).category;
+
                 SpecialEventCosplayObject.CoodinateAvaterData coodinate_data = cosplay_obj.coodinate_data;
 
                 // とりあえず、書き換えて通信
@@ -2466,9 +2467,10 @@ namespace Academy.SpecialEvent
 
                 if (in_response.code != 0)
                 {
-                    switch ((ErrorCode)in_response.code)
+                    switch ((Common.ErrorCode)in_response.code)
                     {
-                        case ErrorCode.SERVERTEMPORARILYUNAVAILABLE:
+                        case Common.ErrorCode.SERVERTEMPORARILYUNAVAILABLE:
+
                             state_machine.owner.ShowPopup<UpdateTitleAPIState>(in_response.code);
                             break;
                         default:

@@ -234,7 +234,7 @@ namespace Academy.SpecialEvent
 		}
 
 		//--------------------------------------------------------
-		public void SetMainPanelPriority(bool high)
+		public void SetMainPanelPriority(bool high = false)
 		{
 			// Raising the main panel gives it the saved battle depth, and lowering it restores its
 			// own saved depth.
@@ -245,7 +245,7 @@ namespace Academy.SpecialEvent
 			main_panel_.depth = depth;
 		}
 
-		public void SetBattlePanelPriority(bool high)
+		public void SetBattlePanelPriority(bool high = true)
 		{
 			battle_panel_.depth = (high)? default_battle_panel_depth_ : default_main_panel_depth_;
 		}

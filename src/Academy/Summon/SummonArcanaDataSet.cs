@@ -89,7 +89,7 @@ namespace Academy.Summon
 					// GetSummonData still holds the previous draw.
 					GameSystem.fade_controller.FadeOn();
 					API.ErrorCodeList.ErrorCodePopup(api_gacha_data_.code, 100,
-						retry_cancel_delegate: CloseNomalErrorPopup);
+						close_delegate: CloseNomalErrorPopup);
 					GameSystem.button_controller.NextLayer();
 						yield break;
 				}
@@ -120,7 +120,7 @@ namespace Academy.Summon
 				{
 					GameSystem.fade_controller.FadeOn();
 					API.ErrorCodeList.ErrorCodePopup(api_gacha_data_.code, 100,
-						retry_cancel_delegate: CloseNomalErrorPopup);
+						close_delegate: CloseNomalErrorPopup);
 					GameSystem.button_controller.NextLayer();
 					yield break;
 				}
@@ -184,7 +184,7 @@ namespace Academy.Summon
 			{
 				for (int ii = 0; ii < api_gacha_data_.user_arcana.Count; ii++)
 				{
-					UserArcanaData user_arcana = api_gacha_data_.user_arcana[ii];
+					API.ArcanaData user_arcana = api_gacha_data_.user_arcana[ii];
 					UserSummonArcanaData user_summon = new UserSummonArcanaData();
 					user_summon.arcana_id = (int)user_arcana.arcanaId;
 					user_summon.evp = (int)user_arcana.evp;
@@ -298,10 +298,11 @@ namespace Academy.Summon
 				if(!string.IsNullOrEmpty(format_text))
 				{
 					format_text = string.Format(format_text, text);
-					GameSystem.fade_controller.BackOn(Academy.UI.FadeController.BackType.kBlack, 0, (int)ObjectEnums.DrawingOrder.kPriority14, 0.7f);
-					GameSystem.popup_manager.SetPopup((int)GameSystem.PopupID.One_Button_Popup, new Vector2(600, 400),
-						true, false, format_text, priority: (int)ObjectEnums.DrawingOrder.kPriority15,
-						click_true_delegate: ClosePopup);
+					GameSystem.fade_controller.BackOn(Academy.UI.FadeController.BackType.kBlack, 0, 299, 0.7f);
+					GameSystem.popup_manager.SetPopup(0, new Vector2(600, 400),
+						true, false, format_text, ok_button_text: true, panel_depth: 300,
+						ok_method: ClosePopup);
+
 				}
 			}
 			else
@@ -368,7 +369,7 @@ namespace Academy.Summon
 					{
 						GameSystem.fade_controller.BackOff(Academy.UI.FadeController.BackType.kBlack);
 						// 20124 sends the player to the store mall scene.
-						GameSystem.scene_manager.NextScene((int)ObjectEnums.SceneName.STORE_MALL);
+						GameSystem.scene_manager.NextScene((int)Common.SceneName.Shop);
 					}
 					break;
 				default:

@@ -1407,7 +1407,7 @@ namespace Academy.Summon
                 state_machine.owner.ActiveWeekEffect(false, null);
                 // Sorting values 299 and 300 keep the black backdrop just under the popup.
                 GameSystem.fade_controller.BackOn(FadeController.BackType.kBlack, 0, 299, 0.7f, 0);
-                GameSystem.popup_manager.SetPopup(PopupManager.TYPE.kLabelOnly, new Vector2(600.0f, 400.0f), true, false, text, null, null, null, true, 300, ClosePopup, default(Color), default(Vector3), false);
+                GameSystem.popup_manager.SetPopup(0, new Vector2(600.0f, 400.0f), true, false, text, null, null, null, true, 300, ClosePopup, default(Color), default(Vector3), false);
             }
 
             private void ClosePopup(int flag)

@@ -79,7 +79,7 @@ namespace Academy.Summon
 				// Retry re-enters this same state, which raises the loading icon and a new button
 				// layer again, so the layer is popped first to keep pushes and pops balanced.
 				API.ErrorCodeList.ErrorCodePopup(in_response.code, 550,
-					retry_cancel_delegate: (int in_error_code) =>
+					close_delegate: (int in_error_code) =>
 					{
 						GameSystem.button_controller.BackLayer();
 						this.state_machine.SetState<SummonState.MyRoomInfoConnectionState>();
@@ -243,7 +243,7 @@ namespace Academy.Summon
 					// Retry restarts only the list request, not controller initialization, so
 					// Initialize is not run twice.
 					API.ErrorCodeList.ErrorCodePopup(error_code, 100,
-						retry_cancel_delegate: RetrySummonListErrorPopup);
+						close_delegate: RetrySummonListErrorPopup);
 				}
 				yield break;
 			}
@@ -273,8 +273,9 @@ namespace Academy.Summon
 						yield break;
 					}
 					var text = string.Format(GameTextBank.GameTextList.GetTable("MyRoom", "MAJOR_POP_TEXT_01").text, GameSystem.arcana_manager.GetSuitData(arcana_data.suit).name, arcana_data.degree, arcana_data.name);
-					GameSystem.fade_controller.BackOn(Academy.UI.FadeController.BackType.kBlack, 0, (int)ObjectEnums.DrawingOrder.kPriority19, 0.7f);
-					GameSystem.popup_manager.SetPopup((int)GameSystem.PopupID.One_Button_Popup, new Vector2(600, 300), true, false, text, priority: 500, click_true_delegate: MajorArcanaPopButton);
+					GameSystem.fade_controller.BackOn(Academy.UI.FadeController.BackType.kBlack, 0, 499, 0.7f);
+					GameSystem.popup_manager.SetPopup(0, new Vector2(600, 300), true, false, text, ok_button_text: true, panel_depth: 500, ok_method: MajorArcanaPopButton);
+
 				}
 				// Also waits on any popup another step left open, so buttons are not re-enabled
 				// under it.

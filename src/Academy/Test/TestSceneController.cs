@@ -19,7 +19,8 @@ namespace Academy.Test
 			if ( !GameSystem.fade_controller.IsFade() )
 			{
 				GameSystem.popup_manager.SetPopup(
-					PopupManager.PopupId.kSystemOneButton, new Vector2(500, 500), 
+					0, new Vector2(500, 500), 
+
 																			true, false,
 															   string.Concat(
 															   	"この画面はプリプロ版では\n",

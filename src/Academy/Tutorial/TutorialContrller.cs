@@ -153,7 +153,7 @@ namespace Academy.Tutorial
 				// Uses the response code first, then the error code, and -1 when neither is
 				// present.
 				int error_code = api.data == null ? api.error_data == null ? -1 : api.error_data.code : api.data.code;
-				ErrorCodeList.ErrorCodePopup(error_code, 550, null, repair);
+				API.ErrorCodeList.ErrorCodePopup(error_code, 550, null, repair);
 			}
 
 			yield return 0;
@@ -191,7 +191,7 @@ namespace Academy.Tutorial
 			}
 			else
 			{
-				ErrorCodeList.ErrorCodePopup(
+				API.ErrorCodeList.ErrorCodePopup(
 					api.data == null ? api.error_data == null ? -1 : api.error_data.code : api.data.code,
 					100,
 					null,
@@ -215,62 +215,62 @@ namespace Academy.Tutorial
 			{
 
 				case TutorialContrller.TutorialSequence.kProphecy:
-					Academy.GameTextBank.TextTable prophecy_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_03");
+					GameTextBank.TextTable prophecy_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_03");
 					message = prophecy_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kBattle:
-					Academy.GameTextBank.TextTable battle_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_04");
+					GameTextBank.TextTable battle_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_04");
 					message = battle_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kSummon:
-					Academy.GameTextBank.TextTable summon_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_01");
+					GameTextBank.TextTable summon_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_01");
 					message = summon_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kShop:
-					Academy.GameTextBank.TextTable shop_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_02");
+					GameTextBank.TextTable shop_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_02");
 					message = shop_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kClassRoom:
-					Academy.GameTextBank.TextTable classroom_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_05");
+					GameTextBank.TextTable classroom_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_05");
 					message = classroom_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kBigArcana:
-					Academy.GameTextBank.TextTable bigarcana_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_06");
+					GameTextBank.TextTable bigarcana_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_06");
 					message = bigarcana_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kTarotPresent:
-					Academy.GameTextBank.TextTable tarot_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_07");
+					GameTextBank.TextTable tarot_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_07");
 					message = tarot_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kLounge:
-					Academy.GameTextBank.TextTable lounge_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_08");
+					GameTextBank.TextTable lounge_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_08");
 					message = lounge_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kPreferredStudent:
-					Academy.GameTextBank.TextTable preferredstudent_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_09");
+					GameTextBank.TextTable preferredstudent_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_09");
 					message = preferredstudent_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kStory:
-					Academy.GameTextBank.TextTable story_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_10");
+					GameTextBank.TextTable story_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_10");
 					message = story_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kTarotBattle:
-					Academy.GameTextBank.TextTable tarotbattle_table= Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_11");
+					GameTextBank.TextTable tarotbattle_table= GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_11");
 					message = tarotbattle_table.text;
 					break;
 
 				case TutorialContrller.TutorialSequence.kVersion3:
-					Academy.GameTextBank.TextTable version3_table = Academy.GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_12");
+					GameTextBank.TextTable version3_table = GameTextBank.GameTextList.GetTable("Tutorial", "TUTORIAL_TEXT_12");
 					message = version3_table.text;
 					break;
 

@@ -140,13 +140,13 @@ namespace Academy.Tutorial
 					m.tutorial_yes_end_.Invoke();
 					Academy.Story.StoryManager.SetReturnScene(m.complete_scene_, m.interrupt_scene_);
 					Academy.Story.StoryManager.SetStoryNumber(0, (int)m.controller_.tutorial_sequence_id);
-					GameSystem.scene_manager.NextScene(Academy.Common.SceneName.Story, true, true);
+					GameSystem.scene_manager.NextScene((int)Academy.Common.SceneName.Story, true, true);
 				}
 				else
 				{
 					ButtonTemplate.DelegateFlag repair = (in_error) =>
 					{
-						GameSystem.scene_manager.NextScene(Academy.Common.SceneName.Home, true, true);
+						GameSystem.scene_manager.NextScene((int)Academy.Common.SceneName.MyRoom, true, true);
 					};
 					API.ErrorCodeList.ErrorCodePopup(-1, 550, null, repair);
 				}
@@ -168,7 +168,7 @@ namespace Academy.Tutorial
 					GameSystem.fade_controller.BackOn(Academy.UI.FadeController.BackType.kBlack, 0, 299, 0.7f, 0);
 					ButtonTemplate.DelegateFlag retire_in_sucess = (in_error) =>
 					{
-						GameSystem.scene_manager.NextScene(Academy.Common.SceneName.Home, true, true);
+						GameSystem.scene_manager.NextScene((int)Academy.Common.SceneName.MyRoom, true, true);
 					};
 					API.ErrorCodeList.ErrorCodePopup(in_response.code, 550, null, retire_in_sucess);
 					break;

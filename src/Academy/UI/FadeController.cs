@@ -194,7 +194,7 @@ namespace Academy.UI
 		 * @param alpha 透過度
 		 * @param color フェード色
 		 */
-		public void FadeOn(int depth, float alpha = 0.5f, Color color = new Color())
+		public void FadeOn(int depth = 0, float alpha = 0.5f, Color color = new Color())
 		{
 			if (color == Color.clear){
 				color = Color.black;

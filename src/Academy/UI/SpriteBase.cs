@@ -38,6 +38,14 @@ namespace Academy
 			{
 				ui_sprite.spriteName = in_sprite_name;
 			}
+
+			public void SetAtlas( UIAtlas in_atlas )
+			{
+				if( ui_sprite != null )
+				{
+					ui_sprite.atlas = in_atlas;
+				}
+			}
 		}
 	}
 }

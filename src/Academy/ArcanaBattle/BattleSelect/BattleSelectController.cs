@@ -253,7 +253,7 @@ namespace Academy.ArcanaBattle.BattleSelect
 
 			//応援バナー情報初期化
 			this.friendmajor_isFreeTicket = false;
-			AppGameData.temporary.arcana_battle_container = new GameData.ArcanaBattleContainer();
+			AppGameData.temporary.arcana_battle_container = new Academy.GameData.ArcanaBattleContainer();
 			AppGameData.temporary.battle_friendMajorBattle = 0;// 0だと応援隊バトルじゃない
 
 			// Falls back to 4 when the text bank entry is missing or not an integer, because
@@ -856,7 +856,7 @@ namespace Academy.ArcanaBattle.BattleSelect
 				//再取得した称号リストを入れて置く
 				AppGameData.temporary.degree_list.Clear();
 				for(int i = 0; i < degree_.userTitle.Count ; i ++) {
-					GameData.DegreeData title_data = new GameData.DegreeData();
+					Academy.GameData.DegreeData title_data = new Academy.GameData.DegreeData();
 					title_data.id = (int)(degree_.userTitle[i].degreeId);
 					title_data.name = degree_.userTitle[i].degreeName;
 					// The server's page and sort values start at 1 and are stored starting at 0;

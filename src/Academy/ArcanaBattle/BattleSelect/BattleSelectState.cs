@@ -301,7 +301,7 @@ namespace Academy.ArcanaBattle.BattleSelect
 				}
 				GameSystem.button_controller.NextLayer();
 				yield return ctrl.StartCoroutine(script_.start(
-													FriendMajorPresentPopup.Status.kArcanaGama,
+													3,
 													()=>  {
 														GameSystem.button_controller.BackLayer();
 														in_end();
