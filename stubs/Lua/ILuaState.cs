@@ -45,6 +45,7 @@ namespace NLua
 		void NewTable();
 		void GetField(int index, string key);
 		void SetField(int index, string key);
+		void RawSetI(int index, int n);
 		void SetMetaTable(int index);
 		void GetGlobal(string name);
 		void SetGlobal(string name);

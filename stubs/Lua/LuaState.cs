@@ -208,6 +208,14 @@ namespace NLua
 			lua_.SetField(index, key);
 		}
 
+		/// <summary>
+		/// Sets t[n] to the value on top of the stack (popped), t at index, without metamethods.
+		/// </summary>
+		public void RawSetI(int index, int n)
+		{
+			lua_.RawSetInteger(index, n);
+		}
+
 		public void SetMetaTable(int index)
 		{
 			lua_.SetMetaTable(index);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Text;
+using NLua;
 
 namespace Academy.ArcanaBattle
 {
@@ -12,39 +11,20 @@ namespace Academy.ArcanaBattle
 	/// </summary>
 	public class BattleLuaEnv
 	{
-		private readonly KeraLua.Lua lua_;
-
-		public BattleLuaEnv()
-		{
-			lua_ = new KeraLua.Lua(true);
-			lua_.Encoding = Encoding.UTF8;
-		}
+		private readonly ILuaState lua_ = new LuaState();
 
 		/// <summary>
 		/// スクリプトファイルを実行 (成功でtrue)
 		/// </summary>
 		public bool DoFile(string file_name)
 		{
-			bool ok = !lua_.DoFile(file_name);
+			int top = lua_.GetTop();
+			bool ok = lua_.DoFile(file_name);
 			if (!ok)
 			{
-				UnityEngine.Debug.LogError("BattleLuaEnv: " + lua_.ToString(-1, false));
-				lua_.Pop(1);
+				UnityEngine.Debug.LogError("BattleLuaEnv: " + lua_.ToString(-1));
 			}
-			return ok;
-		}
-
-		/// <summary>
-		/// スクリプトを実行 (成功でtrue)
-		/// </summary>
-		public bool DoString(string chunk)
-		{
-			bool ok = !lua_.DoString(chunk);
-			if (!ok)
-			{
-				UnityEngine.Debug.LogError("BattleLuaEnv: " + lua_.ToString(-1, false));
-				lua_.Pop(1);
-			}
+			lua_.SetTop(top);
 			return ok;
 		}
 
@@ -59,7 +39,8 @@ namespace Academy.ArcanaBattle
 		internal object[] Call(string name, object[] args)
 		{
 			int top = lua_.GetTop();
-			if (lua_.GetGlobal(name) != KeraLua.LuaType.Function)
+			lua_.GetGlobal(name);
+			if (!lua_.IsFunction(-1))
 			{
 				lua_.SetTop(top);
 				throw new InvalidOperationException("BattleLuaEnv: no function " + name);
@@ -68,9 +49,9 @@ namespace Academy.ArcanaBattle
 			{
 				Push(arg);
 			}
-			if (lua_.PCall(args.Length, -1, 0) != KeraLua.LuaStatus.OK)
+			if (!lua_.PCall(args.Length, -1))
 			{
-				string message = lua_.ToString(-1, false);
+				string message = lua_.ToString(-1);
 				lua_.SetTop(top);
 				throw new InvalidOperationException("BattleLuaEnv: " + name + ": " + message);
 			}
@@ -78,7 +59,7 @@ namespace Academy.ArcanaBattle
 			object[] results = new object[count];
 			for (int i = 0; i < count; i++)
 			{
-				results[i] = ToObject(top + 1 + i);
+				results[i] = lua_.ToObject(top + 1 + i);
 			}
 			lua_.SetTop(top);
 			return results;
@@ -113,27 +94,12 @@ namespace Academy.ArcanaBattle
 				for (int i = 0; i < list.Count; i++)
 				{
 					Push(list[i]);
-					lua_.RawSetInteger(-2, i + 1);
+					lua_.RawSetI(-2, i + 1);
 				}
 			}
 			else
 			{
 				lua_.PushString(value.ToString());
-			}
-		}
-
-		private object ToObject(int index)
-		{
-			switch (lua_.Type(index))
-			{
-			case KeraLua.LuaType.Boolean:
-				return lua_.ToBoolean(index);
-			case KeraLua.LuaType.Number:
-				return lua_.ToNumber(index);
-			case KeraLua.LuaType.String:
-				return lua_.ToString(index, false);
-			default:
-				return null;
 			}
 		}
 	}
