@@ -632,7 +632,9 @@ namespace API
 					aes.defaultPaddingMode = PaddingMode.PKCS7;
                     aes.SetAesKey( Academy.GameConfig.SharedSecurityKey.Substring( 0, 16 ),
                                    Academy.GameConfig.SharedSecurityKey.Substring( 16, 16 ) );
-                    unZipResponseData = aes.Decrypt( in_response_data );
+                    // Decrypt gives null for bytes that are no ciphertext of the key; that is the
+                    // same failure as bad base64.
+                    unZipResponseData = aes.Decrypt( in_response_data ) ?? throw new CryptographicException( "Response could not be decrypted." );
                     aes.Dispose();
                     aes = null;
                 }

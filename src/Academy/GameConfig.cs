@@ -220,7 +220,7 @@ namespace Academy
 		/// <summary>
 		/// ゲーム設定データ
 		/// </summary>
-		public static GameConfigData game_config_data { get; private set; }
+		public static GameConfigData game_config_data { get; private set; } = new GameConfigData();
 
 		public static void SetConnectServer(string api_server_url, string cdn_server_url, int release) {
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net.NetworkInformation;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -59,9 +58,10 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; }
 		public static bool runInBackground { get; set; }
 
+		/// <summary>The device is on a local network: the game's server is reached over this machine's own network, loopback included.</summary>
 		public static NetworkReachability internetReachability
 		{
-			get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
 		}
 
 		public static void OpenURL(string url) { }

@@ -24,6 +24,11 @@ namespace Academy
 				}
 			}
 
+			public override void Click()
+			{
+				CallDelegate();
+			}
+
 			public override void Initialize()
 			{
 				base.Initialize();
