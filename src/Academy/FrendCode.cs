@@ -27,11 +27,11 @@ namespace Academy
 				id_label_.text = string.Empty;
 				return;
 			}
-			if( GameConfig.game_config_data.frend_code == null ) {
+			if( GameConfig.game_config_data.friend_code == null ) {
 				label.text     = string.Empty;
 				id_label_.text = string.Empty;
 			} else {
-				label.text     = GameConfig.game_config_data.frend_code;
+				label.text     = GameConfig.game_config_data.friend_code;
 				id_label_.text = "ID";
 			}
 		}
