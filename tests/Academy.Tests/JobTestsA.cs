@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Academy.Boot;
 using Academy.CharacterMakeing;
@@ -10,6 +11,7 @@ using Academy.Common;
 using Academy.MyRecord;
 using Academy.MyRoom;
 using Academy.Shop;
+using Academy.SpecialEvent;
 using Academy.Title;
 using Academy.UI;
 using UnityEngine;
@@ -29,7 +31,7 @@ namespace Academy.Tests
 {""scene"":""MyRecord"",""tag"":""MYRECORD_RANK_TEXT_02"",""text"":""Last-{0}""},
 {""scene"":""MyRecord"",""tag"":""MYRECORD_RANK_TEXT_09"",""text"":""{0}: {1}/{2}({3})-{4}/{5}({6})""},
 {""scene"":""Friend"",""tag"":""FRIEND_TEXT_04"",""text"":""too long""},{""scene"":""Friend"",""tag"":""FRIEND_TEXT_05"",""text"":""too short""},
-{""scene"":""CharacterMake"",""tag"":""-"",""text"":""""},{""scene"":""ClassRoom"",""tag"":""-"",""text"":""""}]";
+{""scene"":""CharacterMake"",""tag"":""-"",""text"":""""},{""scene"":""Event"",""tag"":""EVENT_TICKET_CONSUME_FMT"",""text"":""{0}x{1}""},{""scene"":""ClassRoom"",""tag"":""-"",""text"":""""}]";
 		const string kCues = @"[{""sheet_name"":""se"",""cue_name"":""bell""},{""sheet_name"":""se"",""cue_name"":""drum""}]";
 		const string kSounds = @"[{""sheet_name"":""COMMON_ALERT_BELL"",""cue_name"":""bell""},{""sheet_name"":""PROPHECY_DRUMROLL"",""cue_name"":""drum""}]";
 		const BindingFlags kAll = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -596,6 +598,36 @@ namespace Academy.Tests
 			Get<GameObject>(wheel, "base_object_").SetActive(true);
 			RunFrames(1);
 			Assert.Equal(4, wheel.GetDrumNum());
+		}
+
+		// ---- special event ----
+
+		[Fact]
+		public void CosplayBuyGoesOutOnTheHeldCostumeTicketsAndShowsTheCountTheReplyGives()
+		{
+			GameSystem.user.item_data.SetItem(new List<API.MyItemLists> { new API.MyItemLists { itemId = 5, quantity = 10 } });
+			using (Tests.ApiServer server = new Tests.ApiServer(request => Tests.ApiServer.Seal("{\"code\":0,\"cosplayTichet\":7}")))
+			{
+				GameConfig.SetSharedSecurityKey(Tests.ApiServer.kSharedKey);
+				GameConfig.SetConnectServer(server.url, string.Empty, 0);
+				SpecialEventController controller = Make<SpecialEventController>(null, false);
+				SpecialEventCosplayObject cosplay = Make<SpecialEventCosplayObject>(c =>
+				{
+					Set(c, "controller_", controller);
+					Set(c, "cosplay_data_", new List<API.EventCosplayInfoAPI.CosplayItemInfo> { new API.EventCosplayInfoAPI.CosplayItemInfo {
+						buyItemList = new List<API.EventCosplayInfoAPI.CosplayItem> { new API.EventCosplayInfoAPI.CosplayItem { equipId = 20100101, buyTicket = 3 } } } });
+				});
+				Set(controller, "cosplay_obj_", cosplay);
+				SpecialEventState state = Make<SpecialEventState>(s => { s.enabled = false; Set(s, "scene_controller_", controller); });
+				state.SetState<SpecialEventState.OnCosplayBuyDecisionState>();
+				for (int i = 0; i < 600 && server.paths.Count < 2; i++) { RunFrames(1); System.Threading.Thread.Sleep(1); }
+				RunFrames(2);
+
+				Assert.EndsWith("/event/cosplayItemBuy", server.paths[0]);
+				Assert.Equal("7", Text(cosplay, "cosplay_shop_ticket_label_"));
+				Assert.Equal("x7", Text(cosplay, "cosplay_ticket_label_"));
+				Assert.Equal(1, cosplay.select_shop_item.soldout);
+			}
 		}
 	}
 }

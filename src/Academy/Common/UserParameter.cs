@@ -358,17 +358,17 @@ namespace Academy.Common
 			public int ticket;							// 無料チケット
 			public int summon_ticket;
 			public int battle_right;
-			public int costume_ticket;
-			public int moon_shard;
-			public int grimoire_key;
-			public int exchange_gofu_ticket;
-			public int event_battle_ticket;
-			public int event_metal_ticket;
-			public int event_examine_challenge_ticket;
-			public int event_guardian_contest_ticket;
-			public int event_mascot_contest_ticket;
-			public int event_queen_contest_ticket;
-			public int jackman_challenge_ticket;
+			public int costume_ticket { get { return Held(5); } set { SetItemQuantity(5, value); } }
+			public int moon_shard { get { return Held(6); } set { SetItemQuantity(6, value); } }
+			public int grimoire_key { get { return Held(7); } set { SetItemQuantity(7, value); } }
+			public int exchange_gofu_ticket { get { return Held(8); } set { SetItemQuantity(8, value); } }
+			public int event_battle_ticket { get { return Held(9); } set { SetItemQuantity(9, value); } }
+			public int event_metal_ticket { get { return Held(10); } set { SetItemQuantity(10, value); } }
+			public int event_examine_challenge_ticket { get { return Held(11); } set { SetItemQuantity(11, value); } }
+			public int event_guardian_contest_ticket { get { return Held(12); } set { SetItemQuantity(12, value); } }
+			public int event_mascot_contest_ticket { get { return Held(13); } set { SetItemQuantity(13, value); } }
+			public int event_queen_contest_ticket { get { return Held(14); } set { SetItemQuantity(14, value); } }
+			public int jackman_challenge_ticket { get { return Held(15); } set { SetItemQuantity(15, value); } }
 			public int max_item_database;				// アイテムIDの上限
 
 			private List<API.MyItemLists> item_list_ = new List<API.MyItemLists>();			// アイテム
@@ -388,6 +388,13 @@ namespace Academy.Common
 			public API.MyItemLists GetItem(int in_item_id)
 			{
 				return item_list_.Find(p => p.itemId == in_item_id);
+			}
+
+			// The held quantity of the item id, 0 when it is not held.
+			private int Held(int in_item_id)
+			{
+				API.MyItemLists item = GetItem(in_item_id);
+				return (item != null) ? item.quantity : 0;
 			}
 
 			/// <summary>
