@@ -67,11 +67,7 @@ namespace Academy
 		/// タイプ名
 		public const string BRIDGE_Type = "";
 		/// BRIDGEゲートウェイAPI
-		public static string BRIDGE_Gateway {
-			get {
-				return "https://" + "" + "psg.platform.example";
-			}
-		}
+		public static string BRIDGE_Gateway { get; set; } = "https://" + "" + "psg.platform.example";
 		
 		public static string BRIDGE_Information {
 			get {

@@ -12,6 +12,9 @@ namespace UnityEngine
 	public static class EngineLoop
 	{
 		public static void RunFrame(float deltaTime = 1f / 60f) { Engine.RunFrame(deltaTime); }
+
+		/// <summary>A tap on the screen: Input.GetMouseButtonUp(0) reports it in the next frame only. Used by the start and by tests only.</summary>
+		public static void TapScreen() { Input.tapFrame_ = Time.frameCount + 1; }
 	}
 
 	public static class Time
