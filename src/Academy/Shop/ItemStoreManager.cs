@@ -79,7 +79,14 @@ namespace Academy.Shop
 				products_[i].buy_button.SetDelegate(PushBuyButton);
 			}
 
-			AppPurchase.GooglePlayPurchase.Init(BillingSupported);
+			if (AppPurchase.GooglePlayPurchase._is_active)
+			{
+				BillingSupported(null);
+			}
+			else
+			{
+				AppPurchase.GooglePlayPurchase.Init(BillingSupported);
+			}
 		}
 
 		/// <summary>
