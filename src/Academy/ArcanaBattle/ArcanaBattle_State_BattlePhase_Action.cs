@@ -695,7 +695,7 @@ namespace Academy.ArcanaBattle
             return post;
         }
         /// <summary>
-        /// Builds a single zero-damage player action on the enemy (id 4), tagged Player_Mp_Reset,
+        /// Builds a single zero-damage player action on the enemy (id 4), with no skill type,
         /// for showing an MP change. Returns null when the recorded recovery is negative.
         /// </summary>
         public BattleTurnActionStack SetPlayerNoneAction() {
@@ -705,7 +705,7 @@ namespace Academy.ArcanaBattle
 
             var skill_stack = new BattleSkillStack();
             int skill_id = 1;
-            int target_type = (int)SkillTargetType.ONLY_ME;
+            int target_type = (int)SkillTargetType.ENEMY;
 
             // A loop that runs exactly once (count 1), building one action.
             for (int target_count = 0, count = 1; target_count < count; target_count++) {
@@ -755,7 +755,7 @@ namespace Academy.ArcanaBattle
         public BattleTurnActionStack SetPlayerMPrecoverAction(int skill_id) {
 
             var skill_stack = new BattleSkillStack();
-            int target_type = (int)SkillTargetType.ONLY_ME;
+            int target_type = (int)SkillTargetType.ENEMY;
 
             for (int target_count = 0, count = 1; target_count < count; target_count++) {
                 var action = new BattleActionStack();

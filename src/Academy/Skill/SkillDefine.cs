@@ -76,6 +76,7 @@ namespace Academy.Skill
 	public enum SkillTargetType
 	{
 		ONLY_ME = 1,	// 自分だけ
+		ENEMY = 2,		// the enemy (a player's attack)
 	}
 
 	/// <summary>
