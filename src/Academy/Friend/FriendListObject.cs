@@ -149,8 +149,8 @@ namespace Academy.Friend
 				( FriendData a , FriendData b ) => {
 					// Tiebreak pass ordering by numeric friend ID; the later sorts are List.Sort,
 					// which is not stable, so this order is not guaranteed to survive among equal
-					// keys. friendId must parse as an int or this throws.
-					return int.Parse(a.friendId) - int.Parse(b.friendId);
+					// keys. friendId must parse as a long or this throws.
+					return long.Parse(a.friendId).CompareTo(long.Parse(b.friendId));
 				}
 			);
 
