@@ -1890,8 +1890,8 @@ namespace Academy.Friend
                     switch (l_friend_object.friend_list.select_friend_data.list_type)
                     {
                         case 2: state_machine.SetState<FriendListState>(); break;
-                        case 3: state_machine.SetState<FriendApplyingState>(); break;
-                        case 4: state_machine.SetState<FriendApprovalPendingState>(); break;
+                        case 3: state_machine.SetState<FriendApprovalPendingState>(); break;
+                        case 4: state_machine.SetState<FriendApplyingState>(); break;
                     }
                 }
             }
