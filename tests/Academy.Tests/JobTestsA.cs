@@ -25,7 +25,7 @@ namespace Academy.Tests
 	/// scene manager, fade, buttons and popups a scene finds; a screen object is built as its prefab
 	/// stands, each serialized reference it leaves empty filled with a child object.
 	/// </summary>
-	public class JobTestsA : IDisposable
+	public partial class JobTestsA : IDisposable
 	{
 		const string kTexts = @"[{""scene"":""MyRecord"",""tag"":""MYRECORD_RANK_TEXT_01"",""text"":""No.{0}""},
 {""scene"":""MyRecord"",""tag"":""MYRECORD_RANK_TEXT_02"",""text"":""Last-{0}""},
