@@ -30,6 +30,13 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			// The battle is set up from the reply as a normal battle start is.
+			if (data.code == 0)
+			{
+				Academy.AppGameData.SetWeekId(data.weekId);
+				BattleStartAPI.OnAPICompleteBattleSetting(data, post_data);
+			}
 		}
 
 		// エラー時の処理

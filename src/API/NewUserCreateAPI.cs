@@ -38,6 +38,7 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+			GetUserInfoAPI.SetLoginUserData(data);
 		}
 
 		// エラー時の処理

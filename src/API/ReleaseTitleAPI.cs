@@ -30,6 +30,12 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			// The released degrees wait here until a screen shows their popups.
+			if (data.releaseTitle != null)
+			{
+				Academy.AppGameData.temporary.release_degree_list.AddRange(data.releaseTitle);
+			}
 		}
 
 		// エラー時の処理

@@ -151,16 +151,7 @@ namespace API
                 Academy.GameSystem.user.user_info.is_spStudent = true;
             }
 
-			if( data.user_info != null ) {
-				Academy.GameSystem.user.user_info.tarot_battle_free = this.data.user_info.tarot_battle_free_privilege;
-				Academy.GameSystem.user.user_info.tarot_battle_use_amethyst = this.data.user_info.tarot_battle_use_amethyst;
-				Academy.GameSystem.user.user_info.tarot_battle_max_stage_id = this.data.user_info.tarot_battle_max_stage_id;
-
-				// アイテム更新
-				if( data.user_info.myItemList != null ) {
-					Academy.GameSystem.user.item_data.SetItem( data.user_info.myItemList );
-				}
-			}
+			SetUserInformation( data.user_info );
 
 			// 追加情報
 			Academy.AppGameData.temporary.launcher_info_ = data.add_launcher;
@@ -172,6 +163,22 @@ namespace API
 			GPGSPerformanceCheck.GPGSPerformanceClearCheck (GooglePlayServiceModule.AchievementStatus.Open);
 
         }
+		/// <summary>
+		/// Copies the tarot battle values and the held items of a reply's user_info.
+		/// </summary>
+		public static void SetUserInformation( UserInformation in_user_info )
+		{
+			if( in_user_info != null ) {
+				Academy.GameSystem.user.user_info.tarot_battle_free = in_user_info.tarot_battle_free_privilege;
+				Academy.GameSystem.user.user_info.tarot_battle_use_amethyst = in_user_info.tarot_battle_use_amethyst;
+				Academy.GameSystem.user.user_info.tarot_battle_max_stage_id = in_user_info.tarot_battle_max_stage_id;
+
+				// アイテム更新
+				if( in_user_info.myItemList != null ) {
+					Academy.GameSystem.user.item_data.SetItem( in_user_info.myItemList );
+				}
+			}
+		}
 		/// <summary>
 		/// 当たりセーブの保存
 		/// </summary>

@@ -16,7 +16,7 @@ namespace API {
 		public int termRank;
 		public float termRankPercent;
 		public List<RankPresent> classRankPresent;
-		public List<RankPresent> classRankIdPresent;
+		public string classRankIdPresent;
 		public List<RankPresent> privateRankPresent;
 		public List<RankPresent> termRankPresent;
 

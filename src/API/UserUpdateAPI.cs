@@ -71,18 +71,26 @@ namespace API
 
             base.OnComplete(in_response);
 
-            if (data.today_fortune != null )
+            SetDailyFortune(data.today_fortune);
+        }
+
+        /// <summary>
+        /// Keeps a reply's fortune of the day for the fortune popup.
+        /// </summary>
+        public static void SetDailyFortune(TodayFortune today_fortune)
+        {
+            if (today_fortune != null )
             {
                 var daily_fortune = new Academy.GameData.DailyFortuneData()
                 {
-                    id = (int)data.today_fortune.id,
-                    number = data.today_fortune.number,
-                    arcanaName = data.today_fortune.arcanaName,
-                    position = (int)data.today_fortune.position,
-                    keyword = data.today_fortune.keyword,
-                    detail = data.today_fortune.detail,
-                    rewardRank = (int)data.today_fortune.rewardRank,
-                    poComment = data.today_fortune.poComment,
+                    id = (int)today_fortune.id,
+                    number = today_fortune.number,
+                    arcanaName = today_fortune.arcanaName,
+                    position = (int)today_fortune.position,
+                    keyword = today_fortune.keyword,
+                    detail = today_fortune.detail,
+                    rewardRank = (int)today_fortune.rewardRank,
+                    poComment = today_fortune.poComment,
 
                 };
 
