@@ -30,6 +30,11 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			// The header and the next draw's check read one count, paid plus free, as after a purchase.
+			if (data.code != 0)		return;
+			Academy.GameSystem.user.item_data.amethyst = data.amethyst + data.freeAmethyst;
+			Academy.GameSystem.header.SetData(false);
 		}
 
 		// エラー時の処理
