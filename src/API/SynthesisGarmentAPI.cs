@@ -30,6 +30,17 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			if (data.code != 0)		return;
+			// One amulet of each slot (category) at the posted rarity is spent, the full set
+			// SynthesisGarments requires before it sends the request.
+			for (int i = 1; i <= Academy.Arcana.ArcanaGarmentManager.GARMENT_EQUIP_MAX; i++)
+			{
+				Academy.Arcana.ArcanaGarment amulet = Academy.GameSystem.arcana_garment.getCategory(i, 2).Find(p => p.rarity == post_data.rank);
+				Academy.GameSystem.user.item_data.SetArcanaItemQuantity(amulet.id, Academy.GameSystem.user.item_data.GetArcanaItemQuantity(amulet.id) - 1);
+			}
+			// The reply holds the new garment's held count.
+			Academy.GameSystem.user.item_data.SetArcanaItemQuantity(data.garmentData.id, data.garmentData.quantity);
 		}
 
 		// エラー時の処理
