@@ -30,6 +30,19 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			// A balance the reply leaves out stays -1 and keeps the held one; the amethyst count
+			// is paid plus free, as after a purchase.
+			if (data.code != 0)		return;
+			if (data.amethyst != -1 && data.freeAmethyst != -1)
+			{
+				Academy.GameSystem.user.item_data.amethyst = data.amethyst + data.freeAmethyst;
+			}
+			if (data.gold != -1)
+			{
+				Academy.GameSystem.user.item_data.money = data.gold;
+			}
+			Academy.GameSystem.header.SetData(false);
 		}
 
 		// エラー時の処理
