@@ -30,6 +30,12 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			// The book shelf and the story read the chapters from the user data.
+			if (data.code == 0 && data.chapters != null)
+			{
+				Academy.GameSystem.user.story_data.chapters_info_ = data.chapters;
+			}
 		}
 
 		// エラー時の処理
