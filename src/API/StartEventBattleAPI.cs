@@ -30,6 +30,17 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			// The battle scene reads the enemy and the PP from the battle container, built as
+			// BattleStartAPI builds it; a multi-stage event keeps the quest registered before the
+			// request, as a stage start does.
+			if (data.code != 0)		return;
+			BattleStartPost post = null;
+			if (post_data.stage_cnt > 0)
+			{
+				post = new BattleStartPost { storyId = -1, stage_id = post_data.stage_id, stage_cnt = post_data.stage_cnt };
+			}
+			BattleStartAPI.OnAPICompleteBattleSetting(data, post);
 		}
 
 		// エラー時の処理
