@@ -30,6 +30,12 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+
+			// Every later request carries the session the gateway handed out.
+			if (data.code == 0)
+			{
+				Academy.GameConfig.SessionID = data.sessionId;
+			}
 		}
 
 		// エラー時の処理
