@@ -7,7 +7,6 @@ namespace API {
 	/// </summary>
 	[Serializable] public class MastarData : BaseAPIResponse
 	{
-		public long androidResVer;
-		public string resource;
+		public List<Academy.ResourceManager.ResourceCode> resource;
 	}
 }

@@ -796,7 +796,7 @@ namespace Academy.Title {
 
 					resVer = responseData.androidResVer;
 	                
-					download = Download(LitJson.JsonMapper.ToObject<List<ResourceManager.ResourceCode>>(responseData.resource));
+					download = Download(responseData.resource);
 					state_machine.StartCoroutine(download);
 				}
 			}
