@@ -1,9 +1,12 @@
-// Stand-in for CRIWARE File System's CriFsUtility and its requests (bind, load, install): works on local files only, and every request is done at once.
+// Stand-in for CRIWARE File System's CriFsUtility and its requests (bind, load, install): works on local files and http(s) addresses, and every request is done at once.
 using System;
 using System.IO;
+using System.Net.Http;
 
 public static class CriFsUtility
 {
+	static readonly HttpClient client_ = new HttpClient();
+
 	public static void SetInstallBufferSize(int bufferSize)
 	{
 	}
@@ -34,10 +37,16 @@ public static class CriFsUtility
 	}
 
 	/// <summary>
-	/// Reads a local file (a path or a file:// address); other addresses are not reached.
+	/// Reads a local file (a path or a file:// address) or fetches an http(s) address.
 	/// </summary>
 	public static CriFsLoadFileRequest LoadFile(string path)
 	{
+		if (IsHttp(path))
+		{
+			string error;
+			byte[] bytes = Fetch(path, out error);
+			return new CriFsLoadFileRequest(bytes, error);
+		}
 		string file_path = ToLocalPath(path);
 		if (file_path == null || !File.Exists(file_path))
 		{
@@ -47,19 +56,31 @@ public static class CriFsUtility
 	}
 
 	/// <summary>
-	/// Copies a local file (a path or a file:// address) to dstPath; other addresses are not
-	/// reached and the request fails.
+	/// Copies a local file (a path or a file:// address) or fetches an http(s) address to dstPath.
 	/// </summary>
 	public static CriFsInstallRequest Install(string srcPath, string dstPath)
 	{
+		string error = null;
+		byte[] bytes = IsHttp(srcPath) ? Fetch(srcPath, out error) : null;
 		string file_path = ToLocalPath(srcPath);
-		if (file_path == null || !File.Exists(file_path))
+		if (error != null)
+		{
+			return new CriFsInstallRequest(error);
+		}
+		if (bytes == null && (file_path == null || !File.Exists(file_path)))
 		{
 			return new CriFsInstallRequest("Not found: " + srcPath);
 		}
 		try
 		{
-			File.Copy(file_path, dstPath, true);
+			if (bytes != null)
+			{
+				File.WriteAllBytes(dstPath, bytes);
+			}
+			else
+			{
+				File.Copy(file_path, dstPath, true);
+			}
 		}
 		catch (Exception e)
 		{
@@ -77,6 +98,36 @@ public static class CriFsUtility
 		catch (Exception e)
 		{
 			return new CriFsLoadFileRequest(null, e.Message);
+		}
+	}
+
+	static bool IsHttp(string path)
+	{
+		return path.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || path.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
+	}
+
+	/// <summary>
+	/// GETs an address as the WWW stand-in does; error is null on success.
+	/// </summary>
+	static byte[] Fetch(string url, out string error)
+	{
+		error = null;
+		try
+		{
+			using (HttpResponseMessage response = client_.GetAsync(url).GetAwaiter().GetResult())
+			{
+				if (!response.IsSuccessStatusCode)
+				{
+					error = (int)response.StatusCode + " " + response.ReasonPhrase;
+					return null;
+				}
+				return response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+			}
+		}
+		catch (Exception e)
+		{
+			error = (e.InnerException ?? e).Message;
+			return null;
 		}
 	}
 
