@@ -30,6 +30,8 @@ namespace API
 		protected override void OnComplete(byte[] in_response)
 		{
 			base.OnComplete(in_response);
+			if (data.code != 0) return;
+			Academy.AppGameData.temporary.option_setting_ = data.optionLoad;
 		}
 
 		// エラー時の処理

@@ -11,6 +11,6 @@ namespace API {
 		public int friendBigArcanaPushNoticeFlag;
 		public int openAnswerPushNoticeFlag;
 		public string wishBigArcanaAppearList;
-		public List<BigArcanaSchedule> scheduleList;
+		public List<BigArcanaSchedule> scheduleList = new List<BigArcanaSchedule>();
 	}
 }

@@ -77,12 +77,27 @@ public class UIToggle : MonoBehaviour
 		set { Set(value); }
 	}
 
-	// A change of state runs onChange when notify is set.
+	/// <summary>The toggle whose onChange is running.</summary>
+	public static UIToggle current;
+
+	// A change of state runs onChange when notify is set; as in NGUI, a toggle set from inside
+	// another's onChange does not run its own.
 	public void Set(bool state, bool notify = true)
 	{
 		if (mIsActive == state) return;
 		mIsActive = state;
-		if (notify) EventDelegate.Execute(onChange);
+		if (notify && current == null)
+		{
+			current = this;
+			try
+			{
+				EventDelegate.Execute(onChange);
+			}
+			finally
+			{
+				current = null;
+			}
+		}
 	}
 }
 
