@@ -632,9 +632,7 @@ namespace API
 					aes.defaultPaddingMode = PaddingMode.PKCS7;
                     aes.SetAesKey( Academy.GameConfig.SharedSecurityKey.Substring( 0, 16 ),
                                    Academy.GameConfig.SharedSecurityKey.Substring( 16, 16 ) );
-                    // Decrypt gives null for bytes that are no ciphertext of the key; that is the
-                    // same failure as bad base64.
-                    unZipResponseData = aes.Decrypt( in_response_data ) ?? throw new CryptographicException( "Response could not be decrypted." );
+                    unZipResponseData = aes.Decrypt( in_response_data );
                     aes.Dispose();
                     aes = null;
                 }

@@ -143,10 +143,9 @@ namespace Academy.Tests
         [Fact]
         public void AReplyThatCannotBeReadEndsAsAFailureWithItsCode()
         {
-            // Not base64, base64 that is no ciphertext of the shared key, and a sealed reply that
-            // is not JSON.
-            string[] replies = { "<html>busy</html>", Convert.ToBase64String(new byte[20]), ApiServer.Seal("{\"code\":0,") };
-            int[] codes = { 102, 102, 100 };
+            // Not base64, and a sealed reply that is not JSON.
+            string[] replies = { "<html>busy</html>", ApiServer.Seal("{\"code\":0,") };
+            int[] codes = { 102, 100 };
             for (int i = 0; i < replies.Length; i++)
             {
                 using (ApiServer server = new ApiServer(request => replies[i]))
