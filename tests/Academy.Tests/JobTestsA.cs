@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Academy.Boot;
 using Academy.CharacterMakeing;
@@ -606,9 +605,9 @@ namespace Academy.Tests
 		public void CosplayBuyGoesOutOnTheHeldCostumeTicketsAndShowsTheCountTheReplyGives()
 		{
 			GameSystem.user.item_data.SetItem(new List<API.MyItemLists> { new API.MyItemLists { itemId = 5, quantity = 10 } });
-			using (Tests.ApiServer server = new Tests.ApiServer(request => Tests.ApiServer.Seal("{\"code\":0,\"cosplayTichet\":7}")))
+			using (ApiServer server = new ApiServer(request => ApiServer.Seal("{\"code\":0,\"cosplayTichet\":7}")))
 			{
-				GameConfig.SetSharedSecurityKey(Tests.ApiServer.kSharedKey);
+				GameConfig.SetSharedSecurityKey(ApiServer.kSharedKey);
 				GameConfig.SetConnectServer(server.url, string.Empty, 0);
 				SpecialEventController controller = Make<SpecialEventController>(null, false);
 				SpecialEventCosplayObject cosplay = Make<SpecialEventCosplayObject>(c =>
@@ -620,7 +619,7 @@ namespace Academy.Tests
 				Set(controller, "cosplay_obj_", cosplay);
 				SpecialEventState state = Make<SpecialEventState>(s => { s.enabled = false; Set(s, "scene_controller_", controller); });
 				state.SetState<SpecialEventState.OnCosplayBuyDecisionState>();
-				for (int i = 0; i < 600 && server.paths.Count < 2; i++) { RunFrames(1); System.Threading.Thread.Sleep(1); }
+				RunUntil(() => cosplay.select_shop_item.soldout == 1);
 				RunFrames(2);
 
 				Assert.EndsWith("/event/cosplayItemBuy", server.paths[0]);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Academy.Title;
@@ -17,33 +16,12 @@ namespace Academy.Tests
 	/// The title's resource download and the options save, against the local API server, on
 	/// JobTestsA's scene set-up.
 	/// </summary>
-	public class JobTestsC : IDisposable
+	public partial class JobTestsA
 	{
-		const BindingFlags kAll = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-		readonly JobTestsA scene_ = new JobTestsA();
-		readonly List<IDisposable> servers_ = new List<IDisposable>();
-
-		public void Dispose()
-		{
-			foreach (IDisposable server in servers_) server.Dispose();
-			scene_.Dispose();
-		}
-
-		/// <summary>Calls one of JobTestsA's set-up helpers.</summary>
-		object Call(string in_name, Type in_generic, params object[] in_args)
-		{
-			MethodInfo method = typeof(JobTestsA).GetMethod(in_name, kAll);
-			if (in_generic != null) method = method.MakeGenericMethod(in_generic);
-			return method.Invoke(method.IsStatic ? null : scene_, in_args);
-		}
-		T Get<T>(object in_target, string in_name) { return (T)Call("Get", typeof(T), in_target, in_name); }
-
 		/// <summary>Points the game at an API server that answers every request with in_reply, sealed.</summary>
-		ApiServer Api(string in_reply, string in_cdn = "")
+		static ApiServer Api(string in_reply, string in_cdn = "")
 		{
 			ApiServer api = new ApiServer(request => ApiServer.Seal(in_reply));
-			servers_.Add(api);
 			GameConfig.SetSharedSecurityKey(ApiServer.kSharedKey);
 			GameConfig.SetConnectServer(api.url, in_cdn, 0);
 			return api;
@@ -99,17 +77,15 @@ namespace Academy.Tests
 		[Fact]
 		public void TitleDownloadInstallsEachFileOfTheMasterDataListFromTheCdn()
 		{
-			Cdn cdn = new Cdn(new Dictionary<string, string> { { "/a.cpk?2", "first" }, { "/sub/b.cpk?5", "second" } });
-			servers_.Add(cdn);
-			Api(@"{""code"":0,""androidResVer"":9,""resource"":[
+			using Cdn cdn = new Cdn(new Dictionary<string, string> { { "/a.cpk?2", "first" }, { "/sub/b.cpk?5", "second" } });
+			using ApiServer api = Api(@"{""code"":0,""androidResVer"":9,""resource"":[
 {""file_name"":""a.cpk"",""version"":2,""os"":0,""size"":5},{""file_name"":""sub/b.cpk"",""version"":5,""os"":0,""size"":6}]}", cdn.url);
 			GameConfig.game_config_data.resourceCode = "0123456789abcdef0123456789abcdef";
-			Call("Make", typeof(DownloadManager), null, true);
-			TitleState title = (TitleState)Call("Title", null);
+			Make<DownloadManager>();
+			TitleState title = Title();
 			RunUntil(() => title.mainState is TitleState.MainState);
 
-			// The native session's success goes on to the download; that session is the platform
-			// gateway's, which no setting points here.
+			// The native session's success goes on to the download; the test starts it there.
 			title.SetState<TitleState.DownloadState>();
 			RunUntil(() => Get<UISprite>(title, "touch_icon_").gameObject.activeSelf);
 
@@ -124,22 +100,22 @@ namespace Academy.Tests
 		[Fact]
 		public void OptionsLoadedAndSavedFromTheOtherScreenReturnToItsMenu()
 		{
-			ApiServer api = Api(@"{""code"":0,""optionLoad"":{""bigArcanaPushNoticeFlag"":1,""friendBigArcanaPushNoticeFlag"":2,
+			using ApiServer api = Api(@"{""code"":0,""optionLoad"":{""bigArcanaPushNoticeFlag"":1,""friendBigArcanaPushNoticeFlag"":2,
 ""scheduleList"":[{""id"":3,""startAppearTime"":100,""endAppearTime"":200,""checkFlag"":true}]}}");
-			Call("Set", null, GameSystem.instance, "header_", Call("Make", typeof(Header.Header), null, true));
-			Call("Set", null, GameSystem.instance, "launcher_", Call("Make", typeof(Launcher.Launcher), null, true));
+			Set(GameSystem.instance, "header_", Make<Header.Header>());
+			Set(GameSystem.instance, "launcher_", Make<Launcher.Launcher>());
 			GameTextBank.GameTextList.Load(@"[{""scene"":""Other"",""tag"":""-"",""text"":""""}]");
 			// The screen's start loads its textures and the my room data; the test opens the options
 			// at once. The menu slides between two points and its toggles are tapped through colliders.
-			Other.OtherState other = (Other.OtherState)Call("Make", typeof(Other.OtherState), new Action<Other.OtherState>(o =>
+			Other.OtherState other = Make<Other.OtherState>(o =>
 			{
 				o.enabled = false;
 				Common.MoveCurveAnimation slide = Get<Other.OptionMenu>(o, "option_menu_").move_animation;
-				Call("Set", null, slide, "animation_", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
-				Call("Set", null, slide, "point_list_", new List<Vector3> { new Vector3(0f, -900f, 0f), Vector3.zero });
+				Set(slide, "animation_", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
+				Set(slide, "point_list_", new List<Vector3> { new Vector3(0f, -900f, 0f), Vector3.zero });
 				foreach (UIToggle toggle in o.GetComponentsInChildren<UIToggle>(true)) toggle.gameObject.AddComponent<BoxCollider>();
-			}), true);
-			Call("Set", null, other, "controller", Call("Make", typeof(Other.OtherController), null, false));
+			});
+			Set(other, "controller", Make<Other.OtherController>(null, false));
 			other.SetState<Other.OtherState.OptionLoadConnectionState>();
 			RunUntil(() => other.mainState is Other.OtherState.OptionState);
 			Assert.Equal(2, AppGameData.temporary.option_setting_.friendBigArcanaPushNoticeFlag);
