@@ -31,16 +31,24 @@ namespace API
 		{
 			base.OnComplete(in_response);
 
-			// A balance the reply leaves out stays -1 and keeps the held one; the amethyst count
-			// is paid plus free, as after a purchase.
 			if (data.code != 0)		return;
-			if (data.amethyst != -1 && data.freeAmethyst != -1)
+			SetBalance(data.amethyst, data.freeAmethyst, data.gold);
+		}
+
+		/// <summary>
+		/// Keeps a buy reply's balances and redraws the header. A balance the reply leaves out
+		/// stays -1 and keeps the held one; the amethyst count is paid plus free, as after a
+		/// purchase.
+		/// </summary>
+		public static void SetBalance(int in_amethyst, int in_free_amethyst, int in_gold)
+		{
+			if (in_amethyst != -1 && in_free_amethyst != -1)
 			{
-				Academy.GameSystem.user.item_data.amethyst = data.amethyst + data.freeAmethyst;
+				Academy.GameSystem.user.item_data.amethyst = in_amethyst + in_free_amethyst;
 			}
-			if (data.gold != -1)
+			if (in_gold != -1)
 			{
-				Academy.GameSystem.user.item_data.money = data.gold;
+				Academy.GameSystem.user.item_data.money = in_gold;
 			}
 			Academy.GameSystem.header.SetData(false);
 		}

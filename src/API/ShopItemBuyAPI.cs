@@ -31,18 +31,8 @@ namespace API
 		{
 			base.OnComplete(in_response);
 
-			// A balance the reply leaves out stays -1 and keeps the held one; the amethyst count
-			// is paid plus free, as after a purchase.
 			if (data.code != 0)		return;
-			if (data.amethyst != -1 && data.freeAmethyst != -1)
-			{
-				Academy.GameSystem.user.item_data.amethyst = data.amethyst + data.freeAmethyst;
-			}
-			if (data.gold != -1)
-			{
-				Academy.GameSystem.user.item_data.money = data.gold;
-			}
-			Academy.GameSystem.header.SetData(false);
+			ShopBuyAPI.SetBalance(data.amethyst, data.freeAmethyst, data.gold);
 		}
 
 		// エラー時の処理
