@@ -77,8 +77,7 @@ public class UIToggle : MonoBehaviour
 		set { Set(value); }
 	}
 
-	/// <summary>The toggle whose onChange is running.</summary>
-	public static UIToggle current;
+	static UIToggle current_;	// the toggle whose onChange is running
 
 	// A change of state runs onChange when notify is set; as in NGUI, a toggle set from inside
 	// another's onChange does not run its own.
@@ -86,16 +85,16 @@ public class UIToggle : MonoBehaviour
 	{
 		if (mIsActive == state) return;
 		mIsActive = state;
-		if (notify && current == null)
+		if (notify && current_ == null)
 		{
-			current = this;
+			current_ = this;
 			try
 			{
 				EventDelegate.Execute(onChange);
 			}
 			finally
 			{
-				current = null;
+				current_ = null;
 			}
 		}
 	}
