@@ -31,11 +31,9 @@ namespace API
 		{
 			base.OnComplete(in_response);
 
-			// A balance the reply leaves out stays -1 and keeps the held one; the amethyst count
-			// is paid plus free, as after a purchase.
-			if (data.code != 0 || data.amethyst == -1 || data.freeAmethyst == -1)		return;
-			Academy.GameSystem.user.item_data.amethyst = data.amethyst + data.freeAmethyst;
-			Academy.GameSystem.header.SetData(false);
+			// The reply carries no gold.
+			if (data.code != 0)		return;
+			ShopBuyAPI.SetBalance(data.amethyst, data.freeAmethyst, -1);
 		}
 
 		// エラー時の処理
