@@ -425,8 +425,7 @@ namespace Academy.Common
 					case 2:
 						return (uint)money;
 					case 5:
-						API.MyItemLists item = GetItem(in_item_id);
-						return (item != null) ? (uint)item.quantity : 0;
+						return (uint)Held(in_item_id);
 				}
 				return 0;
 			}
