@@ -90,7 +90,7 @@ namespace Academy
 				ScrollActive( false );
 				return;
 			}
-			item_list_ = in_list;
+			item_list_ = new List<Item>( in_list );
 			enabled = true;
 			// Height is row count times row height, e.g. 20 rows of 100 in a 600-high view give
 			// scroll_max_ = 2000 - 600 + scroll_offset_.

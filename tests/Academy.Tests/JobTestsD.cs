@@ -87,6 +87,31 @@ namespace Academy.Tests
 		}
 
 		[Fact]
+		public void FriendListResortedByThePulldownAndTheSortButtonKeepsItsRows()
+		{
+			FriendController controller = FriendScene();
+			FriendListObject list = controller.friend_list_object;
+			FriendData aki = Friend("1", 100), bea = Friend("2", 200);
+			aki.friendInfo.totalPrediction = bea.friendInfo.totalPrediction = 10;
+			aki.friendInfo.hittimes = 5;
+			list.sort_type = (int)FriendListObject.SortType.kHitRate;
+			list.CreateFriendList(new List<FriendData> { aki, bea });
+			FriendState state = Make<FriendState>(null, false);
+			Set(state, "controller_", controller);
+			typeof(FriendState).GetProperty("owner").SetValue(state, state);
+			Set(system_, "header_", Make<Header.Header>());
+			state.SetState<FriendState.FriendListMainState>();
+
+			// The pull-down's item 0 is the login sort: newest login first.
+			typeof(FriendController).GetMethod("pulldown_yes", kAll).Invoke(controller, new object[] { 0 });
+			Assert.Equal(new[] { "2", "1" }, list.friend_list.item_object_list.Select(p => p.Key.friendId).ToArray());
+
+			// The sort button steps on to the hit-rate sort.
+			controller.sort_button.button_.CallDelegate();
+			Assert.Equal(new[] { "1", "2" }, list.friend_list.item_object_list.Select(p => p.Key.friendId).ToArray());
+		}
+
+		[Fact]
 		public void FailedRejectGoesBackToTheListTheFriendWasIn()
 		{
 			FriendController controller = FriendScene();
