@@ -31,9 +31,10 @@ namespace API
 		{
 			base.OnComplete(in_response);
 
-			// The battle is set up from the reply as a normal battle start is.
+			// The battle is set up from the reply as a friend battle, so the flag is set first.
 			if (data.code == 0)
 			{
+				Academy.AppGameData.temporary.battle_friendMajorBattle = 1;
 				Academy.AppGameData.SetWeekId(data.weekId);
 				BattleStartAPI.OnAPICompleteBattleSetting(data, post_data);
 			}
