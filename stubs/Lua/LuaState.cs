@@ -176,10 +176,13 @@ namespace NLua
 			lua_.SetMetaTable(-2);
 		}
 
+		// The __gc also runs while a finalizer closes the state, when KeraLua's wrapper is gone.
+		[DllImport("lua54", CallingConvention = CallingConvention.Cdecl)]
+		static extern IntPtr lua_touserdata(IntPtr state, int index);
+
 		static int CollectObject(IntPtr state)
 		{
-			KeraLua.Lua lua = KeraLua.Lua.FromIntPtr(state);
-			IntPtr block = lua.ToUserData(1);
+			IntPtr block = lua_touserdata(state, 1);
 			IntPtr handle = Marshal.ReadIntPtr(block);
 			if (handle != IntPtr.Zero)
 			{

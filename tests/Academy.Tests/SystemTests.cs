@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using NLua;
 using UnityEngine;
@@ -8,6 +10,25 @@ using Xunit;
 // The engine stand-in's frame loop and objects are shared by the whole process, so tests that run
 // frames must not run at the same time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs before Main when the test assembly is started with DOTNET_STARTUP_HOOKS naming it: a Lua
+/// state given an object is dropped and finalized, and the process must still end with code 0.
+/// </summary>
+static class StartupHook
+{
+    static void Initialize()
+    {
+        DropState();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+    }
+
+    static void DropState()
+    {
+        new LuaState().PushObject(new object());
+    }
+}
 
 namespace Academy.Tests
 {
@@ -185,6 +206,19 @@ namespace Academy.Tests
 
             Assert.Equal("yes", Recorded("t2.refresh"));
             Assert.Equal(2, controller.end_count);
+        }
+
+        [Fact]
+        public void ADroppedStateThatHeldAnObjectIsFinalizedWithoutEndingTheProcess()
+        {
+            // A fault in Lua's __gc aborts the process, so it is tried in a child (see StartupHook).
+            var start = new ProcessStartInfo("dotnet", "exec \"" + typeof(SystemTests).Assembly.Location + "\"");
+            start.Environment["DOTNET_STARTUP_HOOKS"] = typeof(SystemTests).Assembly.Location;
+            using (var child = Process.Start(start))
+            {
+                child.WaitForExit();
+                Assert.Equal(0, child.ExitCode);
+            }
         }
         #endregion
 
