@@ -1,4 +1,4 @@
-// Stand-in for the Google In-App Billing plug-in (GoogleIAB, GoogleIABManager): billing is supported, nothing is owned, and a purchase ends as cancelled unless a test has queued its result.
+// Stand-in for the Google In-App Billing plug-in (GoogleIAB, GoogleIABManager): billing is supported, each requested product is listed by its id (no price), nothing is owned, and a purchase ends as cancelled unless a test has queued its result.
 using System;
 using System.Collections.Generic;
 
@@ -39,11 +39,12 @@ public static class GoogleIAB
 	}
 
 	/// <summary>
-	/// Answers with the purchases owned and no product details, as the store is not reached.
+	/// Answers with the purchases owned and one product per requested id; the store is not reached,
+	/// so no price is known.
 	/// </summary>
 	public static void queryInventory(string[] skus)
 	{
-		GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(owned_purchases_), new List<GoogleSkuInfo>());
+		GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(owned_purchases_), new List<GoogleSkuInfo>(Array.ConvertAll(skus, sku => new GoogleSkuInfo { productId = sku })));
 	}
 
 	public static void purchaseProduct(string sku)

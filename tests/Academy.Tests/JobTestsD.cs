@@ -6,6 +6,7 @@ using Academy.Friend;
 using Academy.GameData;
 using Academy.Shop;
 using Academy.Skill;
+using Academy.UI;
 using UnityEngine;
 using Xunit;
 
@@ -20,11 +21,11 @@ namespace Academy.Tests
 		// ---- amethyst store ----
 
 		[Fact]
-		public void AmethystStoreShowsThePricesWhenBillingIsAlreadyActive()
+		public void AmethystStoreShowsABuyButtonPerProductAndATapEndsCancelledWhenBillingIsAlreadyActive()
 		{
-			// The store answers with the price of the first product only.
-			Action<List<GooglePurchase>, List<GoogleSkuInfo>> store = (purchases, skus) => skus.Add(new GoogleSkuInfo { productId = "amethyst_1", price = "¥120" });
-			GoogleIABManager.queryInventorySucceededEvent += store;
+			GameSystem.user.item_data.amethyst = 50;
+			using ApiServer api = Api(@"{""code"":0,""bridgeTransId"":7}");
+			string error = null;
 			try
 			{
 				Make<AppPurchase.GooglePlayPurchase>();
@@ -34,19 +35,29 @@ namespace Academy.Tests
 				{
 					List<ItemStoreManager.ProductItem> products = Get<List<ItemStoreManager.ProductItem>>(s, "products_");
 					products.RemoveRange(2, 4);
-					products[0].product_id = "amethyst_1";
-					products[1].product_id = "amethyst_2";
+					for (int i = 0; i < 2; i++)
+					{
+						products[i].product_id = "amethyst_" + (i + 1);
+						// In the prefab a buy button runs its delegate when tapped.
+						products[i].buy_button = Child("buy" + i, s.transform).AddComponent<DecisionButton>();
+					}
 				});
+				shop.end_product_ = e => error = e;
 				shop.Open(true, null, 10, 10, false);
 
 				List<ItemStoreManager.ProductItem> shown = Get<List<ItemStoreManager.ProductItem>>(shop, "products_");
-				Assert.Equal("¥120", shown[0].price_label.text);
-				Assert.True(shown[0].buy_button.gameObject.activeSelf);
-				Assert.False(shown[1].buy_button.gameObject.activeSelf);
+				Assert.All(shown, p => Assert.True(p.buy_button.gameObject.activeSelf));
+				shown[1].buy_button.SendMessage("OnClick");
+				RunUntil(() => error != null);
+
+				Assert.EndsWith("/buy/amethystAndroidStart", Assert.Single(api.paths));
+				Assert.Equal("amethyst_2", (string)LitJson.JsonMapper.ToObject(ApiServer.Open((string)api.requests[0]["data"]))["productId"]);
+				Assert.Equal("User canceled.", error);
+				Assert.Equal(50, GameSystem.user.item_data.amethyst);
+				Assert.Equal("50", Text(shop, "amethyst_label_"));
 			}
 			finally
 			{
-				GoogleIABManager.queryInventorySucceededEvent -= store;
 				AppPurchase.GooglePlayPurchase._is_active = false;
 			}
 		}
