@@ -1,4 +1,4 @@
-// Stand-in for the Google In-App Billing plug-in (GoogleIAB, GoogleIABManager): billing is supported, each requested product is listed by its id (no price), nothing is owned, and a purchase ends as cancelled unless a test has queued its result.
+// Stand-in for the Google In-App Billing plug-in (GoogleIAB, GoogleIABManager): billing is supported, each requested product is listed by its id at a price of 0, nothing is owned, and a purchase ends as cancelled unless a test has queued its result.
 using System;
 using System.Collections.Generic;
 
@@ -39,12 +39,13 @@ public static class GoogleIAB
 	}
 
 	/// <summary>
-	/// Answers with the purchases owned and one product per requested id; the store is not reached,
-	/// so no price is known.
+	/// Answers with the purchases owned and one product per requested id. The store is not reached,
+	/// so a product is titled by its id in the store's "title (app)" form and priced 0, which the
+	/// shop's restore reads as a number.
 	/// </summary>
 	public static void queryInventory(string[] skus)
 	{
-		GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(owned_purchases_), new List<GoogleSkuInfo>(Array.ConvertAll(skus, sku => new GoogleSkuInfo { productId = sku })));
+		GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(owned_purchases_), new List<GoogleSkuInfo>(Array.ConvertAll(skus, sku => new GoogleSkuInfo { productId = sku, title = sku + " ()", price = "0" })));
 	}
 
 	public static void purchaseProduct(string sku)

@@ -13,7 +13,7 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// The amethyst store's prices, the friend list and a failed reject, and the battle's MP action,
+	/// The amethyst store and the shop's restore, the friend list and a failed reject, and the battle's MP action,
 	/// on the set-up of JobTestsA.
 	/// </summary>
 	public partial class JobTestsA
@@ -55,6 +55,25 @@ namespace Academy.Tests
 				Assert.Equal("User canceled.", error);
 				Assert.Equal(50, GameSystem.user.item_data.amethyst);
 				Assert.Equal("50", Text(shop, "amethyst_label_"));
+			}
+			finally
+			{
+				AppPurchase.GooglePlayPurchase._is_active = false;
+			}
+		}
+
+		[Fact]
+		public void ShopRestoreReadsTheStoresProductsAndGoesOnToTheShop()
+		{
+			using ApiServer api = Api(@"{""code"":0,""products"":[{""productId"":""amethyst_1"",""amethyst"":10,""bonus"":0}]}");
+			try
+			{
+				Make<AppPurchase.GooglePlayPurchase>();
+				RunFrames(1);
+				ShopState state = Make<ShopState>(s => s.enabled = false);
+				state.SetState<ShopState.RestoreState>();
+				RunUntil(() => state.mainState is ShopState.ShopGetItemConnectionState, 5);
+				Assert.IsType<ShopState.ShopGetItemConnectionState>(state.mainState);
 			}
 			finally
 			{
