@@ -39,7 +39,7 @@ namespace Academy.Tests
 
 		// ---- title ----
 
-		/// <summary>A CDN on 127.0.0.1 that serves the given files by path and 404 for others.</summary>
+		/// <summary>A CDN on 127.0.0.1 that serves the given files by path, a byte a char, and 404 for others.</summary>
 		sealed class Cdn : IDisposable
 		{
 			public readonly string url;
@@ -62,7 +62,7 @@ namespace Academy.Tests
 							HttpListenerContext context = listener_.GetContext();
 							string body;
 							context.Response.StatusCode = in_files.TryGetValue(context.Request.Url.PathAndQuery, out body) ? 200 : 404;
-							byte[] bytes = Encoding.UTF8.GetBytes(body ?? string.Empty);
+							byte[] bytes = Encoding.Latin1.GetBytes(body ?? string.Empty);
 							context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 							context.Response.Close();
 						}
@@ -77,9 +77,20 @@ namespace Academy.Tests
 		[Fact]
 		public void TitleDownloadInstallsEachFileOfTheMasterDataListFromTheCdn()
 		{
-			using Cdn cdn = new Cdn(new Dictionary<string, string> { { "/a.cpk?2", "first" }, { "/sub/b.cpk?5", "second" } });
+			// After the install the title reads its five bind rules, each a comma list sealed with its
+			// entry's key; empty lists here.
+			Encryption.AES aes = new Encryption.AES();
+			aes.SetAesKey("0123456789abcdef", "fedcba9876543210");
+			Dictionary<string, string> files = new Dictionary<string, string> { { "/a.cpk?2", "first" }, { "/sub/b.cpk?5", "second" } };
+			string rules = string.Empty;
+			foreach (string rule in new[] { "rule_avatar", "rule_bustup", "rule_arcana", "rule_sound", "rule_texture" })
+			{
+				files.Add("/" + rule + "?0", Encoding.Latin1.GetString(aes.EncryptToByte(string.Empty)));
+				rules += @",{""file_name"":""" + rule + @""",""init_vector"":""0123456789abcdef"",""pass_key"":""fedcba9876543210""}";
+			}
+			using Cdn cdn = new Cdn(files);
 			using ApiServer api = Api(@"{""code"":0,""androidResVer"":9,""resource"":[
-{""file_name"":""a.cpk"",""version"":2,""os"":0,""size"":5},{""file_name"":""sub/b.cpk"",""version"":5,""os"":0,""size"":6}]}", cdn.url);
+{""file_name"":""a.cpk"",""version"":2,""os"":0,""size"":5},{""file_name"":""sub/b.cpk"",""version"":5,""os"":0,""size"":6}" + rules + "]}", cdn.url);
 			GameConfig.game_config_data.resourceCode = "0123456789abcdef0123456789abcdef";
 			Make<DownloadManager>();
 			TitleState title = Title();
@@ -93,6 +104,8 @@ namespace Academy.Tests
 			Assert.Equal("first", File.ReadAllText(Path.Combine(CRI.BindModule.installTargetPath, "a.cpk")));
 			Assert.Equal("second", File.ReadAllText(Path.Combine(CRI.BindModule.installTargetPath, "sub/b.cpk")));
 			Assert.False(Get<UIProgressBar>(title, "progress_bar_").gameObject.activeSelf);
+			RunUntil(() => GameConfig.game_config_data.resVer == 9);
+			Assert.Equal(9L, GameConfig.game_config_data.resVer);
 		}
 
 		// ---- options ----
