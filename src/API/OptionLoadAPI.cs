@@ -32,6 +32,9 @@ namespace API
 			base.OnComplete(in_response);
 			if (data.code != 0) return;
 			Academy.AppGameData.temporary.option_setting_ = data.optionLoad;
+			Academy.AppGameData.temporary.big_arcana_push_notice_flag_ = data.optionLoad.bigArcanaPushNoticeFlag;
+			Academy.AppGameData.temporary.open_answer_push_notice_flag_ = data.optionLoad.openAnswerPushNoticeFlag;
+			Academy.AppGameData.temporary.friend_big_arcana_push_notice_flag_ = data.optionLoad.friendBigArcanaPushNoticeFlag;
 		}
 
 		// エラー時の処理

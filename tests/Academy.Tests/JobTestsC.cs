@@ -13,8 +13,8 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// The title's resource download and the options save, against the local API server, on
-	/// JobTestsA's scene set-up.
+	/// The title's resource download, the options save and the prophecy push opt-in, against the
+	/// local API server, on JobTestsA's scene set-up.
 	/// </summary>
 	public partial class JobTestsA
 	{
@@ -140,6 +140,53 @@ namespace Academy.Tests
 			Assert.EndsWith("/option/save", api.paths[api.paths.Count - 1]);
 			Assert.False(Get<GameObject>(GameSystem.scene_manager, "loading_icon").activeSelf);
 			Assert.Equal(3, AppGameData.temporary.option_setting_.scheduleList[0].id);
+		}
+
+		[Fact]
+		public void TheProphecyPushOptInResendsTheNotificationSettingsOfTheOptionLoad()
+		{
+			GameTextBank.GameTextList.Load(@"[{""scene"":""Prophecy"",""tag"":""-"",""text"":""""},{""scene"":""Battle"",""tag"":""-"",""text"":""""},
+{""scene"":""Twitter"",""tag"":""-"",""text"":""""},{""scene"":""LINE"",""tag"":""-"",""text"":""""},{""scene"":""Facebook"",""tag"":""-"",""text"":""""}]");
+			CRI.AtomAudioPlayer.SetSoundData(kCues, @"[{""sheet_name"":""PROPHECY_BATTLE_LIGHT"",""cue_name"":""bell""}]", "[]");
+			AppGameData.temporary.select_prophecy_data = new GameData.ProphecyData();
+			Prophecy.ProphecyManager manager = Make<Prophecy.ProphecyManager>(null, false);
+			typeof(Common.ManagerBase<Prophecy.ProphecyController>).GetProperty("scene_controller_").SetValue(manager, Make<Prophecy.ProphecyController>(null, false));
+			// The answered popup as the prophecy scene shows it; its character slides in before the layout.
+			Prophecy.ProphecyPopup popup = Make<Prophecy.ProphecyPopup>(p =>
+			{
+				Set(p, "manager_", manager);
+				Set(p, "answer_data_", new List<GameData.ProphecyAnswerData> { new GameData.ProphecyAnswerData { answer_word = "yes" } });
+				// The answer's effect, which the scene makes hidden from its effect bundle.
+				GameObject effect = Child("effect", p.transform);
+				effect.SetActive(false);
+				Set(Get<Prophecy.SelectAnswer>(p, "select_answer_"), "answer_view_eff_obj_", effect);
+				Set(p.jyan_popup.jyan_move, "animation_", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
+				Set(p.jyan_popup.jyan_move, "point_list_", new List<Vector3> { Vector3.zero, Vector3.one });
+			});
+			object push = Get<object>(popup, "push_state_param_");
+			// The scene's End state shows the popup once the answer has moved, after an option load of the given answer-notice flag.
+			ApiServer Answered(string in_open_answer)
+			{
+				ApiServer server = Api(@"{""code"":0,""optionLoad"":{""bigArcanaPushNoticeFlag"":1,""openAnswerPushNoticeFlag"":" + in_open_answer + @",""friendBigArcanaPushNoticeFlag"":2}}");
+				API.OptionLoadAPI load = new API.OptionLoadAPI(system_);
+				system_.StartCoroutine(load.RequestToPost());
+				RunUntil(() => load.data != null);
+				popup.AnswerMoveEndPopup();
+				RunFrames(30);
+				return server;
+			}
+
+			// A player who already takes the answer notices is not asked again.
+			using (Answered("1")) Assert.False(Shown(push, "push_obj_"));
+			using ApiServer api = Answered("0");
+			Assert.True(Shown(push, "push_obj_"));
+			Get<ButtonTemplate>(push, "push_button_").CallDelegate();
+			Get<ButtonTemplate>(Get<Prophecy.AnswerPopupChoices>(popup, "popup_button_"), "next_button_").CallDelegate();
+			RunUntil(() => api.paths.Count > 1);
+
+			Assert.EndsWith("/option/save", api.paths[1]);
+			LitJson.JsonData post = LitJson.JsonMapper.ToObject(ApiServer.Open((string)api.requests[1]["data"]));
+			Assert.Equal(new[] { 1, 1, 2 }, new[] { (int)post["bigArcanaPushNoticeFlag"], (int)post["openAnswerPushNoticeFlag"], (int)post["friendBigArcanaPushNoticeFlag"] });
 		}
 	}
 }
