@@ -19,7 +19,7 @@ namespace Academy.Tests
 	{
 		// The rule values the battle script gives: no swing, no critical, no avoid or miss, no
 		// arousal, neutral suits and weekdays, poison of 10 / 20 / 30, states lasting 3 turns.
-		const string kRules = @"
+		public const string kRules = @"
 function GetDamageSwing() return 100, 100, 100, 100, 100, 100 end
 function GetArousalValue() return 50, 100, 100, 0, 10 end
 function GetProtectValue() return 1, 10 end

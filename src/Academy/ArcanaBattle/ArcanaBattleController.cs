@@ -865,6 +865,7 @@ namespace Academy.ArcanaBattle
 			}
 
 			RoundUpdateReceiveSkills(turn_data);
+			RoundUpdateParameter(turn_data);
 
 			if (!is_preemptive)
 			{
