@@ -185,5 +185,28 @@ namespace Academy.Tests
 			Assert.Equal(99, (int)LastPost(api)["arcanaId"]);
 			Assert.Equal(BattleObjectBase.HideStates.Display, controller.result.hide);
 		}
+
+		[Fact]
+		public void ArcanaBattleWhosePartyFallsToTheSecondRoundsLastHitEndsAsALoss()
+		{
+			// The enemy's two hits of 500 a round take both cards to 0 with its last hit of round 2.
+			using ApiServer api = Api(BattleReply(500, 2, 100));
+			ArcanaBattleController controller = BattleScene();
+			Animator animator = controller.GetComponent<Animator>();
+
+			Attack(controller, animator, CommandSelect(animator));
+			List<ArcanaObject.Parameter> first = AppGameData.temporary.arcana_battle_container.battle_stack[0].param_stack;
+			ArcanaBattle_State_BattlePhase_CommandSelect command = CommandSelect(animator);
+			Assert.Equal(new[] { first[0].current_hp, first[1].current_hp, 2800 }, ShownHp(controller));
+			Attack(controller, animator, command);
+
+			Assert.Equal(BattleObjectBase.HideStates.Display, controller.battle_continue.hide);
+			Assert.True(controller.player_party.card_list.TrueForAll(c => c.parameter.IsDie()));
+			Get<ButtonTemplate>(Get<object>(controller.battle_continue, "popup_param_"), "no_button_").CallDelegate();
+			RunUntil(() => animator.GetBool("Escape"));
+			Assert.EndsWith("/battle/end", api.paths[api.paths.Count - 1]);
+			Assert.Equal((int)ArcanaDefine.BattleWinFlag.kLose, (int)LastPost(api)["winFlag"]);
+			Assert.Equal((int)ArcanaDefine.BattleStatus.kArcanaBattleFarewell, animator.GetInteger("BattleStatus"));
+		}
 	}
 }

@@ -772,6 +772,7 @@ namespace Academy.ArcanaBattle
 				if (IsBattleFinish())
 				{
 					battle_finish = true;
+					RoundUpdateParameter(turn_data);
 					break;
 				}
 			}
