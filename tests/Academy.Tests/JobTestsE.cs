@@ -167,6 +167,9 @@ namespace Academy.Tests
 			Attack(controller, animator, CommandSelect(animator));
 			List<ArcanaObject.Parameter> first = ABC.battle_stack[0].param_stack;
 			Assert.True(animator.GetBool("NextState"));
+			// Round 1 plays to its end, each of its three hits with a damage pop.
+			Assert.Equal(3, controller.spawn_pool.GetPrefabPool(Get<Transform>(controller.damage_pop, "damage_pop"))?.totalCount);
+			Assert.Equal("2", Text(controller, "round_label_"));
 			ArcanaBattle_State_BattlePhase_CommandSelect command = CommandSelect(animator);
 
 			Assert.Equal(new[] { first[0].current_hp, first[1].current_hp, 1500 }, ShownHp(controller));

@@ -182,7 +182,7 @@ namespace Academy.ArcanaBattle
 				player_command_, player_party_, enemy_arcana_, production_meter_, production_battleStart_, meter_,
 				result_, enemy_info_, chara_popup_, effect_manager_, arcana_select_, tarot_select_, battle_select_,
 				battle_info_, major_result_, friendmajor_result_, jackmanbattle_result_, major_info_, battle_Prophecy_,
-				battle_continue_, reserve_list_, battle_cutin_, skill_manager_, battle_support_ })
+				battle_continue_, reserve_list_, battle_cutin_, skill_manager_, battle_support_, damage_pop_ })
 			{
 				if (obj != null)
 				{
@@ -808,14 +808,6 @@ namespace Academy.ArcanaBattle
 				}
 				else
 				{
-					if (reaction.fix_damage != 0)
-					{
-						target.AddDamage(reaction.fix_damage);
-						if (reaction.fix_damage > 0)
-						{
-							target.DamageAnimation();
-						}
-					}
 					if (reaction.is_critical)
 					{
 						target.PlayCritical();
@@ -850,7 +842,6 @@ namespace Academy.ArcanaBattle
 					SkillData poison = new SkillData();
 					poison.type = end.poison_type == 2 ? (int)SkillType.EvilPoison : (int)SkillType.Poison;
 					ABC.play_skillData = poison;
-					arcana.AddDamage(end.poison_damage);
 					damage_pop_.CreatePop(end.id, end.poison_damage);
 					poisoned = true;
 				}
