@@ -808,10 +808,6 @@ namespace Academy.ArcanaBattle
 				}
 				else
 				{
-					if (reaction.is_critical)
-					{
-						target.PlayCritical();
-					}
 					damage_pop_.CreatePop(reaction.id, reaction.fix_damage, reaction.buff_only_hit, reaction.is_miss > 0, reaction.is_critical, reaction.guard_atatus, reaction.barrier_damage);
 					if (reaction.add_skill_point != 0)
 					{
