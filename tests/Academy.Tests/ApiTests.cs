@@ -358,6 +358,12 @@ namespace Academy.Tests
             }
         }
 
+        /// <summary>What the request of the given index sent, opened.</summary>
+        public JsonData Posted(int index)
+        {
+            return JsonMapper.ToObject(Open((string)requests[index]["data"]));
+        }
+
         public void Dispose()
         {
             listener_.Close();

@@ -185,7 +185,7 @@ namespace Academy.Tests
 			RunUntil(() => api.paths.Count > 1);
 
 			Assert.EndsWith("/option/save", api.paths[1]);
-			LitJson.JsonData post = LitJson.JsonMapper.ToObject(ApiServer.Open((string)api.requests[1]["data"]));
+			LitJson.JsonData post = api.Posted(1);
 			Assert.Equal(new[] { 1, 1, 2 }, new[] { (int)post["bigArcanaPushNoticeFlag"], (int)post["openAnswerPushNoticeFlag"], (int)post["friendBigArcanaPushNoticeFlag"] });
 		}
 	}

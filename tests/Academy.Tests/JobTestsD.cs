@@ -51,7 +51,7 @@ namespace Academy.Tests
 				RunUntil(() => error != null);
 
 				Assert.EndsWith("/buy/amethystAndroidStart", Assert.Single(api.paths));
-				Assert.Equal("amethyst_2", (string)LitJson.JsonMapper.ToObject(ApiServer.Open((string)api.requests[0]["data"]))["productId"]);
+				Assert.Equal("amethyst_2", (string)api.Posted(0)["productId"]);
 				Assert.Equal("User canceled.", error);
 				Assert.Equal(50, GameSystem.user.item_data.amethyst);
 				Assert.Equal("50", Text(shop, "amethyst_label_"));

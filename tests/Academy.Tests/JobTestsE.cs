@@ -5,7 +5,6 @@ using Academy.Arcana;
 using Academy.ArcanaBattle;
 using Academy.GameData;
 using Academy.UI;
-using LitJson;
 using UnityEngine;
 using Xunit;
 
@@ -153,8 +152,6 @@ namespace Academy.Tests
 			return new[] { cards[0].parameter.GetTempHp(), cards[1].parameter.GetTempHp(), in_controller.enemy_arcana.parameter.GetTempHp() };
 		}
 
-		static JsonData LastPost(ApiServer in_server) { return JsonMapper.ToObject(ApiServer.Open((string)in_server.requests[in_server.requests.Count - 1]["data"])); }
-
 		[Fact]
 		public void ArcanaBattleWhoseEnemyNeedsTwoRoundsShowsRoundOnesHpAndIsWonInTheSecond()
 		{
@@ -185,7 +182,7 @@ namespace Academy.Tests
 
 			Assert.True(ABC.battle_environment.is_win);
 			Assert.EndsWith("/battle/end", api.paths[api.paths.Count - 1]);
-			Assert.Equal(99, (int)LastPost(api)["arcanaId"]);
+			Assert.Equal(99, (int)api.Posted(api.requests.Count - 1)["arcanaId"]);
 			Assert.Equal(BattleObjectBase.HideStates.Display, controller.result.hide);
 		}
 
@@ -208,7 +205,7 @@ namespace Academy.Tests
 			Get<ButtonTemplate>(Get<object>(controller.battle_continue, "popup_param_"), "no_button_").CallDelegate();
 			RunUntil(() => animator.GetBool("Escape"));
 			Assert.EndsWith("/battle/end", api.paths[api.paths.Count - 1]);
-			Assert.Equal((int)ArcanaDefine.BattleWinFlag.kLose, (int)LastPost(api)["winFlag"]);
+			Assert.Equal((int)ArcanaDefine.BattleWinFlag.kLose, (int)api.Posted(api.requests.Count - 1)["winFlag"]);
 			Assert.Equal((int)ArcanaDefine.BattleStatus.kArcanaBattleFarewell, animator.GetInteger("BattleStatus"));
 		}
 	}
