@@ -299,6 +299,7 @@ namespace API
                     // 異常時
                     if( www.error != null || isTimeout )
                     {
+                        this.auto_retry_ = false;
                         string msg = string.Empty;
 
                         // タイムアウトだったら
@@ -781,6 +782,10 @@ namespace API
                         {
                             out_text = out_text.Remove( j, i - j + 1 );
                             return true;
+                        }
+                        if( arrayChars[j] == '{' )
+                        {
+                            break;
                         }
                     }
                 }
