@@ -293,7 +293,7 @@ namespace API
                 // types keep maxHp from above.
                 if ( battle_env.battle_type == (int)BattleType.Major )
                 {
-                    enemy_data.hp = (int)enemyArcana.hp;
+                    enemy_data.hp = battle_env.enemy_hp;
                 }
 
                 int max_action_count = 0;
