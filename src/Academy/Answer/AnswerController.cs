@@ -437,9 +437,9 @@ namespace Academy.Answer
 			var rv					= new List<AnswerFriendData>();
 			var predictionData		= AppGameData.temporary.prediction_answer_data.prediction;
 
-			if (predictionData.friend != null && predictionData.friend.Count > 0)
+			if (predictionData.friend != null && predictionData.friend.Count > 0 && predictionData.correctList != null)
 			{
-				// correctList is not null-checked here, unlike in MyRoomAnswerDataSet.
+				// Without a correctList no copied bet can be a hit, so the list stays empty.
 				var correct_list	= predictionData.correctList.Select(p => p.number).ToList();
 
 				int user_id					= GameSystem.user.parameter.user_id;
