@@ -78,11 +78,15 @@ namespace Academy.Answer
 			}
 			// With no hits page_max_ is -1 and hit_data_list_ is empty, so SetData(0) would index
 			// out of range.
-			SetData(0);
+			if (hit_data_list_.Count > 0)
+			{
+				SetData(0);
+			}
 		}
 
 		public void SetResultData(List<API.CorrectList> correctList, List<API.UserAnsList> userAnsList)
 		{
+			hit_data_list_.Clear();
 			if (correctList != null && userAnsList != null)
 			{
 				for (int cIdx = 0; cIdx < correctList.Count; cIdx++)
@@ -104,7 +108,7 @@ namespace Academy.Answer
 					}
 				}
 			}
-			// hit_data_list_ is never cleared, so calling this twice adds the hits again.
+			// hit_data_list_ is cleared first, so each call holds only its own hits.
 			page_max_				= hit_data_list_.Count - 1;
 
 			int			center		= 640;
