@@ -145,7 +145,9 @@ namespace Academy.Answer
 		{
 			// Returns null for a name that never loaded, so callers must check the result.
 			if (effect_table.ContainsKey(name)) {
-				return GameSystem.scene_controller.PoolObjectCreate((Transform)effect_table[name]);
+				var eff = GameSystem.scene_controller.PoolObjectCreate((Transform)effect_table[name]);
+				effects.Add(eff);
+				return eff;
 			}
 			return null;
 		}
@@ -156,6 +158,7 @@ namespace Academy.Answer
 			var obh = GameSystem.scene_controller.PoolObjectCreate((Transform)effect_table[name]);
 			var eds = obh.gameObject.AddComponent<Academy.Common.EffectDepthSet>();
 			eds.ReSetQueue(depth);
+			effects.Add(obh);
 			return obh;
 		}
 		#endregion
@@ -169,6 +172,7 @@ namespace Academy.Answer
 
 		public void Despawn(Transform effect)
 		{
+			effects.Remove(effect);
 			GameSystem.scene_controller.PoolDespown(effect);
 		}
 
