@@ -339,10 +339,16 @@ namespace Academy.Answer
                 levelup_flash_eff_.gameObject.SetActive(true);
             }
 
+            // At max level there is no requirement to fill, so any remaining exp is dropped.
+            if (GameSystem.user.IsMaxLevel(current_level_))
+            {
+                add_exp_ = 0;
+            }
+
             // Overflow goes back into the remainder so it is counted toward the next level. For
             // example, needing 100 with 90 counted and 30 added gives 120, so 20 goes back and the
             // bar restarts at 0.
-            if (current_exp_ >= GetUserDataTableExp(current_level_))
+            else if (current_exp_ >= GetUserDataTableExp(current_level_))
             {
                 add_exp_ += current_exp_ - GetUserDataTableExp(current_level_);
                 current_exp_ = 0;
