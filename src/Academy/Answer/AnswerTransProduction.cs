@@ -425,6 +425,7 @@ namespace Academy.Answer
 			base_object_.SetActive(true);
 			// Cleared first so a second tap cannot ask for the battle scene twice.
 			skip_button_.DelegateClear();
+			trans_view_flag_ = false;
 			TransBattleStartButton();
 			// The siren plays only while the discovery effect is active.
 			if(trans_effect_obj_.activeSelf == true)
