@@ -332,9 +332,9 @@ namespace Academy.Arcana
 
       garment_num_label_.gameObject.SetActive(0 < in_garment_num);
       string garment_txt = null;
-      // Counts below 22 and from 22 up use different text entries; the label is hidden for zero or
+      // Counts below 10 and from 10 up use different text entries; the label is hidden for zero or
       // less, but its text is still set.
-      if (in_garment_num < 22) {
+      if (in_garment_num < 10) {
         // 装備数X枚
         GameTextBank.TextTable add_num_table = GameTextBank.GameTextList.GetTable("Common", "COMMON_TEXT_003");
         garment_txt = add_num_table.text + in_garment_num.ToString();
