@@ -314,11 +314,15 @@ namespace Academy.Arcana
             {
                 list = AppGameData.temporary.sp_major_arcana_list;
             }
-            // The bounds check uses the normal list even when the sp list is the target. A slot is
-            // written only when it is past that count or still holds the placeholder id -1, so an
-            // entry that is already filled is never overwritten.
-            if ((AppGameData.temporary.major_arcana_list.Count <= num) || (list[num].arcanaId == -1))
+            // A slot is written only when it is past the target list's count or still holds the
+            // placeholder id -1, so an entry that is already filled is never overwritten. Missing
+            // slots are filled with placeholders, since the book screens read every entry.
+            if ((list.Count <= num) || (list[num].arcanaId == -1))
             {
+                while (list.Count <= num)
+                {
+                    list.Add(new BigArcanaData { arcanaId = -1 });
+                }
                 list[num] = data;
             }
         }
@@ -959,16 +963,22 @@ namespace Academy.Arcana
             }
             if (in_re_connect && ReConnect)
             {
-                // After a reconnect, fresh requests are sent until the server returns code 0, with
-                // no limit and no delay between them.
+                // After a reconnect, fresh requests are sent until the server returns code 0, up
+                // to RetryCnt times, waiting RequestWaitTime between them.
+                int reconnect_cnt = 0;
                 do
                 {
+                    if (reconnect_cnt > 0)
+                    {
+                        yield return new WaitForSeconds(api.RequestWaitTime);
+                    }
+                    reconnect_cnt++;
                     Debug.Log("リトライ...");
                     api = new BattleStartAPI(GameSystem.instance);
                     api.SetPostParam(post_data);
                     yield return GameSystem.instance.StartCoroutine(api.RequestToPost());
                 }
-                while (api.data.code != 0);
+                while (((api.data == null) || (api.data.code != 0)) && (reconnect_cnt < api.RetryCnt));
             }
             this.error_code = api.GetErrorCode();
             // Battle state is saved for resuming only on success. When is_error is false, a
