@@ -70,6 +70,7 @@ namespace Academy.ArcanaBattle {
 				resume.print_flags = controller.player_command.print_flags;
 				resume.event_battle = data.event_battle;
 				resume.event_present_list = data.event_present_list;
+				resume.used_skill_id_list = data.used_skill_id_list;
 			}
 			resume.skillItem = data.skillItem;
 			resume.friend_data = data.friend_data;
