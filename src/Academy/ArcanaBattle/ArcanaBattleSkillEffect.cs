@@ -137,7 +137,7 @@ namespace Academy.ArcanaBattle
 			SetLayer(trans, 9);
 	
 			// 使うエフェクトのリストアップ
-			if (effects.Exists(ef => ef == trans))
+			if (!effects.Exists(ef => ef == trans))
 			{
 				effects.Add(trans);
 			}
@@ -241,7 +241,7 @@ namespace Academy.ArcanaBattle
 			SetLayer(trans, 9);
 	
 			// 使うエフェクトのリストアップ
-			if(effects.Exists(ef => ef == trans))
+			if(!effects.Exists(ef => ef == trans))
 			{
 				effects.Add(trans);
 			}
