@@ -169,7 +169,7 @@ namespace Academy.ArcanaBattle
             }
 
             //プレイヤーパーティのボタン無効化解除
-            if (controller_.player_party.card_list != null){
+            if (controller_.player_party != null && controller_.player_party.card_list != null){
                 foreach (ArcanaCardObject card in controller_.player_party.card_list){
                     card.SetColliderEnable(true);
                 }
