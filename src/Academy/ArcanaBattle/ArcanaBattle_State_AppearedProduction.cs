@@ -142,6 +142,7 @@ namespace Academy.ArcanaBattle
             StateMachine.SceneStateMachine<ArcanaBattleController>.controller_.production_meter.Hide(BattleObjectBase.HideStates.Display);
 
             this.is_nextstate = false;
+            this.isProductionFinish = false;
             // A new Meter enumerator is created per entry. Several callbacks below use this.meter
             // != null to mean "meter not yet started or cancelled", and they null it once it runs.
             this.meter = this.Meter();
@@ -391,6 +392,13 @@ namespace Academy.ArcanaBattle
                     {
                         StateMachine.SceneStateMachine<ArcanaBattleController>.controller_.production_meter.ReverseStart();
                     }
+                    else if (this.meter != null)
+                    {
+                        // A skipped intro never runs ReverseStart, so fade_end never fires. As in
+                        // FastSkip, the meter starts here with the card already rotated.
+                        StateMachine.SceneStateMachine<ArcanaBattleController>.controller_.enemy_arcana.SetReverseRotation();
+                        StateMachine.SceneStateMachine<ArcanaBattleController>.controller_.StartCoroutine(this.meter);
+                    }
 
                     StateMachine.SceneStateMachine<ArcanaBattleController>.controller_.enemy_info.Hide(BattleObjectBase.HideStates.Display);
                 }
@@ -410,7 +418,8 @@ namespace Academy.ArcanaBattle
                 }
             }
 
-            this._animator.SetTrigger("NextState");
+            // NextState is left to Meter or FewWait.
+            this.state = null;
         }
 
         // Meter 演出
@@ -465,7 +474,10 @@ namespace Academy.ArcanaBattle
 
 
                 StateMachine.SceneStateMachine<ArcanaBattleController>.controller_.production_meter.AllDelegateClear();
-                this._animator.SetTrigger("NextState");
+                if (is_nextstate == false){
+                    is_nextstate = true;
+                    this._animator.SetTrigger("NextState");
+                }
             }
 
             // Reached only when the meter ran to the end. The skip paths clear the same fields
