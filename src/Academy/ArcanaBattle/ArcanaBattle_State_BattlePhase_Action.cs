@@ -30,6 +30,7 @@ namespace Academy.ArcanaBattle
         /// </summary>
         private BattleEndAPIv2 api;
         private BattleEndResumeAPIv2 retryapi;
+        private int support_deck_pos_ = -1;
         /// <summary>
         /// Set again on every state entry from the animator's "TotalTurn" value. It is passed to
         /// EndArcanaAction in the local battle loop.
@@ -182,6 +183,7 @@ namespace Academy.ArcanaBattle
                     helpArcanaDeckPos = AppGameData.temporary.arcana_battle_container.helpArcanaDeckPos;
                 }
 
+                support_deck_pos_ = helpArcanaDeckPos;
                 BattleEndAPIv2 api = new BattleEndAPIv2(controller_);
                 BattleEndRequestV2 post = GetMajorRoundPostV2();
                 if (helpArcanaDeckPos > -1) {
@@ -565,8 +567,8 @@ namespace Academy.ArcanaBattle
 
                 // The support card is reset to full HP with no received skills, since it is
                 // returned after the round. Its server values are not used.
-                if (AppGameData.temporary.arcana_battle_container.helpArcanaDeckPos > -1 &&
-                    battle_id == AppGameData.temporary.arcana_battle_container.helpArcanaDeckPos) {
+                if (support_deck_pos_ > -1 &&
+                    battle_id == support_deck_pos_) {
                     // サポートアルカナはHPをリセットする
                     AppGameData.temporary.arcana_battle_container.arcana_params[battle_id].current_hp = AppGameData.temporary.arcana_battle_container.arcana_params[battle_id].GetMaxHp();
                     Mathf.Clamp(AppGameData.temporary.arcana_battle_container.arcana_params[battle_id].current_hp, 1, AppGameData.temporary.arcana_battle_container.arcana_params[battle_id].GetMaxHp());
@@ -887,8 +889,8 @@ namespace Academy.ArcanaBattle
                 yield break;
             }
 
-            // MajorEnd is started without waiting, and the round-end check below still runs. Both
-            // may fire NextState.
+            // MajorEnd is started without waiting, and the round-end check below is then
+            // skipped.
             if (controller_.battle_finish) {
                 CRI.AtomAudioPlayer.StopBGM ();
 
@@ -896,6 +898,7 @@ namespace Academy.ArcanaBattle
                 controller_.enemy_arcana.ActiveWeekEffect(false);
                 controller_.major_info.setIsBattle(false);
 				controller_.StartCoroutine(MajorEnd());
+				yield break;
             }
 
             yield return controller_.StartCoroutine(MajorRoundActionEnd(data));
