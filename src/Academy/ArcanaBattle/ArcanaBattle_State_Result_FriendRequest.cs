@@ -42,6 +42,7 @@ namespace Academy.ArcanaBattle
         IEnumerator NextState()
         {
             int event_battle_result = -1;
+            bool next_state_fired = false;
             var ABC = AppGameData.temporary.arcana_battle_container;
             switch (ABC.battle_environment.battle_type)
             {
@@ -76,14 +77,19 @@ namespace Academy.ArcanaBattle
                             switch (ABC.battle_environment.battle_type)
                             {
                                 case (int)BattleType.Story:
-                                    // These branches trigger NextState themselves, so
-                                    // event_battle_result stays -1 here. The code after the switch
-                                    // still sets it and fires the trigger again.
+                                    // The story load and a quest load that succeeds trigger
+                                    // NextState themselves, so the code after the switch does
+                                    // not fire the trigger again.
                                     yield return controller_.StartCoroutine(story_getNextArcana());
+                                    next_state_fired = true;
                                     break;
 
                                 default:
                                     yield return controller_.StartCoroutine(quest_getNextArcana());
+                                    // On 30014 and other failures the quest load fires nothing,
+                                    // so the code after the switch still moves on.
+                                    next_state_fired = GameSystem.arcana_manager.error_code == 0
+                                        || GameSystem.arcana_manager.error_code == 20112;
                                     break;
                             }
 
@@ -123,8 +129,11 @@ namespace Academy.ArcanaBattle
             }
 
 
-            _animator.SetInteger("EventBattleResult", event_battle_result);
-            _animator.SetTrigger("NextState");
+            if (!next_state_fired)
+            {
+                _animator.SetInteger("EventBattleResult", event_battle_result);
+                _animator.SetTrigger("NextState");
+            }
         }
 
         void PushFriendEnd(bool isFriend)
