@@ -110,7 +110,7 @@ namespace Academy.ArcanaBattle
 				current_skill_point_ = temp_skill_point_ = sp;
 
 				t_receive_skills = BattleSimulate.CopyUtility.DeepCopy (t_skills);
-				receive_skills = BattleSimulate.CopyUtility.DeepCopy (t_skills);
+				receive_skills = BattleSimulate.CopyUtility.DeepCopy (skills);
 			}
 
 			/// <summary>
