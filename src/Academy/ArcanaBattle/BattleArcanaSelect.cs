@@ -373,7 +373,7 @@ namespace Academy.ArcanaBattle
             var list_counts = select_arcana_list.Count();
             select_arcana_list.Clear();
             select_arcana_list.AddRange(decide_list);
-            for (int i = decide_list.Count - 1; i < list_counts; i++)
+            for (int i = decide_list.Count; i < list_counts; i++)
             {
                 select_arcana_list.Add(null);
             }
@@ -2955,7 +2955,6 @@ namespace Academy.ArcanaBattle
             }
             else
             {
-                GameSystem.button_controller.BackLayer();
                 GameSystem.fade_controller.BackOff(FadeController.BackType.kBlack);
                 if(battle_ != null)
 				{
