@@ -100,7 +100,7 @@ namespace Academy.ArcanaBattle
 			list_base_.gameObject.SetActive (true);
 			list_base_sprite_.SetActive (true);
 
-			for (int i = 0; i < saved_battle_data_.savedBattle.Count; i++) {
+			for (int i = 0; saved_battle_data_.savedBattle != null && i < saved_battle_data_.savedBattle.Count; i++) {
 				list_button_[i].ButtonActive(true);
 			}
 			
@@ -144,7 +144,7 @@ namespace Academy.ArcanaBattle
 			for (int i = 0; i < 10; ++i) { //数フレーム待機させています。スクロールビューの外に出てるアイテムを非表示にする処理がStart()で行われるため。
 				yield return true;
 			}
-			for(int i = 0; i < list_button_.Length; ++i ) {
+			for(int i = 0; list_button_ != null && i < list_button_.Length; ++i ) {
 				list_button_[i].ResetLayer();
 			}
 			back_button_.ResetLayer();
