@@ -264,7 +264,7 @@ namespace Academy.ArcanaBattle.BattleSelect
 			} catch {
 				stagelist_noview_userlevel = 4;
 			}
-			this.is_stageListView = true;
+			this.is_stageListView = (user_level >= stagelist_noview_userlevel);
 			
 			//MyRoomManagerを作成
 			PathologicalGames.PrefabPool poolobj = new PathologicalGames.PrefabPool(myroom_manager_obj_.transform);
