@@ -1578,6 +1578,7 @@ namespace Academy.ArcanaBattle.BattleSelect
 						var controller = state_machine.owner.scene_controller_;
 						GameSystem.fade_controller.BackOn(
 							FadeController.BackType.kBlack, 0, 201, 0.7f, 0);
+						GameSystem.button_controller.NextLayer();
 						bool use_ticket = controller.talk_data_.is_useTicket;
 						EventBattleAPI(use_ticket);
 						return;
@@ -2537,6 +2538,7 @@ namespace Academy.ArcanaBattle.BattleSelect
 						(int in_flag)=> {
 							// A retry reruns only battleStart; the loading icon from OnEnter is
 							// not shown again.
+							GameSystem.button_controller.NextLayer();
 							state_machine.StartCoroutine(battleStart());
 						}
 					);
