@@ -137,6 +137,8 @@ namespace Academy.ArcanaBattle
 
 				minor_.battle.SetDelegate(this.PushBattle);
 				minor_.escape.SetDelegate(this.PushEscape);
+				minor_.escape.gameObject.SetActive(true);
+				minor_.other.gameObject.SetActive(true);
 
 				// 回避ボタンを控えの押下ボタンにする(80回避できないのでこのようにしました)
 				minor_.other.SetDelegate(this.PushReserve);
@@ -154,6 +156,8 @@ namespace Academy.ArcanaBattle
 				minor_.battle.SetDelegate(this.PushBattle);
 				minor_.escape.SetDelegate(this.PushEscape);
 				minor_.other.SetDelegate(this.PushReserve);
+				minor_.escape.gameObject.SetActive(true);
+				minor_.other.gameObject.SetActive(true);
 
 				SetButtonSprite();
 				android_back_key_.SetSendMessageObject(minor_.escape.gameObject, "OnClick");
@@ -279,7 +283,11 @@ namespace Academy.ArcanaBattle
 
 		private void PushBattle(int flag)
 		{
-			if (arcana_type_ == BattleType.Major)
+			if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_mode==1)
+			{
+				quest_.battle.OutLayer();
+			}
+			else if (arcana_type_ == BattleType.Major)
 			{
 				major_.battle.OutLayer();
 			}
