@@ -96,6 +96,28 @@ namespace Academy.ArcanaBattle
                         simulate_param_list_.Add(full_stacks[full_stacks.Count - 1].param_stack[i].Clone());
                     }
                 }
+
+                // Slots that used a rewind in the last saved round go into the next round restored,
+                // as they do when the rounds run in one pass.
+                foreach (var hp in full_stacks[full_stacks.Count - 1].action_stack)
+                {
+                    foreach (var skill in hp.skills)
+                    {
+                        foreach (var skill2 in skill.actions)
+                        {
+                            if (SkillManager.GetSkillData(skill2.skill_id).type == (int)SkillType.Rewind)
+                            {
+                                var id = hp.id;
+                                int temp_maxhp = simulate_param_list_[id].GetMaxHp();
+                                simulate_param_list_[id].SetTempHp(temp_maxhp);
+                                simulate_param_list_[id].current_hp = temp_maxhp;
+                                simulate_param_list_[id].receive_skills = SkillManager.AddResaveSkill(
+                                    simulate_param_list_[id].receive_skills, SkillManager.GetArousalSkill());
+                                simulate_param_list_[id].SetCurrentSkillPoint(GetArousalChageupValue(id));
+                            }
+                        }
+                    }
+                }
             }
 
             AppGameData.temporary.arcana_battle_container.battle_stack.Clear();
@@ -144,10 +166,11 @@ namespace Academy.ArcanaBattle
                 List<ArcanaObject.Parameter> rbp_list = new List<ArcanaObject.Parameter>();
                 this.repair_playerskills_ = new List<ArcanaBattleContainer.SkillItem>();
 
-                // A snapshot is taken only when some slot's first planned action this round is a
-                // rewind skill. If the rewind fires later, the state is restored from this
-                // snapshot.
-                if (isRewindSkill(turn_stacks_, turn))
+                // A snapshot is taken when some slot's first planned action this round is a
+                // rewind skill, or when an ally has a pending special that may be one. If the
+                // rewind fires later, the state is restored from this snapshot.
+                if (isRewindSkill(turn_stacks_, turn)
+                    || simulate_param_list_.Where((p, i) => i < 4 && p != null && p.use_skill).Any())
                 {
                     for (int i = 0; i < simulate_param_list_.Count; i++)
                     {
