@@ -596,7 +596,7 @@ namespace Academy.ArcanaBattle
 		
 		public void SetStackAll()
 		{
-			AppGameData.temporary.arcana_battle_container.battle_stack = full_stacks;
+			AppGameData.temporary.arcana_battle_container.battle_stack = full_stacks.ToList();
 			AppGameData.temporary.arcana_battle_container.arcana_params = full_stacks[full_stacks.Count - 1].param_stack;
 			SetParamete(full_stacks[full_stacks.Count - 1].param_stack);
 
