@@ -77,6 +77,7 @@ namespace Academy.ArcanaBattle
 			if(effect_manager != null){	effect_manager.Close();	}
 			if(tex_start_ != null){	Object.Destroy(tex_start_);	tex_start_ = null;	}
 			if(tex_book_ != null){	Object.Destroy(tex_book_);	tex_book_ = null;	}
+			if(movie_player != null){	Object.Destroy(movie_player.gameObject);	movie_player = null;	}
 			// Clears the serialized material reference as well, so the texture destroyed above is
 			// no longer referenced from it.
 			if(material_start){	material_start.mainTexture = null;	material_start = null;	}
