@@ -36,7 +36,7 @@ namespace Academy.ArcanaBattle
             if (skill_data_.playerItem && skill_data_.playerItemCount <= 0)
                     return;
 
-            if ( is_use_mp_ )
+            if ( is_use_mp_ && ( skill_data_.playerItem || is_target_ ) )
             {
                 CallDelegate();
             }
@@ -72,9 +72,9 @@ namespace Academy.ArcanaBattle
                 int itemNum = 0;
                 // The count comes from the shared battle item list, matched by skill id, and
                 // overwrites playerItemCount on the skill data.
-                GameData.ArcanaBattleContainer.SkillItem skillItem = AppGameData.temporary.arcana_battle_container.skillItem.Where( s => s.skillId == data.id ).ToArray()[0];
+                GameData.ArcanaBattleContainer.SkillItem skillItem = AppGameData.temporary.arcana_battle_container.skillItem.Where( s => s.skillId == data.id ).FirstOrDefault();
                 int getIndex = AppGameData.temporary.arcana_battle_container.skillItem.IndexOf( skillItem );
-                if ( AppGameData.temporary.arcana_battle_container.skillItem.Count > getIndex )
+                if ( getIndex >= 0 && AppGameData.temporary.arcana_battle_container.skillItem.Count > getIndex )
                 {
                     itemNum = AppGameData.temporary.arcana_battle_container.skillItem[ getIndex ].quantity;
                 }
