@@ -31,6 +31,10 @@ namespace Academy.ArcanaBattle
 			// state_counter_.
 			List<API.BattleArcana> l_battle_arcanas = AppGameData.temporary.arcana_battle_container.battle_environment.tarot_members;
 			int l_count = AppGameData.temporary.arcana_battle_container.battle_environment.tarot_members.Count;
+			if(arcana_texture_list_ == null)
+			{
+				arcana_texture_list_ = new List<UnityEngine.Texture2D>();
+			}
 
 			for(int i = 0; i < l_count; i++)
 			{
