@@ -390,12 +390,12 @@ namespace Academy
 
 							float _time = 0.0f;
 
-							// The loop waits in 0.1 second steps but adds Time.deltaTime, so it
+							// The loop waits one frame at a time and adds Time.deltaTime, so it
 							// ends after roughly 4 seconds or as soon as a skip happens.
 							while (!skip && _time < 4.0f)//4秒:勝利往来アニメが完走するまで。
 							{
 								_time += Time.deltaTime;
-								yield return new WaitForSeconds(0.1f);
+								yield return null;
 							}
 
 							UnityEngine.GameObject.Destroy(eff);
