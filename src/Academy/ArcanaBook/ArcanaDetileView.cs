@@ -686,8 +686,7 @@ namespace Academy.ArcanaBook
         }
 
         /// <summary>
-        /// Called from OnDisable. Textures are only dropped from the list here; DestroyTextures is
-        /// what frees them.
+        /// Called from OnDisable. Textures are freed here through DestroyTextures.
         /// </summary>
         void OnDesableReset()
         {
@@ -702,7 +701,7 @@ namespace Academy.ArcanaBook
 
             zoom_obj_.zoom_texture_.mainTexture = null;
 
-            arcana_texture_list_.Clear();
+            DestroyTextures();
         }
 
         void OnDisable()
