@@ -26,6 +26,7 @@ namespace Academy.ArcanaBook
         private          int                   disp_lock_rank_;         //!< どのランクの鍵付きカードを表示してるか
         private          float                 fill_width_ = 10;        //!< 数字1文字分送る
         private          bool                  active_collider_ = true; //!< 判定を取るか
+        private          Vector3?              lv_base_pos_;            //!< レベル位置の初期値
         #endregion
 
         #region メソッド
@@ -102,7 +103,11 @@ namespace Academy.ArcanaBook
                 lv_number_.SetNum(arcana_data_.level);
 
                 //文字数ごとに送る
-                lv_trans_.localPosition = new Vector3(lv_trans_.localPosition.x - num_length * fill_width_, lv_trans_.localPosition.y, lv_trans_.localPosition.z);
+                if (lv_base_pos_ == null)
+                {
+                    lv_base_pos_ = lv_trans_.localPosition;
+                }
+                lv_trans_.localPosition = new Vector3(lv_base_pos_.Value.x - num_length * fill_width_, lv_trans_.localPosition.y, lv_trans_.localPosition.z);
 
                 //レベルごとに色を分ける
                 Color col = GameSystem.arcana_manager.GetLevelColor(arcana_data_);
