@@ -208,6 +208,9 @@ namespace Academy.ArcanaBook
             line_trans_list_.Clear();
 			arcana_trans_list_.Clear();
             arcana_num_list_.Clear();
+            arcana_icon_list_.Clear();
+            arcana_icon_button_list_.Clear();
+            arcana_grid_list_.Clear();
 		}
 	}
 }
