@@ -105,6 +105,10 @@ namespace Academy.ArcanaBook
 			}
 			else
 			{
+				if (load_texture_ != null)
+				{
+					UnityEngine.Object.Destroy(load_texture_);
+				}
 				load_texture_ = new UnityEngine.Texture2D(0, 0, UnityEngine.TextureFormat.ARGB32, false);
 				load_texture_.name = "ArcanaBookCard " + bind_name;
 				load_texture_.LoadImage(GameSystem.binder.load_files[bind_name]);
