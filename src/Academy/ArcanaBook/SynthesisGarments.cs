@@ -1245,6 +1245,7 @@ namespace Academy.ArcanaBook
 					// layer was pushed, so one is pushed here for the BackLayer inside
 					// FinishSynthesis to pop.
 					GameSystem.button_controller.NextLayer();
+					this.get_gold_ = GameSystem.user.item_data.money;
 					FinishSynthesis();
 				});
 			}
