@@ -434,6 +434,7 @@ namespace Academy.ArcanaMixed
 			{
 				if (this.rankup_flag_)
 				{
+					this.state_ = ArcanaMixidProduction.ArcanaEvpState.ArcanaAnimaWait;
 					this.arcana_view_base_.ArcanaViewAnimation(new EventDelegate(new EventDelegate.Callback(this.ArcanaAnimationEnd)));
 				}
 				else
@@ -465,7 +466,6 @@ namespace Academy.ArcanaMixed
 			{
 				this.evp_up_end_button_.SetDelegate(delegate(int n)
 				{
-					this.mixid_control_.arcana_evp_up.RankUp();
 					this.evp_up_end_button_.gameObject.SetActive(false);
 					this.skip_button_.gameObject.SetActive(false);
 					this.MixidNextButton(0);
