@@ -265,10 +265,10 @@ public class ArcanaMixidStatus : Academy.Common.PoolControllerBace
 					{
 						CreateLevelUpPopUp();
 						in_target_value = tmpTargetVal;
-						// Adds the gauge span rather than the leftover, so arcana_data_.exp stays
-						// the total at the start of the new level. GetNextExp on the following
-						// line reads that total.
-						arcana_data_.exp += in_max_value;
+						// Adds the remaining part of the gauge span rather than the leftover, so
+						// arcana_data_.exp becomes the total at the start of the new level.
+						// GetNextExp on the following line reads that total.
+						arcana_data_.exp += in_max_value - in_now_value;
 						arcana_data_.level++;
 						
 						param_obj_.level_label_.text = arcana_data_.level.ToString();
