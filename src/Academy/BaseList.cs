@@ -118,9 +118,9 @@ namespace Academy
 			item_list_.AddRange( in_list );
 			ResetParameter( item_list_ );
 
-			// Only the count of the new entries is tested, so scrolling is switched on when the
-			// added rows alone fill the view; it is never switched off here.
-			if( IsListScroll( in_list.Count )) {
+			// The count of the whole list is tested, so scrolling is switched on when all rows
+			// together fill the view; it is never switched off here.
+			if( IsListScroll( item_list_.Count )) {
 				ScrollActive( true );
 			}
 		}
@@ -130,7 +130,7 @@ namespace Academy
 			item_list_.InsertRange( in_insert_index, in_list );
 			ResetParameter( item_list_ );
 
-			if( IsListScroll( in_list.Count )) {
+			if( IsListScroll( item_list_.Count )) {
 				ScrollActive( true );
 			}
 		}
