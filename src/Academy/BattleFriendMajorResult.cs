@@ -208,7 +208,7 @@ namespace Academy
 			/// <param name="damage">Damage.</param>
 			public void addFriendDamage(int damage)
 			{
-				result_data.totalMyDamage   += damage;
+				result_data.totalOtherDamage += damage;
 				result_data.totalAllDamage  += damage;
 			}
 			
