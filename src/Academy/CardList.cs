@@ -102,9 +102,9 @@ namespace Academy {
 
 			public void ArcanaSetDelegate( ButtonTemplate.DelegateFlag mathod ){
 				for( int i = 0; i < arcana_icon_button_list_.Count; i++ ){
-					// Assumes the button list is in the same order and at least as long as the
-					// data list.
-					arcana_icon_button_list_[i].return_flag = arcana_data_list_[i].id;
+					// Buttons follow the data list order, repeated once for each kind built.
+					var data = arcana_data_list_[i % arcana_data_list_.Count];
+					arcana_icon_button_list_[i].return_flag = (data != null) ? data.id : -1;
 					arcana_icon_button_list_[i].SetDelegate(mathod);
 				}
 			}
@@ -292,13 +292,15 @@ namespace Academy {
 
 
 					var sp_c = obj.GetComponent<SpecialEventContestMascot>();
-					string name = arcana_data_list_[i].name;
-					int id = arcana_data_list_[i].id;
-					// Mascot label uses the suit name looked up from the entry's suit.
-					string id_name = GameSystem.arcana_manager.GetSuitData(arcana_data_list_[i].suit).name;
-
 					sp_c.SetVoteNum( 0 );
-					sp_c.LoadMascotCharacter( name, id , id_name);
+					if (arcana_data_list_[i] != null) {
+						string name = arcana_data_list_[i].name;
+						int id = arcana_data_list_[i].id;
+						// Mascot label uses the suit name looked up from the entry's suit.
+						string id_name = GameSystem.arcana_manager.GetSuitData(arcana_data_list_[i].suit).name;
+
+						sp_c.LoadMascotCharacter( name, id , id_name);
+					}
 
 					mascot_icon_list_.Add( sp_c );
 
