@@ -1011,9 +1011,8 @@ namespace Academy
 				id > 0
 			)
 			{
-				if( ( current_type_ == 12 ) ||
-				    ( ( current_type_ == 13 ) && ( category == 12 ) ) ||
-				    ( category == 13 )
+				if( ( ( current_type_ == 12 ) || ( current_type_ == 13 ) ) &&
+				    ( ( category == 12 ) || ( category == 13 ) )
 				  )
 				{
 					if(avatar_list_[12].avatar_id == avatar_list_[13].avatar_id &&
@@ -1022,9 +1021,8 @@ namespace Academy
 						id = 0;
 					}
 				}
-				else if( current_type_ == 15 ||
-				         ( ( current_type_ == 16 ) && ( category == 15 ) ) ||
-				         ( category == 16 )
+				else if( ( current_type_ == 15 || current_type_ == 16 ) &&
+				         ( ( category == 15 ) || ( category == 16 ) )
 				       )
 				{
 					if(avatar_list_[15].avatar_id == avatar_list_[16].avatar_id &&
