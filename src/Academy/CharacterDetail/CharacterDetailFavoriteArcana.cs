@@ -36,7 +36,8 @@ namespace Academy.CharacterDetail
 
             // A positive dispArcanaId picks a different card for the artwork, at the same level.
             // The frame, garment count and name still come from the base card.
-            if(in_recommend_arcana_data.dispArcanaId > 0)
+            if(in_recommend_arcana_data.dispArcanaId > 0 &&
+               GameSystem.arcana_manager.CheckArcanaID(in_recommend_arcana_data.dispArcanaId))
             {
                 a_disp_arcana_data = GameSystem.arcana_manager.GetArcanaData(in_recommend_arcana_data.dispArcanaId);
                 // This overwrites the level on the data object the manager returns.
