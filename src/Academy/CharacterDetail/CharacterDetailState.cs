@@ -1140,7 +1140,7 @@ namespace Academy.CharacterDetail
                 //api呼び出し
                 DegreeController l_degree_ctr = state_machine.owner.controller_.degree_controller;
                 TitleData param = new TitleData();
-                param.title = GameSystem.user.parameter.degree_list.degree_id;
+                param.title = new System.Collections.Generic.List<int>( GameSystem.user.parameter.degree_list.degree_id );
                 param.title[l_degree_ctr.selection_border_num] = l_degree_ctr.degree_list.select_degree_id;
                 api.SetPostParam(param);
                 state_machine.StartCoroutine(Request<TitleData, UserUpdateTitleData>(api));
