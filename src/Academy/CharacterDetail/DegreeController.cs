@@ -40,15 +40,15 @@ namespace Academy.CharacterDetail
             get { return degree_list_page_num_; }
             set
             {
-                // Out-of-range values are clamped, not rejected. Note that PAGE_MAX itself (10) is
-                // allowed, while degree_list_list_ only holds indexes 0 to 9.
+                // Out-of-range values are clamped, not rejected, to the indexes 0 to 9 that
+                // degree_list_list_ holds.
                 if (value < 0)
                 {
                     degree_list_page_num_ = 0;
                 }
-                else if (value > (int)PAGE_MAX)
+                else if (value > (int)PAGE_MAX - 1)
                 {
-                    degree_list_page_num_ = (int)PAGE_MAX;
+                    degree_list_page_num_ = (int)PAGE_MAX - 1;
                 }
                 else
                 {
