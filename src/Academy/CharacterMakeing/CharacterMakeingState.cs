@@ -2132,11 +2132,11 @@ namespace Academy.CharacterMakeing {
                 // 文字数
                 System.Globalization.StringInfo l_str_count = new System.Globalization.StringInfo(in_input_text);
                 // StringInfo.String is the same string, so this comparison always passes. Names
-                // longer than 8 UTF-16 units are cut to 8, which can split a surrogate pair.
+                // longer than 8 text elements are cut to 8 text elements.
                 if (l_str_count.String.Length >= in_input_text.Length) {
-                    if (in_input_text.Length > 8) {
-                        l_controller.character_makeing_data.user_name_ = in_input_text.Substring(0, 8);
-                        user_name_input_.SetUserNameText(in_input_text.Substring(0, 8));
+                    if (l_str_count.LengthInTextElements > 8) {
+                        l_controller.character_makeing_data.user_name_ = l_str_count.SubstringByTextElements(0, 8);
+                        user_name_input_.SetUserNameText(l_str_count.SubstringByTextElements(0, 8));
                     } else {
                         l_controller.character_makeing_data.user_name_ = in_input_text;
                         user_name_input_.SetUserNameText(in_input_text);
