@@ -48,6 +48,7 @@ namespace Academy.ClassRoom
 		private readonly string CONTRIBUTION_COLOR = "[000000]";
 		private readonly string MAX_CONTRIBUTION_COLOR = "[ff0000]";
 		private bool is_max_contribution;
+		private string default_friend_sprite_name_;
 
 		public	void	CallButtonDelegate()
 		{
@@ -123,6 +124,8 @@ namespace Academy.ClassRoom
 			// isFriend is true.
 			if ( ( member_param.pertner == 1 ) || ( member_param.pertner == 2 ) )
 				this.friend_sprite_.spriteName							= "classroom_friend_02";
+			else
+				this.friend_sprite_.spriteName							= this.default_friend_sprite_name_;
 			// The player's own card gets a separate background sprite.
 			if ( this.member_param.userId == GameSystem.user.parameter.user_id )
 				this.back_ground_sprite_.spriteName						= "classroom_player_02";
@@ -172,6 +175,7 @@ namespace Academy.ClassRoom
 		{		
 			// Stays disabled until Init has set member_param.
 			this.enabled	= false;
+			this.default_friend_sprite_name_	= this.friend_sprite_.spriteName;
 		}
 
 		private void OnDestory()
