@@ -1020,11 +1020,12 @@ namespace Academy.ClassRoom
                 // already built.
                 if (in_code == -1)
                 {
+                    GameSystem.button_controller.BackLayer();
                     state_machine.SetState<ClassRankingConnectionState>();
                 }
                 else
                 {
-                    // The layer opened in OnEnter is only closed here, on the path that gives up.
+                    // The layer opened in OnEnter is closed here on both paths.
                     GameSystem.button_controller.BackLayer();
                     state_machine.SetState<ClassRankingState>();
                 }
@@ -1822,8 +1823,8 @@ namespace Academy.ClassRoom
                 URL _webview_url = URLList.GetUrl("RankingRule");
                 string _url = _webview_url.GetURL();
 
-                // Outside the web view, the page opens in an external browser and no return
-                // transition is set, so the input layer opened above stays in place.
+                // Outside the web view, the page opens in an external browser, the input layer
+                // opened above is released and the screen returns to the class detail page.
                 if (_webview_url.GetViewType() == URL.ViewType.Webview)
                 {
                     state_machine.owner.CreateWebview(_url, () =>
@@ -1837,6 +1838,8 @@ namespace Academy.ClassRoom
                 else
                 {
                     Application.OpenURL(_url);
+                    GameSystem.button_controller.BackLayer();
+                    state_machine.SetState<ClassDetailState>();
                 }
             }
 
