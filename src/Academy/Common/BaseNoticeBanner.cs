@@ -224,7 +224,7 @@ namespace Academy.Common
 				Debug.LogWarning( e.Message );
 				binder_.RemoveFile(load_texture_.name);
 				Object.Destroy( load_texture_ );
-				is_success = true;
+				is_success = false;
 			}
 
 			if( !is_success ) {
