@@ -130,7 +130,7 @@ namespace Academy.Common
 
 			if (auto_sorting_order_)
 			{
-				ReSetSortingOrder(sorting_order_);
+				SetSortingOrder(transform, sorting_order_);
 			}
 
 			if (auto_sorting_layer_)
