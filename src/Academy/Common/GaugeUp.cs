@@ -89,9 +89,8 @@ namespace Academy.Common
 				start_value = in_max_value;
 			}
 
-			// Passing no flag here resets full_reset_ to true, which overwrites any earlier
-			// setting.
-			SetGaugeValue(start_value, in_max_value);
+			// Passing the current flag here keeps any earlier full_reset_ setting.
+			SetGaugeValue(start_value, in_max_value, full_reset_);
 
 			gauge_target_ = in_target_value;
 
@@ -137,6 +136,10 @@ namespace Academy.Common
 			if (gauge_add_value_ <= 0) 
 			{
 				gauge_add_value_ = 1;
+			}
+			else if (gauge_add_speed_ <= 0)
+			{
+				gauge_add_value_ += 1;
 			}
 
 			float current_gauge = gauge_now_ + gauge_add_value_;
