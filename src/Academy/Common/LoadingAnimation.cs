@@ -68,6 +68,12 @@ public class LoadingAnimation : MonoBehaviour
 	private float	elapse_time_		= 0.0f;
 	/// <summary>カード準備完了したか</summary>
 	private bool	card_complete_		= false;
+	/// <summary>カード背景を準備待ちで非表示中か</summary>
+	private bool	card_hidden_		= false;
+	/// <summary>非表示前のカード背景（表面）表示状態</summary>
+	private bool	card_last_f_		= false;
+	/// <summary>非表示前のカード背景（裏面）表示状態</summary>
+	private bool	card_last_b_		= false;
 
 	/// <summary>表示コルーチン</summary>
 	private Coroutine	visible_coroutine_ = null;
@@ -160,8 +166,12 @@ public class LoadingAnimation : MonoBehaviour
 		{
 			gameObject.SetActive( true );
 
-			bool last_f = card_background_f_.enabled;
-			bool last_b = card_background_b_.enabled;
+			if( card_hidden_ == false )
+			{
+				card_last_f_ = card_background_f_.enabled;
+				card_last_b_ = card_background_b_.enabled;
+				card_hidden_ = true;
+			}
 
 			card_background_f_.enabled = false;
 			card_background_b_.enabled = false;
@@ -173,8 +183,9 @@ public class LoadingAnimation : MonoBehaviour
 				yield return 0;
 			}
 
-			card_background_f_.enabled = last_f;
-			card_background_b_.enabled = last_b;
+			card_background_f_.enabled = card_last_f_;
+			card_background_b_.enabled = card_last_b_;
+			card_hidden_ = false;
 
 			// Setting this lets Update start rotating the card.
 			card_complete_ = true;
