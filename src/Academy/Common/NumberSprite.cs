@@ -120,7 +120,7 @@ namespace Academy.Common
                 int n = (num_sprite_.Count-1)-i;
                 // With a digit limit, missing high digits are padded with zeros so every existing
                 // sprite shows a digit; for example num 7 on three sprites becomes "007".
-                if(num_str.Length < (num_sprite_.Count - i)
+                if(num_str.Length < num_sprite_.Count
                     && limit_digit_>0)
                 {
                     // Padding num_str inside the loop keeps num_str[i] lined up with sprite n on
@@ -149,7 +149,10 @@ namespace Academy.Common
                         // Both lists are removed at the same index, which assumes they hold the
                         // same sprites in the same order.
                         sprite_list_.Remove(sprite_list_[n]);
-                        GameSystem.scene_controller.PoolDespown(obj.transform);
+                        if (system_obj_)
+                            GameSystem.system_pool_manager.PoolDespown(obj.transform);
+                        else
+                            GameSystem.scene_controller.PoolDespown(obj.transform);
 
                         i--;
                     }
