@@ -167,7 +167,7 @@ namespace Academy.Common
 				this._mono.StartCoroutine(this.LoadTexture(this._file_name, delegate(SetBinderTexture p)
 				{
 					p.Apply();
-				}, null));
+				}, this._mono));
 			}
 		}
 		private void OnEnable()
@@ -178,7 +178,7 @@ namespace Academy.Common
 				this._mono.StartCoroutine(this.LoadTexture(this._file_name, delegate(SetBinderTexture p)
 				{
 					p.Apply();
-				}, null));
+				}, this._mono));
 			}
 		}
 		private void OnDestroy()
