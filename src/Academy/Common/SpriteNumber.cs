@@ -95,7 +95,7 @@ namespace Academy.Common
 				int index = this.num_sprite_.Count - i - 1;
 				// Fixed width: for 42 with four sprites, num_str becomes "0042" one zero at a time
 				// as columns are visited.
-				if (this.num_str.Length < this.num_sprite_.Count - i && this.limit_digit_ > 0)
+				if (this.num_str.Length < this.num_sprite_.Count && this.limit_digit_ > 0)
 				{
 					this.num_str = "0" + this.num_str;
 					this.num_sprite_[index].spriteName = this.sprite_name_ + (int)(this.num_str[i] - '0');
