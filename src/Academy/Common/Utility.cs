@@ -95,8 +95,8 @@ namespace Academy.Common {
 			if (!float.TryParse (in_float_string, out ret)) {
 				try {
 					// Fallback handles only plain "int.frac" text. Exponent forms still fail
-					// int.Parse and end as NaN. A leading minus is not applied to the fraction:
-					// "-1.5" gives -1 + 0.5 = -0.5.
+					// int.Parse and end as NaN. A leading minus also applies to the fraction:
+					// "-1.5" gives -1 - 0.5 = -1.5.
 					if (in_float_string.Contains (".")) {
 						var strs = in_float_string.Split (new char[] { '.' });
 						if (strs.Length == 2) {
@@ -104,7 +104,7 @@ namespace Academy.Common {
 							// Example: "3.25" gives 25 / 10^2 = 0.25, then 3 + 0.25 = 3.25.
 							float val_pow = int.Parse (strs [1]);
 							val_pow = val_pow / UnityEngine.Mathf.Pow (10, length);
-							ret = int.Parse (strs [0]) + val_pow;
+							ret = strs [0].StartsWith ("-", StringComparison.Ordinal) ? int.Parse (strs [0]) - val_pow : int.Parse (strs [0]) + val_pow;
 						} else {
 							throw new System.FormatException ("Invalid argument passed. : " + in_float_string);
 						}
