@@ -140,6 +140,12 @@ namespace Academy
 				{
 					template.ResetLayer();
 				}
+				if( HideStates.Hide == hide_status_ )
+				{
+					Vector3 pos = this.transform.position;
+					pos.y -= add_pos;
+					this.transform.position = pos;
+				}
 			}
 			/// <summary>
 			/// The shift only happens when not already hidden, so repeated Hide calls do not add up
