@@ -110,13 +110,12 @@ namespace Academy.GameData
 		}
 
 		/// <summary>
-		/// Once the list holds four or more entries, slot 4 is overwritten so the list and
-		/// battle_support stay in step; with only four entries, index 4 is past the end and the
-		/// assignment throws.
+		/// Once the list holds more than four entries, slot 4 is overwritten so the list and
+		/// battle_support stay in step; with four or fewer entries only battle_support is set.
 		/// </summary>
 		public void SetSupportArcana(Arcana.BattleArcanaData in_list)
 		{
-			if (battle_arcana_list.Count >= MaxArcana_Player)
+			if (battle_arcana_list.Count > MaxArcana_Player)
 				battle_arcana_list[(int)MaxArcana_Player] = in_list;
 
  			battle_support = in_list;
