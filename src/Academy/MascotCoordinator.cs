@@ -331,6 +331,14 @@ namespace Academy {
                 StartCoroutine(MascotAnimation(mascot));
             }
             else {
+                if (mascot.scale_animation_coroutine_ != null) {
+                    StopCoroutine(mascot.scale_animation_coroutine_);
+                    mascot.scale_animation_coroutine_ = null;
+                    mascot.root_trans_.localScale = Vector3.one;
+                }
+                if (mascot.push_idle_coroutine_ != null) {
+                    StopCoroutine(mascot.push_idle_coroutine_);
+                }
                 mascot.push_idle_coroutine_ = UpperMascotIdleAnimation(mascot);
                 StartCoroutine(mascot.push_idle_coroutine_);
             }
