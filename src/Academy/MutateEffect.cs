@@ -22,8 +22,8 @@ namespace Academy
             #region public methods
 
             /// <summary>
-            /// Loading runs as a coroutine, so on_end fires later, once the effect exists or is
-            /// already present.
+            /// Loading runs as a coroutine, so on_end fires later, once the effect exists, is
+            /// already present, or has failed to load.
             /// </summary>
             public void Create(int depth, System.Action on_end)
             {
@@ -79,11 +79,14 @@ namespace Academy
                 // Load cpk file.
                 yield return StartCoroutine(this.binder_.LoadFile(this, kEffectName));
 
-                // On a load failure the coroutine ends here, and on_end is not invoked on this
-                // path.
+                // On a load failure the coroutine ends here, after on_end is invoked.
                 if (!this.binder_.load_files.ContainsKey(kEffectName))
                 {
                     Debug.LogErrorFormat("Failed to load file({0})", kEffectName);
+                    if (null != on_end)
+                    {
+                        on_end();
+                    }
                     yield break;
                 }
 
