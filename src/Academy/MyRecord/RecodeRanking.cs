@@ -424,8 +424,8 @@ namespace Academy.MyRecord
 			API.GetRecordRankingAPI.PostParam l_post = new API.GetRecordRankingAPI.PostParam();
 			// Requests the block just above the first shown row; e.g. first id 41 with 20 per load
 			// begins at 21.
-			l_post.beginRank = ranking_list_.item_list[0].id - load_list_item_max_;
-			l_post.rankingCount = load_list_item_max_;
+			l_post.beginRank = Math.Max(1, ranking_list_.item_list[0].id - load_list_item_max_);
+			l_post.rankingCount = ranking_list_.item_list[0].id - l_post.beginRank;
 
 			l_api.SetPostParam(l_post);
 
