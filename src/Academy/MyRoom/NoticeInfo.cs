@@ -187,19 +187,19 @@ namespace Academy.MyRoom
 			banner_button_list_.Clear();
 			banner_trans_list_.Clear();
 			select_banner_list_.Clear();
+			view_banner_info_list_.Clear();
 
 			var create_num = 0;
-			// Banners whose image path for this notice type starts with "?" are skipped;
-			// Substring(0, 1) throws on an empty path string.
+			// Banners whose image path for this notice type starts with "?" are skipped.
 			foreach(var info in GameSystem.user.banner_info)
 			{
 				bool ban = false;
 				ban = ban || (notice_type_ == NoticeType.Info &&
-				              			info.big.Substring(0, 1) == "?");
+				              			info.big.StartsWith("?"));
 				ban = ban || (notice_type_ == NoticeType.Banner &&
-				              info.small.Substring(0, 1) == "?");
+				              info.small.StartsWith("?"));
 				ban = ban || (notice_type_ == NoticeType.Summon &&
-				              info.summon.Substring(0, 1) == "?");
+				              info.summon.StartsWith("?"));
 
 				if (ban)
 					continue;
@@ -224,8 +224,7 @@ namespace Academy.MyRoom
 				trans.parent = banner_scroll_trans_;
 				trans.localScale = Vector3.one;
 				banner_trans_list_.Add(trans);
-				// view_banner_info_list_ is never cleared here, so a second BannerListCreate
-				// appends to the old entries and index i may point at a stale banner.
+				// view_banner_info_list_ stays index-aligned with the created banner objects.
 				view_banner_info_list_.Add(info);
 				trans.gameObject.SetActive(true);
 
@@ -705,17 +704,16 @@ namespace Academy.MyRoom
 			// 2016/06/09 画像の読み込みをやめる
 			if (load_tex_enumerator_ != null)
 			{
-				// These coroutines were started on the scene controller, so StopCoroutine on this
-				// behaviour may not reach them; NoticeBannerActive(false) stops the load through
-				// the scene controller.
-				StopCoroutine(load_tex_enumerator_);
+				// These coroutines were started on the scene controller, so they are stopped
+				// through the scene controller.
+				GameSystem.scene_controller.StopCoroutine(load_tex_enumerator_);
 				load_tex_enumerator_ = null;
 			}
 
 			// downloadをやめる
 			if (download_tex_enumerator_ != null)
 			{
-				StopCoroutine(download_tex_enumerator_);
+				GameSystem.scene_controller.StopCoroutine(download_tex_enumerator_);
 				download_tex_enumerator_ = null;
 			}
 
@@ -832,11 +830,15 @@ namespace Academy.MyRoom
 		{
 			if (load_tex_enumerator_ != null)
 			{
+				if (GameSystem.scene_controller != null)
+					GameSystem.scene_controller.StopCoroutine(load_tex_enumerator_);
 				load_tex_enumerator_ = null;
 			}
 
 			if (download_tex_enumerator_ != null)
 			{
+				if (GameSystem.scene_controller != null)
+					GameSystem.scene_controller.StopCoroutine(download_tex_enumerator_);
 				download_tex_enumerator_ = null;
 			}
 
