@@ -95,6 +95,10 @@ namespace Academy.MyRoom
 			this.arcana_battle_data_ = GameSystem.arcana_manager.GetBattleArcanaData(data.arcanaId);
 			this.arcana_card_.effect_depth_set.ReSetSortingOrder(this.week_effect_sort_oder_);
 			this.arcana_card_.WeekEffctActive(false);
+			if (this.is_started_)
+			{
+				this.arcana_card_.ViewArcanaCard(arcana_battle_data_.id);
+			}
 
 			// Includes inactive children so the renderers can later be toggled even while hidden.
 			this.attribute_renderer_list_ = this.week_effect_object_.GetComponentsInChildren<ParticleSystemRenderer>(true);
@@ -119,6 +123,7 @@ namespace Academy.MyRoom
 		[SerializeField]
 		private int week_effect_sort_oder_ = 50;
 		private ParticleSystemRenderer[] attribute_renderer_list_ = null;
+		private bool is_started_ = false;
 
 		public void SetDisplayAttributeEffect(bool is_disp)
 		{
@@ -143,6 +148,7 @@ namespace Academy.MyRoom
 			// Relies on Initialize having set arcana_battle_data_ before Start; otherwise the
 			// default data's id is shown.
 			this.arcana_card_.ViewArcanaCard(arcana_battle_data_.id);
+			this.is_started_ = true;
 		}
 		
 		public override void OnDestroy()
