@@ -262,6 +262,12 @@ namespace Academy.MyRoom
 		                                                    			(user_ranking_log.termRank > 0      ? user_ranking_log.termRank.ToString("#,0")          : "-"),
 		                                                      			(user_ranking_log.termRankPercent > -1 ? user_ranking_log.termRankPercent.ToString("F2") : "-"));
 			
+			foreach (RewardUIItem old in this.reward_ui_class_change_.term_ui_item_list_)
+			{
+				if (old != null) { GameObject.Destroy(old.gameObject); }
+			}
+			this.reward_ui_class_change_.term_ui_item_list_.Clear();
+			
 			if (user_ranking_log.termRankPresent != null)
 			{
 				foreach(var t in user_ranking_log.termRankPresent.Select((v, i) => new { v, i } ))
@@ -305,6 +311,13 @@ namespace Academy.MyRoom
 			this.reward_ui_rank_.class_rank_.text = string.Format(GetGameText("CLASS_CHANGE_CLASS_RANK_TEXT"),
 		                                                    	(user_ranking_log.classRank > 0      ? user_ranking_log.classRank.ToString("#,0")          : "-"),
 		                                                      	(user_ranking_log.classRankPercent > -1 ? user_ranking_log.classRankPercent.ToString("F2") : "-"));
+			
+			foreach (RewardUIItem old in this.reward_ui_rank_.class_reward_ui_item_list_)
+			{
+				if (old != null) { GameObject.Destroy(old.gameObject); }
+			}
+			this.reward_ui_rank_.class_reward_ui_item_list_.Clear();
+			
 			if (user_ranking_log.classRankPresent != null)
 			{
 				foreach(var t in user_ranking_log.classRankPresent.Select((v, i) => new { v, i } ))
