@@ -395,6 +395,8 @@ namespace Academy.Prophecy
 		/// <param name="flag"></param>
 		private void FriendSelectOkButton(int flag)
 		{
+			GameSystem.button_controller.BackLayer();
+
 			//----- 吹き出しを閉じてからコールバック -----
 			CloseBalloonPopAnima(() =>
 			{
