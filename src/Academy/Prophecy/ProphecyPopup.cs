@@ -1071,10 +1071,10 @@ namespace Academy.Prophecy
 					UI.ButtonTemplate.DelegateFlag return_func = BattleOkButton;
 					API.ErrorCodeList.ErrorCodePopup(error_code, 550, null, return_func);
 				}
-				else if (error_code == 20147)
+				else if (error_code == 20147 && !in_error)
 				{
-					// Code 20147 goes straight back into BattleOkButton with the error flag set
-					// and shows no popup.
+					// A first code 20147 goes straight back into BattleOkButton with the error flag
+					// set and shows no popup; a repeated one shows the error popup.
 					BattleOkButton(1);
 				}
 				else
@@ -1631,11 +1631,15 @@ namespace Academy.Prophecy
 			GameSystem.scene_manager.ActiveLoadingIcon(true);
 			GameSystem.button_controller.NextLayer();
 			// The return point and tutorial flag are written into the battle container before the
-			// enemy load. GotoNextScene_keepBattle sets return_point to 3 again afterwards and
-			// creates the container if it was null, but this method dereferences it first.
+			// enemy load. GotoNextScene_keepBattle sets return_point to 3 again afterwards, and
+			// the container is created here first if it is null.
 			AppGameData.temporary.battle_useTicket = 1;
+			if (AppGameData.temporary.arcana_battle_container == null)
+			{
+				AppGameData.temporary.arcana_battle_container = new GameData.ArcanaBattleContainer();
+			}
 			AppGameData.temporary.arcana_battle_container.battle_environment.return_point = 3;
-			AppGameData.temporary.arcana_battle_container.battle_environment.is_tutorial = true;
+			AppGameData.temporary.arcana_battle_container.battle_environment.is_tutorial = is_tutorial;
 			yield return StartCoroutine(GameSystem.arcana_manager.LoadEnemyData(true, -1,
 				AppGameData.temporary.select_prophecy_data.index, -1, false, true, -1, -1, 1, 0, is_tutorial));
 			GameSystem.scene_manager.ActiveLoadingIcon(false);
