@@ -735,6 +735,10 @@ namespace Academy.ProphecyList {
         yield break;
       }
 
+      if (prediction_wait_api.data == null) {
+        if (null != on_end) { on_end(); }
+        yield break;
+      }
       if (prediction_wait_api.data != null && prediction_wait_api.data.prediction == null) {
         prediction_wait_api.data.prediction = new List<AnswerWaitDataList>();
       }
@@ -920,6 +924,7 @@ namespace Academy.ProphecyList {
           //errorログ
           prophecy_list_manager_.NonProphecyTextActive(ProphecyListType.Old, true);
           prophecy_list_manager_.NonProphecyTextActive(ProphecyListType.Questionnaire, true);
+          api_error_code_ = error_code;
         }
         else if (prophecy_old_api.data.prediction == null || prophecy_old_api.data.prediction.Count <= 0) {
           prophecy_list_manager_.NonProphecyTextActive(ProphecyListType.Old, true);
