@@ -40,6 +40,10 @@ namespace Academy.ProphecyList
         // 残り予想可能数を取得
         public static int GetRestPredictionCnt(Academy.GameData.ProphecyData prophecy_data)
         {
+			if (!IsValidProphecyData(prophecy_data))
+			{
+				return 0;
+			}
 			int prediction_possible_cnt = GetPredictionPossibleCnt(prophecy_data);
 			int prediction_overlap_cnt = CountPredictionOverlap(prophecy_data.detail_data.prophecy_answer_data_list);
 			return UnityEngine.Mathf.Max(0, prediction_possible_cnt - prediction_overlap_cnt);
