@@ -392,7 +392,7 @@ namespace Academy
                     for (int i = 0; i < tweet_api_data_.tweets.Count; i++)
                     {
                         // Each post appears as "account:text".
-                        var twitter_text = string.Format(tweet_api_data_.tweets[i].account + ":" + tweet_api_data_.tweets[i].text);
+                        var twitter_text = string.Format("{0}:{1}", tweet_api_data_.tweets[i].account, tweet_api_data_.tweets[i].text);
                         time_line_list.Add(twitter_text);
                     }
                 }
