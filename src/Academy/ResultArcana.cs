@@ -212,6 +212,8 @@ namespace Academy
 				// Re-enables Update so the experience animation runs for the new data.
 				enabled = true;
 				is_animeend = false;
+				is_skip_ = false;
+				is_levelup_end_ = false;
 
 				view_backon_ = view_backon;
 			}
@@ -592,31 +594,43 @@ namespace Academy
 					param_obj_.up_pow_label[1].gameObject.SetActive(true);
 					param_obj_.up_pow_label[1].text = up_text_color_ + arcana_data_.pow + "[-]";
 					SetColor(param_obj_.up_pow_label[1]);
+				} else {
+					param_obj_.up_pow_label[1].gameObject.SetActive(false);
 				}
 				if(before_arcana_data.def != arcana_data_.def) {
 					param_obj_.up_def_label[1].gameObject.SetActive(true);
 					param_obj_.up_def_label[1].text = up_text_color_ + arcana_data_.def + "[-]";
 					SetColor(param_obj_.up_def_label[1]);
+				} else {
+					param_obj_.up_def_label[1].gameObject.SetActive(false);
 				}
 				if(before_arcana_data.agi != arcana_data_.agi) {
 					param_obj_.up_agi_label[1].gameObject.SetActive(true);
 					param_obj_.up_agi_label[1].text = up_text_color_ + arcana_data_.agi + "[-]";
 					SetColor(param_obj_.up_agi_label[1]);
+				} else {
+					param_obj_.up_agi_label[1].gameObject.SetActive(false);
 				}
 				if(before_arcana_data.hp != arcana_data_.hp) {
 					param_obj_.up_hp_label[1].gameObject.SetActive(true);
 					param_obj_.up_hp_label[1].text = up_text_color_ + arcana_data_.hp + "[-]";
 					SetColor(param_obj_.up_hp_label[1]);
+				} else {
+					param_obj_.up_hp_label[1].gameObject.SetActive(false);
 				}
 				if(before_arcana_data.beauty != arcana_data_.beauty) {
 					param_obj_.up_beauty_label[1].gameObject.SetActive(true);
 					param_obj_.up_beauty_label[1].text = up_text_color_ + arcana_data_.beauty + "[-]";
 					SetColor(param_obj_.up_beauty_label[1]);
+				} else {
+					param_obj_.up_beauty_label[1].gameObject.SetActive(false);
 				}
 				if(before_arcana_data.level != arcana_data_.level) {
 					param_obj_.up_level_label[1].gameObject.SetActive(true);
 					param_obj_.up_level_label[1].text = up_text_color_ + arcana_data_.level + "[-]";
 					SetColor(param_obj_.up_level_label[1]);
+				} else {
+					param_obj_.up_level_label[1].gameObject.SetActive(false);
 				}
 
 				SetParameterBar();
