@@ -108,7 +108,9 @@ namespace Academy
 					// Unload(true) also destroys the objects loaded from the bundle, so any sprite
 					// still pointing at these atlases would break; that is why references are
 					// cleared above first.
-					asset_bundle_list_[ key ].Unload( true );
+					if ( asset_bundle_list_[ key ] != null ) {
+						asset_bundle_list_[ key ].Unload( true );
+					}
 					asset_bundle_list_[ key ] = null;
 				}
 				asset_bundle_list_.Clear();
