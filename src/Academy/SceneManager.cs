@@ -162,7 +162,10 @@ namespace Academy
             // 直前のシーンIDを定義しておく
             int ret_scene_id = this.current_scene_id_;
             // 現在のシーンをスタックに追加
-            this.scene_stack_.Push(this.current_scene_id_);
+            if (!this.is_loading_)
+            {
+                this.scene_stack_.Push(this.current_scene_id_);
+            }
             this.StartChangeScene(in_scene_id, is_fade, is_loading_icon, argument);
 
             return ret_scene_id;
@@ -177,9 +180,9 @@ namespace Academy
             int ret_scene_id = -1;
             if (this.scene_stack_.Count > 0)
             {
-                // The pop happens before StartChangeScene, so if a load is already running the
-                // entry is lost and no change happens.
-                ret_scene_id = this.scene_stack_.Pop();
+                // If a load is already running the entry is only peeked, so it stays on the
+                // stack and no change happens.
+                ret_scene_id = this.is_loading_ ? this.scene_stack_.Peek() : this.scene_stack_.Pop();
                 this.StartChangeScene(ret_scene_id, is_fade, is_loading_icon, argument);
             }
             else
