@@ -168,12 +168,12 @@ namespace Academy
 				}
 				else
 				{
-					// The removal at i shifts later entries down, so with two or more indexes this
-					// skips every other object and does not use the stored page indexes.
-					for (int i = 0; i < destroy_list.Count; i++)
+					// Removes from the highest stored page index down so earlier removals do not
+					// shift the indexes still to be used.
+					for (int i = destroy_list.Count - 1; i >= 0; i--)
 					{
-						Object.Destroy(page_obj_list_[i]);
-						page_obj_list_.RemoveAt(i);
+						Object.Destroy(page_obj_list_[destroy_list[i]]);
+						page_obj_list_.RemoveAt(destroy_list[i]);
 					}
 				}
 
