@@ -205,7 +205,7 @@ namespace Academy.Shop
 
             if (result_equip_data.godPower > 0)
             {
-                status_label_[status_label_count].text = string.Format(GameTextBank.GameTextList.GetTable(TextBankSceneName, "SHOP_MIXID_PARAM_01").text, equip_data.godPower);
+                status_label_[status_label_count].text = string.Format(GameTextBank.GameTextList.GetTable(TextBankSceneName, "SHOP_MIXID_PARAM_02").text, equip_data.godPower);
                 status_plus_obj_[status_label_count].SetActive(true);
                 status_plus_label_[status_label_count].text = result_equip_data.godPower.ToString();
                 status_label_count++;
