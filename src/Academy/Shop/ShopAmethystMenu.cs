@@ -120,6 +120,7 @@ namespace Academy.Shop
         }
         void ErrorPopButton(int flag)
         {
+            GameSystem.button_controller.BackLayer();
             StartCoroutine(GetBirthApi());
         }
         void PushErrorEnd(int flag)
