@@ -298,7 +298,6 @@ namespace Academy.Shop
 		public void Initialize(ShopManager manager)
 		{
 			load_texture_flag_ = false;
-			load_texture_flag_ = true;
 			manager_ = manager;
 			zoom_avater_.Initialize();
 			display_avatar_ = GameSystem.user.display_avatar.avatars;
@@ -1174,6 +1173,7 @@ namespace Academy.Shop
 			else
 			{
 				select_product_data_obj_.product_gold_sprite_.spriteName = "shop_buybtn_02";
+				select_product_data_obj_.product_gold_button_.ResetLayer();
 			}
 			SetID(select_num);
 		}
