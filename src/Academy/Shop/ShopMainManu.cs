@@ -470,6 +470,7 @@ namespace Academy.Shop
 		private void CanNotBuyItemEnd(int flag)
         {
             GameSystem.fade_controller.BackOff(Academy.UI.FadeController.BackType.kBlack);
+            manager_.scene_controller_.startFooterAndroidBackKey();
         }
 
         /// <summary>
