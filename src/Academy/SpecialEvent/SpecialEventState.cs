@@ -1407,7 +1407,7 @@ namespace Academy.SpecialEvent
                 // The "\n{1}" line is removed from the template, so every reward name goes into
                 // the single {0} slot as one multi-line block.
                 string text = owner.GetEventTextBack("EVENT_GET_SP_REWARD").Replace("\n{1}", string.Empty);
-                if (owner.present_list_ != null)
+                if (owner.present_list_ != null && owner.present_list_.Count > 0)
                 {
                     for (int i = 0; i < owner.present_list_.Count; i++)
                     {
@@ -3183,8 +3183,8 @@ namespace Academy.SpecialEvent
 
             private string GetArcanaName(List<SortieRankingInfo> rankingInfo, int index)
             {
-                // This reads rankingInfo.Count, so rankingInfo must be non-null here.
-                if (rankingInfo.Count > index)
+                // A null list is treated like an empty one.
+                if (rankingInfo != null && rankingInfo.Count > index)
                 {
                     // アルカナのデータとSuitを取得
                     ArcanaData arcana_data = GameSystem.arcana_manager.GetArcanaData(rankingInfo[index].arcanaId);
@@ -3879,7 +3879,7 @@ namespace Academy.SpecialEvent
                             // The template takes two names, {0} and {1}; unused slots stay empty,
                             // so a single reward leaves {1} blank.
                             string[] reward_text = new string[] { string.Empty, string.Empty };
-                            for (int i = 0; i < presentList.Count; i++)
+                            for (int i = 0; i < presentList.Count && i < reward_text.Length; i++)
                             {
                                 reward_text[i] = presentList[i].rewardName;
                             }
