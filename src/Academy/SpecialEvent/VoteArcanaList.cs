@@ -53,10 +53,10 @@ namespace Academy.SpecialEvent {
 
         public CardList vote_arcana_list { get { return vote_arcana_list_; } }
         /// <summary>
-        /// True only while no binder has reached End, so it turns false as soon as any one has. On
-        /// an empty list, TrueForAll returns true.
+        /// True while any binder is still loading, so it turns false once all of them have ended or
+        /// failed. On an empty list, Exists returns false.
         /// </summary>
-        public bool    is_busy           { get { return binders_.TrueForAll(p => p.binder_.Status != SetBinderTexture.LoadStatus.End); } }
+        public bool    is_busy           { get { return binders_.Exists(p => p.binder_.Status != SetBinderTexture.LoadStatus.End && p.binder_.Status != SetBinderTexture.LoadStatus.Error); } }
         public int     select_arcana_id  { get { return select_arcana_id_; } }
         public int     rest_ticket_num   {
             get {
