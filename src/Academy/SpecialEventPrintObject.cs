@@ -893,7 +893,7 @@ namespace Academy
 				local_task_data_ = print_task.user_solicitation;
 
 				// 演出終了後に表示を更新.
-				for (int i = 0; i < theme_list_.Count; ++i)
+				for (int i = 0; i < theme_list_.Count && i < local_task_data_.Count; ++i)
 				{
 					theme_list_[i].Setup(local_task_data_[i], OnCompleteBalloon);
 				}
