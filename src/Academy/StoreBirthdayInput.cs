@@ -95,9 +95,9 @@ namespace Academy {
 			}
 			void PushMonthRoll(int in_flag){
 				month_pull_down_.Open ();
-				// This test is the reverse of the year case: the year roll is closed only when its
-				// animation already reports closed.
-				if (year_pull_down_.pull_down_animation.is_close == true) {
+				// This test mirrors the year case: the year roll is closed only while its
+				// animation reports open.
+				if (year_pull_down_.pull_down_animation.is_close == false) {
 					year_pull_down_.Close ();
 				}
 			}
