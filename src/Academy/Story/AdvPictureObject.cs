@@ -214,6 +214,10 @@ namespace Academy.Story {
                 #endregion
             } else {                                                            // コンティニュースキップ中
                 #region スキップ処理
+                iTween.Stop( gameobject_ );
+                if( to_alpha > 0.0f ) {
+                    SetVisible( true );
+                }
                 OnFade( to_alpha );
                 OnCompleteFade();
                 #endregion
