@@ -302,11 +302,12 @@ namespace Academy.Story.BaseClass {
                 yield return StartCoroutine( dl.SetResourceList( target_list ) );
 
                 bool popup_wait = false;
+                bool download_cancel = false;
                 Transform popup = null;
                 if( dl.update_list.Count > 0 ) {
                     // If free space is at or below the total download size, the popup's only
-                    // action cancels and leaves the scene. The loop then waits for the scene
-                    // change, because nothing sets popup_wait back to false.
+                    // action cancels, leaves the scene and ends the wait, after which this
+                    // coroutine stops.
                     if( StorageInfo.GetStorageAvailableByte( StorageInfo.UnitByte.Byte ) <= (ulong)dl.download_total_size ) {
                         // ストレージの空き容量が足りない時
                         popup_wait = true;
@@ -318,6 +319,7 @@ namespace Academy.Story.BaseClass {
                             , null, null, null, true, 100
                             ,( int flag ) => {
                                 DownloadCancel( 1 );
+                                popup_wait = false;
                             }
                         );
                         popup.GetComponent<Academy.Popup.Popup>().SetDepth( 100, 150 );
@@ -340,17 +342,22 @@ namespace Academy.Story.BaseClass {
                                 , string.Format( GameTextBank.GameTextList.GetTable( "Title", "TITLE_DOWNLOAD_WARNING" ).text, 50, "MB" )
                                 ,( int flag ) => {
                                     // Accepting continues the download. Declining leaves the scene
-                                    // through DownloadCancel(2), and this wait then never ends.
+                                    // through DownloadCancel(2) and stops this coroutine.
                                     popup_wait = false;
                                 }
                                 ,( int flag ) => {
                                     DownloadCancel( 2 );
+                                    download_cancel = true;
+                                    popup_wait = false;
                                 }
                                 , null, false, 100
                             );
                             popup.GetComponent<Academy.Popup.Popup>().SetDepth( 100, 150 );
                             while( popup_wait ) {
                                 yield return null;
+                            }
+                            if( download_cancel ) {
+                                yield break;
                             }
                         }
                     }
@@ -372,9 +379,8 @@ namespace Academy.Story.BaseClass {
                         // the loading bar.
                         progress = (float)binder.loading_progress / 100f;
                         if( progress < 1f ) {
-                            // The timer is only reset when the player closes the stall popup, not
-                            // when progress moves. So 90 seconds of any download time can raise it
-                            // once the value stays the same for one frame.
+                            // The timer is reset when progress moves or when the player closes the
+                            // stall popup.
                             if( progress == loading_animation_.progress_value ) {
                                 // 90秒進捗が変わらなかったら通信停止エラーを出す
                                 if( Time.realtimeSinceStartup - check_time >= 90f ) {
@@ -398,6 +404,7 @@ namespace Academy.Story.BaseClass {
                                 }
                             } else {
                                 loading_animation_.progress_value = progress;
+                                check_time = Time.realtimeSinceStartup;
                             }
                         }
                     }
@@ -495,9 +502,10 @@ namespace Academy.Story.BaseClass {
                 }
             } else {
                 Debug.LogErrorFormat( "is not found {0} in {1}!", list_name, "story_key" );
+                new_download_list = new List<ResourceManager.ResourceCode>();
             }
 
-            // This also runs when the key was not found, with a null list. OnCompleteDownloadList
+            // This also runs when the key was not found, with an empty list. OnCompleteDownloadList
             // reads that list.
             yield return StartCoroutine( OnCompleteDownloadList( list_name, new_download_list, callback ) );
         }
