@@ -778,7 +778,7 @@ namespace Academy.Story
 
 		private IEnumerator StoryReadStartAPI()
 		{
-			if (StoryManager.is_tutorial_book)
+			if (!StoryManager.is_tutorial_book)
 			{
 				StoryReadStartAPI api = new StoryReadStartAPI(this);
 				List<API.Chapter> chapter_list = GameSystem.user.story_data.chapters_info_;
@@ -1014,13 +1014,13 @@ namespace Academy.Story
 
 		public IEnumerator CSLogIntrocudeAPI(int character_id)
 		{
-			// The id is stored before the early exit and cleared only on success.
+			// The id is stored after the early exit and cleared only on success.
 			// is_busy_cslog_introduce reads this field.
-			this.cslog_character_id_ = character_id;
 			if(!StoryManager.is_introduce_story || character_id == 0)
 			{
 				yield break;
 			}
+			this.cslog_character_id_ = character_id;
 
 			CSLogAPI api = new CSLogAPI(this);
 			API.CSLogPostData data = new API.CSLogPostData();
