@@ -32,6 +32,7 @@ namespace Academy
 			// エフェクトの読み込み
 			public void LoadEffect( string filename , Transform target )
 			{
+				gameObject.SetActive( true );
 				StartCoroutine( LoadTextureCoroutine( filename, target ) );
 			}
 
@@ -148,7 +149,8 @@ namespace Academy
 				effect_transform_		= obj.transform;
 				
 				// body存在チェック
-				animator_				= effect_transform_.FindChild( "body" ).GetComponent<Animator>();
+				Transform body			= effect_transform_.FindChild( "body" );
+				animator_				= body != null ? body.GetComponent<Animator>() : null;
 
 
 				// 拡大率を逆算する
@@ -219,9 +221,8 @@ namespace Academy
 			// ループ終了
 			public void LoopEnd()
 			{
-				if ( effect_game_object_ != null )
+				if ( effect_game_object_ != null && animator_ != null )
 				{
-					// Only effect_game_object_ is checked; animator_ is assumed non-null here.
 					animator_.SetTrigger( "LoopEnd" );
 				}
 			}
