@@ -2168,6 +2168,8 @@ namespace Academy.Summon
                 case SummonState.SPArcanaEvolutionAnima:
                 case SummonState.SPArcanaScaleAnima:
                 case SummonState.SPArcanaPopup:
+                case SummonState.ArcanaArrivalEffect:
+                case SummonState.SsRareWait:
                     break;
 
                 case SummonState.FadeInWait:
@@ -2231,7 +2233,6 @@ namespace Academy.Summon
                         FadeInArcanaChange();
                     } break;
 
-                case SummonState.ArcanaArrivalEffect:
                 case SummonState.EndSummon:
                 default:
                     {
@@ -2753,10 +2754,10 @@ namespace Academy.Summon
         /// <param name="flag"></param>
         private void ClosePopup(int flag)
         {
-            // The week effect is restored for the current view count after the black layer used
-            // for the SP popup is removed.
+            // The week effect is restored for the card on screen (arcana_view_count_ - 1) after
+            // the black layer used for the SP popup is removed.
             GameSystem.fade_controller.BackOff(FadeController.BackType.kBlack);
-            ActiveWeekEffect(true, GameSystem.arcana_manager.GetArcanaData((int)api_summon_data_.get_arcana[arcana_view_count_].arcanaId));
+            ActiveWeekEffect(true, GameSystem.arcana_manager.GetArcanaData((int)api_summon_data_.get_arcana[arcana_view_count_ - 1].arcanaId));
         }
 
         /// <summary>
