@@ -285,7 +285,7 @@ namespace Academy.Summon
             // space.
             if (SummonUtility.EnableMultiSummon(cost_data))
             {
-                BalloonSizeSet((int)BalloonSize.Top);
+                BalloonSizeSet((int)BalloonSize.SummonMulti);
                 accounting_one_button_.gameObject.SetActive(true);
                 accounting_multi_button_.gameObject.SetActive(true);
                 probability_button_.gameObject.SetActive(true);
@@ -315,7 +315,7 @@ namespace Academy.Summon
             }
             else
             {
-                BalloonSizeSet((int)BalloonSize.Top);
+                BalloonSizeSet((int)BalloonSize.OneSummon);
                 accounting_one_button_.gameObject.SetActive(true);
                 probability_button_.gameObject.SetActive(true);
                 accounting_multi_button_.gameObject.SetActive(false);
