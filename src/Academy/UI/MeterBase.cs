@@ -74,6 +74,8 @@ namespace Academy.UI
 			// tween going from wherever it currently is.
 			if (-1.0f < in_start_value) {
 				temp_value_ = in_start_value;
+				before_valie_ = in_start_value;
+				add_value_ = 0.0f;
 				DisplayMeter ();
 			}
 
@@ -103,9 +105,9 @@ namespace Academy.UI
 		public void ToNewest(){
 			before_valie_ += add_value_;
 			add_value_ = 0;
-			// This divides by MaxValue, so temp_value_ becomes 0..1 rather than 0..100 as
+			// This sets temp_value_ straight to the target, on the same 0..100 scale as
 			// everywhere else in this class.
-			temp_value_ = meter_value_/MaxValue;
+			temp_value_ = meter_value_;
 			
 			DisplayMeter();
 		}
