@@ -78,7 +78,7 @@ namespace Academy.UICommon
 		{
 			// Places the bar at the clip region's right edge, inset by the bar width, at the
 			// region's vertical center.
-			in_scroll_bar.transform.localPosition = new UnityEngine.Vector3(this.ui_panel_.finalClipRegion.z / 2f - this.ui_panel_.finalClipRegion.x - in_scroll_bar_width_size, this.ui_panel_.finalClipRegion.y, 0f);
+			in_scroll_bar.transform.localPosition = new UnityEngine.Vector3(this.ui_panel_.finalClipRegion.z / 2f + this.ui_panel_.finalClipRegion.x - in_scroll_bar_width_size, this.ui_panel_.finalClipRegion.y, 0f);
 			this.ui_scrolle_view_.verticalScrollBar = in_scroll_bar;
 			this.SwitchScrollBar();
 		}
