@@ -39,6 +39,7 @@ namespace UI
 
         private bool is_play_ = false;
         private Vector3 default_pos_ = new Vector3();
+        private bool has_default_pos_ = false;
 
 
         public void MoveStart()
@@ -47,15 +48,16 @@ namespace UI
             if(is_play_) return ;
             if( is_default_pos_ )
             {
-                // A y of 0 means no position is stored yet, so the first call stores it and later
+                // The first call stores the position and later
                 // calls snap back to it.
-                if( default_pos_.y != 0 ) 
+                if( has_default_pos_ ) 
                 {
                     transform.localPosition = default_pos_;
                 }
                 else
                 {
                     default_pos_ = transform.localPosition;
+                    has_default_pos_ = true;
                 }
             }
             Hashtable param = new Hashtable();
@@ -117,13 +119,14 @@ namespace UI
         {
             if (debug_)
             {
-                if ( default_pos_.y != 0 ) 
+                if ( has_default_pos_ ) 
                 {
                     transform.localPosition = default_pos_;
                 }
                 else
                 {
                     default_pos_ = transform.localPosition;
+                    has_default_pos_ = true;
                 }
                 MoveStop();
                 is_play_ = false;
