@@ -104,18 +104,19 @@ namespace Academy
 
 			for (int i = 0; i < _uList.Count; i++)
 			{
+				List<int> rowSkills = new List<int>(_uList[i].skills);
+
 				// ラッキースキルを除外
-				if (_uList[i].skills.Exists(x => x == 1))
+				if (rowSkills.Exists(x => x == 1))
 				{
-					// This removes 1 from the shared table row itself, so later calls to GetSkill
-					// or GetAllSkills no longer see it.
-					_uList[i].skills.Remove(1);
+					// This removes 1 from a copy of the table row, so the shared row keeps it.
+					rowSkills.Remove(1);
 				}
 
 				// スキル項目を追加
-				for (int o = 0; o < _uList[i].skills.Count; o++)
+				for (int o = 0; o < rowSkills.Count; o++)
 				{
-					int skillResult = _uList[i].skills[o];
+					int skillResult = rowSkills[o];
 					skills.Add(skillResult);
 				}
 			}
