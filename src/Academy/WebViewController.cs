@@ -50,6 +50,8 @@ namespace Academy
 
         #region Control
         bool update_enabled_ = true;
+        /// <summary>Header width before Init changes it.</summary>
+        int header_base_width_ = -1;
         #endregion
 
         #region UI Parts
@@ -121,12 +123,16 @@ namespace Academy
         public void Init(bool fullScreen = true, System.Action callback = null, bool in_openLinksInExternalBrowserATS = true, bool in_openLinksInExternalBrowser = false)
         {
             isFullScreen = fullScreen;
+            if (header_base_width_ < 0)
+            {
+                header_base_width_ = header.width;
+            }
 
             if (isFullScreen)
             {
-                // This shrinks the header on every full-screen Init, so calling Init again keeps
-                // narrowing it by 40 each time.
-                header.width = header.width - 40;
+                // The header is set 40 narrower than its original width, so calling Init again
+                // gives the same width.
+                header.width = header_base_width_ - 40;
                 Vector3 pos = UICamera.mainCamera.WorldToScreenPoint(header.worldCorners[1]);
                 //サイズが指定されていない時は余白調整する
                 if (null != top_ && null != bottom_)
