@@ -12,6 +12,8 @@ public class BigArcanaAppearToggleItme : MonoBehaviour {
     [SerializeField] UILabel label_;
     [SerializeField] UILabel none_label_;
 
+    bool check_flag_applied_ = false;
+
     public BigArcanaSchedule big_arcana_schedule {
         get {
             return big_arcana_schedule_;
@@ -35,6 +37,7 @@ public class BigArcanaAppearToggleItme : MonoBehaviour {
             ActiveSchedule(true);
             label_.text = string.Format("{0} ～ {1}時", big_arcana_schedule_.startAppearTime, big_arcana_schedule_.endAppearTime);
             toggle_.Set(big_arcana_schedule_.checkFlag);
+            check_flag_applied_ = true;
         }
     }
 
@@ -44,9 +47,10 @@ public class BigArcanaAppearToggleItme : MonoBehaviour {
         toggle_ = toggle_ ?? GetComponentInChildren<UIToggle>();
         label_ = label_ ?? GetComponentInChildren<UILabel>();
 
-        // This sets the toggle to on when Start runs. If SetSchedule ran earlier, its checkFlag is
-        // overwritten here.
-        toggle_.Set(true);
+        // This sets the toggle to on when Start runs, unless SetSchedule already applied a checkFlag.
+        if (!check_flag_applied_) {
+            toggle_.Set(true);
+        }
 
     }
 
