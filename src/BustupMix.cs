@@ -168,10 +168,10 @@ public class BustupMix : MonoBehaviour
 
     // All accessory switches were turned off above, so an accessory from an earlier bustup stays
     // hidden unless this one sets it again.
-    material_.SetTexture(Body, container[tex_body]);
-    material_.SetTexture(Face, container[tex_face]);
-    material_.SetTexture(Front, container[tex_front]);
-    material_.SetTexture(Back, container[tex_back]);
+    material_.SetTexture(Body, GetCachedTex(tex_body));
+    material_.SetTexture(Face, GetCachedTex(tex_face));
+    material_.SetTexture(Front, GetCachedTex(tex_front));
+    material_.SetTexture(Back, GetCachedTex(tex_back));
 
     if (bustup_.accessoryMouthId != string.Empty)
       SetAcceTex(Acce_Mouth, tex_acce_mouth);
@@ -181,6 +181,12 @@ public class BustupMix : MonoBehaviour
 
     if (bustup_.accessoryHairId != string.Empty)
       SetAcceTex(Acce_Hair, tex_acce_hair);
+  }
+
+  private static Texture2D GetCachedTex(string tex_name)
+  {
+    Texture2D tex;
+    return tex_name != null && container.TryGetValue(tex_name, out tex) ? tex : null;
   }
 
   /// <summary>
