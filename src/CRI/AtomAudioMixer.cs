@@ -178,7 +178,8 @@ namespace CRI
         protected virtual IEnumerator PlayCheck()
         {
             isPlaying = PlayStatus.Playing;
-            while (player_.GetStatus() != CriAtomExPlayer.Status.PlayEnd)
+            yield return null;
+            while (player_.GetStatus() == CriAtomExPlayer.Status.Prep || player_.GetStatus() == CriAtomExPlayer.Status.Playing)
             {
                 yield return null;
             }
