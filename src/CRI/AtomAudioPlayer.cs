@@ -104,8 +104,10 @@ namespace CRI
             {
                 Object.Destroy(atom_mixer);
             }
+            mixer_list.Clear();
             Object.Destroy(sound_speaker);
             CriAtomEx.UnregisterAcf();
+            isInit = false;
         }
 
         public static void _setSheetData(string in_sheet_name, string in_acb_path)
