@@ -128,11 +128,11 @@ namespace FSM
 		                    Debug.LogWarning("***** ErrorCode : " + in_response.error.code);
 		                    Debug.LogWarning("***** ErrorMessage : " + in_response.error.messages);
 		                } else {
-		                    // A failure with no error block gets error code -1 and a replacement
-		                    // message list, so failure handlers always see a non-null error.
+		                    // A failure with no error block gets an error with code -1 and a placeholder
+		                    // message, so failure handlers always see a non-null error.
 		                    in_response.error = new ErrorData();
 		                    in_response.error.code = -1;
-		                    in_response.messages = new string[]{ "***** RequestCallBack in_response.error null create! code -1 *****" };
+		                    in_response.error.messages = new string[]{ "***** RequestCallBack in_response.error null create! code -1 *****" };
 		                }
 		            } else {
 		                // A null response is replaced with a new one carrying code -1, so failure
@@ -219,14 +219,20 @@ namespace FSM
 		/// </summary>
 		public void NextState()
 		{
+			// This needs an earlier SetState<T, N>; with next_state_ null, nothing changes.
+			if (next_state_ == null) {
+				DebugLog( LogType.WARNING, "NextState::next state is null");
+				return;
+			}
+
 			if (mainState != null) {
 				mainState.OnExit();
 				mainState = null;
 			}
 			
-			// This needs an earlier SetState<T, N>; with next_state_ null, the next line throws.
-			// After it runs, next_state_ still points to the entered state.
+			// The pending state is used once and then cleared.
 			mainState = next_state_;
+			next_state_ = null;
 			mainState.state_machine = this;
 			mainState.OnEnter();
 		}
