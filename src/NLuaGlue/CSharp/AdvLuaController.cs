@@ -579,7 +579,7 @@ namespace NLuaGlue.CSharp
         private static int ScrollToPositionX (ILuaState lua) {
             var self = GetSelf (lua);
             if (self == null) { return lua.L_Error ("ScrollToPositionX() is not static."); }
-            float worldX = lua.ToInteger (2);
+            float worldX = (float) lua.ToNumber (2);
             var speed = (float) lua.ToNumber (3);
             var blockInput = lua.ToBoolean (4);
             var offsetFactor = (float) lua.ToNumber (5);
