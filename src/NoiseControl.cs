@@ -58,6 +58,7 @@ public class NoiseControl : MonoBehaviour {
 
   void Update()
   {
+    if(material == null) return;
     material.SetFloat(variableAmplitude,amplitude);
     material.SetFloat(variableSpeed,speed);
     material.SetFloat(variableNoiseSpeed,noiseSpeed);
