@@ -39,11 +39,11 @@ public class UniWebViewEdgeInsets {
     }
 
     public static bool operator == (UniWebViewEdgeInsets inset1, UniWebViewEdgeInsets inset2) {
-        return inset1.Equals (inset2);
+        return object.Equals (inset1, inset2);
     }
 
     public static bool operator != (UniWebViewEdgeInsets inset1, UniWebViewEdgeInsets inset2) {
-        return !inset1.Equals (inset2);
+        return !object.Equals (inset1, inset2);
     }
 
 }
@@ -60,7 +60,7 @@ public struct UniWebViewMessage {
 
             string rawPath = "";
             for (int i = 1; i < schemaSep.Length; i++) {
-                rawPath += schemaSep[i];
+                rawPath += (i > 1 ? "://" : "") + schemaSep[i];
             }
 
             string[] pathSep = rawPath.Split("?"[0]);
