@@ -103,7 +103,7 @@ public class WWWClient : System.IDisposable
 			using (var reader = new System.IO.StreamReader(response_stream, Encoding.UTF8))
 			{
 				this.text = reader.ReadToEnd();
-				this.bytes = Encoding.ASCII.GetBytes(text);
+				this.bytes = Encoding.UTF8.GetBytes(text);
 				wr.Close();
 				reader.Close();
 				response_stream.Close();
