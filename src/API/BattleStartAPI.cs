@@ -447,8 +447,8 @@ namespace API
 
                 if (battle_environment.battle_type == 2)
                 {
-                    // For type 2 the enemy record takes the reported current hp, not maxHp.
-                    enemy_arcana_data.hp = (int)data.arcana.hp;
+                    // For type 2 the enemy record takes the current hp as clamped above, not maxHp.
+                    enemy_arcana_data.hp = battle_environment.enemy_hp;
                     AppGameData.temporary.arcana_battle_container.BigArcanaCurrentTime = data.currentTime;
                     AppGameData.temporary.arcana_battle_container.BigArcanaEndTime = data.appearTimeEndUNIXTime;
                 }
