@@ -1028,6 +1028,9 @@ namespace Academy.ArcanaBattle
 			arcana_detail_ = null;
 			detail_count_ = 0;
 			loading_ = null;
+			if (movie_player != null) {
+				Destroy(movie_player.gameObject);
+			}
 			movie_player = null;
 			_parent = null;
 			list_ = null;
