@@ -324,16 +324,15 @@ namespace Academy.ClassRoom
                     // request type.
                     if (ranking_list_.item_list[ranking_list_.item_list.Count - 1].isAllRanking)
                     {
-                        // Asks for the 10 ranks just above the top row, e.g. top row rank 15
-                        // requests ranks 5 to 14. Top rank 5 gives a start of -5; the request is
-                        // not clamped here.
-                        l_clsss_api = ClassRankingConnection(ranking_list_.item_list[0].rank - UPDATE_TOP_ITEM_MAX,
-                                UPDATE_TOP_ITEM_MAX);
+                        // Asks for up to 10 ranks just above the top row, from rank 1 at the
+                        // lowest, e.g. top row rank 15 requests 5 to 14 and rank 5 requests 1 to 4.
+                        l_clsss_api = ClassRankingConnection(Math.Max(1, ranking_list_.item_list[0].rank - UPDATE_TOP_ITEM_MAX),
+                                Math.Min(UPDATE_TOP_ITEM_MAX, ranking_list_.item_list[0].rank - 1));
                     }
                     else
                     {
-                        l_clsss_api = ClassRankingConnection(ranking_list_.item_list[0].classRankIdRank - UPDATE_TOP_ITEM_MAX,
-                                UPDATE_TOP_ITEM_MAX);
+                        l_clsss_api = ClassRankingConnection(Math.Max(1, ranking_list_.item_list[0].classRankIdRank - UPDATE_TOP_ITEM_MAX),
+                                Math.Min(UPDATE_TOP_ITEM_MAX, ranking_list_.item_list[0].classRankIdRank - 1));
                     }
 
                     yield return StartCoroutine(l_clsss_api.RequestToPost());
@@ -347,13 +346,13 @@ namespace Academy.ClassRoom
                     API.ClassPrivateRankingAPI l_private_api = null;
                     if (ranking_list_.item_list[ranking_list_.item_list.Count - 1].isAllRanking)
                     {
-                        l_private_api = PrivateRankingConnection(ranking_list_.item_list[0].rank - UPDATE_TOP_ITEM_MAX,
-                                UPDATE_TOP_ITEM_MAX);
+                        l_private_api = PrivateRankingConnection(Math.Max(1, ranking_list_.item_list[0].rank - UPDATE_TOP_ITEM_MAX),
+                                Math.Min(UPDATE_TOP_ITEM_MAX, ranking_list_.item_list[0].rank - 1));
                     }
                     else
                     {
-                        l_private_api = PrivateRankingConnection(ranking_list_.item_list[0].classRankIdRank - UPDATE_TOP_ITEM_MAX,
-                                UPDATE_TOP_ITEM_MAX);
+                        l_private_api = PrivateRankingConnection(Math.Max(1, ranking_list_.item_list[0].classRankIdRank - UPDATE_TOP_ITEM_MAX),
+                                Math.Min(UPDATE_TOP_ITEM_MAX, ranking_list_.item_list[0].classRankIdRank - 1));
                     }
 
                     yield return StartCoroutine(l_private_api.RequestToPost());
