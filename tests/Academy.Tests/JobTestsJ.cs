@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using Academy.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Academy.Tests
+{
+	/// <summary>
+	/// The prophecy push opt-in against a server that rejects the save, and the mutation effect of a
+	/// major battle when its bundle is missing, on JobTestsA's scene set-up.
+	/// </summary>
+	public partial class JobTestsA
+	{
+		[Fact]
+		public void TheProphecyPushOptInStopsResendingASaveTheServerKeepsRejecting()
+		{
+			GameTextBank.GameTextList.Load(@"[{""scene"":""Prophecy"",""tag"":""-"",""text"":""""},{""scene"":""Battle"",""tag"":""-"",""text"":""""},
+{""scene"":""Twitter"",""tag"":""-"",""text"":""""},{""scene"":""LINE"",""tag"":""-"",""text"":""""},{""scene"":""Facebook"",""tag"":""-"",""text"":""""}]");
+			CRI.AtomAudioPlayer.SetSoundData(kCues, @"[{""sheet_name"":""PROPHECY_BATTLE_LIGHT"",""cue_name"":""bell""}]", "[]");
+			AppGameData.temporary.select_prophecy_data = new GameData.ProphecyData();
+			Prophecy.ProphecyManager manager = Make<Prophecy.ProphecyManager>(null, false);
+			typeof(Common.ManagerBase<Prophecy.ProphecyController>).GetProperty("scene_controller_").SetValue(manager, Make<Prophecy.ProphecyController>(null, false));
+			Prophecy.ProphecyPopup popup = Make<Prophecy.ProphecyPopup>(p =>
+			{
+				Set(p, "manager_", manager);
+				Set(p, "answer_data_", new List<GameData.ProphecyAnswerData> { new GameData.ProphecyAnswerData { answer_word = "yes" } });
+				GameObject effect = Child("effect", p.transform);
+				effect.SetActive(false);
+				Set(Get<Prophecy.SelectAnswer>(p, "select_answer_"), "answer_view_eff_obj_", effect);
+				Set(p.jyan_popup.jyan_move, "animation_", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
+				Set(p.jyan_popup.jyan_move, "point_list_", new List<Vector3> { Vector3.zero, Vector3.one });
+			});
+			using (Api(@"{""code"":0,""optionLoad"":{""bigArcanaPushNoticeFlag"":1,""openAnswerPushNoticeFlag"":0,""friendBigArcanaPushNoticeFlag"":2}}"))
+			{
+				API.OptionLoadAPI load = new API.OptionLoadAPI(system_);
+				system_.StartCoroutine(load.RequestToPost());
+				RunUntil(() => load.data != null);
+			}
+			popup.AnswerMoveEndPopup();
+			RunFrames(30);
+
+			// Code 20147 (no morning or afternoon time checked) comes back for the same settings each time.
+			using ApiServer api = Api(@"{""code"":20147}");
+			Get<ButtonTemplate>(Get<object>(popup, "push_state_param_"), "push_button_").CallDelegate();
+			Get<ButtonTemplate>(Get<Prophecy.AnswerPopupChoices>(popup, "popup_button_"), "next_button_").CallDelegate();
+			RunUntil(() => api.paths.Count > 2, 3);
+
+			Assert.Equal(2, api.paths.Count);
+			Assert.All(api.paths, path => Assert.EndsWith("/option/save", path));
+			Assert.Equal(0, AppGameData.temporary.open_answer_push_notice_flag_);
+		}
+
+		[Fact]
+		public void AMutationEffectWhoseBundleIsMissingStillLetsTheBattleGoOn()
+		{
+			Arcana.MutateEffect effect = Make<Arcana.MutateEffect>();
+			bool created = false;
+			effect.Create(3002, () => created = true);
+			RunUntil(() => created, 5);
+
+			Assert.True(created);
+		}
+	}
+}
