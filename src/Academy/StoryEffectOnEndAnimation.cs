@@ -37,6 +37,12 @@ namespace Academy
 
 			private IEnumerator SetupStateTimerCoroutine()
 			{
+				// An effect without a body has no animator to time.
+				if ( animator_ == null )
+				{
+					yield break;
+				}
+
 				playing_ = true;
 
 				var state_info = animator_.GetCurrentAnimatorStateInfo( 0 );
