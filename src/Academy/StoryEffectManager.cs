@@ -37,8 +37,7 @@ namespace Academy
 				
 
 				new_effect = Instantiate( prefab_ ) as StoryEffectObject;
-				// The effect stays inactive until loading finishes; OnLoadCompletedTexture
-				// activates it.
+				// LoadEffect activates the effect again to run its load.
 				new_effect.gameObject.SetActive( false );
 
 
