@@ -5233,7 +5233,7 @@ namespace Academy.SpecialEvent
                     // Only {0} is kept in the template, so all voted-reward names share one
                     // placeholder, one per line.
                     string text = owner.GetEventTextBack("EVENT_GET_SP_REWARD").Replace("\n{1}", string.Empty);
-                    if (bonus_data.presentList != null)
+                    if (bonus_data.presentList != null && bonus_data.presentList.Count > 0)
                     {
                         for (int i = 0; i < bonus_data.presentList.Count; i++)
                         {
