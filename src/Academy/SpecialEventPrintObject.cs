@@ -112,11 +112,10 @@ namespace Academy
 
 					string msg = GameTextBank.GameTextList.GetTable("Event", "EVENT_PRINT_REWARD_INFO_FMT").text;
 
-					// Five slots because the reward format takes five placeholders; a presentList
-					// longer than five would throw IndexOutOfRangeException here, and unused slots
-					// stay empty strings.
+					// Five slots because the reward format takes five placeholders; names past
+					// the fifth are left out, and unused slots stay empty strings.
 					string[] reward_text = { "", "", "", "", "" };
-					for (int i = 0; i < print_task.presentList.Count; i++) {
+					for (int i = 0; i < print_task.presentList.Count && i < reward_text.Length; i++) {
 						reward_text[i] = print_task.presentList[i].rewardName;
 					}
 
