@@ -192,8 +192,8 @@ namespace Academy.ClassRoom
                     switch (in_response.code)
                     {
                         case -1:
-                            // The layer opened for the popup is not closed before the retry, and
-                            // OnEnter opens another one.
+                            // The layer opened for the popup is closed, as OnEnter opens another one.
+                            GameSystem.button_controller.BackLayer();
                             state_machine.SetState<BoardDataConnection>();
                             break;
                         default:
@@ -1973,6 +1973,7 @@ namespace Academy.ClassRoom
                     switch (in_response.code)
                     {
                         case -1:
+                            GameSystem.button_controller.BackLayer();
                             state_machine.SetState<TweetsDataConnection>();
                             break;
                         default:
