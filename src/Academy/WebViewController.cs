@@ -13,14 +13,14 @@ namespace Academy
         /// This is the signature used to forward page messages that this class does not handle
         /// itself.
         /// </summary>
-        public delegate void aa(UniWebView webView ,UniWebViewMessage message);
+        public delegate void ReceivedMessageCallback(UniWebView webView ,UniWebViewMessage message);
         /// <summary>アップデートボタンコールバック</summary>
         public PushCallback update_call_back;
         /// <summary>フォワードコールバック</summary>
         public PushCallback forward_call_back;
         /// <summary>バックコールバック</summary>
         public PushCallback back_call_back;
-        public aa received_message;
+        public ReceivedMessageCallback received_message;
         [SerializeField]
         private UIPanel panel;
         [SerializeField]
