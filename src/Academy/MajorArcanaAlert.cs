@@ -365,9 +365,9 @@ namespace Academy
 			GameSystem.fade_controller.BackOn(UI.FadeController.BackType.kBlack,0,0,0.7f,Mathf.Clamp(chara_window_.panel.sortingOrder+1,0,1000));
 			
 			yield return StartCoroutine(stage.viewPpRightCancelAndPpbarRightUI(0,
-			                                                                   new ArcanaBattle.BattleStage.func(battle_usePP),
-			                                                                   new ArcanaBattle.BattleStage.func(battle_useRight),
-			                                                                   new ArcanaBattle.BattleStage.func(battle_cancel),
+			                                                                   new ArcanaBattle.BattleStage.StageCallback(battle_usePP),
+			                                                                   new ArcanaBattle.BattleStage.StageCallback(battle_useRight),
+			                                                                   new ArcanaBattle.BattleStage.StageCallback(battle_cancel),
 			                                                                   "Major"
 			                                                                   )
 			            );

@@ -14,7 +14,7 @@ namespace Academy.ArcanaBattle
 	[AddComponentMenu("ArcanaBattle/BattleStage")]
 	public class BattleStage : MonoBehaviour
 	{
-		public delegate void func(int flag);
+		public delegate void StageCallback(int flag);
 
 		[SerializeField] private UIPanel			panel_;
 		[SerializeField] private UIGrid				stage_grid_;
@@ -37,16 +37,16 @@ namespace Academy.ArcanaBattle
 		private int						error_code_;
 		private int						selected_index_ = -1;
 		private List<ButtonTemplate>	stage_buttons_ = new List<ButtonTemplate>();
-		private func					choice_func_;
-		private func					pay_pp_func_;
-		private func					pay_right_func_;
-		private func					pay_cancel_func_;
-		private func					back_func_;
+		private StageCallback			choice_func_;
+		private StageCallback			pay_pp_func_;
+		private StageCallback			pay_right_func_;
+		private StageCallback			pay_cancel_func_;
+		private StageCallback			back_func_;
 
 		/// <summary>
 		/// 戦場の一覧を取得する. 結果は getErrorCode: 0 一覧を取得 1 戦闘権を使って開始 それ以外 エラー
 		/// </summary>
-		public IEnumerator loadStageData(int useTicket, bool escapeBigArcana, func on_end = null)
+		public IEnumerator loadStageData(int useTicket, bool escapeBigArcana, StageCallback on_end = null)
 		{
 			list_ = null;
 			GetStageListAPI api = new GetStageListAPI(this);
@@ -89,7 +89,7 @@ namespace Academy.ArcanaBattle
 		/// <summary>
 		/// 一覧を開く
 		/// </summary>
-		public void open(bool is_open, func choice, func back, func close)
+		public void open(bool is_open, StageCallback choice, StageCallback back, StageCallback close)
 		{
 			choice_func_ = choice;
 			back_func_ = back;
@@ -129,13 +129,13 @@ namespace Academy.ArcanaBattle
 		/// With yesno_only the list is not shown and the first stage goes straight to the confirm.
 		/// The close button acts as back.
 		/// </summary>
-		public void open(bool is_open, bool yesno_only, int flag, func choice, func yes, func no, func back)
+		public void open(bool is_open, bool yesno_only, int flag, StageCallback choice, StageCallback yes, StageCallback no, StageCallback back)
 		{
 			if (flag != 0 || getList() == null)
 			{
 				return;
 			}
-			func confirm = index =>
+			StageCallback confirm = index =>
 			{
 				if (null != choice)
 				{
@@ -154,7 +154,7 @@ namespace Academy.ArcanaBattle
 		/// <summary>
 		/// はい・いいえを選ばせる
 		/// </summary>
-		public IEnumerator viewYesNo(bool is_view, func yes, func no)
+		public IEnumerator viewYesNo(bool is_view, StageCallback yes, StageCallback no)
 		{
 			yes_button_.SetDelegate(flag => { yesno_popup_.SetActive(false); yes(selected_index_); });
 			no_button_.SetDelegate(flag => { yesno_popup_.SetActive(false); no(selected_index_); });
@@ -206,7 +206,7 @@ namespace Academy.ArcanaBattle
 		/// <summary>
 		/// PP・戦闘権・キャンセルを選ばせる
 		/// </summary>
-		public IEnumerator viewPpRightCancel(int index, func use_pp, func use_right, func use_cancel, string text_scene)
+		public IEnumerator viewPpRightCancel(int index, StageCallback use_pp, StageCallback use_right, StageCallback use_cancel, string text_scene)
 		{
 			selected_index_ = index;
 			pay_pp_func_ = use_pp;
@@ -242,7 +242,7 @@ namespace Academy.ArcanaBattle
 		/// <summary>
 		/// PPのバーと戦闘権の数も出して選ばせる
 		/// </summary>
-		public IEnumerator viewPpRightCancelAndPpbarRightUI(int index, func use_pp, func use_right, func use_cancel, string text_scene)
+		public IEnumerator viewPpRightCancelAndPpbarRightUI(int index, StageCallback use_pp, StageCallback use_right, StageCallback use_cancel, string text_scene)
 		{
 			setPP();
 			right_label_.text = GameSystem.user.item_data.battle_right.ToString();
