@@ -70,8 +70,8 @@ namespace Academy.Common
         private List<Transform> item_transforms;
         private List<PulldownItem> item_scripts;
 
-        public delegate void func(int index);
-        private func enter, cancel;
+        public delegate void SelectCallback(int index);
+        private SelectCallback enter, cancel;
 
         private bool is_close = true;
         int select_item;
@@ -138,7 +138,7 @@ namespace Academy.Common
         /// <summary>
         /// 初期化処理
         /// </summary>
-        public void init(func enterAction, func cancelAction)
+        public void init(SelectCallback enterAction, SelectCallback cancelAction)
         {
             // Callbacks are stored before dest(), which clears only button delegates, so repeated
             // init calls rebind cleanly.
