@@ -150,7 +150,7 @@ namespace Academy.ArcanaBattle
 
                 // These seeds are saved on the round stack so the round can be replayed with the
                 // same randomness. Stream 9 is read here without being reseeded in the loop above.
-                battle_stack_.arousalRandSeed = randoms_[10].seed;
+                battle_stack_.arousalRandSeed = randoms_[rand_arousal].seed;
                 battle_stack_.avoidRandSeed = randoms_[9].seed;
                 battle_stack_.chargeByRoundRandSeed = (int)GetBaseSeed(0, turn, RandmeName.RoundSkillPointUp);
                 battle_stack_.predictCharge = Controller_.player_command.prophecy_up_ ? 1 : 0;
@@ -204,12 +204,12 @@ namespace Academy.ArcanaBattle
                     // When the enemy has not enough skill points but its first planned action has
                     // skill_num 6, that action is rebuilt as an ordinary action and the skill
                     // points are reset to 0.
-                    if (id == 4 && ProphecyResult == false)
+                    if (id == enemy_id && ProphecyResult == false)
                     {
                         if (simulate_param_list_[id].GetCurrentSkillPoint() < max_skill_point
                             && turn_stacks_[id].action_stack[turn].skills.Count > 0
                             && turn_stacks_[id].action_stack[turn].skills[0].actions.Count > 0
-                            && turn_stacks_[id].action_stack[turn].skills[0].actions[0].skill_num == 6)
+                            && turn_stacks_[id].action_stack[turn].skills[0].actions[0].skill_num == special_skill)
                         {
                             BattleSkillStack on = GetSkillOnec(id, turn, 0, -1, -1);
                             // When the second planned entry is a chain skill, the first entry is
@@ -228,7 +228,7 @@ namespace Academy.ArcanaBattle
                                 var chainplaynum = chainskilldata.max_value;
                                 // A chain skill is preceded by a leader entry that repeats
                                 // max_value times, and the chain entry moves to index 1.
-                                BattleSkillStack op = GetSkillOnec(id, turn, ln, 6, chainplaynum);
+                                BattleSkillStack op = GetSkillOnec(id, turn, ln, special_skill, chainplaynum);
                                 turn_stacks_[id].action_stack[turn].skills[0] = op;
                                 turn_stacks_[id].action_stack[turn].skills.Insert(1, on);
                             }
@@ -295,7 +295,7 @@ namespace Academy.ArcanaBattle
                             && turn_stacks_[id].action_stack[turn].skills.Count > 0
                             && turn_stacks_[id].action_stack[turn].skills[0].actions.Count > 0)
                         {
-                            BattleSkillStack oo = GetSkillOnec(id, turn, 0, 6, -1);
+                            BattleSkillStack oo = GetSkillOnec(id, turn, 0, special_skill, -1);
                             if (turn_stacks_[id].action_stack[turn].skills.Count > 1
                                 && this.isChainSkill(turn_stacks_[id].action_stack[turn].skills[1].actions[0].skill_id))
                             {
@@ -307,7 +307,7 @@ namespace Academy.ArcanaBattle
                                 var chainskilldata = SkillManager.GetSkillData(oo.actions[0].skill_id);
 
                                 var chainplaynum = chainskilldata.max_value;
-                                BattleSkillStack op = GetSkillOnec(id, turn, ln, 6, chainplaynum);
+                                BattleSkillStack op = GetSkillOnec(id, turn, ln, special_skill, chainplaynum);
                                 turn_stacks_[id].action_stack[turn].skills[0] = op;
                                 turn_stacks_[id].action_stack[turn].skills.Insert(1, oo);
                             }
@@ -326,10 +326,10 @@ namespace Academy.ArcanaBattle
 
                     // An ally special fires only when the ally has at least one planned action.
                     // Otherwise the request is dropped further down.
-                    if (id < 4 && simulate_param_list_[id].use_skill == true
+                    if (id < enemy_id && simulate_param_list_[id].use_skill == true
                         && turn_stacks_[id].action_stack[turn].skills.Count > 0)
                     {
-                        BattleSkillStack oo = GetSkillOnec(id, turn, 0, 6, -1);
+                        BattleSkillStack oo = GetSkillOnec(id, turn, 0, special_skill, -1);
                         if (turn_stacks_[id].action_stack[turn].skills.Count > 1
                             && this.isChainSkill(turn_stacks_[id].action_stack[turn].skills[1].actions[0].skill_id))
                         {
@@ -341,7 +341,7 @@ namespace Academy.ArcanaBattle
                             var chainskilldata = SkillManager.GetSkillData(oo.actions[0].skill_id);
 
                             var chainplaynum = chainskilldata.max_value;
-                            BattleSkillStack op = GetSkillOnec(id, turn, ln, 6, chainplaynum);
+                            BattleSkillStack op = GetSkillOnec(id, turn, ln, special_skill, chainplaynum);
                             turn_stacks_[id].action_stack[turn].skills[0] = op;
                             turn_stacks_[id].action_stack[turn].skills.Insert(1, oo);
                         }
@@ -376,7 +376,7 @@ namespace Academy.ArcanaBattle
                             turn_stacks_[id].action_stack[turn].action_count = 1;
                         }
                     }
-                    else if (id < 4 && simulate_param_list_[id].use_skill == true)
+                    else if (id < enemy_id && simulate_param_list_[id].use_skill == true)
                     {
                         simulate_param_list_[id].use_skill = false;
                         active_p[id].use_skill = false;
@@ -498,7 +498,7 @@ namespace Academy.ArcanaBattle
                         current_action_stack = null;
                     }
 
-                    if ((null != current_action_stack) && (current_action_stack.id < 5))
+                    if ((null != current_action_stack) && (current_action_stack.id < player_id))
                     {
                         var arcana = GetArcanaData(current_action_stack.id);
                         if (ArcanaProperty.isAutoRecovery(arcana))

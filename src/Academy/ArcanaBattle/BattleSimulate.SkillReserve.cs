@@ -34,7 +34,7 @@ namespace Academy.ArcanaBattle
             //アルカナ以外
             SkillData skill_data = Academy.Skill.SkillManager.GetSkillData(skill_id);
 
-            int target_type = SimulateCommon.GetTargetType(5, skill_data);
+            int target_type = SimulateCommon.GetTargetType(player_id, skill_data);
             // A zero or negative attack_count from the data still produces one action.
             int attack_count = skill_data.attack_count > 0 ? skill_data.attack_count : 1;
             // Each hit gets its own draws for difficulty, power and minimum correction, so the
@@ -48,7 +48,7 @@ namespace Academy.ArcanaBattle
                 action.skill_id = skill_id;
 
                 // スキルの難易度
-                action.skill_difficulty = randoms_[4].genrand_N(0, max_skill_point);
+                action.skill_difficulty = randoms_[rand_difficulty].genrand_N(0, max_skill_point);
 
                 // 基礎威力
                 int skill_power = 0;
@@ -56,12 +56,12 @@ namespace Academy.ArcanaBattle
                 {
                     // The upper bound passed is max_value + 1. For example, value 10 with min 2
                     // and max 4 gives 10 plus a draw from genrand_N(2, 5).
-                    skill_power = skill_data.value + randoms_[4].genrand_N(skill_data.min_value, skill_data.max_value + 1);
+                    skill_power = skill_data.value + randoms_[rand_difficulty].genrand_N(skill_data.min_value, skill_data.max_value + 1);
                     action.damage = skill_power;
                     // The seed and count are read after the power draw, so they record the stream
                     // state that follows this hit.
-                    action.damage_seed = randoms_[4].seed;
-                    action.damage_seed_count =  randoms_[4].count;
+                    action.damage_seed = randoms_[rand_difficulty].seed;
+                    action.damage_seed_count =  randoms_[rand_difficulty].count;
                 }
                 else
                 {
@@ -69,7 +69,7 @@ namespace Academy.ArcanaBattle
                 }
 
                 // 下限値補正の有無
-                action.damage_minimum = 50 > randoms_[5].genrand_N(0, max_skill_point);
+                action.damage_minimum = 50 > randoms_[rand_minimum].genrand_N(0, max_skill_point);
 
                 // 攻撃方法
                 action.target_type = target_type;
@@ -102,13 +102,13 @@ namespace Academy.ArcanaBattle
 
             // ターン毎の戦闘パターンにセット
             BattleTurnActionStack tas = new BattleTurnActionStack();
-            tas.id = 5;
+            tas.id = player_id;
             // action_count stays 1 even when ss holds several hit actions.
             tas.action_count = 1;
             tas.skills.Add(ss);
             // This appends, so the earlier clear in ResetPlayerSkill is what keeps one player turn
             // queued.
-            turn_stacks_[5].action_stack.Add(tas);
+            turn_stacks_[player_id].action_stack.Add(tas);
 
             //インタフェースに値をセット
             AppGameData.temporary.arcana_battle_container.use_player_skill = skill_id;
@@ -143,7 +143,7 @@ namespace Academy.ArcanaBattle
             SkillData skill_data = Academy.Skill.SkillManager.GetSkillData(skill_id);
 
             //攻撃方法（敵/味方全員、敵／味方単体、自分）
-            int target_type = SimulateCommon.GetTargetType(5, skill_data);
+            int target_type = SimulateCommon.GetTargetType(player_id, skill_data);
 
             int attack_count = skill_data.attack_count > 0 ? skill_data.attack_count : 1;
             for (int j = 0; j < attack_count; ++j)
@@ -155,16 +155,16 @@ namespace Academy.ArcanaBattle
                 action.skill_id = skill_id;
 
                 // スキルの難易度
-                action.skill_difficulty = randoms_[4].genrand_N(0, max_skill_point);
+                action.skill_difficulty = randoms_[rand_difficulty].genrand_N(0, max_skill_point);
 
                 // 基礎威力
                 int skill_power = 0;
                 if (skill_data.type == (int)Academy.Skill.SkillType.BarrierAttack)
                 {
-                    skill_power = skill_data.value + randoms_[4].genrand_N(skill_data.min_value, skill_data.max_value + 1);
+                    skill_power = skill_data.value + randoms_[rand_difficulty].genrand_N(skill_data.min_value, skill_data.max_value + 1);
                     action.damage = skill_power;
-                    action.damage_seed = randoms_[4].seed;
-                    action.damage_seed_count = randoms_[4].count;
+                    action.damage_seed = randoms_[rand_difficulty].seed;
+                    action.damage_seed_count = randoms_[rand_difficulty].count;
                 }
                 else
                 {
@@ -172,7 +172,7 @@ namespace Academy.ArcanaBattle
                 }
 
                 // 下限値補正の有無
-                action.damage_minimum = 50 > randoms_[5].genrand_N(0, max_skill_point);
+                action.damage_minimum = 50 > randoms_[rand_minimum].genrand_N(0, max_skill_point);
 
                 // 攻撃方法（敵/味方全員、敵／味方単体、自分）
                 action.target_type = target_type;
@@ -203,10 +203,10 @@ namespace Academy.ArcanaBattle
 
             // ターン毎の戦闘パターンにセット
             BattleTurnActionStack tas = new BattleTurnActionStack();
-            tas.id = 5;
+            tas.id = player_id;
             tas.action_count = 1;
             tas.skills.Add(ss);
-            turn_stacks_[5].action_stack.Add(tas);
+            turn_stacks_[player_id].action_stack.Add(tas);
 
             // Unlike SetPlayerSkill this does not clear the stack, set the recalculation flag or
             // touch the container, so repeated calls keep appending turns.
@@ -248,7 +248,7 @@ namespace Academy.ArcanaBattle
                 action.skill_id = skill_id;
 
                 // スキルの難易度
-                action.skill_difficulty = randoms_[4].genrand_N(0, max_skill_point);
+                action.skill_difficulty = randoms_[rand_difficulty].genrand_N(0, max_skill_point);
 
                 // 基礎威力
                 int skill_power = 0;
@@ -281,7 +281,7 @@ namespace Academy.ArcanaBattle
                 ss.actions.Add(action);
 
                 BattleReactionStack reaction = new BattleReactionStack();
-                reaction.id = 4;
+                reaction.id = enemy_id;
                 // The reaction with id 4 is added after the action has gone into ss. It still
                 // shows up there because the same action object is held.
                 action.reactions.Add(reaction);
@@ -289,13 +289,13 @@ namespace Academy.ArcanaBattle
 
             // ターン毎の戦闘パターンにセット
             BattleTurnActionStack tas = new BattleTurnActionStack();
-            tas.id = 5;
+            tas.id = player_id;
             tas.action_count = 1;
             // The turn is tagged with NON_DECISION_MODE as the skill type it receives.
             tas.receive_skill_type.Add((int)SkillType.None);
             tas.skills.Add(ss);
 
-            turn_stacks_[5].action_stack.Add(tas);
+            turn_stacks_[player_id].action_stack.Add(tas);
             // Inserting at index 0 puts this turn ahead of everything already in full_stacks[0].
             // Its id of 5 lets ResetPlayerSkill find it and remove it.
             full_stacks[0].action_stack.Insert(0, tas);
@@ -340,7 +340,7 @@ namespace Academy.ArcanaBattle
                 action.skill_id = skill_id;
 
                 // スキルの難易度
-                action.skill_difficulty = randoms_[4].genrand_N(0, max_skill_point);
+                action.skill_difficulty = randoms_[rand_difficulty].genrand_N(0, max_skill_point);
 
                 // 基礎威力
                 int skill_power = 0;
@@ -373,20 +373,20 @@ namespace Academy.ArcanaBattle
                 ss.actions.Add(action);
 
                 BattleReactionStack reaction = new BattleReactionStack();
-                reaction.id = 4;
+                reaction.id = enemy_id;
                 action.reactions.Add(reaction);
             }
 
             // ターン毎の戦闘パターンにセット
             BattleTurnActionStack tas = new BattleTurnActionStack();
-            tas.id = 5;
+            tas.id = player_id;
             tas.action_count = 1;
             // The received skill type is passed in from the caller, where SetPlayerNoneAction uses
             // a fixed one.
             tas.receive_skill_type.Add((int)type);//受け取るスキルはMPの回復する物(整数とスキルタイプで１：１にしていた)
             tas.skills.Add(ss);
 
-            turn_stacks_[5].action_stack.Add(tas);
+            turn_stacks_[player_id].action_stack.Add(tas);
             // Like the no-action turn, this goes to the front of full_stacks[0] and is removed by
             // ResetPlayerSkill through its id of 5.
             full_stacks[0].action_stack.Insert(0, tas);
@@ -404,11 +404,11 @@ namespace Academy.ArcanaBattle
         /// </summary>
         public void ResevePlayerSkill()
         {
-            if (turn_stacks_[5].action_stack.Count > 0)
+            if (turn_stacks_[player_id].action_stack.Count > 0)
             {
                 // Only index 0 is kept, and the stack object is stored by reference, not copied.
                 // ReloadPlayerSkill later puts that same object back.
-                reseve_player_action_ = turn_stacks_[5].action_stack[0];
+                reseve_player_action_ = turn_stacks_[player_id].action_stack[0];
             }
         }
 
@@ -424,15 +424,15 @@ namespace Academy.ArcanaBattle
                 return;
             }
 
-            if (turn_stacks_[5].action_stack.Count <= 0)
+            if (turn_stacks_[player_id].action_stack.Count <= 0)
             {
                 // If the stack was cleared in the meantime, the saved turn becomes its only entry.
                 // Otherwise it overwrites index 0, and any later entries stay.
-                turn_stacks_[5].action_stack.Add(reseve_player_action_);
+                turn_stacks_[player_id].action_stack.Add(reseve_player_action_);
             }
             else
             {
-                turn_stacks_[5].action_stack[0] = reseve_player_action_;
+                turn_stacks_[player_id].action_stack[0] = reseve_player_action_;
             }
 
             // The reservation can be restored once only. A second call returns at the null check
@@ -447,13 +447,13 @@ namespace Academy.ArcanaBattle
         {
             // Every Set method calls this first, so a new choice replaces the old one instead of
             // being queued behind it.
-            turn_stacks_[5].action_stack.Clear();
+            turn_stacks_[player_id].action_stack.Clear();
 
             //アリーナなら入れない
             if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
             {
                 // もし、ターンスタックに残っていれば消去する。
-                List<BattleTurnActionStack> hoge = Enumerable.ToList(from p in full_stacks[0].action_stack where p.id == 5 select p);
+                List<BattleTurnActionStack> hoge = Enumerable.ToList(from p in full_stacks[0].action_stack where p.id == player_id select p);
                 // ToList never returns null, so this check always passes. Matches are first copied
                 // into a list because removing from action_stack while the query still reads it
                 // would break the enumeration.
@@ -552,7 +552,7 @@ namespace Academy.ArcanaBattle
             // This reaction fixes the result: it is never avoided, adds no skill point and deals
             // fix_damage.
             rs.buff_only_hit = true;
-            rs.id = 4;
+            rs.id = enemy_id;
             rs.avoid = false;
             rs.arousal_probability = 0; // この値は使用しないので0を入れておく。
             rs.add_skill_point = 0;
@@ -566,11 +566,11 @@ namespace Academy.ArcanaBattle
             BattleTurnActionStack tas = new BattleTurnActionStack();
             // Classmate turns use id and stack 6. ResetPlayerSkill clears only id 5, so a player
             // reset leaves this turn queued.
-            tas.id = 6;
+            tas.id = classmait_id;
             tas.action_count = 1;
             tas.skills.Add(ss);
 
-            turn_stacks_[6].action_stack.Add(tas);
+            turn_stacks_[classmait_id].action_stack.Add(tas);
         }
 
         /// <summary>
@@ -578,7 +578,7 @@ namespace Academy.ArcanaBattle
         /// </summary>
         public void ResetClassmateSkill()
         {
-            turn_stacks_[6].action_stack.Clear();
+            turn_stacks_[classmait_id].action_stack.Clear();
 
             // This clears the same shared flag as ResetPlayerSkill. Resetting the classmate also
             // cancels a recalculation that SetPlayerSkill asked for.

@@ -226,7 +226,7 @@ namespace Academy.ArcanaBattle
 					ActionOrder(0, 0);
 					// Player-first prior: the enemy (id 4) is removed from the first turn's order
 					// before simulating.
-					list_id_priority_[0].datas = list_id_priority_[0].datas.Where(a => a.id != 4).ToList();
+					list_id_priority_[0].datas = list_id_priority_[0].datas.Where(a => a.id != enemy_id).ToList();
 					Controller_.simulater.SimulateStart(1);
 					ArcanaBattleResume.BattleSave(BattleResumeState.InBattle);
 					break;
@@ -235,7 +235,7 @@ namespace Academy.ArcanaBattle
 					ResetTable(false);
 					ActionOrder(0, 0);
 					// Enemy-first prior: only the enemy (id 4) remains in the first turn's order.
-					list_id_priority_[0].datas = list_id_priority_[0].datas.Where(a => a.id == 4).ToList();
+					list_id_priority_[0].datas = list_id_priority_[0].datas.Where(a => a.id == enemy_id).ToList();
 					Controller_.simulater.SimulateStart(2);
 					ArcanaBattleResume.BattleSave(BattleResumeState.InBattle);
 					break;
@@ -287,7 +287,7 @@ namespace Academy.ArcanaBattle
 		public void ResetTable(bool first_table_resarve)
 		{
 			// Nothing is rebuilt until slot 4 has at least one queued action.
-			if (turn_stacks_[4].action_stack.Count <= 0)
+			if (turn_stacks_[enemy_id].action_stack.Count <= 0)
 			{
 				return;
 			}
@@ -366,7 +366,7 @@ namespace Academy.ArcanaBattle
 
 				// Roll is in 0..max_skill_point; awakening fires only when prob is strictly
 				// greater, so prob 0 never fires.
-				int rand = randoms_[10].genrand_N(0, max_skill_point);
+				int rand = randoms_[rand_arousal].genrand_N(0, max_skill_point);
 
 				//覚醒発動判定
 				arousals_[i].arousal = prob > rand;
@@ -379,11 +379,11 @@ namespace Academy.ArcanaBattle
 
 					//アロウザルのスキルストックを作る
 					BattleTurnActionStack action = GetArousalAction(i);
-					// The roll, seed and draw count of randoms_[10] are stored with the action so
+					// The roll, seed and draw count of randoms_[rand_arousal] are stored with the action so
 					// the same awakening result can be reproduced from the saved stack.
 					action.skills[0].actions[0].reactions[0].arousal_probability = rand;
-					action.skills[0].actions[0].reactions[0].arousal_seed = randoms_[10].seed;
-					action.skills[0].actions[0].reactions[0].arousal_seed_count = randoms_[10].count;
+					action.skills[0].actions[0].reactions[0].arousal_seed = randoms_[rand_arousal].seed;
+					action.skills[0].actions[0].reactions[0].arousal_seed_count = randoms_[rand_arousal].count;
 					int damage = arcana_params[i].GetMaxHp() - arcana_params[i].current_hp;
 					// HP is restored to max here, and the amount healed is replayed below as
 					// fix_damage on the arcana's own reaction so the stack records the change.
@@ -459,13 +459,13 @@ namespace Academy.ArcanaBattle
 		public bool AutoProphecyAuthority()
 		{
 			//敵のストックが無いとき
-			int my_enemy_full_stack = full_stacks[0].action_stack.Count(a => a.id == 4);
+			int my_enemy_full_stack = full_stacks[0].action_stack.Count(a => a.id == enemy_id);
 			//デスクレイ帽子をかぶっていない
 			List<ArcanaObject.Parameter> params_ = AppGameData.temporary.arcana_battle_container.arcana_params;
 
 			// No auto use when the next turn holds no enemy action (id 4) or the enemy has a
 			// received skill of type 5, 6, 7, 8 or 10.
-			if (my_enemy_full_stack <= 0 || params_[4].receive_skills.Exists(s => s.type == 10) || params_[4].receive_skills.Exists(s => s.type == 7) || params_[4].receive_skills.Exists(s => s.type == 8) || params_[4].receive_skills.Exists(s => s.type == 5) || params_[4].receive_skills.Exists(s => s.type == 6))
+			if (my_enemy_full_stack <= 0 || params_[enemy_id].receive_skills.Exists(s => s.type == 10) || params_[enemy_id].receive_skills.Exists(s => s.type == 7) || params_[enemy_id].receive_skills.Exists(s => s.type == 8) || params_[enemy_id].receive_skills.Exists(s => s.type == 5) || params_[enemy_id].receive_skills.Exists(s => s.type == 6))
 			{
 				return false;
 			}
@@ -511,7 +511,7 @@ namespace Academy.ArcanaBattle
 				// The next enemy action is deep-copied so later changes to full_stacks do not
 				// alter the stored prophecy action; stack stays null when no enemy action is
 				// queued.
-				var f = full_stacks[0].action_stack.FirstOrDefault(a => a.id == 4);
+				var f = full_stacks[0].action_stack.FirstOrDefault(a => a.id == enemy_id);
 				if (f != null)
 				{
 					stack = CopyUtility.DeepCopy(f);
