@@ -453,18 +453,18 @@ namespace Academy.ArcanaBattle
             if (AppGameData.temporary.arcana_battle_container.battle_environment.battle_type != (int)BattleType.Major)
             {
                 // もし、ターンスタックに残っていれば消去する。
-                List<BattleTurnActionStack> hoge = Enumerable.ToList(from p in full_stacks[0].action_stack where p.id == player_id select p);
+                List<BattleTurnActionStack> player_turns = Enumerable.ToList(from p in full_stacks[0].action_stack where p.id == player_id select p);
                 // ToList never returns null, so this check always passes. Matches are first copied
                 // into a list because removing from action_stack while the query still reads it
                 // would break the enumeration.
-                if (hoge != null)
+                if (player_turns != null)
                 {
-                    for (int i = 0; i < hoge.Count; i++)
+                    for (int i = 0; i < player_turns.Count; i++)
                     {
                         // This also removes the turns that SetPlayerNoneAction and
                         // SetPlayerMPrecoverAction put at the front of full_stacks[0], because
                         // they carry id 5 too.
-                        full_stacks[0].action_stack.Remove(hoge[i]);
+                        full_stacks[0].action_stack.Remove(player_turns[i]);
                     }
                 }
             }
