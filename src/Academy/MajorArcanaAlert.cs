@@ -119,7 +119,7 @@ namespace Academy
 
 			// Instances start inactive and parented here with unit scale; the caller decides when
 			// they appear.
-			T obj = (T)GameObject.Instantiate(in_prefab);
+			T obj = GameObject.Instantiate(in_prefab);
 			obj.gameObject.SetActive( false );
 			obj.transform.parent = this.transform;
 			obj.transform.localScale = Vector3.one;

@@ -19,7 +19,7 @@ public class StoryPictureManager : MonoBehaviour {
   public AdvPictureObject CreatePicture(string target_effect_name) {
     AdvPictureObject obj = null;
     int no = picture_list_.Count;
-    obj = (AdvPictureObject)Instantiate(prefab_);
+    obj = Instantiate(prefab_);
     obj.name = "Picture" + no.ToString("000") + " : " + target_effect_name;
     Transform trans = obj.transform;
     // The picture is reset to the parent's origin, rotation and scale before Initialize, so the

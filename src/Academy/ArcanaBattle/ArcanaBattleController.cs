@@ -337,7 +337,7 @@ namespace Academy.ArcanaBattle
 		#region 演出
 		public GameObject CreateWinEff()
 		{
-			GameObject eff = (GameObject)Instantiate(win_effect_prefab_);
+			GameObject eff = Instantiate(win_effect_prefab_);
 			eff.transform.parent = enemy_arcana_.transform;
 			eff.transform.localPosition = Vector3.zero;
 			eff.transform.localScale = Vector3.one;
@@ -348,7 +348,7 @@ namespace Academy.ArcanaBattle
 		public void CreateLoseEff()
 		{
 			DeleteLoseEff();
-			lose_eff = (GameObject)Instantiate(lose_effect_prefab_);
+			lose_eff = Instantiate(lose_effect_prefab_);
 			lose_eff.transform.parent = GameSystem.center_anchor;
 			lose_eff.transform.localPosition = Vector3.zero;
 			lose_eff.transform.localScale = Vector3.one;
@@ -387,7 +387,7 @@ namespace Academy.ArcanaBattle
 		/// </summary>
 		public IEnumerator CreateMinorBossAppeardEff()
 		{
-			GameObject eff = (GameObject)Instantiate(boss_appeard_effect_prefab_);
+			GameObject eff = Instantiate(boss_appeard_effect_prefab_);
 			eff.transform.parent = GameSystem.center_anchor;
 			eff.transform.localPosition = Vector3.zero;
 			eff.transform.localScale = Vector3.one;

@@ -105,7 +105,7 @@ namespace Academy.ArcanaBattle
 			List<BattleStageInfo> list = getList();
 			for (int i = 0; i < list.Count; i++)
 			{
-				ButtonTemplate button = (ButtonTemplate)Instantiate(stage_button_prefab_);
+				ButtonTemplate button = Instantiate(stage_button_prefab_);
 				button.transform.parent = stage_grid_.transform;
 				button.transform.localScale = Vector3.one;
 				button.return_flag = i;

@@ -406,7 +406,7 @@ namespace Academy.ArcanaBattle
 		{
 			Transform  effect_transform = battle_.effect_manager.getEffectTable(name) ;
 
-			Transform	transform = (Transform) Instantiate(effect_transform) ;
+			Transform	transform = Instantiate(effect_transform) ;
 
 			EffectDepthSet depth_set = transform.gameObject.AddComponent<EffectDepthSet>();	
 			depth_set.ReSetQueue(depth);

@@ -136,7 +136,7 @@ namespace Academy.ArcanaBattle
 
 			foreach (int skill_id in AppGameData.temporary.arcana_battle_container.GetPlayerSkills())
 			{
-				SkillPanel panel = (SkillPanel)Instantiate(skill_panel_prefab_);
+				SkillPanel panel = Instantiate(skill_panel_prefab_);
 				panel.transform.parent = skill_grid_.transform;
 				panel.transform.localScale = Vector3.one;
 				panel.SetData(SkillManager.GetSkillData(skill_id), current_mp, this);

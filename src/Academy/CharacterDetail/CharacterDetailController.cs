@@ -331,7 +331,7 @@ namespace Academy.CharacterDetail
         /// </summary>
         T CreateObject<T>(T prefab, Transform root) where T : CharacterDetailBase
         {
-            T t = (T)GameObject.Instantiate(prefab);
+            T t = GameObject.Instantiate(prefab);
             t.transform.parent = root;
             t.Initialize();
             return t;

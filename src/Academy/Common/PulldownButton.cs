@@ -261,7 +261,7 @@ namespace Academy.Common
             for (int i=0;i<list_images_.Length;i++)
             {
                 if (select_item == i) continue;
-                var item = (Transform)Instantiate(pulldown_item_prefab_);
+                var item = Instantiate(pulldown_item_prefab_);
                 grid_.AddChild(item);
                 item.localPosition = Vector3.zero;
                 item.localScale = Vector3.one;

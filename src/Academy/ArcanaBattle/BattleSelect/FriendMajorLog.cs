@@ -34,7 +34,7 @@ namespace Academy.ArcanaBattle.BattleSelect
 			List<API.FriendMajorLog> list = (data != null && data.list != null) ? data.list : new List<API.FriendMajorLog>();
 			foreach (API.FriendMajorLog log in list)
 			{
-				UILabel item = (UILabel)Instantiate(item_prefab_);
+				UILabel item = Instantiate(item_prefab_);
 				item.transform.parent = grid_.transform;
 				item.transform.localScale = Vector3.one;
 				item.text = log.end_time + " " + log.owner_name + " " + GameSystem.arcana_manager.GetArcanaData(log.arcana_id).name + " Lv" + log.arcana_lv;
