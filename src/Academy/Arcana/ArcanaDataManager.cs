@@ -231,8 +231,7 @@ namespace Academy.Arcana
 
         public bool IsPossession(int suit)
         {
-            bool flag = this.arcana_data_[suit] != null;
-            return flag;
+            return this.arcana_data_[suit] != null;
         }
 
         public bool IsPossessProtectionArcana()
@@ -393,8 +392,7 @@ namespace Academy.Arcana
             BattleArcanaData data = AppGameData.temporary.arcana_data.Find(delegate (BattleArcanaData ar) {
                 return ar.id == id;
             });
-            int suit = data.suit;
-            return suit;
+            return data.suit;
         }
 
         public int GetRank(int id)
@@ -418,8 +416,7 @@ namespace Academy.Arcana
             // The list is sorted by rank in ascending order, so the first element is the lowest. A
             // suit with no definitions throws on the next line.
             list.Sort((a, b) => a.rank - b.rank);
-            int num2 = list[0].rank;
-            return num2;
+            return list[0].rank;
         }
 
         public int GetMaxRank(int id)
@@ -430,8 +427,7 @@ namespace Academy.Arcana
                                            select ar).ToList<BattleArcanaData>();
             // The list is sorted by rank in descending order, so the first element is the highest.
             list.Sort((a, b) => b.rank - a.rank);
-            int rank = list[0].rank;
-            return rank;
+            return list[0].rank;
         }
 
         public void SetRestDataList(List<RestData> rest_list)
@@ -464,8 +460,7 @@ namespace Academy.Arcana
 
         public bool IsRest(int id)
         {
-            bool flag = this.rest_list_.Exists(r => r.id == id);
-            return flag;
+            return this.rest_list_.Exists(r => r.id == id);
         }
 
         public void RestRecover(int id)
@@ -498,8 +493,7 @@ namespace Academy.Arcana
 
         public bool IsWeekUp(int id)
         {
-            bool flag = this.week_up_list_.Exists(we => we == id);
-            return flag;
+            return this.week_up_list_.Exists(we => we == id);
         }
 
         public SuitData GetSuitData(int suit_id)
@@ -559,8 +553,7 @@ namespace Academy.Arcana
         public bool IsMaxLevel(int rank, int level)
         {
             // A level at the limit or above counts as maxed.
-            bool flag = level >= Academy.Common.GameData.ArcanaLimitLevel.GetLimitLevel(rank);
-            return flag;
+            return level >= Academy.Common.GameData.ArcanaLimitLevel.GetLimitLevel(rank);
         }
 
         public int GetNextExp(int rank, int exp, int level)
