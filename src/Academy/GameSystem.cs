@@ -331,7 +331,7 @@ namespace Academy
 		{
 			// Only one web view reference is kept; creating a second before DeleteWebView leaves
 			// the earlier object without a handle here.
-			instance_.webview_ = (Transform)Transform.Instantiate(instance.webview_prefab_);
+			instance_.webview_ = Transform.Instantiate(instance.webview_prefab_);
 			return instance_.webview_.GetComponent<WebViewController>();
 		}
 		

@@ -322,7 +322,7 @@ namespace Academy.CharacterMakeing
 		public AmethystBallon CreateAmethystBallon()
 		{
 			// The caller owns the new balloon and must parent and destroy it.
-			AmethystBallon instance_object = (AmethystBallon)Instantiate ( amethyst_ballon_prefab_ );
+			AmethystBallon instance_object = Instantiate ( amethyst_ballon_prefab_ );
 			return instance_object;
 		}
 		#endregion
