@@ -881,27 +881,27 @@ namespace Academy.Arcana
             // flag would otherwise be lost.
             BattleArcanaData data = this.arcana_data_[suit];
             int isNew = data.isNew;
-            int num2 = 0;
-            int num3 = -1;
+            int index = 0;
+            int rank_index = -1;
             // These definitions share the suit and appearance, in table order. The next entry
             // after the current rank becomes the ranked-up id, so the table must list ranks in
             // ascending order.
             List<BattleArcanaData> list = (from p in AppGameData.temporary.arcana_data
                                            where (p.suit == suit) && (p.appearance_id == appearance_id)
                                            select p).ToList<BattleArcanaData>();
-            for (num2 = 0; num2 < list.Count; num2++)
+            for (index = 0; index < list.Count; index++)
             {
-                if (list[num2].rank == rank)
+                if (list[index].rank == rank)
                 {
-                    num3 = num2;
+                    rank_index = index;
                     break;
                 }
             }
             // At the top rank, or when the rank is not found, the card keeps its id and is only
             // marked as evolved.
-            if ((0 <= num3) && ((num3 + 1) < list.Count))
+            if ((0 <= rank_index) && ((rank_index + 1) < list.Count))
             {
-                int next_id = list[num3 + 1].id;
+                int next_id = list[rank_index + 1].id;
                 List<int> allDispArcana = data.allDispArcana;
                 data = this.SetData(next_id, data.exp, null, allDispArcana, data.all_disp_arcana);
             }
@@ -1392,21 +1392,21 @@ namespace Academy.Arcana
                 this.day_correction = new List<int>();
                 for (int i = 0; i < strArray.Length; i++)
                 {
-                    int num2 = int.Parse(strArray[i]);
-                    this.day_correction.Add(num2);
+                    int percent = int.Parse(strArray[i]);
+                    this.day_correction.Add(percent);
                 }
             }
             if (AppGameData.IsWeekEffectActiveDay(arcana))
             {
                 float factor = (100 + this.day_correction[0]) / 100f;
-                float num4 = arcana.hp * factor;
-                arcana.hp = (int)(num4 + 0.5f);
+                float value = arcana.hp * factor;
+                arcana.hp = (int)(value + 0.5f);
                 factor = (100 + this.day_correction[1]) / 100f;
-                num4 = arcana.pow * factor;
-                arcana.pow = (int)(num4 + 0.5f);
+                value = arcana.pow * factor;
+                arcana.pow = (int)(value + 0.5f);
                 factor = (100 + this.day_correction[2]) / 100f;
-                num4 = arcana.def * factor;
-                arcana.def = (int)(num4 + 0.5f);
+                value = arcana.def * factor;
+                arcana.def = (int)(value + 0.5f);
             }
             return arcana;
         }
@@ -1431,7 +1431,7 @@ namespace Academy.Arcana
             // The key end_rank+1 holds the number of variant ids found across the owned cards'
             // display lists.
             int key = end_rank + 1;
-            int num3 = 0;
+            int sp_count = 0;
             List<BattleArcanaData> list2 = is_minor ? this.arcana_data_.Where<BattleArcanaData>(a => this.IsMinorArcana(a)).ToList<BattleArcanaData>() : this.arcana_data_.Where<BattleArcanaData>(a => this.IsProtectionArcana(a)).ToList<BattleArcanaData>();
             for (int j = 0; j < list2.Count; j++)
             {
@@ -1445,16 +1445,16 @@ namespace Academy.Arcana
                             dictionary[k] = dictionary[k] + 1;
                         }
                     }
-                    foreach (int num7 in list2[j].allDispArcana)
+                    foreach (int disp_id in list2[j].allDispArcana)
                     {
-                        if (this.IsSPArcana(num7))
+                        if (this.IsSPArcana(disp_id))
                         {
-                            num3++;
+                            sp_count++;
                         }
                     }
                 }
             }
-            dictionary[key] = num3;
+            dictionary[key] = sp_count;
             return dictionary;
         }
 
