@@ -144,7 +144,7 @@ namespace Academy.Summon
 		{
 			detail_data_list_ = new List<GachaRateDetailData>();
 			gacha_rate_popup_obj_.SetActive(value: false);
-			float num = 0f;
+			float running_y = 0f;
 			if (null != base_tex)
 			{
 				base_texture_.mainTexture = base_tex;
@@ -169,7 +169,7 @@ namespace Academy.Summon
 				}
 			}
 			campaign_info_obj_.SetActive(value: true);
-			SetLocalPosiY(campaign_info_trans_, num);
+			SetLocalPosiY(campaign_info_trans_, running_y);
 			StringBuilder stringBuilder = new StringBuilder();
 			for (int i = 0; i < data.campaign_info.Length; i++)
 			{
@@ -179,7 +179,7 @@ namespace Academy.Summon
 			campaign_info_item_.Initialize(stringBuilder.ToString());
 			// Each section starts 40 units below its top; the item's height is subtracted and 24
 			// is added back, so a 100-high note moves the running Y by -116.
-			num += -40f - campaign_info_item_.GetHeight() + 24f;
+			running_y += -40f - campaign_info_item_.GetHeight() + 24f;
 			if (data.gachaRate == null || data.gachaRate.Count <= 0)
 			{
 				gacha_rate_obj_.SetActive(value: false);
@@ -187,17 +187,17 @@ namespace Academy.Summon
 			else
 			{
 				gacha_rate_obj_.SetActive(value: true);
-				SetLocalPosiY(gacha_rate_trans_, num);
-				float num2 = 0f;
+				SetLocalPosiY(gacha_rate_trans_, running_y);
+				float rate_y = 0f;
 				int count = data.gachaRate.Count;
-				int num3 = count - 1;
+				int last_rate = count - 1;
 				SummonGachaRateItem summonGachaRateItem = null;
 				for (int j = 0; j < count; j++)
 				{
 					// The first row sits 40 below the section top and each later row 54 below the
 					// one before, so three rows end at -148.
-					num2 += ((j != 0) ? -54f : -40f);
-					if (j == num3)
+					rate_y += ((j != 0) ? -54f : -40f);
+					if (j == last_rate)
 					{
 						// The last row reuses the serialized template and the other rows are
 						// clones of it, so the template has to stay un-initialized until the final
@@ -213,10 +213,10 @@ namespace Academy.Summon
 					}
 					summonGachaRateItem.name = $"{gacha_rate_item_.name}(Clone)_{j}";
 					// Only the last row has no separator line.
-					summonGachaRateItem.Initialize(data.gachaRate[j].rank, data.gachaRate[j].appearanceId, data.gachaRate[j].rate, j != num3);
-					SetLocalPosiY(summonGachaRateItem.ItemTransform, num2);
+					summonGachaRateItem.Initialize(data.gachaRate[j].rank, data.gachaRate[j].appearanceId, data.gachaRate[j].rate, j != last_rate);
+					SetLocalPosiY(summonGachaRateItem.ItemTransform, rate_y);
 				}
-				num += num2 + -63f;
+				running_y += rate_y + -63f;
 			}
 			if (data.gachaRateDetail == null || data.gachaRateDetail.Count <= 0)
 			{
@@ -224,40 +224,40 @@ namespace Academy.Summon
 				return;
 			}
 			gacha_rate_detail_obj_.SetActive(value: true);
-			SetLocalPosiY(gacha_rate_detail_trans_, num);
-			float num4 = 0f;
+			SetLocalPosiY(gacha_rate_detail_trans_, running_y);
+			float detail_y = 0f;
 			int count2 = data.gachaRateDetail.Count;
-			int num5 = count2 - 1;
+			int last_detail = count2 - 1;
 			SummonGachaRateDetailItem summonGachaRateDetailItem = null;
-			int num6 = 0;
-			int num7 = 0;
-			bool flag = false;
+			int prev = 0;
+			int next = 0;
+			bool group_start = false;
 			bool enable_line = false;
 			for (int k = 0; k < count2; k++)
 			{
-				num6 = k - 1;
-				num7 = k + 1;
+				prev = k - 1;
+				next = k + 1;
 				// A new group starts at the first row or wherever suitId or number differs from
 				// the previous row; rows in the same group are packed tighter.
-				if (num6 < 0)
+				if (prev < 0)
 				{
-					flag = true;
+					group_start = true;
 				}
-				else if (data.gachaRateDetail[k].suitId != data.gachaRateDetail[num6].suitId || data.gachaRateDetail[k].number != data.gachaRateDetail[num6].number)
+				else if (data.gachaRateDetail[k].suitId != data.gachaRateDetail[prev].suitId || data.gachaRateDetail[k].number != data.gachaRateDetail[prev].number)
 				{
-					flag = true;
+					group_start = true;
 				}
 				else
 				{
-					flag = false;
+					group_start = false;
 				}
 				// A separator is drawn only after the last row of a group, and for the very last
 				// row.
-				if (num7 >= count2)
+				if (next >= count2)
 				{
 					enable_line = true;
 				}
-				else if (data.gachaRateDetail[k].suitId != data.gachaRateDetail[num7].suitId || data.gachaRateDetail[k].number != data.gachaRateDetail[num7].number)
+				else if (data.gachaRateDetail[k].suitId != data.gachaRateDetail[next].suitId || data.gachaRateDetail[k].number != data.gachaRateDetail[next].number)
 				{
 					enable_line = true;
 				}
@@ -265,17 +265,17 @@ namespace Academy.Summon
 				{
 					enable_line = false;
 				}
-				if (flag)
+				if (group_start)
 				{
 					// A row that opens a group is spaced 64 below the previous row and a row
 					// inside a group 46 below; the first row is always 48 below the section top.
-					num4 += ((k != 0) ? -64f : -48f);
+					detail_y += ((k != 0) ? -64f : -48f);
 				}
 				else
 				{
-					num4 += ((k != 0) ? -46f : -48f);
+					detail_y += ((k != 0) ? -46f : -48f);
 				}
-				if (k == num5)
+				if (k == last_detail)
 				{
 					summonGachaRateDetailItem = gacha_rate_detail_item_;
 					summonGachaRateDetailItem.ItemTransform.SetAsLastSibling();
@@ -288,18 +288,18 @@ namespace Academy.Summon
 				// correction == 1 turns on the attribute flash; CheckAttributeEffect relies on the
 				// same test.
 				summonGachaRateDetailItem.Initialize(data.gachaRateDetail[k].arcanaId, data.gachaRateDetail[k].attributeId, data.gachaRateDetail[k].name, data.gachaRateDetail[k].rank, data.gachaRateDetail[k].appearanceId, data.gachaRateDetail[k].rate, enable_line, data.gachaRateDetail[k].correction == 1);
-				if (k == num5)
+				if (k == last_detail)
 				{
 					// The final row loses its line even though the group rule turned it on.
 					summonGachaRateDetailItem.DisableLineSprite();
 				}
-				SetLocalPosiY(summonGachaRateDetailItem.ItemTransform, num4);
+				SetLocalPosiY(summonGachaRateDetailItem.ItemTransform, detail_y);
 				GachaRateDetailData gachaRateDetailData = new GachaRateDetailData();
 				gachaRateDetailData.gacha_rate_detail = data.gachaRateDetail[k];
 				gachaRateDetailData.gacha_rate_detail_item = summonGachaRateDetailItem;
 				detail_data_list_.Add(gachaRateDetailData);
 			}
-			num += num4 + -40f;
+			running_y += detail_y + -40f;
 			string text = string.Empty;
 			if (data.rareGacha == 1)
 			{
@@ -335,7 +335,7 @@ namespace Academy.Summon
 			// line, notice03 and notice01, each 20 below the printed height of the one above (the
 			// line is 30 above notice03). Changing the order breaks this chain.
 			Vector3 localPosition = notice02_.cachedTransform.localPosition;
-			localPosition.y = num;
+			localPosition.y = running_y;
 			notice02_.cachedTransform.localPosition = localPosition;
 			localPosition = notice00_.cachedTransform.localPosition;
 			Vector3 localPosition2 = notice02_.cachedTransform.localPosition;
@@ -427,7 +427,7 @@ namespace Academy.Summon
 			{
 				return;
 			}
-			float num = CalcBaseYGachaRateDetailItem();
+			float base_y = CalcBaseYGachaRateDetailItem();
 			GachaRateDetailData current;
 			using (List<GachaRateDetailData>.Enumerator enumerator = detail_data_list_.GetEnumerator())
 			{
@@ -436,7 +436,7 @@ namespace Academy.Summon
 					current = enumerator.Current;
 					if (current.gacha_rate_detail.correction == 1)
 					{
-						current.gacha_rate_detail_item.SetDisplayAttributeEffect(IsActiveAttributeEffect(current, num));
+						current.gacha_rate_detail_item.SetDisplayAttributeEffect(IsActiveAttributeEffect(current, base_y));
 					}
 				}
 			}
