@@ -254,24 +254,24 @@ namespace Academy.BookShelf
         /// </summary>
         private void RefreshBadge(ButtonType type)
         {
-            int num = controller_.GetUnreadStoryCount();
-            int num2 = controller_.GetUnreadTutorialCount();
-            int num3 = controller_.GetUnreadSpecialCount();
+            int story_unread = controller_.GetUnreadStoryCount();
+            int tutorial_unread = controller_.GetUnreadTutorialCount();
+            int special_unread = controller_.GetUnreadSpecialCount();
 
-            read_newest_story_.badge_.BadgeActiveSet(num > 0);
-            read_newest_story_.badge_.BadgeNumSet(num);
+            read_newest_story_.badge_.BadgeActiveSet(story_unread > 0);
+            read_newest_story_.badge_.BadgeNumSet(story_unread);
 
-            goto_story_page_.badge_.BadgeActiveSet(num > 0);
-            goto_story_page_.badge_.BadgeNumSet(num);
+            goto_story_page_.badge_.BadgeActiveSet(story_unread > 0);
+            goto_story_page_.badge_.BadgeNumSet(story_unread);
 
-            goto_tutorial_page_.badge_.BadgeActiveSet(num2 > 0);
+            goto_tutorial_page_.badge_.BadgeActiveSet(tutorial_unread > 0);
             // The tutorial badge is forced hidden right after being set, so it never shows
             // whatever the count; its number is still written.
             goto_tutorial_page_.badge_.BadgeActiveSet(false);
-            goto_tutorial_page_.badge_.BadgeNumSet(num2);
+            goto_tutorial_page_.badge_.BadgeNumSet(tutorial_unread);
 
-            goto_special_page_.badge_.BadgeActiveSet(num3 > 0);
-            goto_special_page_.badge_.BadgeNumSet(num3);
+            goto_special_page_.badge_.BadgeActiveSet(special_unread > 0);
+            goto_special_page_.badge_.BadgeNumSet(special_unread);
 
             gurimoire_key_label.text = GameSystem.user.item_data.grimoire_key.ToString();
         }
