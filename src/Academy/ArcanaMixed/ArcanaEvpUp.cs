@@ -120,9 +120,9 @@ namespace Academy.ArcanaMixed
 			// The gauge shows progress within the current rank only: with need 100, max 300 and
 			// evp 150, the slider reads 50/200 = 0.25. If max_evp equals need_evp this divides by
 			// zero.
-			float num2 = (float)(this.current_evp_ - this.need_evp_);
-			float num3 = (float)(this.base_arcana_data_.max_evp - this.need_evp_);
-			this.param_obj_.evp_slider_.value = num2 / num3;
+			float evp_in_rank = (float)(this.current_evp_ - this.need_evp_);
+			float rank_span = (float)(this.base_arcana_data_.max_evp - this.need_evp_);
+			this.param_obj_.evp_slider_.value = evp_in_rank / rank_span;
 			// Turning the effect off first makes SetActive(true) restart it even when it is
 			// already showing.
 			if (this.evp_bar_eff_.activeSelf)
@@ -173,9 +173,9 @@ namespace Academy.ArcanaMixed
 			// the exact value.
 			this.base_arcana_data_.evp = this.current_evp_ + (int)this.evp_bar_num_;
 			this.param_obj_.evp_label_.text = string.Format("{0}/{1}", this.base_arcana_data_.evp - this.need_evp_, this.base_arcana_data_.max_evp - this.need_evp_);
-			float num = (float)this.base_arcana_data_.evp - (float)this.need_evp_;
-			float num2 = (float)this.base_arcana_data_.max_evp - (float)this.need_evp_;
-			this.param_obj_.evp_slider_.value = num / num2;
+			float evp_in_rank = (float)this.base_arcana_data_.evp - (float)this.need_evp_;
+			float rank_span = (float)this.base_arcana_data_.max_evp - (float)this.need_evp_;
+			this.param_obj_.evp_slider_.value = evp_in_rank / rank_span;
 			CRI.AtomAudioPlayer.Play("MIXID_ARCANA_EXP_COUNT", false, false);
 			// On reaching the target the value is set exactly, so overshoot from a large frame
 			// time is not shown.
@@ -222,9 +222,9 @@ namespace Academy.ArcanaMixed
 		{
 			this.base_arcana_data_.evp = this.target_evp_;
 			this.param_obj_.evp_label_.text = string.Format("{0}/{1}", this.base_arcana_data_.evp - this.need_evp_, this.base_arcana_data_.max_evp - this.need_evp_);
-			float num = (float)this.base_arcana_data_.evp - (float)this.need_evp_;
-			float num2 = (float)this.base_arcana_data_.max_evp - (float)this.need_evp_;
-			this.param_obj_.evp_slider_.value = num / num2;
+			float evp_in_rank = (float)this.base_arcana_data_.evp - (float)this.need_evp_;
+			float rank_span = (float)this.base_arcana_data_.max_evp - (float)this.need_evp_;
+			this.param_obj_.evp_slider_.value = evp_in_rank / rank_span;
 		}
 
 		public void UpdateEvpValue()
