@@ -14,9 +14,9 @@ namespace Academy.Tests
 {
 	/// <summary>
 	/// The title's resource download, the options save and the prophecy push opt-in, against the
-	/// local API server, on JobTestsA's scene set-up.
+	/// local API server, on SceneTests's scene set-up.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		/// <summary>Points the game at an API server that answers every request with in_reply, sealed.</summary>
 		static ApiServer Api(string in_reply, string in_cdn = "")

@@ -24,7 +24,7 @@ namespace Academy.Tests
 	/// scene manager, fade, buttons and popups a scene finds; a screen object is built as its prefab
 	/// stands, each serialized reference it leaves empty filled with a child object.
 	/// </summary>
-	public partial class JobTestsA : IDisposable
+	public partial class SceneTests : IDisposable
 	{
 		const string kTexts = @"[{""scene"":""MyRecord"",""tag"":""MYRECORD_RANK_TEXT_01"",""text"":""No.{0}""},
 {""scene"":""MyRecord"",""tag"":""MYRECORD_RANK_TEXT_02"",""text"":""Last-{0}""},
@@ -43,7 +43,7 @@ namespace Academy.Tests
 
 		#region set-up
 
-		public JobTestsA()
+		public SceneTests()
 		{
 			Environment.SetEnvironmentVariable("ACADEMY_HOME", home_);
 			GameTextBank.GameTextList.Load(kTexts);

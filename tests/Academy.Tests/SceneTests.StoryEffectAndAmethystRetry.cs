@@ -9,9 +9,9 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// A story effect's load and the shop's amethyst menu retry, on the set-up of JobTestsA.
+	/// A story effect's load and the shop's amethyst menu retry, on the set-up of SceneTests.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		[Fact]
 		public void StoryEffectTheScriptCreatesFinishesLoading()

@@ -14,9 +14,9 @@ namespace Academy.Tests
 {
 	/// <summary>
 	/// The amethyst store and the shop's restore, the friend list and a failed reject, and the battle's MP action,
-	/// on the set-up of JobTestsA.
+	/// on the set-up of SceneTests.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		// ---- amethyst store ----
 

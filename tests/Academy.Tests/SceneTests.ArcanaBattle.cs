@@ -12,10 +12,10 @@ namespace Academy.Tests
 {
 	/// <summary>
 	/// The arcana battle through its scene's states (member select, command select, action phase,
-	/// result) against the local API server, on the set-up of JobTestsA. No animator asset joins
+	/// result) against the local API server, on the set-up of SceneTests. No animator asset joins
 	/// the states, so a test enters each one as the scene's animator does.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		/// <summary>
 		/// The server's replies: an enemy of 3000 HP (in_enemy_pow, in_enemy_actions a round, slower than

@@ -4,10 +4,10 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// Replies that the API classes apply themselves, through a local API server, on JobTestsA's
+	/// Replies that the API classes apply themselves, through a local API server, on SceneTests's
 	/// set-up.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		[Fact]
 		public void AUserInfoReplyReachesTheUserAndTheHeader()

@@ -9,9 +9,9 @@ namespace Academy.Tests
 {
 	/// <summary>
 	/// The class ranking's retry after a failed request and a fixed-width sprite number, on the
-	/// set-up of JobTestsA.
+	/// set-up of SceneTests.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		// ---- class room ----
 

@@ -7,9 +7,9 @@ namespace Academy.Tests
 {
 	/// <summary>
 	/// The prophecy push opt-in against a server that rejects the save, and the mutation effect of a
-	/// major battle when its bundle is missing, on JobTestsA's scene set-up.
+	/// major battle when its bundle is missing, on SceneTests's scene set-up.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		[Fact]
 		public void TheProphecyPushOptInStopsResendingASaveTheServerKeepsRejecting()

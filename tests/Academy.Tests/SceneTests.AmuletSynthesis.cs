@@ -5,9 +5,9 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// The amulet synthesis, on JobTestsA's scene set-up.
+	/// The amulet synthesis, on SceneTests's scene set-up.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		[Fact]
 		public void SynthesisRefusedByTheServerKeepsThePlayersMoney()

@@ -7,9 +7,9 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// The arcana battle's skill list and result, on the battle scene of JobTestsE.
+	/// The arcana battle's skill list and result, on the battle scene of SceneTests.ArcanaBattle.cs.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		[Fact]
 		public void SkillListWithAnItemSkillTheBattleHoldsNoneOfShowsItAsZeroHeld()

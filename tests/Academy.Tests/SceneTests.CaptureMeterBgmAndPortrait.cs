@@ -7,9 +7,9 @@ namespace Academy.Tests
 {
 	/// <summary>
 	/// The battle's capture meter, a stopped BGM and a portrait whose part files are missing, on
-	/// JobTestsA's scene set-up.
+	/// SceneTests's scene set-up.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		[Fact]
 		public void TheCaptureMeterSnapsToTheNewPercent()

@@ -6,9 +6,9 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// API retries and a major arcana's stage reply, on JobTestsA's set-up.
+	/// API retries and a major arcana's stage reply, on SceneTests's set-up.
 	/// </summary>
-	public partial class JobTestsA
+	public partial class SceneTests
 	{
 		[Fact]
 		public void AnHttpErrorAfterARetryCodeEndsTheRequest()
