@@ -14,7 +14,7 @@ namespace Academy.Tests
 	/// The jobs of the story, answer, prophecy, prophecy list, book shelf, summon and special
 	/// event screens, each through the screen's own code.
 	/// </summary>
-	public class JobTestsB
+	public class ScreenScriptTests
 	{
 		#region set-up
 		const BindingFlags kAll = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
