@@ -16,7 +16,7 @@ using Xunit;
 namespace Academy.Tests
 {
     /// <summary>
-    /// Rules of the game data classes that the prophecy and answer screens read, and API jobs
+    /// Rules of the game data classes that the prophecy and answer screens read, and API requests
     /// against a local server.
     /// </summary>
     public class ApiTests
@@ -58,7 +58,7 @@ namespace Academy.Tests
             Assert.False(Answer(true).IsConfidence());
         }
 
-        #region API jobs
+        #region API requests
         /// <summary>
         /// Runs one class ranking request as the class room's ranking state does, against the
         /// server, and plays frames until the state's success or failure handler has run.

@@ -19,7 +19,7 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// One job each of boot, title, character making, my room, class room, friends, records and shop,
+	/// Boot, title, character making, my room, class room, friends, records and shop,
 	/// through the scenes' own scripts. Each test gets its own save folder and a GameSystem with the
 	/// scene manager, fade, buttons and popups a scene finds; a screen object is built as its prefab
 	/// stands, each serialized reference it leaves empty filled with a child object.

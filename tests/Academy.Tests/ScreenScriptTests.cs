@@ -11,7 +11,7 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// The jobs of the story, answer, prophecy, prophecy list, book shelf, summon and special
+	/// The story, answer, prophecy, prophecy list, book shelf, summon and special
 	/// event screens, each through the screen's own code.
 	/// </summary>
 	public class ScreenScriptTests
