@@ -356,7 +356,7 @@ namespace Academy
 				controller_.meter.Victory_interfaceOpen();
 				controller_.player_command.Prophecy_interfaceOpen();
 				// When the opening production was skipped, each panel is snapped to Display and
-				// then hidden fast instead of sliding in. The flag is then cleared so this happens
+				// then shown fast instead of sliding in. The flag is then cleared so this happens
 				// once.
 				if (AppGameData.temporary.arcana_battle_container.startproduction_skiped)
 				{

@@ -122,9 +122,9 @@ namespace Academy.AmuletExChange
 				GameSystem.scene_manager.ActiveLoadingIcon( false );
 				GameSystem.button_controller.BackLayer();
 
-                // Code -1 repeats the request and any other code leaves the scene. On a
-                // communication error the response is null, so the code is read from a null
-                // reference.
+                // Code -1 repeats the request and any other code leaves the scene. A
+                // communication error arrives with code -1, as RequestCallBack replaces a null
+                // response.
                 API.ErrorCodeList.ErrorCodePopup( in_response.code, 550, null, ( int in_code )=>
                 {
                     switch(in_code)
