@@ -99,25 +99,7 @@ namespace Academy.ArcanaBattle
 
                 // Slots that used a rewind in the last saved round go into the next round restored,
                 // as they do when the rounds run in one pass.
-                foreach (var hp in full_stacks[full_stacks.Count - 1].action_stack)
-                {
-                    foreach (var skill in hp.skills)
-                    {
-                        foreach (var skill2 in skill.actions)
-                        {
-                            if (SkillManager.GetSkillData(skill2.skill_id).type == (int)SkillType.Rewind)
-                            {
-                                var id = hp.id;
-                                int temp_maxhp = simulate_param_list_[id].GetMaxHp();
-                                simulate_param_list_[id].SetTempHp(temp_maxhp);
-                                simulate_param_list_[id].current_hp = temp_maxhp;
-                                simulate_param_list_[id].receive_skills = SkillManager.AddResaveSkill(
-                                    simulate_param_list_[id].receive_skills, SkillManager.GetArousalSkill());
-                                simulate_param_list_[id].SetCurrentSkillPoint(GetArousalChageupValue(id));
-                            }
-                        }
-                    }
-                }
+                RestoreRewoundSlots(full_stacks[full_stacks.Count - 1].action_stack);
             }
 
             AppGameData.temporary.arcana_battle_container.battle_stack.Clear();
@@ -697,35 +679,41 @@ namespace Academy.ArcanaBattle
                 // The prophecy result applies only to the round it was set in.
                 ProphecyResult = false;
 
-                foreach (var hp in battle_stack_.action_stack)
-                {
-                    foreach (var skill in hp.skills)
-                    {
-                        foreach (var skill2 in skill.actions)
-                        {
-                            var skilldata = SkillManager.GetSkillData(skill2.skill_id);
-
-                            // Every slot that used a rewind this round goes into the next round at
-                            // full HP, with the Arousal effect and the arousal skill-point value.
-                            // This happens after the round is saved, so it shows only in later
-                            // rounds.
-                            if (skilldata.type == (int)SkillType.Rewind)
-                            {
-                                var id = hp.id;
-                                int temp_maxhp = simulate_param_list_[id].GetMaxHp();
-                                simulate_param_list_[id].SetTempHp(temp_maxhp);
-                                simulate_param_list_[id].current_hp = temp_maxhp;
-                                simulate_param_list_[id].receive_skills = SkillManager.AddResaveSkill(
-                                    simulate_param_list_[id].receive_skills, SkillManager.GetArousalSkill());
-                                simulate_param_list_[id].SetCurrentSkillPoint(GetArousalChageupValue(id));
-                            }
-                        }
-                    }
-                }
+                // This happens after the round is saved, so it shows only in later rounds.
+                RestoreRewoundSlots(battle_stack_.action_stack);
 
                 if (IsBattleEnd(turn))
                 {
                     break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Every slot that used a rewind in the given round goes into the next round at full HP,
+        /// with the Arousal effect and the arousal skill-point value.
+        /// </summary>
+        private void RestoreRewoundSlots(List<BattleTurnActionStack> in_action_stack)
+        {
+            foreach (var hp in in_action_stack)
+            {
+                foreach (var skill in hp.skills)
+                {
+                    foreach (var skill2 in skill.actions)
+                    {
+                        var skilldata = SkillManager.GetSkillData(skill2.skill_id);
+
+                        if (skilldata.type == (int)SkillType.Rewind)
+                        {
+                            var id = hp.id;
+                            int temp_maxhp = simulate_param_list_[id].GetMaxHp();
+                            simulate_param_list_[id].SetTempHp(temp_maxhp);
+                            simulate_param_list_[id].current_hp = temp_maxhp;
+                            simulate_param_list_[id].receive_skills = SkillManager.AddResaveSkill(
+                                simulate_param_list_[id].receive_skills, SkillManager.GetArousalSkill());
+                            simulate_param_list_[id].SetCurrentSkillPoint(GetArousalChageupValue(id));
+                        }
+                    }
                 }
             }
         }
