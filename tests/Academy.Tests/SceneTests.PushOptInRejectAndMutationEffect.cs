@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using Academy.UI;
-using UnityEngine;
 using Xunit;
 
 namespace Academy.Tests
@@ -14,22 +12,7 @@ namespace Academy.Tests
 		[Fact]
 		public void TheProphecyPushOptInStopsResendingASaveTheServerKeepsRejecting()
 		{
-			GameTextBank.GameTextList.Load(@"[{""scene"":""Prophecy"",""tag"":""-"",""text"":""""},{""scene"":""Battle"",""tag"":""-"",""text"":""""},
-{""scene"":""Twitter"",""tag"":""-"",""text"":""""},{""scene"":""LINE"",""tag"":""-"",""text"":""""},{""scene"":""Facebook"",""tag"":""-"",""text"":""""}]");
-			CRI.AtomAudioPlayer.SetSoundData(kCues, @"[{""sheet_name"":""PROPHECY_BATTLE_LIGHT"",""cue_name"":""bell""}]", "[]");
-			AppGameData.temporary.select_prophecy_data = new GameData.ProphecyData();
-			Prophecy.ProphecyManager manager = Make<Prophecy.ProphecyManager>(null, false);
-			typeof(Common.ManagerBase<Prophecy.ProphecyController>).GetProperty("scene_controller_").SetValue(manager, Make<Prophecy.ProphecyController>(null, false));
-			Prophecy.ProphecyPopup popup = Make<Prophecy.ProphecyPopup>(p =>
-			{
-				Set(p, "manager_", manager);
-				Set(p, "answer_data_", new List<GameData.ProphecyAnswerData> { new GameData.ProphecyAnswerData { answer_word = "yes" } });
-				GameObject effect = Child("effect", p.transform);
-				effect.SetActive(false);
-				Set(Get<Prophecy.SelectAnswer>(p, "select_answer_"), "answer_view_eff_obj_", effect);
-				Set(p.jyan_popup.jyan_move, "animation_", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
-				Set(p.jyan_popup.jyan_move, "point_list_", new List<Vector3> { Vector3.zero, Vector3.one });
-			});
+			Prophecy.ProphecyPopup popup = AnsweredProphecyPopup();
 			using (Api(@"{""code"":0,""optionLoad"":{""bigArcanaPushNoticeFlag"":1,""openAnswerPushNoticeFlag"":0,""friendBigArcanaPushNoticeFlag"":2}}"))
 			{
 				API.OptionLoadAPI load = new API.OptionLoadAPI(system_);

@@ -142,8 +142,8 @@ namespace Academy.Tests
 			Assert.Equal(3, AppGameData.temporary.option_setting_.scheduleList[0].id);
 		}
 
-		[Fact]
-		public void TheProphecyPushOptInResendsTheNotificationSettingsOfTheOptionLoad()
+		/// <summary>The answered popup as the prophecy scene shows it; its character slides in before the layout.</summary>
+		Prophecy.ProphecyPopup AnsweredProphecyPopup()
 		{
 			GameTextBank.GameTextList.Load(@"[{""scene"":""Prophecy"",""tag"":""-"",""text"":""""},{""scene"":""Battle"",""tag"":""-"",""text"":""""},
 {""scene"":""Twitter"",""tag"":""-"",""text"":""""},{""scene"":""LINE"",""tag"":""-"",""text"":""""},{""scene"":""Facebook"",""tag"":""-"",""text"":""""}]");
@@ -151,8 +151,7 @@ namespace Academy.Tests
 			AppGameData.temporary.select_prophecy_data = new GameData.ProphecyData();
 			Prophecy.ProphecyManager manager = Make<Prophecy.ProphecyManager>(null, false);
 			typeof(Common.ManagerBase<Prophecy.ProphecyController>).GetProperty("scene_controller_").SetValue(manager, Make<Prophecy.ProphecyController>(null, false));
-			// The answered popup as the prophecy scene shows it; its character slides in before the layout.
-			Prophecy.ProphecyPopup popup = Make<Prophecy.ProphecyPopup>(p =>
+			return Make<Prophecy.ProphecyPopup>(p =>
 			{
 				Set(p, "manager_", manager);
 				Set(p, "answer_data_", new List<GameData.ProphecyAnswerData> { new GameData.ProphecyAnswerData { answer_word = "yes" } });
@@ -163,6 +162,12 @@ namespace Academy.Tests
 				Set(p.jyan_popup.jyan_move, "animation_", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f)));
 				Set(p.jyan_popup.jyan_move, "point_list_", new List<Vector3> { Vector3.zero, Vector3.one });
 			});
+		}
+
+		[Fact]
+		public void TheProphecyPushOptInResendsTheNotificationSettingsOfTheOptionLoad()
+		{
+			Prophecy.ProphecyPopup popup = AnsweredProphecyPopup();
 			object push = Get<object>(popup, "push_state_param_");
 			// The scene's End state shows the popup once the answer has moved, after an option load of the given answer-notice flag.
 			ApiServer Answered(string in_open_answer)
