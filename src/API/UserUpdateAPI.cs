@@ -42,8 +42,8 @@ namespace API
                     json_data["userSex"] = userSex;
                 }
 
-                // A birthday turns this into a sex and birthday update; otherwise the name and
-                // introduction are sent instead. The two kinds never go in one request.
+                // A birthday turns this into a sex and birthday update; otherwise the introduction
+                // is sent instead. The two kinds never go in one request.
                 if (userBirthday != string.Empty)
                 {
                     json_data["userBirthday"] = userBirthday;
@@ -51,7 +51,6 @@ namespace API
 
                 else
                 {
-                    json_data["name"] = "DEBUG";
                     json_data["introduction"] = introduction;
                     
                 }
