@@ -66,17 +66,17 @@ namespace Academy.Common
             // overshoot.
             bunshi_ = play_animation_.Evaluate(timer_);
             // Ends at the last key's time and snaps the factor to 1, so the final scale is exactly
-            // the target.
+            // the target. The end event runs after the reset, so it may start the next animation.
             if(timer_ >= play_animation_[play_animation_.length - 1].time)
             {
+                timer_ = 0.0f;
+                enabled = false;
+                bunshi_ = 1.0f;
+
                 if(end_event_ != null)
                 {
                     end_event_();
                 }
-
-                timer_ = 0.0f;
-                enabled = false;
-                bunshi_ = 1.0f;
             }
             // Z is multiplied by 0, so z always stays at the start scale.
             transform.localScale = start_scale_ + Vector3.Scale(end_scale_ - start_scale_,new Vector3(bunshi_,bunshi_));
