@@ -217,11 +217,12 @@ namespace Academy
                     // The scale vector has z 0, so z always stays at from_position_.z.
                     SetPosition(from_position_ + Vector3.Scale( to_position_ - from_position_, new Vector3( bunshi_, bunshi_ ) ) );
 
-                    // The callback runs before disabling, so it may start another animation, which
-                    // then gets turned off by the next line.
-                    if ( this.animation_end_ != null ) this.animation_end_();
-
+                    // Disabling clears the callback, so it is kept first; it runs after disabling,
+                    // so it may start another animation.
+                    Action animation_end = this.animation_end_;
                     this.enabled = false;
+
+                    if ( animation_end != null ) animation_end();
                 }
                 else
                 {
