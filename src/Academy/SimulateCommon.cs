@@ -23,10 +23,10 @@ namespace Academy
 					this.seed = _seed;
 				}
 
+				//[0,iN)の値を返します
 				public int genrand_N(int iN)
 				{
-					// Ignores iN and always returns 0 to 9999.
-					return UnityEngine.Random.Range(0, 10000);
+					return UnityEngine.Random.Range(0, iN);
 				}
 
 				//[iN1,iN2)の値を返します
