@@ -11,7 +11,7 @@ namespace API
 		//コンストラクタ
 		public ClassClassRankingAPI(UnityEngine.MonoBehaviour in_mono) : base(in_mono)
 		{
-			// Same path as ClassRankingAPI, but a different request and reply type.
+			// Same path, request and reply as ClassRankingAPI.
 			this.SetAPIPath(RequestPoint) ;
 			// エラー時のデリゲート
 			this.error			= OnError			;

@@ -1,9 +1,9 @@
 namespace API
 {
 	/// <summary>
-	/// クラス情報（テーブル情報）にアクセスするAPIスクリプト
+	/// クラス情報（クラスランキング）にアクセスするAPIスクリプト
 	/// </summary>
-	public class ClassRankingAPI : APIBase<BaseAPIRequest, ClassRoomInformationData>
+	public class ClassRankingAPI : APIBase<ClassClassRankingAPI.PostParam, ClassClassRnakingData>
 	{
 		//パス
 		public const string RequestPoint = "/class/classRanking";
@@ -11,8 +11,7 @@ namespace API
 		//コンストラクタ
 		public ClassRankingAPI(UnityEngine.MonoBehaviour in_mono) : base(in_mono)
 		{
-			// Shares its path with ClassClassRankingAPI but sends a bare request, and the reply is
-			// read as classroom info.
+			// Shares its path, request and reply with ClassClassRankingAPI.
 			this.SetAPIPath(RequestPoint) ;
 			// エラー時のデリゲート
 			this.error			= OnError			;
@@ -23,7 +22,7 @@ namespace API
 		// データ作成
 		protected override byte[] GetRequestData()
 		{
-			// Only the base request fields are encrypted here.
+			// Sends beginRanking, rankingCount and type encrypted.
 			AES();
 			
 			return this.form.data;
