@@ -160,13 +160,13 @@ namespace Academy.Shop
 
             if (equip_data.addPp > 0)
             {
-                status_label_[status_label_count].text = string.Format(GameTextBank.GameTextList.GetTable(TextBankSceneName, "SHOP_COORDINATE_PARAM_03").text, equip_data.addPp);
+                status_label_[status_label_count].text = string.Format(GameTextBank.GameTextList.GetTable(TextBankSceneName, "SHOP_COORDINATE_PARAM_06").text, equip_data.addPp);
                 status_label_count++;
             }
 
             if (equip_data.arcanaCaptureUp > 0)
             {
-                status_label_[status_label_count].text = string.Format(GameTextBank.GameTextList.GetTable(TextBankSceneName, "SHOP_COORDINATE_PARAM_03").text, equip_data.arcanaCaptureUp);
+                status_label_[status_label_count].text = string.Format(GameTextBank.GameTextList.GetTable(TextBankSceneName, "SHOP_COORDINATE_PARAM_07").text, equip_data.arcanaCaptureUp);
                 status_label_count++;
             }
         }
