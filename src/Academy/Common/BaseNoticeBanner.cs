@@ -164,7 +164,7 @@ namespace Academy.Common
 			return ret;
 		}
 
-		private	IEnumerator	DownLoadBannerConnection(BaseNoticeBannerItem in_banner_item, UITexture in_banner_texture)
+		private	IEnumerator	DownLoadBannerConnection(BaseNoticeBannerItem in_banner_item, UITexture in_banner_texture, bool in_is_retry = false)
 		{
 			// ファイル名が無い場合はダミー画像なのでファイル読み込み処理を行わない
 			string file_path = GetFileBannerName(in_banner_item.banner_info_data);
@@ -227,9 +227,11 @@ namespace Academy.Common
 				is_success = false;
 			}
 
-			if( !is_success ) {
+			// A failed download is tried once more; a banner that fails twice stays blank so the
+			// banners after it still load.
+			if( !is_success && !in_is_retry ) {
 				yield return new WaitForSeconds(1.0f);
-				yield return GameSystem.scene_controller.StartCoroutine(DownLoadBannerConnection(in_banner_item, in_banner_texture));
+				yield return GameSystem.scene_controller.StartCoroutine(DownLoadBannerConnection(in_banner_item, in_banner_texture, true));
 			} else {
 				in_banner_item.LoadingIcon(false);
 			}

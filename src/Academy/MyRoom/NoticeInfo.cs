@@ -394,7 +394,7 @@ namespace Academy.MyRoom
 
                 download_tex_enumerator_ = DownloadTexture(path, banner_trans_list_[i].GetComponent<UITexture>(), i, banner_dir_path);
                 // Downloads run one after another; the next banner does not start until this one,
-                // including its retries, is done.
+                // including its retry, is done.
                 yield return GameSystem.scene_controller.StartCoroutine(download_tex_enumerator_);
 
 				Transform loading_trans = banner_trans_list_[i].FindChild("LoadIcon");
@@ -578,7 +578,7 @@ namespace Academy.MyRoom
 			return is_loaded_cache;
 		}
 
-		private IEnumerator DownloadTexture(string file_path, UITexture target, int id, string banner_dir_path)
+		private IEnumerator DownloadTexture(string file_path, UITexture target, int id, string banner_dir_path, bool is_retry = false)
 		{
 			// The target is recorded before loading so its texture can be destroyed on teardown;
 			// failed attempts remove it again.
@@ -661,16 +661,17 @@ namespace Academy.MyRoom
 					banner_button_list_[id].SetPressDelegate(OnCenterStart);
 					banner_button_list_[id].SetReleaseDelegate(OnCenterEnd);
 					break;
-				// On failure this retries every second with no limit until the load succeeds or
-				// the coroutine is stopped.
+				// On failure this retries once, a second later; a banner that fails twice stays
+				// blank so the banners after it still load.
 				default:
 					// テクスチャが生成していたら入らない変数も削除
 					textures_.Remove(target);
+					if (is_retry) break;
 					// 数秒後に二度目のロードスタート
 					yield return new WaitForSeconds(1.0f);
 					// The retry replaces download_tex_enumerator_, so the stop calls target the
 					// newest attempt.
-					download_tex_enumerator_ = DownloadTexture(file_path, target, id, banner_dir_path);
+					download_tex_enumerator_ = DownloadTexture(file_path, target, id, banner_dir_path, true);
 					yield return GameSystem.scene_controller.StartCoroutine(download_tex_enumerator_);
 					break;
 			}
