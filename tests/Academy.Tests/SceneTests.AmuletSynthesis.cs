@@ -5,7 +5,7 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// The amulet synthesis, on SceneTests's scene set-up.
+	/// The amulet synthesis and the shop's equip mix list, on SceneTests's scene set-up.
 	/// </summary>
 	public partial class SceneTests
 	{
@@ -34,6 +34,20 @@ namespace Academy.Tests
 			Get<Popup.PopupButton>(popup, "ok_button_").Click();
 
 			Assert.Equal(1200, GameSystem.user.item_data.money);
+		}
+
+		[Fact]
+		public void AnEquipWithoutAResultShowsItsPpAndArcanaCaptureRowsWithTheirOwnTexts()
+		{
+			GameTextBank.GameTextList.Load(@"[{""scene"":""Shop"",""tag"":""SHOP_COORDINATE_PARAM_03"",""text"":""luck {0}""},
+{""scene"":""Shop"",""tag"":""SHOP_COORDINATE_PARAM_06"",""text"":""pp {0}""},{""scene"":""Shop"",""tag"":""SHOP_COORDINATE_PARAM_07"",""text"":""capture {0}""}]");
+			Shop.EquipMixidList list = Make<Shop.EquipMixidList>();
+
+			list.EquipDataSet(new API.UserEquipData { equipId = 1050001, name = "robe", addPp = 3, arcanaCaptureUp = 5 });
+
+			UILabel[] labels = Get<UILabel[]>(list, "status_label_");
+			Assert.Equal("pp 3", labels[0].text);
+			Assert.Equal("capture 5", labels[1].text);
 		}
 	}
 }
