@@ -13,7 +13,7 @@ using Xunit;
 namespace Academy.Tests
 {
 	/// <summary>
-	/// The amethyst store and the shop's restore, the friend list and a failed reject, and the battle's MP action,
+	/// The amethyst store and the shop's restore, the friend list and a failed reject, the profile's introduction, and the battle's MP action,
 	/// on the set-up of SceneTests.
 	/// </summary>
 	public partial class SceneTests
@@ -164,6 +164,26 @@ namespace Academy.Tests
 
 				Assert.IsType(list_type == 3 ? typeof(FriendState.FriendApprovalPendingState) : typeof(FriendState.FriendApplyingState), state.mainState);
 			}
+		}
+
+		// ---- profile ----
+
+		[Fact]
+		public void ProfileIntroductionUpdatePostsTheTextWithoutAName()
+		{
+			using ApiServer api = Api(@"{""code"":0}");
+			ProfileWindow window = Make<ProfileWindow>();
+			string ended = null;
+			// The keyboard stand-in closes at once with the text it opened with.
+			window.StartEditProfile("Hello there", m => ended = m);
+			RunUntil(() => ended != null);
+
+			Assert.EndsWith("/user/updateInfo", Assert.Single(api.paths));
+			LitJson.JsonData sent = api.Posted(0);
+			Assert.Equal("Hello there", (string)sent["introduction"]);
+			Assert.False(sent.ContainsKey("name"));
+			Assert.Equal("Hello t\nhere\n", window.profile_label);
+			Assert.Equal(window.profile_label, ended);
 		}
 
 		// ---- battle ----
