@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Academy.Common;
 using Xunit;
@@ -54,6 +55,36 @@ namespace Academy.Tests
             Assert.Equal(0f, inside.GetComponent<UIPanel>().clipOffset.y);
             Assert.Equal(0f, short_list.scroll_max);
             Assert.Equal(0f, short_list.transform.localPosition.y);
+        }
+
+        [Fact]
+        public void CurveAnimationsPlayTheAnimationTheirEndCallbackStarts()
+        {
+            AnimationCurve curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, 1f));
+
+            ScaleCurveAnimation scale = new GameObject("scale").AddComponent<ScaleCurveAnimation>();
+            BattleWorld.SetField(scale, "scale_curve_data_list_", new List<ScaleCurveAnimation.ScaleCurveData>
+            {
+                new ScaleCurveAnimation.ScaleCurveData { animation_ = curve, scale_point_ = new Vector3(2f, 2f, 1f) },
+                new ScaleCurveAnimation.ScaleCurveData { animation_ = curve, scale_point_ = new Vector3(3f, 3f, 1f) },
+            });
+            scale.transform.localScale = Vector3.one;
+            bool scale_ended = false;
+            scale.PlayScaleAimation(0, () => scale.PlayScaleAimation(1, () => scale_ended = true));
+
+            MoveCurveAnimation move = new GameObject("move").AddComponent<MoveCurveAnimation>();
+            BattleWorld.SetField(move, "animation_", curve);
+            BattleWorld.SetField(move, "point_list_", new List<Vector3> { new Vector3(100f, 0f, 0f), new Vector3(100f, 200f, 0f) });
+            bool move_ended = false;
+            move.StartAnimation(0, () => move.StartAnimation(1, () => move_ended = true));
+
+            RunFrames(30);
+
+            // Switched off at once, the second scale would still snap to its target but never end.
+            Assert.True(scale_ended);
+            Assert.Equal(new Vector3(3f, 3f, 1f), scale.transform.localScale);
+            Assert.True(move_ended);
+            Assert.Equal(new Vector3(100f, 200f, 0f), move.transform.localPosition);
         }
     }
 }
