@@ -407,6 +407,54 @@ namespace Academy.Tests
 			Assert.Equal((int)SceneName.Other, SceneAfter(buttons[(int)MyRoomButton.ButtonType.kOther]));
 		}
 
+		[Fact]
+		public void BannerListsGoOnToTheNextBannerWhenAnImageIsMissingFromTheCdn()
+		{
+			// The CDN is a local folder holding only the second image of each list.
+			string cdn = Path.Combine(home_, "cdn");
+			Directory.CreateDirectory(Path.Combine(cdn, "banner"));
+			File.WriteAllBytes(Path.Combine(cdn, "banner", "present.png"), new Texture2D(1, 1).EncodeToPNG());
+			GameConfig.SetConnectServer(string.Empty, cdn, 0);
+			GameConfig.game_config_data.resourceCode = "0123456789abcdef0123456789abcdef";
+			// The cache folders are kept from the first home that asked for them; this test's home gets its own.
+			foreach (string folder in new[] { "banner_small_dir_path", "banner_shop_dir_path" }) typeof(PathManager).GetField(folder, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			// My room's controller closes the header's balloon when it goes.
+			Set(system_, "header_", Make<Header.Header>());
+			MyRoomController room = Make<MyRoomController>();
+			room.PoolCreate("MyRoomController", room.gameObject);
+			Set(system_, "scene_controller_", room);
+			GameSystem.user.banner_info = new List<API.BannerInformationData> { new API.BannerInformationData { small = "banner/missing.png" }, new API.BannerInformationData { small = "banner/present.png" } };
+
+			// My room's small banners start themselves.
+			NoticeInfo notice = Make<NoticeInfo>(n =>
+			{
+				Set(n, "notice_type_", NoticeInfo.NoticeType.Banner);
+				Set(n, "on_start_", true);
+				GameObject banner = Get<Transform>(n, "banner_base_").gameObject;
+				banner.AddComponent<UITexture>();
+				banner.AddComponent<ButtonTemplate>();
+				banner.AddComponent<UIDragScrollView>();
+				PageNumList pages = Get<PageNumList>(n, "page_num_");
+				Get<Transform>(pages, "icon_obj_").gameObject.AddComponent<UISprite>();
+				foreach (string arrow in new[] { "left_arrow_", "right_arrow_" }) Get<GameObject>(pages, arrow).AddComponent<UISprite>();
+			});
+			// The shop's designer banners, from the typeId 6 list, the same way round.
+			DesignerBanner designer = Make<DesignerBanner>();
+			designer.Initialization(Make<DesignerBannerItem>(null, false));
+			GameSystem.instance.StartCoroutine(designer.CreateBanner(new List<API.BannerInfoData.OpenInfoData> {
+				new API.BannerInfoData.OpenInfoData { typeId = 6, bigBannerName = "banner/missing.png" }, new API.BannerInfoData.OpenInfoData { typeId = 6, bigBannerName = "banner/present.png" } }, null));
+			List<BaseNoticeBannerItem> designs = Get<List<BaseNoticeBannerItem>>(designer, "banner_item_list_");
+			RunFrames(300);
+
+			List<Transform> banners = Get<List<Transform>>(notice, "banner_trans_list_");
+			Assert.False(Get<bool>(notice, "is_loading_"));
+			Assert.Null(banners[0].GetComponent<UITexture>().mainTexture);
+			Assert.NotNull(banners[1].GetComponent<UITexture>().mainTexture);
+			Assert.Null(designs[0].banner_texture.mainTexture);
+			Assert.NotNull(designs[1].banner_texture.mainTexture);
+			Assert.False(Get<LoadingIcon>(designs[1], "loading_icon_").gameObject.activeSelf);
+		}
+
 		// ---- class room ----
 
 		ScheduleItem Schedule(long in_end_after, long in_blur_after, int in_found_user = -1, int in_ko_user = -1)
