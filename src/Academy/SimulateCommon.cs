@@ -23,7 +23,7 @@ namespace Academy
 					this.seed = _seed;
 				}
 
-				//[0,iN)の値を返します
+				// Returns a value in [0, iN).
 				public int genrand_N(int iN)
 				{
 					return UnityEngine.Random.Range(0, iN);
